@@ -1,0 +1,9 @@
+using DorvaDex.Data;
+
+public class GetBoostLevelResponse : GameServiceResponse
+{
+	/// <summary>
+	/// Adds no fields; the base constructor parses the reply and checks the version.
+	/// </summary>
+	public GetBoostLevelResponse(JSONObject json) : base (json) {}
+}

@@ -1,0 +1,17 @@
+using DorvaDex.Data;
+using DorvaDex.Infrastructure;
+using LanviMex.Utils;
+using GameService = DorvaDex.Infrastructure.GameService;
+
+/// <summary>
+/// Both war replies carry only the base fields parsed by GameServiceResponse.
+/// </summary>
+public class FightGuildWarResponse : GameServiceResponse
+{
+	public FightGuildWarResponse (JSONObject json) : base (json) { }
+}
+
+public class GetGuildWarStatusResponse : GameServiceResponse
+{
+	public GetGuildWarStatusResponse (JSONObject json) : base (json) { }
+}

@@ -1,0 +1,13 @@
+using DorvaDex.Data;
+using DorvaDex.Extensions;
+
+public class MailboxResponse : GameServiceResponse
+{
+	/// <summary>
+	/// Adds no fields; all parsing of the reply is left to GameServiceResponse.
+	/// </summary>
+	public MailboxResponse(JSONObject json)
+	: base(json)
+	{
+	}
+}

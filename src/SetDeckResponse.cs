@@ -1,0 +1,20 @@
+using DorvaDex.Data;
+using DorvaDex.Infrastructure;
+using LanviMex.Utils;
+using GameService = DorvaDex.Infrastructure.GameService;
+
+public class SetDeckResponse : GameServiceResponse
+{
+	public string InvalidNameMessage;
+	
+    public SetDeckResponse(DorvaDex.Data.JSONObject json) : base (json)
+	{
+		// InvalidNameMessage stays null when there is no "name_message". Otherwise it joins the
+		// two texts, so "Failed." and "Too long" give "Failed. Too long".
+		if(json.HasField("name_message"))
+		{		
+			InvalidNameMessage = Response.ResultMessage;
+			InvalidNameMessage += " " + json.ToJSONString("name_message");
+		}
+	}
+}

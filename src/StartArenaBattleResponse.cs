@@ -1,0 +1,11 @@
+using DorvaDex.Data;
+using LanviMex.Utils;
+using CardBabies.Services.Data;
+
+public class StartArenaBattleResponse : GameServiceResponse
+{
+	/// <summary>
+	/// Adds no fields; the base constructor parses the reply and checks the version.
+	/// </summary>
+	public StartArenaBattleResponse(JSONObject json) : base (json) { }
+}

@@ -1,0 +1,11 @@
+using DorvaDex.Data;
+using LanviMex.Utils;
+using CardBabies.Services.Data;
+
+public class StartChallengeResponse : GameServiceResponse
+{
+    /// <summary>
+    /// Adds no fields; the base constructor parses the reply and checks the version.
+    /// </summary>
+    public StartChallengeResponse(JSONObject json) : base (json) { }
+}
