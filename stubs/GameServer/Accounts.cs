@@ -1,0 +1,283 @@
+// Stand-in for the game's server (not rebuilt): game data, stored accounts and the player's own
+// messages (account, init/update, flags, name, boosts, profile, login bonus, mail).
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+    public sealed partial class StandInServer
+    {
+        /// <summary>Player keys the server keeps to itself; every other key of a stored player is a client block.</summary>
+        static readonly string[] PrivateKeys =
+            { "password", "battle", "missions", "events", "rival", "claimed_achievements", "faction_id", "siege_slot", "last_bonus_day", "next_unit_index" };
+
+        JObject _game;      // data/game.json: "static" blocks sent as they are, plus the server's own tables
+        JObject _newPlayer; // data/player.json: the starting player
+        JObject _world;     // what is stored: { next_user_id, players{id: player}, guilds{id: guild} }
+        string _worldFile;
+
+        JObject Static { get { return (JObject)_game["static"]; } }
+        JObject Players { get { return (JObject)_world["players"]; } }
+
+        void LoadData()
+        {
+            string dir = Path.Combine(Path.GetDirectoryName(typeof(StandInServer).Assembly.Location), "GameServerData");
+            if (!Directory.Exists(dir)) dir = Path.Combine(Path.GetDirectoryName(dir), "data");
+            _game = JObject.Parse(File.ReadAllText(Path.Combine(dir, "game.json")));
+            _newPlayer = JObject.Parse(File.ReadAllText(Path.Combine(dir, "player.json")));
+
+            string folder = Environment.GetEnvironmentVariable("HAVOC_SERVER_DATA");
+            if (string.IsNullOrEmpty(folder)) folder = Path.Combine(Path.GetTempPath(), "havoc-server");
+            Directory.CreateDirectory(folder);
+            _worldFile = Path.Combine(folder, "accounts.json");
+            _world = File.Exists(_worldFile) ? JObject.Parse(File.ReadAllText(_worldFile))
+                : new JObject { ["next_user_id"] = 1001, ["players"] = new JObject(), ["guilds"] = _game["guilds"].DeepClone() };
+        }
+
+        void SaveWorld()
+        {
+            string temp = _worldFile + ".tmp";
+            File.WriteAllText(temp, _world.ToString(Formatting.None));
+            File.Move(temp, _worldFile, true);
+        }
+
+        void RegisterAccounts()
+        {
+            _handlers["getUserAccount"] = GetUserAccount;
+            _handlers["init"] = c => { ClaimLoginBonus(c); AllBlocks(c); };
+            _handlers["update"] = AllBlocks;
+            _handlers["getUserData"] = c => Send(c, "user_data", "user_tasks");
+            _handlers["setUserFlag"] = c => { UserData(c)["flags"][c.Str("flag")] = c.Int("value"); Send(c, "user_data"); };
+            _handlers["setUserName"] = c => { UserData(c)["name"] = c.Str("name"); Send(c, "user_data"); };
+            _handlers["setAge"] = c => { UserData(c)["age"] = c.Int("age"); Send(c, "user_data"); };
+            _handlers["skipTutorial"] = c => { UserData(c)["flags"]["tutorial"] = 1; Send(c, "user_data"); };
+            _handlers["selectStarterPack"] = SelectStarterPack;
+            _handlers["recordAdBoost"] = c =>
+            {
+                UserData(c)["boost_level"] = (int)UserData(c)["boost_level"] + 1;
+                UserData(c)["boost_end_time"] = Now + 3600;
+                c.Answer["rewards"] = new JObject();
+                Send(c, "user_data");
+            };
+            _handlers["getBoostLevel"] = c => Send(c, "user_data");
+            _handlers["getUserProfile"] = GetUserProfile;
+            _handlers["getVersionNumber"] = c => { };
+            _handlers["recordEvent"] = c => { };
+            _handlers["recordPerformanceData"] = c => { };
+            _handlers["getMailMessages"] = c => Send(c, "mail_messages");
+            _handlers["markMessageAsRead"] = c => { SetMailStatus(c, 1); Send(c, "mail_messages"); };
+            _handlers["claimMessageRewards"] = c =>
+            {
+                JObject mail = SetMailStatus(c, 2);
+                if (mail != null) c.Answer["rewards"] = Grant(c, (JObject)mail["reward"]);
+                c.Answer["new_units"] = new JArray();
+                Send(c, "mail_messages", "user_data", "user_units", "user_items");
+            };
+            _handlers["deleteMessage"] = c =>
+            {
+                JArray mails = (JArray)c.Player["mail_messages"];
+                mails.Where(m => (string)m["mail_id"] == c.Str("mail_id")).ToList().ForEach(m => m.Remove());
+                Send(c, "mail_messages");
+            };
+        }
+
+        void GetUserAccount(Call c)
+        {
+            if (c.Player != null)
+            {
+                c.Answer["new_user"] = "";
+                Send(c, "user_data");
+                return;
+            }
+            string id = ((int)_world["next_user_id"]).ToString();
+            _world["next_user_id"] = (int)_world["next_user_id"] + 1;
+            JObject player = (JObject)_newPlayer.DeepClone();
+            player.Remove("_about");
+            player["password"] = Guid.NewGuid().ToString("N").Substring(0, 16);
+            JObject user = (JObject)player["user_data"];
+            user["user_id"] = int.Parse(id);
+            user["install_date"] = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+            user["last_energy_update_time"] = Now;
+            user["last_stam_update_time"] = Now;
+            foreach (JToken hero in player["user_heroes"]) hero["user_id"] = user["user_id"];
+            Players[id] = player;
+            // A new player finds an invite from the first guild.
+            ((JArray)Guilds.Properties().First().Value["invites"]).Add(MemberOf(user, Member, "Guild Leader"));
+            c.Player = player;
+            c.Answer["new_user"] = id;
+            c.Answer["new_password"] = player["password"];
+            c.Answer["new_install"] = 1;
+            Send(c, "user_data");
+        }
+
+        /// <summary>Everything the managers read: the static blocks, the player's blocks and the computed ones.</summary>
+        void AllBlocks(Call c)
+        {
+            foreach (var block in Static) c.Answer[block.Key] = block.Value.DeepClone();
+            foreach (var block in c.Player)
+                if (!PrivateKeys.Contains(block.Key)) c.Answer[block.Key] = block.Value.DeepClone();
+            c.Answer["client_version"] = 0;
+            c.Answer["max_energy"] = UserData(c)["max_energy"];
+            c.Answer["max_stamina"] = UserData(c)["max_stamina"];
+            c.Answer["daily_bonus_reset_time"] = (Now / 86400 + 1) * 86400;
+            c.Answer["store_items"] = _game["store_items"].DeepClone();
+            c.Answer["character_token"] = "";
+            MissionBlocks(c);
+            EventBlocks(c);
+            GuildBlocks(c);
+            ArenaBlocks(c);
+        }
+
+        /// <summary>Copies the named player blocks into the answer.</summary>
+        static void Send(Call c, params string[] keys)
+        {
+            foreach (string key in keys) c.Answer[key] = c.Player[key].DeepClone();
+        }
+
+        static JObject UserData(Call c) { return (JObject)c.Player["user_data"]; }
+
+        /// <summary>Adds a reward ({gold|sc, hc, sp, xp, card:[{id, level, num}], item:[{id, quantity}]}) to the player and returns it.</summary>
+        JObject Grant(Call c, JObject reward)
+        {
+            if (reward == null) return new JObject();
+            JObject user = UserData(c);
+            user["money"] = (int)user["money"] + ((int?)(reward["gold"] ?? reward["sc"]) ?? 0);
+            user["tokens"] = (int)user["tokens"] + ((int?)reward["hc"] ?? 0);
+            user["salvage"] = (int)user["salvage"] + ((int?)reward["sp"] ?? 0);
+            AddXP(c, (int?)reward["xp"] ?? 0);
+            foreach (JToken card in reward["card"] as JArray ?? new JArray())
+            {
+                if (card is JValue) { AddUnit(c, (int)card, 1); continue; }
+                for (int i = 0; i < ((int?)card["num"] ?? 1); i++)
+                    AddUnit(c, (int)(card["id"] ?? card["unit_id"] ?? card["card_id"]), (int?)card["level"] ?? 1);
+            }
+            foreach (JToken item in (reward["item"] ?? reward["items"]) as JArray ?? new JArray())
+                AddItem(c, (int)item["id"], (int?)(item["quantity"] ?? item["number"]) ?? 1);
+            return reward;
+        }
+
+        void AddXP(Call c, int xp)
+        {
+            JObject user = UserData(c);
+            user["xp"] = (int)user["xp"] + xp;
+            JObject levels = (JObject)Static["player_levels"];
+            while (levels[((int)user["level"] + 1).ToString()] is JObject next && (int)user["xp"] >= (int)next["xp"])
+            {
+                user["level"] = (int)user["level"] + 1;
+                user["base_xp"] = next["xp"];
+                user["next_xp"] = (int?)levels[((int)user["level"] + 1).ToString()]?["xp"] ?? next["xp"];
+            }
+        }
+
+        void AddItem(Call c, int itemId, int number)
+        {
+            JArray items = (JArray)c.Player["user_items"];
+            JToken item = items.FirstOrDefault(i => (int)i["id"] == itemId);
+            if (item == null)
+            {
+                JToken data = ((JArray)Static["item_data"]).FirstOrDefault(i => (int)i["id"] == itemId);
+                item = data != null ? data.DeepClone() : new JObject { ["id"] = itemId };
+                item["number"] = 0;
+                items.Add(item);
+            }
+            item["number"] = (int)item["number"] + number;
+            if ((int)item["number"] <= 0) item.Remove();
+        }
+
+        int ItemCount(Call c, int itemId)
+        {
+            return (int?)c.Player["user_items"].FirstOrDefault(i => (int)i["id"] == itemId)?["number"] ?? 0;
+        }
+
+        /// <summary>Takes an amount of a user_data currency ("money", "tokens", "salvage", "energy", "stamina"); false if too little.</summary>
+        static bool Spend(Call c, string currency, int amount)
+        {
+            JObject user = UserData(c);
+            if (currency == "energy") Regen(user, "energy", "max_energy", "energy_recharge_time", "last_energy_update_time");
+            if (currency == "stamina") Regen(user, "stamina", "max_stamina", "stamina_recharge_time", "last_stam_update_time");
+            if ((int)user[currency] < amount)
+            {
+                c.Fail("Not enough " + (currency == "money" ? "gold" : currency == "tokens" ? "gems" : currency) + ".");
+                return false;
+            }
+            user[currency] = (int)user[currency] - amount;
+            return true;
+        }
+
+        /// <summary>Energy and stamina come back one point per recharge time since the last update, up to the maximum.</summary>
+        static void Regen(JObject user, string key, string max, string every, string last)
+        {
+            int value = (int)user[key], cap = (int)user[max];
+            long since = (long)user[last], gained = (Now - since) / Math.Max(1, (int)user[every]);
+            if (value >= cap) { user[last] = Now; return; }
+            user[key] = (int)Math.Min(cap, value + gained);
+            user[last] = (int)user[key] >= cap ? Now : since + gained * (int)user[every];
+        }
+
+        void SelectStarterPack(Call c)
+        {
+            JToken pack = Static["starter_packs"].FirstOrDefault(p => (int)p["id"] == c.Int("pack_id"));
+            if (pack == null) { c.Fail("Unknown starter pack."); return; }
+            int heroId = (int)pack["commander_id"];
+            UserData(c)["starter_hero_id"] = heroId;
+            AddHero(c, heroId);
+            foreach (JToken card in pack["card"]) AddUnit(c, (int)card, 1);
+            JObject deck = ActiveDeck(c);
+            deck["commander"] = Hero(c, heroId).DeepClone();
+            deck["units"] = new JArray(((JObject)c.Player["user_units"]).Properties().Select(p => p.Value.DeepClone()));
+            Send(c, "user_data", "user_units", "user_decks", "user_heroes");
+        }
+
+        void GetUserProfile(Call c)
+        {
+            string target = c.Str("target_user_id");
+            JObject profile;
+            JObject other = Players[target] as JObject;
+            if (other != null)
+            {
+                profile = (JObject)other["user_data"].DeepClone();
+                JObject deck = (JObject)other["user_decks"].First(d => (int)d["deck_id"] == (int)other["user_data"]["active_deck"]);
+                profile["commander"] = new JObject { ["unit_id"] = deck["commander"]["hero_id"], ["level"] = deck["commander"]["level"] };
+                profile["pvp_data"] = other["pvp_data"].DeepClone();
+            }
+            else
+            {
+                JObject rival = Rival(c.Int("target_user_id"));
+                if (rival == null) { c.Fail("Unknown player."); return; }
+                profile = (JObject)rival.DeepClone();
+                profile.Remove("deck");
+                profile["pvp_data"] = new JObject { ["rating"] = rival["pvp_rating"], ["level"] = 1 };
+            }
+            c.Answer["user_profile_info"] = profile;
+        }
+
+        /// <summary>The server claims the day's login bonus itself on init (KEYS.md).</summary>
+        void ClaimLoginBonus(Call c)
+        {
+            long today = Now / 86400;
+            if ((long?)c.Player["last_bonus_day"] == today) return;
+            c.Player["last_bonus_day"] = today;
+            foreach (JToken bonus in c.Player["login_bonus"])
+            {
+                int claimed = (int)bonus["num_bonuses_claimed"];
+                JToken day = bonus["bonus"].FirstOrDefault(b => (int)b["day"] == claimed + 1);
+                if (claimed >= (int)bonus["num_bonuses"] || day == null) continue;
+                bonus["num_bonuses_claimed"] = claimed + 1;
+                Grant(c, new JObject { ["gold"] = day["give_gold"], ["hc"] = day["give_hc"], ["sp"] = day["give_sp"], ["card"] = day["card"], ["item"] = day["item"] });
+            }
+        }
+
+        JObject SetMailStatus(Call c, int status)
+        {
+            JObject mail = (JObject)c.Player["mail_messages"].FirstOrDefault(m => (string)m["mail_id"] == c.Str("mail_id"));
+            if (mail == null) { c.Fail("Unknown message."); return null; }
+            if (status == 2 && (int)mail["status"] == 2) { c.Fail("Already claimed."); return null; }
+            mail["status"] = status;
+            return mail;
+        }
+    }
+}

@@ -1,0 +1,248 @@
+// Stand-in for the game's server (not rebuilt): guilds ("factions") with members, roles (0 member,
+// 5 officer, 10 leader), invites and a feed; the guild war and the guild siege of the player's guild.
+using System;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+    public sealed partial class StandInServer
+    {
+        const int Member = 0, Officer = 5, Leader = 10;
+        const int FeedJoin = 1, FeedKick = 2, FeedLeave = 3, FeedPromote = 4, FeedDemote = 5;
+
+        JObject Guilds { get { return (JObject)_world["guilds"]; } }
+
+        void RegisterGuilds()
+        {
+            _handlers["createGuild"] = c =>
+            {
+                if (Guild(c) != null) { c.Fail("You are already in a guild."); return; }
+                if ((int)UserData(c)["level"] < (int)_game["guild_level_req"]) { c.Fail("Your level is too low."); return; }
+                if (!Spend(c, "money", (int)_game["guild_cost"])) return;
+                int id = Guilds.Properties().Select(p => (int)p.Value["faction_id"]).DefaultIfEmpty(0).Max() + 1;
+                Guilds[id.ToString()] = new JObject
+                {
+                    ["faction_id"] = id, ["name"] = c.Str("guild_name"), ["message"] = "", ["leader_id"] = UserData(c)["user_id"],
+                    ["recruitment_status"] = 0, ["min_rating"] = 0, ["icon_id"] = Static["guild_icons"][0]["id"], ["max_members"] = 50,
+                    ["members"] = new JArray(), ["invites"] = new JArray(), ["feed"] = new JArray()
+                };
+                Join(c, (JObject)Guilds[id.ToString()], Leader);
+            };
+            _handlers["updateGuild"] = GuildBlocks;
+            _handlers["joinGuild"] = c =>
+            {
+                JObject guild = Guilds[c.Str("faction_id")] as JObject;
+                if (guild == null || Guild(c) != null || (int)guild["recruitment_status"] != 0) { c.Fail("You cannot join this guild."); return; }
+                Join(c, guild, Member);
+            };
+            _handlers["acceptGuildInvite"] = c =>
+            {
+                JObject guild = Guilds[c.Str("faction_id")] as JObject;
+                JToken invite = guild?["invites"].FirstOrDefault(i => (int)i["user_id"] == (int)UserData(c)["user_id"]);
+                if (invite == null || Guild(c) != null) { c.Fail("You cannot join this guild."); return; }
+                invite.Remove();
+                Join(c, guild, Member);
+            };
+            _handlers["rejectGuildInvite"] = c =>
+            {
+                (Guilds[c.Str("faction_id")]?["invites"].FirstOrDefault(i => (int)i["user_id"] == (int)UserData(c)["user_id"]))?.Remove();
+                GuildBlocks(c);
+            };
+            _handlers["leaveGuild"] = c =>
+            {
+                JObject guild = Guild(c);
+                if (guild == null) { c.Fail("You are not in a guild."); return; }
+                Me(c, guild).Remove();
+                Feed(guild, FeedLeave, UserData(c), null);
+                JToken heir = guild["members"].FirstOrDefault();
+                if (heir == null) Guilds.Remove((string)guild["faction_id"]);
+                else if ((int)guild["leader_id"] == (int)UserData(c)["user_id"]) { heir["member_role"] = Leader; guild["leader_id"] = heir["user_id"]; }
+                c.Player["faction_id"] = 0;
+                GuildBlocks(c);
+            };
+            _handlers["setGuildSettings"] = c => ByOfficer(c, (guild, target) =>
+            {
+                guild["name"] = c.Str("name", (string)guild["name"]);
+                guild["recruitment_status"] = c.Int("recruitment_status");
+                guild["min_rating"] = c.Int("min_rating");
+                guild["message"] = c.Str("text");
+                guild["icon_id"] = c.Int("icon_id", (int)guild["icon_id"]);
+            }, false);
+            _handlers["assignGuildLeader"] = c => ByOfficer(c, (guild, target) =>
+            {
+                if (target == null || (int)guild["leader_id"] != (int)UserData(c)["user_id"]) { c.Fail("Only the leader can do this."); return; }
+                target["member_role"] = Leader;
+                Me(c, guild)["member_role"] = Officer;
+                guild["leader_id"] = target["user_id"];
+                Feed(guild, FeedPromote, UserData(c), target);
+            }, true);
+            _handlers["promoteMember"] = c => ByOfficer(c, (guild, target) => { target["member_role"] = Officer; Feed(guild, FeedPromote, UserData(c), target); }, true);
+            _handlers["demoteMember"] = c => ByOfficer(c, (guild, target) => { target["member_role"] = Member; Feed(guild, FeedDemote, UserData(c), target); }, true);
+            _handlers["kickGuildMember"] = c => ByOfficer(c, (guild, target) =>
+            {
+                target.Remove();
+                if (Players[(string)target["user_id"]] is JObject kicked) kicked["faction_id"] = 0;
+                Feed(guild, FeedKick, UserData(c), target);
+            }, true);
+            _handlers["sendGuildInvite"] = c => ByOfficer(c, (guild, target) =>
+            {
+                JObject user = (JObject)(Players[c.Str("target_user_id")]?["user_data"] ?? Rival(c.Int("target_user_id")));
+                if (user == null) { c.Fail("Unknown player."); return; }
+                if (!guild["invites"].Any(i => (int)i["user_id"] == (int)user["user_id"]))
+                    ((JArray)guild["invites"]).Add(MemberOf(user, Member, (string)UserData(c)["name"]));
+            }, false);
+            _handlers["revokeGuildInvite"] = c => ByOfficer(c, (guild, target) =>
+                guild["invites"].FirstOrDefault(i => (string)i["user_id"] == c.Str("target_user_id"))?.Remove(), false);
+            _handlers["revokeAllGuildInvites"] = c => ByOfficer(c, (guild, target) => guild["invites"] = new JArray(), false);
+            _handlers["getGuildFeed"] = c => c.Answer["guild_feed"] = Guild(c)?["feed"].DeepClone() ?? new JArray();
+            _handlers["getRecruitingGuilds"] = c => c.Answer["recruiting_guilds"] = GuildList(g => (int)g["recruitment_status"] == 0);
+            _handlers["searchGuildName"] = c =>
+                c.Answer["guilds"] = GuildList(g => ((string)g["name"]).IndexOf(c.Str("name"), StringComparison.OrdinalIgnoreCase) >= 0);
+            _handlers["getTopGuilds"] = c => c.Answer["guilds"] = GuildList(g => true);
+            _handlers["getGuildInfo"] = c =>
+            {
+                if (!(Guilds[c.Str("faction_id")] is JObject guild)) { c.Fail("Unknown guild."); return; }
+                c.Answer["guild_info"] = GuildView(guild);
+            };
+            _handlers["getNewCharacterToken"] = c => c.Answer["character_token"] = Guid.NewGuid().ToString("N");
+            _handlers["getGuildWarStatus"] = GuildBlocks;
+            _handlers["joinGuildSiege"] = c =>
+            {
+                if (Guild(c) == null) { c.Fail("You are not in a guild."); return; }
+                Guild(c)["siege_joined"] = 1;
+                GuildBlocks(c);
+            };
+            _handlers["getGuildSiegeStatus"] = GuildBlocks;
+            _handlers["selectUserGuildSiegeLocation"] = c => { c.Player["siege_slot"] = c.Int("slot_id"); GuildBlocks(c); };
+            _handlers["selectGuildSiegeLocation"] = c =>
+            {
+                if (Guild(c) == null) { c.Fail("You are not in a guild."); return; }
+                var slots = c.Ints("slot_id");
+                var locations = c.Ints("location_id");
+                var chosen = (JObject)(Guild(c)["siege_locations"] ?? (Guild(c)["siege_locations"] = new JObject()));
+                for (int i = 0; i < Math.Min(slots.Count, locations.Count); i++) chosen[slots[i].ToString()] = locations[i];
+                GuildBlocks(c);
+            };
+            _handlers["setGuildSiegeDefenseDeck"] = c =>
+            {
+                c.Player["user_deck_types"]["1"] = c.Int("deck_id");
+                Send(c, "user_deck_types");
+                GuildBlocks(c);
+            };
+            _handlers["getGuildSiegeHistory"] = c => c.Answer["guild_siege_history"] = _game["guild_siege_history"].DeepClone();
+        }
+
+        JObject Guild(Call c) { return Guilds[(string)c.Player["faction_id"] ?? "0"] as JObject; }
+
+        static JToken Me(Call c, JObject guild)
+        {
+            return guild["members"].First(m => (int)m["user_id"] == (int)UserData(c)["user_id"]);
+        }
+
+        static JObject MemberOf(JObject user, int role, string inviter = null)
+        {
+            var member = new JObject
+            {
+                ["user_id"] = user["user_id"], ["name"] = user["name"], ["level"] = user["level"], ["member_role"] = role,
+                ["commander_id"] = user["commander_id"] ?? user["starter_hero_id"] ?? user["commander"]?["unit_id"] ?? 0,
+                ["online"] = 1, ["pvp_rank"] = 1, ["last_update_time"] = Now
+            };
+            if (inviter != null) member["inviter_name"] = inviter;
+            return member;
+        }
+
+        void Join(Call c, JObject guild, int role)
+        {
+            ((JArray)guild["members"]).Add(MemberOf(UserData(c), role));
+            c.Player["faction_id"] = guild["faction_id"];
+            Feed(guild, FeedJoin, UserData(c), null);
+            GuildBlocks(c);
+        }
+
+        /// <summary>Runs a change for a leader or officer, on the member named by target_user_id when one is needed.</summary>
+        void ByOfficer(Call c, Action<JObject, JToken> change, bool needsTarget)
+        {
+            JObject guild = Guild(c);
+            if (guild == null || (int)Me(c, guild)["member_role"] < Officer) { c.Fail("Only officers can do this."); return; }
+            JToken target = guild["members"].FirstOrDefault(m => (string)m["user_id"] == c.Str("target_user_id"));
+            if (needsTarget && target == null) { c.Fail("Unknown member."); return; }
+            change(guild, target);
+            GuildBlocks(c);
+        }
+
+        void Feed(JObject guild, int type, JObject user, JToken target)
+        {
+            JArray feed = (JArray)guild["feed"];
+            feed.Add(new JObject
+            {
+                ["faction_id"] = guild["faction_id"], ["activity_id"] = feed.Count + 1, ["time"] = Now, ["type"] = type,
+                ["user_id"] = user["user_id"], ["user_name"] = user["name"],
+                ["target_user_id"] = target?["user_id"] ?? 0, ["target_user_name"] = target?["name"] ?? "", ["member_role"] = target?["member_role"] ?? 0
+            });
+        }
+
+        /// <summary>A guild as the client reads it (ServiceGuildData), without the server's own fields.</summary>
+        static JObject GuildView(JObject guild)
+        {
+            JObject view = (JObject)guild.DeepClone();
+            foreach (string key in new[] { "feed", "siege_joined", "siege_locations", "siege_points", "siege_attacks" }) view.Remove(key);
+            view["num_members"] = ((JArray)guild["members"]).Count;
+            view["active_members"] = view["online_members"] = view["num_members"];
+            view["total_rating"] = guild["members"].Sum(m => (int?)m["level"] ?? 0) * 10;
+            return view;
+        }
+
+        JArray GuildList(Func<JObject, bool> which)
+        {
+            return new JArray(Guilds.Properties().Select(p => (JObject)p.Value).Where(which).Select(GuildView)
+                .OrderByDescending(g => (int)g["total_rating"]));
+        }
+
+        /// <summary>The player's guild, invites, guild war and siege.</summary>
+        void GuildBlocks(Call c)
+        {
+            JObject guild = Guild(c);
+            int me = (int)UserData(c)["user_id"];
+            c.Answer["guild_bonus"] = Static["guild_bonus"].DeepClone();
+            c.Answer["guild_level_req"] = _game["guild_level_req"];
+            c.Answer["guild_cost"] = _game["guild_cost"];
+            c.Answer["faction"] = guild == null ? new JObject { ["faction_id"] = 0 } : GuildView(guild);
+            c.Answer["faction_invites"] = new JArray(Guilds.Properties().Select(p => (JObject)p.Value)
+                .Where(g => g["invites"].Any(i => (int)i["user_id"] == me)).Select(g =>
+                {
+                    JObject invite = GuildView(g);
+                    invite["leader_name"] = g["members"].FirstOrDefault(m => (int)m["member_role"] == Leader)?["name"] ?? "";
+                    invite["inviter_name"] = g["invites"].First(i => (int)i["user_id"] == me)["inviter_name"] ?? "";
+                    return invite;
+                }));
+
+            JToken war = _game["events"].First(e => (int)e["type"] == 8);
+            c.Answer["guild_war_active"] = guild != null;
+            c.Answer["guild_war_next_start"] = Now + 86400;
+            if (guild != null)
+            {
+                c.Answer["guild_war_event_data"] = ActiveEvents(c).First(e => (int)e["id"] == (int)war["id"]);
+                c.Answer["guild_war_matches"] = _game["guild_war_matches"].DeepClone();
+                c.Answer["guild_war_current_match"] = _game["guild_war_matches"][0].DeepClone();
+            }
+
+            JObject siege = (JObject)_game["guild_siege_status"].DeepClone();
+            if (guild != null && (int?)guild["siege_joined"] == 1)
+            {
+                siege["points"] = guild["siege_points"] ?? 0;
+                siege["num_attacks"] = guild["siege_attacks"] ?? 0;
+                siege["defense_deck_id"] = c.Player["user_deck_types"]["1"] ?? 0;
+                foreach (JToken location in siege["locations"])
+                {
+                    location["faction_id"] = guild["faction_id"];
+                    location["location_id"] = guild["siege_locations"]?[(string)location["slot_id"]] ?? location["location_id"];
+                    if ((int?)c.Player["siege_slot"] == (int)location["slot_id"]) ((JArray)location["users"]).Add(MemberOf(UserData(c), Member));
+                }
+            }
+            else siege["locations"] = new JArray();
+            c.Answer["guild_siege_status"] = siege;
+            c.Answer["guild_siege_history"] = _game["guild_siege_history"].DeepClone();
+        }
+    }
+}

@@ -1,0 +1,228 @@
+// Stand-in for the game's server (not rebuilt): timed tasks kept in user_tasks with start and end
+// times (combo research, combo mastery, hero training), and the hero squad.
+using System;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+    public sealed partial class StandInServer
+    {
+        const int Research = 1, Training = 2, Mastery = 3;
+
+        void RegisterCombos()
+        {
+            _handlers["researchCombo"] = c =>
+            {
+                JToken combo = Recipe(c.Int("card1"), c.Int("card2"));
+                if (combo == null) { c.Fail("These cards make no combo."); return; }
+                int rarity = (int)Card((int)combo["card_id"])["rarity"];
+                AddTask(c, Research, c.Int("slot_index"), c.Int("card1"), c.Int("card2"), (int?)Static["research_times"][rarity.ToString()] ?? 60);
+                Send(c, "user_tasks", "user_data");
+            };
+            _handlers["buyResearch"] = c =>
+            {
+                JToken combo = Recipe(c.Int("card1"), c.Int("card2"));
+                if (combo == null) { c.Fail("These cards make no combo."); return; }
+                int rarity = (int)Card((int)combo["card_id"])["rarity"];
+                if (!Spend(c, "tokens", FinishNowCost((int?)Static["research_times"][rarity.ToString()] ?? 60, "speed_up"))) return;
+                AddCombo(c, combo);
+            };
+            _handlers["completeResearch"] = c =>
+            {
+                JToken task = EndTask(c, Research, true);
+                if (task != null) AddCombo(c, Recipe((int)task["task_id_1"], (int)task["task_id_2"]));
+            };
+            _handlers["tutorialRushComboResearch"] = c => Rush(c, Research, "");
+            _handlers["speedUpResearch"] = c => Rush(c, Research, "speed_up");
+            _handlers["triggerResearchAd"] = c => Rush(c, Research, "");
+            _handlers["useResearchSpeedUpItem"] = c => UseSpeedUpItem(c, Research, "research_speed_up_time");
+            _handlers["useAdLockedResearchSlot"] = c =>
+            {
+                UserData(c)["max_research_slots"] = (int)UserData(c)["max_research_slots"] + 1;
+                c.Answer["rewards"] = new JObject();
+                Send(c, "user_tasks", "user_data");
+            };
+
+            _handlers["startComboMastery"] = c =>
+            {
+                int level = MasteryLevel(c, c.Int("combo_id")) + 1;
+                float days = (float?)Static["combo_mastery_levels"][level.ToString()]?["time"] ?? 0f;
+                AddTask(c, Mastery, 0, c.Int("combo_id"), 0, (int)(days * 86400));
+                Send(c, "user_tasks", "user_combo_mastery", "user_items");
+            };
+            _handlers["doInstantComboMastery"] = c => { RaiseMastery(c, c.Int("combo_id")); Send(c, "user_combo_mastery", "user_data"); };
+            _handlers["updateComboMastery"] = c => { FinishMastery(c); Send(c, "user_tasks", "user_combo_mastery"); };
+            _handlers["speedUpComboMastery"] = c => Rush(c, Mastery, "speed_up");
+            _handlers["useComboMasterySpeedUpItem"] = c => UseSpeedUpItem(c, Mastery, "mastery_speed_up_time");
+
+            _handlers["startHeroTraining"] = c =>
+            {
+                JObject hero = Hero(c, c.Int("hero_id"));
+                JToken cost = TrainingCost(hero);
+                if (hero == null || cost == null) { c.Fail("This hero cannot train."); return; }
+                int item = (int?)cost["cost"]?["item"] ?? 0, number = (int?)cost["cost"]?["num"] ?? 0;
+                if (item > 0 && ItemCount(c, item) < number) { c.Fail("Not enough training items."); return; }
+                if (item > 0) AddItem(c, item, -number);
+                AddTask(c, Training, 0, (int)hero["hero_id"], 0, (int)cost["time_required"]);
+                Send(c, "user_tasks", "user_heroes", "user_items");
+            };
+            _handlers["rushHeroTraining"] = c => Rush(c, Training, "hero_squad_speed_up");
+            _handlers["triggerTrainingSpeedupAd"] = c => { Rush(c, Training, ""); c.Answer["rewards"] = new JObject(); };
+            _handlers["instantHeroTraining"] = c =>
+            {
+                JObject hero = Hero(c, c.Int("hero_id"));
+                JToken cost = TrainingCost(hero);
+                if (hero == null || cost == null) { c.Fail("This hero cannot train."); return; }
+                if (!Spend(c, "tokens", (int?)cost["instant_hc_cost"] ?? 0)) return;
+                hero["training_level"] = (int)hero["training_level"] + 1;
+                UnitsChanged(c);
+            };
+            _handlers["completeHeroTraining"] = c =>
+            {
+                JToken task = EndTask(c, Training, true);
+                if (task == null) return;
+                JObject hero = Hero(c, (int)task["task_id_1"]);
+                hero["training_level"] = (int)hero["training_level"] + 1;
+                UnitsChanged(c);
+                Send(c, "user_tasks");
+            };
+            _handlers["updateHeroTraining"] = c =>
+            {
+                foreach (JToken task in Tasks(c).Where(t => (int)t["task_type"] == Training && (long)t["end_time"] <= Now).ToList())
+                {
+                    JObject hero = Hero(c, (int)task["task_id_1"]);
+                    hero["training_level"] = (int)hero["training_level"] + 1;
+                    task.Remove();
+                }
+                Send(c, "user_tasks", "user_heroes");
+                c.Answer["training_levels"] = Static["training_levels"].DeepClone();
+                c.Answer["hero_training_upgrades"] = Static["hero_training_upgrades"].DeepClone();
+            };
+            _handlers["getHeroSquad"] = c =>
+            {
+                JObject other = Players[c.Str("target_user_id")] as JObject ?? c.Player;
+                c.Answer["user_hero_squad"] = other["user_hero_squad"].DeepClone();
+                c.Answer["max_hero_squad_slots"] = Static["config_data"]["max_hero_squad_slots"];
+                c.Answer["user_hero_squad_bonuses"] = new JArray();
+            };
+            _handlers["setHeroSquad"] = c =>
+            {
+                c.Player["user_hero_squad"] = new JArray(c.Ints("heroes").Select(id => Hero(c, id)).Where(h => h != null)
+                    .Select((h, i) => { JToken hero = h.DeepClone(); hero["squad_id"] = i + 1; return hero; }));
+                Send(c, "user_hero_squad");
+                c.Answer["user_hero_squad_bonuses"] = new JArray();
+            };
+            _handlers["getChallengeHeroSquadBonuses"] = c => c.Answer["challenge_hero_squad_bonuses"] = new JArray();
+        }
+
+        static JArray Tasks(Call c) { return (JArray)c.Player["user_tasks"]; }
+
+        JToken Recipe(int card1, int card2)
+        {
+            return Static["combo_data"].FirstOrDefault(r =>
+                ((int)r["cards"]["card1"] == card1 && (int)r["cards"]["card2"] == card2) ||
+                ((int)r["cards"]["card1"] == card2 && (int)r["cards"]["card2"] == card1));
+        }
+
+        static void AddTask(Call c, int type, int slot, int id1, int id2, int seconds)
+        {
+            int index = Tasks(c).Select(t => (int)t["task_index"]).DefaultIfEmpty(0).Max() + 1;
+            Tasks(c).Add(new JObject
+            {
+                ["task_type"] = type, ["task_index"] = index, ["slot_index"] = slot, ["task_id_1"] = id1, ["task_id_2"] = id2,
+                ["start_time"] = Now, ["end_time"] = Now + seconds
+            });
+        }
+
+        /// <summary>The task named by task_index (or slot_index), else the first of the type; removed when asked.</summary>
+        static JToken FindTask(Call c, int type)
+        {
+            var ofType = Tasks(c).Where(t => (int)t["task_type"] == type).ToList();
+            JToken task = ofType.FirstOrDefault(t => (int)t["task_index"] == c.Int("task_index", -1))
+                ?? ofType.FirstOrDefault(t => (int)t["slot_index"] == c.Int("slot_index", -1)) ?? ofType.FirstOrDefault();
+            if (task == null) c.Fail("No such task.");
+            return task;
+        }
+
+        static JToken EndTask(Call c, int type, bool remove)
+        {
+            JToken task = FindTask(c, type);
+            if (task == null) return null;
+            if ((long)task["end_time"] > Now) { c.Fail("The task is not finished."); return null; }
+            if (remove) task.Remove();
+            return task;
+        }
+
+        /// <summary>Finishes a task now; the gems are ceil(base * (minutes left)^coefficient) from config_data (none for tutorial and ads).</summary>
+        void Rush(Call c, int type, string costKey)
+        {
+            JToken task = FindTask(c, type);
+            if (task == null) return;
+            long left = Math.Max(0, (long)task["end_time"] - Now);
+            if (costKey != "" && !Spend(c, "tokens", FinishNowCost(left, costKey))) return;
+            task["end_time"] = Now;
+            if (type == Mastery) FinishMastery(c);
+            Send(c, "user_tasks", "user_data", "user_combo_mastery");
+        }
+
+        int FinishNowCost(long seconds, string costKey)
+        {
+            JToken config = Static["config_data"];
+            double gems = ((double?)config[costKey + "_base"] ?? 1) * Math.Pow(seconds / 60.0, (double?)config[costKey + "_coefficient"] ?? 1);
+            return (int)Math.Ceiling(gems);
+        }
+
+        void UseSpeedUpItem(Call c, int type, string timeKey)
+        {
+            JToken data = Static["item_data"].FirstOrDefault(i => (int)i["id"] == c.Int("item_id"));
+            JToken task = FindTask(c, type);
+            if (data == null || task == null || ItemCount(c, c.Int("item_id")) < 1) { c.Fail("This item cannot be used."); return; }
+            AddItem(c, c.Int("item_id"), -1);
+            task["end_time"] = Math.Max(Now, (long)task["end_time"] - ((int?)data[timeKey] ?? 0));
+            if (type == Mastery) FinishMastery(c);
+            Send(c, "user_tasks", "user_items", "user_combo_mastery");
+        }
+
+        void AddCombo(Call c, JToken recipe)
+        {
+            int cardId = (int)recipe["card_id"];
+            ((JArray)c.Player["user_combos"]).Add(new JObject
+            {
+                ["card_id"] = cardId, ["unit_id"] = cardId, ["level"] = 1, ["mastery_level"] = 0, ["cards"] = recipe["cards"].DeepClone()
+            });
+            JObject card = Card(cardId);
+            c.Answer["new_combo_stats"] = new JObject
+            {
+                ["unit_id"] = cardId, ["level"] = 1, ["rarity"] = card["rarity"], ["attack"] = card["attack"], ["health"] = card["health"],
+                ["skills"] = card["skill"].DeepClone()
+            };
+            UserData(c)["discovered_combos"] = ((JArray)c.Player["user_combos"]).Count;
+            Send(c, "user_combos", "user_tasks", "user_data");
+        }
+
+        static int MasteryLevel(Call c, int cardId)
+        {
+            return (int?)c.Player["user_combo_mastery"][cardId.ToString()]?["level"] ?? 0;
+        }
+
+        static void RaiseMastery(Call c, int cardId)
+        {
+            c.Player["user_combo_mastery"][cardId.ToString()] = new JObject { ["level"] = MasteryLevel(c, cardId) + 1 };
+        }
+
+        static void FinishMastery(Call c)
+        {
+            foreach (JToken task in Tasks(c).Where(t => (int)t["task_type"] == Mastery && (long)t["end_time"] <= Now).ToList())
+            {
+                RaiseMastery(c, (int)task["task_id_1"]);
+                task.Remove();
+            }
+        }
+
+        JToken TrainingCost(JObject hero)
+        {
+            return hero == null ? null : Static["training_levels"].FirstOrDefault(t => (int)t["id"] == (int)hero["training_level"] + 1);
+        }
+    }
+}

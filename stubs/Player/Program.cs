@@ -1,0 +1,72 @@
+// Stand-in for the Unity player running the built game: starts the game-server stand-in on the URL in
+// Resources/AppInfo.json, loads the first scene "BootLoader" from the scene table and runs frames until
+// Application.Quit. Typed lines are the touches: "NAME METHOD" sends METHOD to the active GameObject
+// named NAME (as a tk2d button wired in the scene does), "back" is the device's back key, "quit" quits.
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Player
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            GameServer.StandInServer server = GameServer.StandInServer.Start(ServerUrl());
+            Console.WriteLine("Havoc player. Type: NAME METHOD (touch), back, quit.");
+
+            var lines = new ConcurrentQueue<string>();
+            new Thread(() =>
+            {
+                string line;
+                while ((line = Console.ReadLine()) != null) lines.Enqueue(line);
+            }) { IsBackground = true, Name = "stdin" }.Start();
+
+            EngineLoop.SceneBuilder = SceneTable.Build;
+            SceneManager.LoadScene("BootLoader");
+            while (!EngineLoop.QuitRequested)
+            {
+                while (lines.TryDequeue(out string line)) Handle(line.Trim());
+                EngineLoop.Step();
+            }
+            EngineLoop.Shutdown();
+            server.Stop();
+            return 0;
+        }
+
+        private static void Handle(string line)
+        {
+            if (line.Length == 0) return;
+            if (line == "quit")
+            {
+                Application.Quit();
+                return;
+            }
+            if (line == "back")
+            {
+                EngineLoop.PressBack();
+                return;
+            }
+            int space = line.LastIndexOf(' ');
+            if (space <= 0)
+            {
+                Console.WriteLine("Unknown command: " + line + " (NAME METHOD, back, quit)");
+                return;
+            }
+            EngineLoop.SendMessageToActive(line.Substring(0, space).Trim(), line.Substring(space + 1));
+        }
+
+        /// <summary>The server URL the AppInfo asset gives for its build configuration.</summary>
+        public static string ServerUrl()
+        {
+            JObject info = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "AppInfo.json")));
+            string config = (string)info["_buildConfiguration"];
+            string key = config == "Staging" ? "stagingUrl" : config == "Release" ? "liveUrl" : "devUrl";
+            return (string)info[key];
+        }
+    }
+}
