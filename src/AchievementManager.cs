@@ -113,14 +113,14 @@ public class AchievementManager : GameManager
 		{
 			// Completed quests auto-show only on screens other than Nil, Intro and Combat. The
 			// toast below uses the same test.
-			_autoShowCompleted = Managers.Screen.CurrentScreen != Constants.TScreen.Nil
-				&& Managers.Screen.CurrentScreen != Constants.TScreen.Intro
-				&& Managers.Screen.CurrentScreen != Constants.TScreen.Combat;
+			_autoShowCompleted = Managers.Screen.CurrentScreen != TScreen.Nil
+				&& Managers.Screen.CurrentScreen != TScreen.Intro
+				&& Managers.Screen.CurrentScreen != TScreen.Combat;
 
 
 			// Only one toast is kept across scene loads. It is created only when none exists and
 			// is parented to the popup container at z = -20.
-			if (Managers.Screen.CurrentScreen != Constants.TScreen.Nil && Managers.Screen.CurrentScreen != Constants.TScreen.Intro && Managers.Screen.CurrentScreen != Constants.TScreen.Combat && _questToast == null)
+			if (Managers.Screen.CurrentScreen != TScreen.Nil && Managers.Screen.CurrentScreen != TScreen.Intro && Managers.Screen.CurrentScreen != TScreen.Combat && _questToast == null)
 			{
 				// show it
 				GameObject questToastPrefab = Resources.Load<GameObject>("Prefabs/QuestToast");
@@ -136,7 +136,7 @@ public class AchievementManager : GameManager
 	{
 		// The toast is destroyed only when leaving for Nil, Intro or Combat, which mirrors the
 		// screens where OnSceneLoaded would not create it.
-		if(Managers.Screen.NextScreen == Constants.TScreen.Nil || Managers.Screen.NextScreen == Constants.TScreen.Intro || Managers.Screen.NextScreen == Constants.TScreen.Combat)
+		if(Managers.Screen.NextScreen == TScreen.Nil || Managers.Screen.NextScreen == TScreen.Intro || Managers.Screen.NextScreen == TScreen.Combat)
 		{
 			if (_questToast != null)
 			{
@@ -227,7 +227,7 @@ public class AchievementManager : GameManager
 		PlayerPrefs.SetInt("showFirstQuestPrompt", 0);
 		Messenger.Broadcast("PLAYER_SETTING_UPDATED");
 
-		Constants.TScreen targetScreen = Managers.Screen.CurrentScreen;
+		TScreen targetScreen = Managers.Screen.CurrentScreen;
 
 		Dictionary<string, string> data = new Dictionary<string, string>();
 		switch(achievementData.Type)
@@ -249,7 +249,7 @@ public class AchievementManager : GameManager
 						loading.Hide();
 						if (x.Response.Result)
 						{
-							Managers.Screen.NavigateTo(Constants.TScreen.Combat, null, false, false);
+							Managers.Screen.NavigateTo(TScreen.Combat, null, false, false);
 						}
 						else
 						{
@@ -270,7 +270,7 @@ public class AchievementManager : GameManager
 									// inside the action, so it runs only after the popup closes.
 									popup.setOnHide(
 										(m) => {
-											Managers.Screen.NavigateTo(Constants.TScreen.EditDeck);
+											Managers.Screen.NavigateTo(TScreen.EditDeck);
 										}
 										);
 								}
@@ -284,7 +284,7 @@ public class AchievementManager : GameManager
 			}
 			else
 			{
-				targetScreen = Constants.TScreen.Map;
+				targetScreen = TScreen.Map;
 				if(achievementData.Requirement != null)
 				{
 					// Campaign and mission ids are passed only when positive; zero means none.
@@ -302,16 +302,16 @@ public class AchievementManager : GameManager
 
 		case Constants.DeepLinkType.PvPWins:
 		case Constants.DeepLinkType.Plays:
-			targetScreen = Constants.TScreen.PvP;
+			targetScreen = TScreen.PvP;
 			break;
 
 		case Constants.DeepLinkType.Activators:
 		case Constants.DeepLinkType.Rarity:
-			targetScreen = Constants.TScreen.EditDeck;
+			targetScreen = TScreen.EditDeck;
 			break;
 
 		case Constants.DeepLinkType.PvP:
-			targetScreen = Constants.TScreen.PvP;
+			targetScreen = TScreen.PvP;
 			break;
 
 		case Constants.DeepLinkType.BuyOrUpgradePack:
@@ -319,23 +319,23 @@ public class AchievementManager : GameManager
 			// screen, so nothing navigates.
 			switch(Managers.Screen.CurrentScreen)
 			{
-				case Constants.TScreen.PvP:
-				case Constants.TScreen.Map:
-				case Constants.TScreen.Home:
+				case TScreen.PvP:
+				case TScreen.Map:
+				case TScreen.Home:
 					Messenger.Broadcast("DISPLAY_SHOP");
 					break;
 				default:
-					targetScreen = Constants.TScreen.Shop;
+					targetScreen = TScreen.Shop;
 					break;
 			}
 			break;
 
 		case Constants.DeepLinkType.Tag:
-			targetScreen = Constants.TScreen.EditDeck;
+			targetScreen = TScreen.EditDeck;
 			break;
 
 		case Constants.DeepLinkType.Research:
-			targetScreen = Constants.TScreen.Research;
+			targetScreen = TScreen.Research;
 			break;
 
 		// MultiStepQuest leaves targetScreen unchanged, so only the broadcast happens.
@@ -343,24 +343,24 @@ public class AchievementManager : GameManager
 			Messenger<int>.Broadcast("DISPLAY_MULTI_QUEST", achievementData.ID);
 			break;
 		case Constants.DeepLinkType.Kongregate:
-			targetScreen = Constants.TScreen.Home;
+			targetScreen = TScreen.Home;
                 data.Add("DISPLAY_KONG_PANEL", "DISPLAY_KONG_PANEL");
 			break;
 		case Constants.DeepLinkType.JoinGuild:
-			targetScreen = Constants.TScreen.Home;
+			targetScreen = TScreen.Home;
 			data.Add("SHOW_GUILD_POPUP", "SHOW_GUILD_POPUP");
 			break;
 		case Constants.DeepLinkType.Inventory:
-			targetScreen = Constants.TScreen.Home;
+			targetScreen = TScreen.Home;
 			data.Add("SHOW_INVENTORY_POPUP", "SHOW_INVENTORY_POPUP");
 			break;
 		case Constants.DeepLinkType.Challenge:
-			targetScreen = Constants.TScreen.Home;
+			targetScreen = TScreen.Home;
 			// Only the key is checked below, so the value can be empty.
 			data.Add("SHOW_CHALLENGES", string.Empty);
 			break;
 		case Constants.DeepLinkType.GuildWar:
-			targetScreen = Constants.TScreen.GuildWar;
+			targetScreen = TScreen.GuildWar;
 			break;
 		}
 		
@@ -370,7 +370,7 @@ public class AchievementManager : GameManager
 		{
 			Managers.Screen.NavigateTo(targetScreen, data, false, false);
 		}
-		else if(Managers.Screen.CurrentScreen == Constants.TScreen.Map && data.ContainsKey("PARAM_CAMPAIGN_ID"))
+		else if(Managers.Screen.CurrentScreen == TScreen.Map && data.ContainsKey("PARAM_CAMPAIGN_ID"))
 		{
 			int campaignID;
 			if(Int32.TryParse(data["PARAM_CAMPAIGN_ID"], out campaignID))
@@ -384,21 +384,21 @@ public class AchievementManager : GameManager
 				Messenger<int>.Broadcast("MAP_SHOW_MISSION", missionID);
 			}
 		}
-		else if(Managers.Screen.CurrentScreen == Constants.TScreen.Home && data.ContainsKey("DISPLAY_KONG_PANEL"))
+		else if(Managers.Screen.CurrentScreen == TScreen.Home && data.ContainsKey("DISPLAY_KONG_PANEL"))
 		{
 			Messenger.Broadcast("DISPLAY_KONG_PANEL");
 		}
-		else if(Managers.Screen.CurrentScreen == Constants.TScreen.Home && data.ContainsKey("SHOW_GUILD_POPUP"))
+		else if(Managers.Screen.CurrentScreen == TScreen.Home && data.ContainsKey("SHOW_GUILD_POPUP"))
 		{
 			Messenger.Broadcast("SHOW_GUILD_POPUP");
 		}
-		else if(Managers.Screen.CurrentScreen == Constants.TScreen.Home && data.ContainsKey("SHOW_INVENTORY_POPUP"))
+		else if(Managers.Screen.CurrentScreen == TScreen.Home && data.ContainsKey("SHOW_INVENTORY_POPUP"))
 		{
 			Messenger.Broadcast("SHOW_INVENTORY_POPUP");
 		}
-		else if(Managers.Screen.CurrentScreen == Constants.TScreen.Home && data.ContainsKey("SHOW_CHALLENGES"))
+		else if(Managers.Screen.CurrentScreen == TScreen.Home && data.ContainsKey("SHOW_CHALLENGES"))
 		{
-			Messenger.Broadcast("SHOW_CHALLENGES");
+			Messenger<int>.Broadcast("SHOW_CHALLENGES", 0);
 		}
 	}
 

@@ -42,7 +42,7 @@ public class AdCratePopup : Popup {
 
 	public IEnumerator WaitForRewards() {
 		// Finishes only when the popup is hidden and no reward flow is pending.
-		while (State != PopupState.Hidden || _showingAdRewards) {
+		while (State != TState.Hidden || _showingAdRewards) {
 			yield return null;
 		}
 	}

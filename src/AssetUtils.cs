@@ -13,6 +13,13 @@ public static class AssetUtils
     return newChild;
   }
 
+  public static void Identity(this UnityEngine.Transform transform)
+  {
+    transform.localPosition = UnityEngine.Vector3.zero;
+    transform.localEulerAngles = UnityEngine.Vector3.zero;
+    transform.localScale = UnityEngine.Vector3.one;
+  }
+
   public static void DestroyChildren(this UnityEngine.Transform parent, bool includeInactive = true)
   {
     // Iterates backwards so indices stay valid, though Destroy is deferred to frame end and

@@ -1,10 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using ArabicSupport;
-using SmartLocalization;
-using Kongregate.API;
 using System.Collections.Generic;
-using SynergyOpenURL;
 
 [AddComponentMenu("Tyrant/Managers/Authentication Manager")]
 public class AuthenticationManager : GameManager

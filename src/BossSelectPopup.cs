@@ -80,7 +80,7 @@ public class BossSelectPopup : Popup
 			RewardsV2.SetRewards (Managers.Player.ConfigData.MasteryRewards, unlockedMission.Level, false);
 			ChangePoolText.SetActive (true);
 		} else {
-			RewardsV2.SetRewards (unlockedMission.MasteryRewards, unlockedMission.Level);
+			RewardsV2.SetRewards (unlockedMission.MasteryRewards, unlockedMission.Level, false);
 			ChangePoolText.SetActive (false);
 		}
         RewardsV2.OnRewardClick = OnRewardClick;

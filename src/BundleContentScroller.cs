@@ -1,5 +1,4 @@
 using LanviMex.Data;
-using CardBabies.Managers;
 using LanviMex.Utils;
 using UnityEngine;
 

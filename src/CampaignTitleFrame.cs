@@ -64,7 +64,7 @@ public class CampaignTitleFrame : MonoBehaviour
 			float newBottom = adjustedBottom + Layout.bMin.y;
 			Vector3 newMax = new Vector3(xMin, 0, 0);
 			Vector3 newMin = new Vector3(xMax, newBottom, 0);
-			Layout.Reshape(newMax, newMin);
+			Layout.Reshape(newMax, newMin, true);
 		}
 		
 		// Frames without their own art fall back to the default set.

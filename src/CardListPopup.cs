@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using LanviMex.Data;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 using UnityEngine;
-using tk2dUI;
 using LanviMex.Utils;
 
 public class CardListPopup : Popup {
@@ -153,7 +152,7 @@ public class CardListPopup : Popup {
 	private void OnCardClick( tk2dUIItem item ){
 	    CardViewFull card =  item.GetComponent<CardViewFull>();
         
-        ServiceCardData cardData = new ServiceCardData(card.cardID, quantity: 1);
+        ServiceCardData cardData = new ServiceCardData(card.cardID, 1);
         InfoPopup.Init(cardData,cardView: card).Show();
 	    
 	}
@@ -240,7 +239,7 @@ public class CardListPopup : Popup {
                 string itemDesc = $"{item.NamePlural} +{item.Quantity}\n\n{item.Description}";
                 itemViews[i].SetOnTap(() =>
                 {
-                    Managers.Popup.Message(itemDesc, quickHide: 4.0f);
+                    Managers.Popup.Message(itemDesc, duration: 4.0f);
                 });
             }
         }

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 using UnityEngine;
 using LanviMex.Data;
 

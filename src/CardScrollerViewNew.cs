@@ -155,7 +155,7 @@ public class CardScrollerViewNew : MonoBehaviour {
 
             card.GetComponent<CardViewFull>().fragmentsVisible = ShowFragments;
             card.GetComponent<CardViewFull>().masteryTokensVisible = ShowMasteryTokens;
-            card.SetLayer(gameObject.layer, includeChildren: true);
+            card.SetLayer(gameObject.layer, withChildren: true);
             card.transform.SetParent(transform, false);
             card.SetActive(false);
             card.transform.localScale = Vector3.one;
@@ -513,10 +513,10 @@ public class CardScrollerViewNew : MonoBehaviour {
                         if (combo == null) {
                             card.banner = CardView.Banner.noCombo;
                         } else {
-                            card.banner = Managers.Combo.IsResearchAvailable (combo) ? CardView.Banner.nextLevel : CardView.Banner.mastered;
+                            card.banner = Managers.Combo.IsResearchAvailable (combo) ? CardView.Banner.needsResearch : CardView.Banner.learnedCombo;
                         }
                     } else {
-                        card.banner = Managers.Combo.IsResearchAvailable (card.cardID) ? CardView.Banner.nextLevel : CardView.Banner.mastered;
+                        card.banner = Managers.Combo.IsResearchAvailable (card.cardID) ? CardView.Banner.needsResearch : CardView.Banner.learnedCombo;
                     }
                 } else {
                     card.banner = CardView.Banner.none;

@@ -16,13 +16,13 @@ public class CardSkillsView : MonoBehaviour
 	
 	public void showSkillsForCard(int cardID, int level, bool showLocked, bool showTitle = false) {
 		Card card = Managers.Card.GetCardByID(cardID);
-		string trait = card.Trait;
+		string trait = card.Traits.Count > 0 ? card.Traits[0] : string.Empty;
 		
 		List<ServiceSkillData> skillList = new List<ServiceSkillData>();
 		Hashtable skillLvls = new Hashtable();
 		// Levels are scanned upward from the current one, so each skill keeps the lowest level at
 		// which it appears; later repeats are dropped.
-		for (int i=level;i<=card.maxLevel;i++) {
+		for (int i=level;i<=card.MaxLevel;i++) {
 			List<ServiceSkillData> skillsAtLevel = Managers.Card.GetCardStats(cardID, i).Skills;
 			for (int s=0;s<skillsAtLevel.Count;s++) {
 				if (!skillLvls.ContainsKey( keyForSkill(skillsAtLevel[s]) )) {

@@ -3,8 +3,7 @@ using System.Linq;
 using LanviMex;
 using LanviMex.Data;
 using LanviMex.Utils;
-using DorvaDex.AbstractManagers;
-using tk2dRuntime.TileMap;
+using static DorvaDex.AbstractManagers;
 using TMPro;
 using UnityEngine;
 

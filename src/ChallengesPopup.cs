@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using LanviMex;
-using CardBabies.Triggers;
 using LanviMex.Utils;
-using ServiceModels.Models.ChallengeEventData;
-using DorvaDex.AbstractManagers;
-using tk2dRuntime.TileMap;
+using static DorvaDex.AbstractManagers;
 using TMPro;
 using UnityEngine;
 

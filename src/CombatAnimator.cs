@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using LanviMex.Data;
 using DorvaDex;
+using Log = DorvaDex.SLog;
 using TMPro;
 using UnityEngine;
 

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using LanviMex.Utils;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 using TMPro;
 using UnityEngine;
 

@@ -1,5 +1,5 @@
 using UnityEngine;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 using LanviMex.Utils;
 using TMPro;
 

@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using LanviMex.Data;
 using LanviMex.Utils;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 using TMPro;
 using UnityEngine;
 

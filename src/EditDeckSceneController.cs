@@ -515,7 +515,7 @@ public class EditDeckSceneController : MonoBehaviour
         {
             foreach (ServiceItemData possibleItem in Managers.Items.UserItems)
             {
-                if (possibleItem.IsMythicFragment && Managers.Items.GetNumItem((long)possibleItem.ItemID) > 0)
+                if (possibleItem.IsMythicFragment && Managers.Items.GetNumItem(possibleItem.ItemID) > 0)
                 {
                     Managers.Tutorial.EventTriggered("triggerMythicsTutorial");
                     Managers.Tutorial.AutoCompleteTutorial(MYTHICS_TAB_TUTORIAL_ID);
@@ -610,7 +610,7 @@ public class EditDeckSceneController : MonoBehaviour
 
                 foreach (ServiceItemData possibleItem in Managers.Items.UserItems)
                 {
-                    if (possibleItem.IsMythicFragment && Managers.Items.GetNumItem((long)possibleItem.ItemID) > 0)
+                    if (possibleItem.IsMythicFragment && Managers.Items.GetNumItem(possibleItem.ItemID) > 0)
                     {
                         Managers.Tutorial.EventTriggered("triggerMythicsTutorial");
                         Managers.Tutorial.AutoCompleteTutorial(MYTHICS_TAB_TUTORIAL_ID);

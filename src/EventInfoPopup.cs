@@ -4,7 +4,7 @@ using LanviMex.Utils;
 using DorvaDex;
 using TMPro;
 using UnityEngine;
-using GameTime = DorvaDex.AbstractManagers.GameTime;
+using static DorvaDex.AbstractManagers;
 
 /// <summary>
 /// Popup for one event, with tabs for the overview (countdown, challenge level picker and fight
@@ -1341,11 +1341,11 @@ public class EventInfoPopup : Popup
         RewardsContainer.Clear();
         foreach (ServiceEventRewardData.RewardOrder order in tier.model.Ordered)
         { 
-            EventReward eventReward = Instantiate(RewardPrefab).GetComponent<EventReward>();
+            EventRewardView eventReward = Instantiate(RewardPrefab).GetComponent<EventRewardView>();
             eventReward.init(tier.model, order.Type, order.Index);
             RewardsContainer.AddLayout(eventReward.GetComponent<tk2dUILayout>(), tk2dUILayoutItem.FixedSizeLayoutItem());
 
-            if (order.Type == EventReward.RewardType.Card)
+            if (order.Type == EventRewardView.RewardType.Card)
             {
                 eventReward.SetOnTap(a => 
                 {
@@ -1563,8 +1563,8 @@ public class EventInfoPopup : Popup
         container.Clear();
         for (int i = 0; i < rewardData.Cards.Count; i++)
         {
-            EventReward eventReward = Instantiate(RewardPrefab).GetComponent<EventReward>();
-            eventReward.init(rewardData, EventReward.RewardType.Card, i);
+            EventRewardView eventReward = Instantiate(RewardPrefab).GetComponent<EventRewardView>();
+            eventReward.init(rewardData, EventRewardView.RewardType.Card, i);
             container.AddLayout(eventReward.GetComponent<tk2dUILayout>(), tk2dUILayoutItem.FixedSizeLayoutItem());
             eventReward.SetOnTap(a => 
                 {
@@ -1576,8 +1576,8 @@ public class EventInfoPopup : Popup
         }
         for (int i = 0; i < rewardData.Packs.Count; i++)
         {
-            EventReward eventReward = Instantiate(RewardPrefab).GetComponent<EventReward>();
-            eventReward.init(rewardData, EventReward.RewardType.Pack, i);
+            EventRewardView eventReward = Instantiate(RewardPrefab).GetComponent<EventRewardView>();
+            eventReward.init(rewardData, EventRewardView.RewardType.Pack, i);
             container.AddLayout(eventReward.GetComponent<tk2dUILayout>(), tk2dUILayoutItem.FixedSizeLayoutItem());
             eventReward.SetOnTap(a => 
                 {
@@ -1586,8 +1586,8 @@ public class EventInfoPopup : Popup
         }
         if (rewardData.LeaderXP > 0)
         {
-            EventReward eventReward = Instantiate(RewardPrefab).GetComponent<EventReward>();
-            eventReward.init(rewardData, EventReward.RewardType.LeaderToken, 0);
+            EventRewardView eventReward = Instantiate(RewardPrefab).GetComponent<EventRewardView>();
+            eventReward.init(rewardData, EventRewardView.RewardType.LeaderToken, 0);
             container.AddLayout(eventReward.GetComponent<tk2dUILayout>(), tk2dUILayoutItem.FixedSizeLayoutItem());
             eventReward.SetOnTap(a => 
                 {
@@ -1597,8 +1597,8 @@ public class EventInfoPopup : Popup
 
         if (rewardData.SoftCurrency > 0)
         {
-            EventReward eventReward = Instantiate(RewardPrefab).GetComponent<EventReward>();
-            eventReward.init(rewardData, EventReward.RewardType.Coins, 0);
+            EventRewardView eventReward = Instantiate(RewardPrefab).GetComponent<EventRewardView>();
+            eventReward.init(rewardData, EventRewardView.RewardType.Coins, 0);
             container.AddLayout(eventReward.GetComponent<tk2dUILayout>(), tk2dUILayoutItem.FixedSizeLayoutItem());
             eventReward.SetOnTap(a => 
                 {
@@ -1607,8 +1607,8 @@ public class EventInfoPopup : Popup
         }
         if (rewardData.HardCurrency > 0)
         {
-            EventReward eventReward = Instantiate(RewardPrefab).GetComponent<EventReward>();
-            eventReward.init(rewardData, EventReward.RewardType.Gems, 0);
+            EventRewardView eventReward = Instantiate(RewardPrefab).GetComponent<EventRewardView>();
+            eventReward.init(rewardData, EventRewardView.RewardType.Gems, 0);
             container.AddLayout(eventReward.GetComponent<tk2dUILayout>(), tk2dUILayoutItem.FixedSizeLayoutItem());
             eventReward.SetOnTap(a => 
                 {
@@ -1617,8 +1617,8 @@ public class EventInfoPopup : Popup
         }
         if (rewardData.SalvagePoints > 0)
         {
-            EventReward eventReward = Instantiate(RewardPrefab).GetComponent<EventReward>();
-            eventReward.init(rewardData, EventReward.RewardType.Salvage, 0);
+            EventRewardView eventReward = Instantiate(RewardPrefab).GetComponent<EventRewardView>();
+            eventReward.init(rewardData, EventRewardView.RewardType.Salvage, 0);
             container.AddLayout(eventReward.GetComponent<tk2dUILayout>(), tk2dUILayoutItem.FixedSizeLayoutItem());
             eventReward.SetOnTap(a => 
                 {
@@ -1627,8 +1627,8 @@ public class EventInfoPopup : Popup
         }
         for (int i = 0; i < rewardData.Items.Count; i++)
         {
-            EventReward eventReward = Instantiate(RewardPrefab).GetComponent<EventReward>();
-            eventReward.init(rewardData, EventReward.RewardType.Item, i);
+            EventRewardView eventReward = Instantiate(RewardPrefab).GetComponent<EventRewardView>();
+            eventReward.init(rewardData, EventRewardView.RewardType.Item, i);
             container.AddLayout(eventReward.GetComponent<tk2dUILayout>(), tk2dUILayoutItem.FixedSizeLayoutItem());
             eventReward.SetOnTap(a => 
                 {

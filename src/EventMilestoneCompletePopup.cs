@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using JetBrains.Annotations;
 using LanviMex.Utils;
-using Messenger = DorvaDex.Messenger;
 using SkeletonAnimation = Spine.Unity.SkeletonAnimation;
 
 /// <summary>

@@ -5,7 +5,7 @@ using System.Linq;
 using LanviMex.Utils;
 using JetBrains.Annotations;
 using UnityEngine;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 
 /// <summary>
 /// Shows unlocked news events that have not ended as banners; tapping one loads it into

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using TMPro;
-using CardBabies.ApplicationState.Client;
 using LanviMex.Utils;
 
 /// <summary>
@@ -12,9 +11,10 @@ public class EventRewardView : MonoBehaviour
 {
     /// <summary>
     /// All lets the tile pick one prize in a fixed order: card, pack, token, coins, gems, salvage.
-    /// The other values show only that kind of prize.
+    /// The other values show only that kind of prize; items and mythic fragments are shown only
+    /// when asked for.
     /// </summary>
-    public enum RewardType { All, Card, Pack, Salvage, Coins, Gems, LeaderToken }
+    public enum RewardType { All, Card, Pack, Salvage, Coins, Gems, LeaderToken, Item, MythicFragment }
     
     public GameObject CardPrefab;
     public GameObject PackPrefab;
@@ -22,6 +22,8 @@ public class EventRewardView : MonoBehaviour
     public GameObject SoftCurrencyPrefab;
     public GameObject HardCurrencyPrefab;
     public GameObject LeaderTokenPrefab;
+    public GameObject ItemPrefab;
+    public GameObject MythicFragmentPrefab;
 
     public GameObject[] RequirementFrames;
     public TextMeshPro[] RequirementsTexts;
@@ -33,6 +35,11 @@ public class EventRewardView : MonoBehaviour
     public Transform RewardContainer;
 
     public ServiceEventRewardData model {get; private set;}
+
+    /// <summary>
+    /// Text for a tap message about the shown prize, e.g. "+250 Coins". Empty when no prize shows.
+    /// </summary>
+    public string Description {get; private set;}
     private Action<ServiceEventRewardData> _onTap;
 
     /// <summary>
@@ -53,12 +60,20 @@ public class EventRewardView : MonoBehaviour
     }
 
     /// <summary>
-    /// Needs at least one RequirementFrame and two TitleTexts. index is used only for Card, Pack
-    /// and the card or pack slot under All.
+    /// Needs at least one RequirementFrame and two TitleTexts. index is used only for Card, Pack,
+    /// Item and the card or pack slot under All.
     /// </summary>
     public void init(ServiceEventRewardData rewardData, RewardType type = RewardType.All, int index = 0)
     {
         model = rewardData;
+        Description = string.Empty;
+
+        // Map lists a mythic fragment as an Item entry with index 0, so an item index past Items
+        // means the fragment.
+        if (type == RewardType.Item && model.Items.Count <= index && model.MythicFragmentQuantity > 0)
+        {
+            type = RewardType.MythicFragment;
+        }
 
         //display requirements
         RequirementFrames[0].SetActive(false);
@@ -92,7 +107,7 @@ public class EventRewardView : MonoBehaviour
                     }
                     else
                     {
-                        RequirementIcons [requirementCount].LoadAsset ("EventRankIcon");
+                        RequirementIcons [requirementCount].LoadAsset ("EventRankIcon", 0);
                     }
 
                     requirementCount++;
@@ -109,7 +124,7 @@ public class EventRewardView : MonoBehaviour
                     }
                     else
                     {
-                        RequirementIcons [requirementCount].LoadAsset ("EventPointsIcon");
+                        RequirementIcons [requirementCount].LoadAsset ("EventPointsIcon", 0);
                     }
 
                     requirementCount++;
@@ -162,6 +177,21 @@ public class EventRewardView : MonoBehaviour
                 TitleTexts[0].text = LocalizationUtil.LocalizeUI("Salvage");
                 TitleTexts[1].text = string.Empty;
                 break;
+            case RewardType.Item:
+                if (model.Items.Count > index)
+                {
+                    ServiceItemData item = Managers.Items.GetItem(model.Items[index].ItemID);
+                    TitleTexts[0].text = (item != null) ? item.Name : string.Empty;
+                    TitleTexts[1].text = string.Empty;
+                }
+                break;
+            case RewardType.MythicFragment:
+                {
+                    var card = Managers.Card.GetCardByID(model.MythicFragmentID);
+                    TitleTexts[0].text = (card != null) ? card.Name : string.Empty;
+                    TitleTexts[1].text = LocalizationUtil.LocalizeUI("Fragments");
+                }
+                break;
         }
 
 
@@ -183,6 +213,7 @@ public class EventRewardView : MonoBehaviour
             {
                 var gO = Instantiate(CardPrefab);
                 gO.transform.GetComponentInChildren<CardViewFull>().initialize(card, model.Cards[index].Level);
+                Description = card.Name;
                 // The false argument keeps the prefab's local position and scale under the
                 // container.
                 gO.transform.SetParent(RewardContainer, false);
@@ -204,6 +235,7 @@ public class EventRewardView : MonoBehaviour
             var gO = Instantiate(PackPrefab);
             gO.transform.SetParent(RewardContainer, false);
             gO.GetComponentInChildren<tk2dSprite>().SetSprite(icon);
+            Description = (item != null) ? item.Name + "\n" + item.Desc : string.Empty;
             numRewards++;
         }
         bool tokenType = (type == RewardType.All || type == RewardType.LeaderToken);
@@ -219,6 +251,7 @@ public class EventRewardView : MonoBehaviour
                 // Writes "+XP" into the first TextMeshPro found under the prefab, e.g. "+250".
                 gO.GetComponentInChildren<TextMeshPro>().text = "+"+model.LeaderXP;
                 gO.transform.SetParent(RewardContainer, false);
+                Description = card.Name + " " + LocalizationUtil.LocalizeUI("Token") + " +" + model.LeaderXP;
                 numRewards++;
             }
         }
@@ -229,6 +262,7 @@ public class EventRewardView : MonoBehaviour
             var gO = Instantiate(SoftCurrencyPrefab);
             gO.transform.SetParent(RewardContainer, false);
             gO.GetComponentInChildren<TextMeshPro>().text = "+"+model.SoftCurrency;
+            Description = "+" + model.SoftCurrency + " " + LocalizationUtil.LocalizeUI("Coins");
             numRewards++;
         }
         
@@ -238,6 +272,7 @@ public class EventRewardView : MonoBehaviour
             var gO = Instantiate(HardCurrencyPrefab);
             gO.transform.SetParent(RewardContainer, false);
             gO.GetComponentInChildren<TextMeshPro>().text = "+"+model.HardCurrency;
+            Description = "+" + model.HardCurrency + " " + LocalizationUtil.LocalizeUI("Gems");
             numRewards++;
         }
         
@@ -247,7 +282,47 @@ public class EventRewardView : MonoBehaviour
             var gO = Instantiate(SalvagePrefab);
             gO.transform.SetParent(RewardContainer, false);
             gO.GetComponentInChildren<TextMeshPro>().text = "+"+model.SalvagePoints;
+            Description = "+" + model.SalvagePoints + " " + LocalizationUtil.LocalizeUI("Salvage");
             numRewards++;
+        }
+
+        // Items show their asset and count, as in the quest tiles; a fragment item shows the card
+        // fragment instead.
+        if (type == RewardType.Item && model.Items.Count > index && numRewards < 1)
+        {
+            ServiceItemData item = Managers.Items.GetItem(model.Items[index].ItemID);
+            if (item != null)
+            {
+                GameObject gO;
+                if (item.IsMythicFragment)
+                {
+                    gO = Instantiate(MythicFragmentPrefab);
+                    gO.GetComponentInChildren<CardFragment>().initialize(Managers.Card.GetCardByID(item.ItemID));
+                }
+                else
+                {
+                    gO = Instantiate(ItemPrefab);
+                    gO.GetComponentInChildren<AssetPrefab>().LoadAsset(item.AssetPrefab, "Prefabs/", "Prefabs/LoadWheel");
+                }
+                gO.transform.SetParent(RewardContainer, false);
+                gO.GetComponentInChildren<TextMeshPro>().text = "+"+model.Items[index].Number;
+                Description = (model.Items[index].Number > 1 ? item.NamePlural : item.Name) + "\n" + item.Description;
+                numRewards++;
+            }
+        }
+
+        if (type == RewardType.MythicFragment && model.MythicFragmentQuantity > 0 && numRewards < 1)
+        {
+            var card = Managers.Card.GetCardByID(model.MythicFragmentID);
+            if (card != null)
+            {
+                var gO = Instantiate(MythicFragmentPrefab);
+                gO.GetComponentInChildren<CardFragment>().initialize(card);
+                gO.transform.SetParent(RewardContainer, false);
+                gO.GetComponentInChildren<TextMeshPro>().text = "+"+model.MythicFragmentQuantity;
+                Description = "+" + model.MythicFragmentQuantity + " " + card.Name + " " + LocalizationUtil.LocalizeUI("Fragments");
+                numRewards++;
+            }
         }
     }
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using TMPro;
-using CardBabies.ApplicationState.Client;
 using LanviMex.Utils;
 
 /// <summary>

@@ -1,10 +1,5 @@
 using DorvaDex.Data;
-using DorvaDex.Infrastructure;
 using LanviMex.Utils;
-using MysticDuels.VO.Services;
-using CardBabies.Services.Data;
-using CardBabies.Services;
-using GameService = DorvaDex.Infrastructure.GameService;
 
 public class FuseCardResponse : GameServiceResponse
 {

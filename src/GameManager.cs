@@ -31,7 +31,7 @@ public abstract class GameManager : MonoBehaviour, IManager
 	public virtual void PreInit()
 	{
 		if(_service == null) {
-			_service = new TyrantMobileService(AppInfo.ZaldatraServerUrl);
+			_service = new TyrantMobileService(AppInfo.SynapseServerUrl);
 		}
 	}
 

@@ -1,6 +1,5 @@
 using DorvaDex.Data;
 using LanviMex.Data;
-using CardBabies.Services.Data;
 
 public class GameServiceResponse
 {

@@ -1,6 +1,5 @@
 using DorvaDex.Data;
 using LanviMex.Utils;
-using CardBabies.Services.Data;
 
 public class GetArenaOpponentResponse : GameServiceResponse
 {

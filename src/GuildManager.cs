@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DorvaDex.Data;
-using DorvaDex.Utils;
 
 public class GuildManager : GameManager
 {

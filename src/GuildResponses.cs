@@ -1,7 +1,5 @@
 using DorvaDex.Data;
-using DorvaDex.Infrastructure;
 using LanviMex.Utils;
-using GameService = DorvaDex.Infrastructure.GameService;
 
 /// <summary>
 /// None of the guild replies below add fields. The base constructor reads the result and request

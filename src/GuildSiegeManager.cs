@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using DorvaDex.Data;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 
 public class GuildSiegeManager : GameManager
 {
@@ -143,7 +143,7 @@ public class GuildSiegeManager : GameManager
 		return 0;
 	}
 	
-	public Coroutine GetGuildSiegeStatus(Action<GameServiceResponse> callback)
+	public Coroutine GetGuildSiegeStatus(Action<GameServiceResponse> callback = null)
 	{
 		return StartCoroutine(Service.GetGuildSiegeStatus(callback));
 	}
@@ -153,7 +153,7 @@ public class GuildSiegeManager : GameManager
 		return StartCoroutine(Service.SelectUserGuildSiegeLocation(slotID, callback));
 	}
 
-	public Coroutine SelectGuildSiegeLocation(List<int> slotIDs, List<int> locationIDs, Action<GameServiceResponse> callback)
+	public Coroutine SelectGuildSiegeLocation(List<int> slotIDs, List<int> locationIDs, Action<GameServiceResponse> callback = null)
 	{
 		return StartCoroutine(Service.SelectGuildSiegeLocation(slotIDs, locationIDs, callback));
 	}
@@ -173,7 +173,7 @@ public class GuildSiegeManager : GameManager
 		StartCoroutine(Service.FightGuildSiege(slotID, callback));
 	}
 
-	public Coroutine GetGuildSiegeHistory(Action<GameServiceResponse> callback)
+	public Coroutine GetGuildSiegeHistory(Action<GameServiceResponse> callback = null)
 	{
 		return StartCoroutine(Service.GetGuildSiegeHistory(callback));
 	}

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using LanviMex.Data;
-using CardBabies.Services;
 using LanviMex.Utils;
 using UnityEngine;
 

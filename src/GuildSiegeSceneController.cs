@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using ArabicSupport;
 using LanviMex.Utils;
-using P31RestKit;
 using UnityEngine;
 using Newtonsoft.Json;
 
@@ -458,6 +456,11 @@ public class GuildSiegeSceneController : MonoBehaviour
     _rankingsPopup = Managers.Popup.Load<GuildSiegeMatchRankingsPopup>(GuildSiegeMatchRankingsPopupPrefab);
     _rankingsPopup.Init(Managers.GuildSiege.SiegeEvent, true, OpponentRankingsTab).Show();
   }
+
+  /// <summary>
+  /// The guild siege tutorial's ID in the server's tutorial data.
+  /// </summary>
+  enum TutorialStep { GuildSiege = 780 }
 
   public void ShowSiegeTutorial()
   {

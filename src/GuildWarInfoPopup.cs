@@ -1,4 +1,3 @@
-using CardBabies.Services;
 using LanviMex.Utils;
 using UnityEngine;
 

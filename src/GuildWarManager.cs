@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using DorvaDex.Data;
-using DorvaDex.Utils;
 
 [AddComponentMenu("Tyrant/Managers/Guild War Manager")]
 public class GuildWarManager : GameManager

@@ -1,12 +1,9 @@
 using LanviMex;
 using LanviMex.Data;
 using LanviMex.Utils;
-using P31RestKit;
-using SRF;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 using System.Collections;
 using System.Collections.Generic;
-using SwrveUnity.Helpers;
 using TMPro;
 using UnityEngine;
 

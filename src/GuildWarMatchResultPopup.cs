@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using LanviMex.Data;
-using CardBabies.Services;
-using CardBabies.UI;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,5 @@
 using LanviMex.Utils;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

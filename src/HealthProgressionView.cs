@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using LanviMex;
 using LanviMex.Data;
-using DorvaDex.Utility.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,7 +22,7 @@ public class HealthProgressionView : MonoBehaviour
 
         for (int i = level; i <= actualCard.MaxLevel; i++)
         {
-            CardStats stat = Managers.Card.GetCardStats(cardID, i);
+            CardLevelStats stat = Managers.Card.GetCardStats(cardID, i);
             healthByLevel.Add(stat.Health);
         }
 

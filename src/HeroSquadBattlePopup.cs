@@ -1,5 +1,4 @@
 using LanviMex.Utils;
-using RSG;
 using System;
 using System.Collections.Generic;
 using TMPro;

@@ -4,14 +4,11 @@ using System.Collections.Generic;
 using System.Linq;
 using DorvaDex;
 using UnityEngine;
-using Inspector;
-using P31.RestKit;
 using TMPro;
 using LanviMex;
 using LanviMex.Data;
-using CardBabies.Tutorial;
 using LanviMex.Utils;
-using GameTime = DorvaDex.AbstractManagers.GameTime;
+using static DorvaDex.AbstractManagers;
 
 /// <summary>
 /// Screen controller for the hero squad. Touch is a screen-wide flag shared through

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using DorvaDex.Data;
 using UnityEngine;
 
 public class HeroTrainingManager : GameManager
@@ -21,12 +22,12 @@ public class HeroTrainingManager : GameManager
 
     public override void Startup()
     {
-        _status = Tyrant.TManagerStatus.Started;
+        _status = TManagerStatus.Started;
     }
 
     public override void Shutdown()
     {
-        _status = Tyrant.TManagerStatus.Shutdown;
+        _status = TManagerStatus.Shutdown;
     }
 
     public override void OnAPIResponse(DorvaDex.Data.JSONObject json)

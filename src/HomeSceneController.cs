@@ -6,7 +6,7 @@ using LanviMex.Utils;
 using DorvaDex;
 using DorvaDex.Data;
 using System.Collections.Generic;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 
 // Controls all of the actions available on the home screen.
 public class HomeSceneController : MonoBehaviour
@@ -241,7 +241,7 @@ public class HomeSceneController : MonoBehaviour
         _challengesPopup = Managers.Popup.Load<ChallengesPopup>(ChallengesPopupPrefab).Init();
         _challengesPopup.DontDestroyOnHide = true;
 
-        _slotMachinePopup = Managers.Popup.Load<SlotMachinePopup>(SlotMachinePopupPrefab).Init();
+        _slotMachinePopup = (SlotMachinePopup)Managers.Popup.Load<SlotMachinePopup>(SlotMachinePopupPrefab).Init();
         _slotMachinePopup.DontDestroyOnHide = true;
 
         LoadIslandOverlays();
@@ -890,7 +890,7 @@ public class HomeSceneController : MonoBehaviour
         }
         else if (item.HeroXPID > 0)
         {
-            LeaderSalePopup lsp = Managers.Popup.Load<LeaderSalePopup>().Init(new ServiceCardData(item.HeroXPID), item);
+            LeaderSalePopup lsp = Managers.Popup.Load<LeaderSalePopup>().Init(new ServiceCardData(item.HeroXPID, 10), item);
             lsp.OnBuyClick = (x) => { lsp.Hide(); Managers.Store.BuyItem(item, origin); };
             lsp.Show();
         }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DorvaDex;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 using UnityEngine;
 
 [AddComponentMenu("Tyrant/Managers/IAP Apple Manager")]
@@ -34,13 +34,13 @@ public class IAPAppleManager : IAPManager, IPurchaseManager
     {
         this.lastPurchaseAttemptTime = 0;
         this._isTransactionPending = false;
-        _status = Tyrant.TManagerStatus.Started;
+        _status = TManagerStatus.Started;
 
         this.RefreshItems();
     }
     public override void Shutdown()
     {
-        _status = Tyrant.TManagerStatus.Shutdown;
+        _status = TManagerStatus.Shutdown;
     }
     #endregion
 
@@ -57,7 +57,7 @@ public class IAPAppleManager : IAPManager, IPurchaseManager
     /// </summary>
     protected override void CheckPurchaseIdentifiers()
     {
-        if (_status != Tyrant.TManagerStatus.Started)
+        if (_status != TManagerStatus.Started)
         {
             _Log<SLog.Purchasing>.Warn("iap manager not started");
             return;

@@ -29,7 +29,7 @@ public class IAPDroidManager : IAPManager, IPurchaseManager
         Debug.Log("Google IAB started");
 
         _isTransactionPending = false;
-        _status = Tyrant.TManagerStatus.Started;
+        _status = TManagerStatus.Started;
     }
 
     public override void Shutdown()
@@ -38,7 +38,7 @@ public class IAPDroidManager : IAPManager, IPurchaseManager
         GoogleIAB.unbindService();
 
         Debug.Log("Google IAB shutdown...");
-        _status = Tyrant.TManagerStatus.Shutdown;
+        _status = TManagerStatus.Shutdown;
     }
     #endregion
 
@@ -56,7 +56,7 @@ public class IAPDroidManager : IAPManager, IPurchaseManager
 
     protected override void CheckPurchaseIdentifiers()
     {
-        if (_status != Tyrant.TManagerStatus.Started)
+        if (_status != TManagerStatus.Started)
         {
             Debug.LogWarning("iap manager not started");
             return;

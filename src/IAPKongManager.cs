@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
 using LanviMex.Utils;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
+using DorvaDex.Data;
 using UnityEngine;
 
 /// <summary>
@@ -39,7 +40,7 @@ public class IAPKongManager : IAPManager, IPurchaseManager
             KongJS.userItemsUpdatedEvent += OnUserItems;
         }
 
-        this._status = Tyrant.TManagerStatus.Started;
+        this._status = TManagerStatus.Started;
 
         // Request Items
         KongJS.GetItemList();
@@ -57,7 +58,7 @@ public class IAPKongManager : IAPManager, IPurchaseManager
             KongJS.userItemsUpdatedEvent -= OnUserItems;
         }
 
-        _status = Tyrant.TManagerStatus.Shutdown;
+        _status = TManagerStatus.Shutdown;
     }
     #endregion
 
@@ -80,7 +81,7 @@ public class IAPKongManager : IAPManager, IPurchaseManager
 
     protected override void CheckPurchaseIdentifiers()
     {
-        if (_status != Tyrant.TManagerStatus.Started)
+        if (_status != TManagerStatus.Started)
         {
             Debug.LogWarning("iap manager not started");
             return;

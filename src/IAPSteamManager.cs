@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using LanviMex.Utils;
 using DorvaDex;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 using DorvaDex.Data;
 
 public class IAPSteamManager : IAPManager, IPurchaseManager

@@ -1,5 +1,4 @@
 using DorvaDex.Data;
-using DorvaDex.Extensions;
 
 public class InitSteamPurchaseResponse : GameServiceResponse
 {

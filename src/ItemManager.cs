@@ -5,7 +5,7 @@ using LanviMex.Utils;
 using DorvaDex.Data;
 using LanviMex.Data;
 using DorvaDex;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 
 public class ItemManager : GameManager
 {

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using LanviMex;
 using LanviMex.Data;
-using CardBabies.Client.Api;
-using CardBabies.Managers;
 using LanviMex.Utils;
 using UnityEngine;
 

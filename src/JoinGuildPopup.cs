@@ -1,10 +1,7 @@
 using System.Linq;
-using CardBabies.Client.Api;
 using UnityEngine;
 using System.Collections.Generic;
 using LanviMex.Utils;
-using CardBabies.Services;
-using CardBabies.Managers;
 
 /// <summary>
 /// Guild popup for players without a guild. Tabs: 0 guilds list, 1 events, 2 perks.

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-using CardBabies.Flash;
 using LanviMex.Data;
 using LanviMex.Utils;
 

@@ -5,7 +5,7 @@ using UnityEngine;
 
 public class LeaderStatsScroller : MonoBehaviour
 {
-    public ServiceDeckCardData CurrentLeader { get; private set; }
+    public ServiceDeckCommanderData CurrentLeader { get; private set; }
     public int CurrentLevel { get; private set; }
     public int CurrentUpgradeCost { get; private set; }
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using AI;
 using LanviMex.Data;
 
 public class LeaderTokenReward : MonoBehaviour {

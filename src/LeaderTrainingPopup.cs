@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using TMPro;
 using LanviMex.Utils;
-using GarleTra.GoTween;
 
 public class LeaderTrainingPopup : Popup {
 	public HeroSquadSlot Hero;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using LanviMex.Data;
 using TMPro;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 using System;
 using LanviMex.Utils;
 

@@ -4,6 +4,7 @@ using LanviMex.Data;
 using TMPro;
 using LanviMex.Utils;
 using Spine;
+using Spine.Unity;
 
 public class LeaderUnlockPopup : Popup
 {

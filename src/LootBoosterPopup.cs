@@ -59,7 +59,8 @@ public class LootBoosterPopup : Popup
 	
 	public void ShowAdVideo()
 	{
-		Managers.Popup.Shop(ServiceStoreItemData.TStoreItemType.Loot, "loot_booster", _trackingContext).Show();
+		// Tab 0 holds the featured items, where the loot boosters are sold.
+		Managers.Popup.Shop(0, "loot_booster", _trackingContext).Show();
 	}
 
 	IEnumerator TimerLoop()

@@ -4,8 +4,6 @@ using System.Linq;
 using UnityEngine;
 using TMPro;
 using LanviMex.Utils;
-using CodeControl;
-using MiniJSON;
 
 /// <summary>
 /// Lists mail newest first, with details for one selected mail and buttons to claim, delete or
@@ -157,12 +155,12 @@ public class MailboxPopup : Popup
 			view.IsSelected = view.model.MailID == itemData.MailID && view.model.Type == itemData.Type;
 		}
 
-		if(_selectedMail.Status == MailboxMananger.MailStatus.New)
+		if(_selectedMail.Status == MailboxManager.MailStatus.New)
 		{
 			Managers.Mailbox.MarkMessageRead(_selectedMail.MailID, _selectedMail.Type);
 			// The local copy is marked read too, so showing it again does not send another
 			// request.
-			_selectedMail.Status = MailboxMananger.MailStatus.Read;
+			_selectedMail.Status = MailboxManager.MailStatus.Read;
 		}
 
 		// Rewards are hidden when the link button is showing.
@@ -177,7 +175,7 @@ public class MailboxPopup : Popup
 			
 			foreach(ServiceEventRewardData.RewardOrder order in itemData.Reward.Ordered)
 			{
-				EventReward reward = GameObject.Instantiate(RewardPrefab).GetComponent<EventReward>();
+				EventRewardView reward = GameObject.Instantiate(RewardPrefab).GetComponent<EventRewardView>();
 				reward.init(itemData.Reward, order.Type, order.Index);
 
 				RewardsContainer.AddLayout(reward.GetComponent<tk2dUILayout>(), tk2dUILayoutItem.FixedSizeLayoutItem());

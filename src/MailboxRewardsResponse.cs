@@ -1,11 +1,6 @@
 using System.Collections.Generic;
 using DorvaDex.Data;
-using DorvaDex.Infrastructure;
 using LanviMex.Utils;
-using MysticDuels.VO.Services;
-using CardBabies.Services.Data;
-using CardBabies.Services;
-using GameService = DorvaDex.Infrastructure.GameService;
 
 public class MailboxRewardsResponse : GameServiceResponse
 {

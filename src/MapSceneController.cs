@@ -1,9 +1,5 @@
 using LanviMex.Data;
-using CardBabies.Globals;
 using LanviMex.Utils;
-using Go;
-using KongregateEvents;
-using P31RestKit;
 using DorvaDex;
 using System;
 using System.Collections;

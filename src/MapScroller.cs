@@ -3,8 +3,6 @@ using LanviMex.Data;
 using System.Collections;
 using System.Collections.Generic;
 using LanviMex.Utils;
-using Game.SimpleLoc;
-using CardBabies.ViewData;
 
 /// <summary>
 /// Shows a window of campaigns with a small pool of CampaignViews, recycled by index modulo the

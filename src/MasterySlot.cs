@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using LanviMex.Utils;
-using CardBabies.ViewData;
 using System;
 
 /// <summary>

@@ -1,11 +1,6 @@
 using UnityEngine;
 using System;
 using LanviMex.Utils;
-using CardBabies.ViewData;
-using AttributionHelper;
-using LoggingDefinitions;
-using MiniJSON;
-using Logging;
 
 public class MetaCurrencyBar : MonoBehaviour
 {

@@ -52,7 +52,7 @@ public class MythicFragmentReward : MonoBehaviour
 		InventoryCard invCard = Managers.Deck.GetMythicCardById(card.ID);
 		if(invCard == null)
 		{
-            cardData = new ServiceCardData(card.ID);
+            cardData = new ServiceCardData(card.ID, 1);
             cardData.IsUncrafted = true;
             Progress.MaxValue = Managers.Card.GetCardUpgradeCost(cardData.Stats.Rarity, 0, 1);
 		}

@@ -1,4 +1,3 @@
-using com.google.common.primitives;
 using UnityEngine;
 using UnityEngine.UI;
 

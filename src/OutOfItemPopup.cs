@@ -1,5 +1,4 @@
 using LanviMex.Data;
-using DorvaDex.Utils;
 using UnityEngine;
 
 public class OutOfItemPopup : Popup

@@ -5,7 +5,6 @@ using System.Linq;
 using LanviMex;
 using LanviMex.Data;
 using LanviMex.Utils;
-using CardBabies.Battle;
 
 public class PlayerProfilePopup : Popup {
 	

@@ -4,7 +4,7 @@ using LanviMex.Utils;
 
 public class PrizePoolPopup : Popup
 {
-    public EventReward JackpotReward;
+    public EventRewardView JackpotReward;
     public tk2dUIScrollableArea RewardsScroller;
     public tk2dUILayoutContainerSizer RewardsContainer;
     public GameObject RewardPrefab;
@@ -20,47 +20,47 @@ public class PrizePoolPopup : Popup
         {
             // Jackpot entries reuse the fixed JackpotReward view and are never added to the
             // scroller. If several jackpots exist, the last one wins.
-            EventReward controller = data.IsJackpot ?
-                JackpotReward : Instantiate(RewardPrefab).GetComponent<EventReward>();
+            EventRewardView controller = data.IsJackpot ?
+                JackpotReward : Instantiate(RewardPrefab).GetComponent<EventRewardView>();
             // The first non-empty field in this order sets the type. A reward with none of them
             // stays Item.
-            EventReward.RewardType type = EventReward.RewardType.Item;
+            EventRewardView.RewardType type = EventRewardView.RewardType.Item;
             if (data.Cards.Count > 0)
             {
-                type = EventReward.RewardType.Card;
+                type = EventRewardView.RewardType.Card;
             }
             else if (data.Packs.Count > 0)
             {
-                type = EventReward.RewardType.Pack;
+                type = EventRewardView.RewardType.Pack;
             }
             else if (data.LeaderXP > 0)
             {
-                type = EventReward.RewardType.LeaderToken;
+                type = EventRewardView.RewardType.LeaderToken;
             }
             else if (data.SoftCurrency > 0)
             {
-                type = EventReward.RewardType.Coins;
+                type = EventRewardView.RewardType.Coins;
             }
             else if (data.HardCurrency > 0)
             {
-                type = EventReward.RewardType.Gems;
+                type = EventRewardView.RewardType.Gems;
             }
             else if (data.SalvagePoints > 0)
             {
-                type = EventReward.RewardType.Salvage;
+                type = EventRewardView.RewardType.Salvage;
             }
             else if (data.Items.Count > 0)
             {
-                type = EventReward.RewardType.Item;
+                type = EventRewardView.RewardType.Item;
             }
             else if (data.MythicFragmentQuantity > 0)
             {
-                type = EventReward.RewardType.MythicFragment;
+                type = EventRewardView.RewardType.MythicFragment;
             }
 
             controller.init(data, type);
 
-            if (type == EventReward.RewardType.Card)
+            if (type == EventRewardView.RewardType.Card)
             {
                 controller.SetOnTap((ServiceEventRewardData a) =>
                 {

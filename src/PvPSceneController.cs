@@ -6,7 +6,6 @@ using UnityEngine;
 using DorvaDex;
 using LanviMex.Data;
 using LanviMex.Utils;
-using CardBabies.Elements;
 using TMPro;
 
 /// <summary>
@@ -305,7 +304,7 @@ public class PvPSceneController : MonoBehaviour
 
     IEnumerator ShowPlayerProfilePopupForTutorial()
     {
-        PlayerProfilePopup popup = Managers.Popup.Load<PlayerProfilePopup>(PlayerProfilePopupPrefab).Init((int)PlayerProfilePopup.StartingTabs.Progress);
+        PlayerProfilePopup popup = Managers.Popup.Load<PlayerProfilePopup>(PlayerProfilePopupPrefab).Init();
         popup.setOnAfterShow(a =>
         {
             Managers.Tutorial.EventTriggered("playerProfileOpened");
@@ -454,7 +453,7 @@ public class PvPSceneController : MonoBehaviour
                             popup = Managers.Popup.Load<PostBattleSuggestionPopup>(null).Init("Shop", false);
                             ((PostBattleSuggestionPopup)popup).setOnAction((PostBattleSuggestionPopup x) =>
                             {
-                                Managers.Popup.Load<ShopPopup>(null).Init((int)ShopPopup.StartingTabs.Shop, "shop", "home_screen", false).ShowOrQueue();
+                                Managers.Popup.Load<ShopPopup>(null).Init(0, "shop", "home_screen", false).ShowOrQueue();
                             });
                             Managers.Player.SessionEventAdd("SHOP_PROMPT");
                             break;
@@ -648,12 +647,12 @@ public class PvPSceneController : MonoBehaviour
 
     public void ShowLeaderboardRankings()
     {
-        ShowLeaderboardPopup((int)PvPLeaderboardPopup.Tabs.Rankings);
+        ShowLeaderboardPopup(0);
     }
 
     public void ShowLeaderboardMilestones()
     {
-        ShowLeaderboardPopup((int)PvPLeaderboardPopup.Tabs.Milestones);
+        ShowLeaderboardPopup(1);
     }
 
     public void ShowLeaderboardPopup(int tabIndex)
@@ -664,7 +663,7 @@ public class PvPSceneController : MonoBehaviour
 
     public void ShowQuestsPopup()
     {
-        Managers.Achievement.ShowQuestsPopup((int)QuestsPopup.Tabs.PVP);
+        Managers.Achievement.ShowQuestsPopup(0);
     }
 
     public void ShowOppLeaderInfoPopup()
@@ -676,7 +675,7 @@ public class PvPSceneController : MonoBehaviour
 
     public void ShowShopPopup()
     {
-        ShopPopup s = Managers.Popup.Shop((int)ShopPopup.StartingTabs.Shop, "quest", "pvp_screen");
+        ShopPopup s = Managers.Popup.Shop(0, "quest", "pvp_screen");
         s.Show();
     }
 
@@ -1410,6 +1409,6 @@ public class PvPSceneController : MonoBehaviour
 
     private void ShowInventoryPopup()
     {
-        Managers.Popup.Load<ItemsPopup>(null).Init((int)ItemsPopup.StartingTabs.Inventory).Show();
+        Managers.Popup.Load<ItemsPopup>(null).Init().Show();
     }
 }

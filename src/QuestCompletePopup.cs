@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using UnityEngine;
+using Spine.Unity;
 using LanviMex.Data;
 using LanviMex.Utils;
 

@@ -1,5 +1,4 @@
 using DorvaDex.Data;
-using CardBabies.Services.Data;
 
 public class RecordAdBoostResponse : GameServiceResponse
 {

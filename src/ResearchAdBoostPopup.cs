@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using LanviMex.Utils;
-using calvaDor;
 
 /// <summary>
 /// Offers to speed up a research slot in exchange for watching a rewarded video.

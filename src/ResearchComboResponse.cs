@@ -1,7 +1,5 @@
 using DorvaDex.Data;
-using DorvaDex.Infrastructure;
 using LanviMex.Utils;
-using GameService = DorvaDex.Infrastructure.GameService;
 
 public class ResearchComboResponse : GameServiceResponse
 {

@@ -4,7 +4,6 @@ using System.Collections;
 using LanviMex;
 using LanviMex.Data;
 using LanviMex.Utils;
-using com.P31.CardBabies.Service.Models;
 using TMPro;
 using Prime31;
 using UnityEngine;

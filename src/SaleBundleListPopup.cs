@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using LanviMex.Data;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 
 public class SaleBundleListPopup : Popup
 {

@@ -5,8 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using LanviMex.Data;
 using LanviMex.Utils;
-using DorvaDex.AbstractManagers;
-using DorvaDex.AssetManager;
+using static DorvaDex.AbstractManagers;
 
 /// <summary>
 /// Fills one bundle panel from a store item. It owns a max fusion preview popup for its whole

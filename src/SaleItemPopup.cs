@@ -6,8 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using LanviMex.Data;
 using LanviMex.Utils;
-using P31RestKit;
-using DorvaDex.AbstractManagers;
+using static DorvaDex.AbstractManagers;
 
 public class SaleItemPopup : Popup
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using DorvaDex.Data;
 using LanviMex.Utils;
-using CardBabies.Services.Data;
 
 public class SalvageCardResponse : GameServiceResponse
 {

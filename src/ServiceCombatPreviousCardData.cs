@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using DorvaDex.Data;
-using DorvaDex.Data.ExtensionUtils;
 
 // Used to keep track of a card's status on a battle resume
 public class ServiceCombatPreviousCardData : DorvaDex.Data.ServiceData {

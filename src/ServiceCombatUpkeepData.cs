@@ -1,5 +1,5 @@
 using DorvaDex;
-using DorvaDex.SLog;
+using static DorvaDex.SLog;
 using DorvaDex.Data;
 using LanviMex.Data;
 

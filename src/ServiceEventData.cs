@@ -9,11 +9,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Zeta.Common;
 using LanviMex.Utils;
 using DorvaDex.Data;
-using Assets.Scripts.Data;
-using Assets.Scripts.Enums;
 
 /// <summary>
 /// Event service data.
@@ -54,6 +51,16 @@ public class ServiceEventData : ServiceData
     /// Guild Siege.
     /// </summary>
     public const int EVENT_TYPE_GUILD_SIEGE = 9;
+
+    /// <summary>
+    /// Action values by what the event asks for: Quest events are played in the campaign (PvE).
+    /// </summary>
+    public enum ActionType { PVP = EVENT_ACTION_PVP, Quest = EVENT_ACTION_PVE }
+
+    /// <summary>
+    /// Type values of the guild events: a guild war ranks guilds.
+    /// </summary>
+    public enum EventType { GUILD_RANKING = EVENT_TYPE_GUILD_WAR, GUILD_SIEGE = EVENT_TYPE_GUILD_SIEGE }
 
     /// <summary>
     /// Initializes a new instance of the <see cref="ServiceEventData"/> class.
@@ -445,6 +452,7 @@ public class ServiceEventData : ServiceData
         foreach (var reward in this.EventRewards.OrderBy(x => x.Tier))
         {
             reward.MaxRank = prevEventMaxRank;
+            reward.PreviousTierMinRank = prevEventMaxRank - 1;
             prevEventMaxRank = reward.MinRank + 1;
         }
 
@@ -456,6 +464,7 @@ public class ServiceEventData : ServiceData
         foreach (var reward in this.MilestoneRewards.OrderByDescending(x => x.Tier))
         {
             reward.MaxRank = prevEventMaxRank;
+            reward.PreviousTierMinRank = prevEventMaxRank - 1;
             prevEventMaxRank = reward.MinRank + 1;
         }
 
@@ -668,6 +677,11 @@ public class ServiceEventRewardData : ServiceData
     public int MaxRank { get; set; }
 
     /// <summary>
+    /// The MinRank of the tier walked just before this one when MaxRank is set; 0 for the first.
+    /// </summary>
+    public int PreviousTierMinRank { get; set; }
+
+    /// <summary>
     /// Gets or sets a value indicating whether this <see cref="ServiceEventRewardData"/> is jackpot.
     /// </summary>
     /// <value><c>true</c> if jackpot; otherwise, <c>false</c>.</value>
@@ -715,7 +729,7 @@ public class ServiceEventRewardData : ServiceData
         // Index points into Packs, so each ordered entry can be resolved back to its pack. Cards
         // and items use the same per-type indexing.
         for (int i = 0; i < this.Packs.Count; i++)
-            this.Ordered.Add(new RewardOrder { Type = EventReward.RewardType.Pack, Order = this.Packs[i].Order, Index = i });
+            this.Ordered.Add(new RewardOrder { Type = EventRewardView.RewardType.Pack, Order = this.Packs[i].Order, Index = i });
 
         ///////
         // CARD
@@ -730,7 +744,7 @@ public class ServiceEventRewardData : ServiceData
                 this.Cards.Add(new ServiceRewardUnitData(json.GetField("card"))); // single card
                 
             for (int i = 0; i < this.Cards.Count; i++)
-                this.Ordered.Add(new RewardOrder { Type = EventReward.RewardType.Card, Order = this.Cards[i].Order, Index = i });
+                this.Ordered.Add(new RewardOrder { Type = EventRewardView.RewardType.Card, Order = this.Cards[i].Order, Index = i });
         }
 
         ////////
@@ -738,7 +752,7 @@ public class ServiceEventRewardData : ServiceData
         if (json.DeserializeField("item", ref this.Items))
         {
             for (int i = 0; i < this.Items.Count; i++)
-                this.Ordered.Add(new RewardOrder { Type = EventReward.RewardType.Item, Order = this.Items[i].Order, Index = i });
+                this.Ordered.Add(new RewardOrder { Type = EventRewardView.RewardType.Item, Order = this.Items[i].Order, Index = i });
         }
 
         // HERO Tokens?
@@ -751,7 +765,7 @@ public class ServiceEventRewardData : ServiceData
             this.LeaderTokenID = ldrTokenData.IsRandom ? -1 : ldrTokenData.ID;
             this.LeaderXP = ldrTokenData.Number;
             // The leader token entry carries no Index, because it is not backed by a list.
-            this.Ordered.Add(new RewardOrder { Type = EventReward.RewardType.LeaderToken, Order = ldrTokenData.Order });
+            this.Ordered.Add(new RewardOrder { Type = EventRewardView.RewardType.LeaderToken, Order = ldrTokenData.Order });
         }
 
         ////////
@@ -771,7 +785,7 @@ public class ServiceEventRewardData : ServiceData
 
         // Currencies are only listed when positive, so a zero amount adds no entry.
         if (this.HardCurrency > 0)
-            this.Ordered.Add(new RewardOrder { Type = EventReward.RewardType.Gems, Order = fallbackOrder });
+            this.Ordered.Add(new RewardOrder { Type = EventRewardView.RewardType.Gems, Order = fallbackOrder });
 
         ////////
         // SALVAGE
@@ -788,7 +802,7 @@ public class ServiceEventRewardData : ServiceData
         }
 
         if (this.SalvagePoints > 0)
-            this.Ordered.Add(new RewardOrder { Type = EventReward.RewardType.Salvage, Order = fallbackOrder });
+            this.Ordered.Add(new RewardOrder { Type = EventRewardView.RewardType.Salvage, Order = fallbackOrder });
 
         ////////
         // COINS
@@ -811,7 +825,7 @@ public class ServiceEventRewardData : ServiceData
         }
 
         if (this.SoftCurrency > 0)
-            this.Ordered.Add(new RewardOrder { Type = EventReward.RewardType.Coins, Order = fallbackOrder });
+            this.Ordered.Add(new RewardOrder { Type = EventRewardView.RewardType.Coins, Order = fallbackOrder });
 
         ////////
         // MYTHIC FRAGMENT
@@ -828,7 +842,7 @@ public class ServiceEventRewardData : ServiceData
 
             // Added whenever the field is present, regardless of quantity. It is listed as an Item
             // type with Index left at 0.
-            this.Ordered.Add(new RewardOrder { Type = EventReward.RewardType.Item, Order = order });
+            this.Ordered.Add(new RewardOrder { Type = EventRewardView.RewardType.Item, Order = order });
         }
 
 
@@ -850,7 +864,7 @@ public class ServiceEventRewardData : ServiceData
         /// <summary>
         /// The type.
         /// </summary>
-        public EventReward.RewardType Type;
+        public EventRewardView.RewardType Type;
 
         /// <summary>
         /// The index.

@@ -1,4 +1,3 @@
-using Zeta.Common;
 using DorvaDex.Data;
 
 public class ServiceFeatureLevelLockingData : ServiceData

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 
-using Zeta.Common;
 using DorvaDex.Data;
 
-using Managers;
 
 public class ServiceGuildData : ServiceData
 {

@@ -26,6 +26,12 @@ public class ServiceGuildWarData : ServiceData
     public int MinimumGuildSizeReq { get; set; }
     public int VictoryPointFormat { get; set; }
 
+    /// <summary>
+    /// VictoryPointFormat values: guilds ranked by their points (the default), or by guild war
+    /// victories.
+    /// </summary>
+    public enum Format { POINTS, GUILD_WARS }
+
     public ServiceGuildWarData() { }
 
     public ServiceGuildWarData(JSONObject json)

@@ -23,6 +23,24 @@ public class ServiceMailData : ServiceData
     public const int LINK_RUMBLE = 8;
     public const int LINK_ITEMS = 9;
 
+    /// <summary>
+    /// DeepLink values by the screen they open: Island the map, PvP the arena, Guild the guild
+    /// war (rumble). SalvageCards and UnlockCards both open the item inventory; unlocking cards
+    /// comes after LINK_ITEMS.
+    /// </summary>
+    public enum TLinkType
+    {
+        PvP = LINK_ARENA,
+        Challenge = LINK_CHALLENGE,
+        Island = LINK_ADVENTURE,
+        EditTeam = LINK_DECK,
+        Research = LINK_RESEARCH,
+        Shop = LINK_SHOP,
+        Guild = LINK_RUMBLE,
+        SalvageCards = LINK_ITEMS,
+        UnlockCards = LINK_ITEMS + 1,
+    }
+
     public TextLink TextLink;
     public ServiceAssetPrefabData IconAsset;
 

@@ -1,4 +1,3 @@
-using CardBabies.Enums;
 using LanviMex.Utils;
 using DorvaDex.Data;
 

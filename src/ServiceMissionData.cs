@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using CardBabies.Managers;
-using CardBabies.Trials.Clash;
 using LanviMex.Utils;
 using DorvaDex.Data;
 

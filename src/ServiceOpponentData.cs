@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CardBabies.Managers;
 using LanviMex.Utils;
 using DorvaDex.Data;
 

@@ -1,3 +1,5 @@
+using DorvaDex.Data;
+
 public class ServicePerformanceSettings: DorvaDex.Data.ServiceData
 {
     public readonly bool enabled = true;
@@ -12,9 +14,9 @@ public class ServicePerformanceSettings: DorvaDex.Data.ServiceData
     {
         // Field defaults apply only to the parameterless constructor; a missing field here falls
         // back to false and 0, so measurement is off unless the server sends it.
-        json.FieldValue(nameof(enabled), out enabled, false);
-        json.FieldValue("send_interval", out sendInterval, 0);
-        json.FieldValue("segment", ref segments);
+        enabled = json.ToJSONBool(nameof(enabled), false);
+        sendInterval = json.ToJSONInt("send_interval", 0);
+        segments = json.ToJSONStringList("segment");
     }
 
     public override DorvaDex.Data.ServiceData Create(DorvaDex.Data.JSONObject json)

@@ -1,5 +1,3 @@
-using CardBabies.Managers;
-using CardBabies.Services;
 using Newtonsoft.Json;
 using DorvaDex.Data;
 

@@ -1,4 +1,3 @@
-using CardBabies.Enums;
 using DorvaDex.Data;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using DorvaDex.Data;
-using DorvaDex.Data.Resource;
 
 /// <summary>
 /// One finished siege match for the player's guild, read from a server reply; every missing field

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using DorvaDex.Data;
-using P31RestKit;
-using DorvaDex.Data.Resource;
 
 /// <summary>
 /// Current siege state for the player's guild, rebuilt field by field each time Map runs.

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DorvaDex.Data;
-using P31RestKit;
-using DorvaDex.Data.Resource;
 
 /// <summary>
 /// Daily slot machine state: name, description, next pull cost, pull count, prize pool and reset

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DorvaDex.Data;
-using P31RestKit;
 
 /// <summary>
 /// Service store feature data.

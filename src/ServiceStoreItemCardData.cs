@@ -3,7 +3,6 @@ using UnityEngine;
 using System;
 
 using DorvaDex.Data;
-using DorvaDex.Utility;
 
 /// <summary>
 /// Represents a card that is associated with a store item.

@@ -103,7 +103,7 @@ public class SiegeIslandsSelectPopup : global::Popup
 
     private IEnumerator Save()
     {
-        var loading = Managers.Popup.Loading();
+        var loading = Managers.Popup.Loading(LocalizationUtil.LocalizeUI("Saving..."));
         bool isChange = false;
         var slotIds = new List<int>();
         var locationIds = new List<int>();

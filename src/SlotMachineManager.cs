@@ -1,4 +1,5 @@
 using System;
+using DorvaDex.Data;
 using UnityEngine;
 
 public class SlotMachineManager : GameManager

@@ -1,6 +1,7 @@
 using System.Linq;
 using UnityEngine;
 using LanviMex.Utils;
+using static DorvaDex.AbstractManagers;
 using TMPro;
 
 /// <summary>
@@ -10,7 +11,7 @@ using TMPro;
 public class SlotMachinePopup : Popup {
 
     public TextMeshPro PremiumBalance;
-    public EventReward JackpotReward;
+    public EventRewardView JackpotReward;
     public ShopCostDisplay[] CostDisplays;
     public tk2dSlicedSprite TitleFrame;
     public TextMeshPro TitleText;
@@ -181,23 +182,23 @@ public class SlotMachinePopup : Popup {
         // order, so a mixed reward shows as the earliest kind and an empty one defaults to Item.
         foreach(ServiceEventRewardData reward in Managers.SlotMachine.SlotInfo.SlotPrizePool) {
             if(reward.IsJackpot) {
-                EventReward.RewardType rewardType = EventReward.RewardType.Item;
+                EventRewardView.RewardType rewardType = EventRewardView.RewardType.Item;
                 if(reward.Cards.Count > 0) {
-                    rewardType = EventReward.RewardType.Card;
+                    rewardType = EventRewardView.RewardType.Card;
                 } else if(reward.Packs.Count > 0) {
-                    rewardType = EventReward.RewardType.Pack;
+                    rewardType = EventRewardView.RewardType.Pack;
                 } else if(reward.LeaderXP > 0) {
-                    rewardType = EventReward.RewardType.LeaderToken;
+                    rewardType = EventRewardView.RewardType.LeaderToken;
                 } else if(reward.SoftCurrency > 0) {
-                    rewardType = EventReward.RewardType.Coins;
+                    rewardType = EventRewardView.RewardType.Coins;
                 } else if(reward.HardCurrency > 0) {
-                    rewardType = EventReward.RewardType.Gems;
+                    rewardType = EventRewardView.RewardType.Gems;
                 } else if(reward.SalvagePoints > 0) {
-                    rewardType = EventReward.RewardType.Salvage;
+                    rewardType = EventRewardView.RewardType.Salvage;
                 } else if(reward.Items.Count > 0) {
-                    rewardType = EventReward.RewardType.Item;
+                    rewardType = EventRewardView.RewardType.Item;
                 } else if(reward.MythicFragmentQuantity > 0) {
-                    rewardType = EventReward.RewardType.MythicFragment;
+                    rewardType = EventRewardView.RewardType.MythicFragment;
                 }
 
                 JackpotReward.init(reward, rewardType);

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using DorvaDex;
 using LanviMex.Data;
 using LanviMex.Utils;
+using static DorvaDex.AbstractManagers;
 using System.Linq;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using UI;
 public static class TScreenNames {
     /// <summary>
     /// Scene names do not always follow the enum name plus "Screen". Transition maps to
@@ -31,7 +30,7 @@ public static class TScreenNames {
             return sceneNames[screen];
         }
         catch (Exception e) {
-            DorvaDex._Log<DorvaDex.SLog.Default>.Error("No name defined for " + screen, null);
+            DorvaDex._Log<DorvaDex.SLog.Default>.Error("No name defined for " + screen);
             // The exception is rethrown, so callers never receive a null or empty name.
             throw e;
         }

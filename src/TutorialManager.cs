@@ -5,9 +5,7 @@ using UnityEngine.SceneManagement;
 using DorvaDex.Data;
 
 using LanviMex.Data;
-using CardBabies.Managers;
 using LanviMex.Utils;
-using DorvaDex.Net;
 
 public class TutorialManager : GameManager {
 

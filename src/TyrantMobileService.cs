@@ -1,6 +1,6 @@
 using DorvaDex;
 using DorvaDex.Data;
-using DorvaDex.SLog;
+using static DorvaDex.SLog;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,7 +11,7 @@ using UnityEngine;
 
 public class TyrantMobileService
 {
-    PelnoBex _server;
+    SynapseServer _server;
     string _serverUrl;
     string _userID;
     string _password;
@@ -19,13 +19,13 @@ public class TyrantMobileService
     public TyrantMobileService(string url)
     {
         _serverUrl = url;
-        _server = new PelnoBex(url);
+        _server = new SynapseServer(url);
     }
 
     public TyrantMobileService(string url, string userID, string password)
     {
         _serverUrl = url;
-        _server = new PelnoBex(url);
+        _server = new SynapseServer(url);
 
         SetCredentials(userID, password);
     }

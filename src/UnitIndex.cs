@@ -5,8 +5,26 @@ using Newtonsoft.Json;
 /// nested converter.
 /// </summary>
 [JsonConverter(typeof(UnitIndexConverter))]
+[System.ComponentModel.TypeConverter(typeof(UnitIndexKeyConverter))]
 public struct UnitIndex : System.IEquatable<UnitIndex>, System.IComparable<UnitIndex>
 {
+	/// <summary>
+	/// Json.NET reads dictionary keys through this, since JSON keys are text: "42" is index 42.
+	/// </summary>
+	private class UnitIndexKeyConverter : System.ComponentModel.TypeConverter
+	{
+		public override bool CanConvertFrom(System.ComponentModel.ITypeDescriptorContext context, System.Type sourceType)
+		{
+			return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
+		}
+
+		public override object ConvertFrom(System.ComponentModel.ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
+		{
+			string text = value as string;
+			return text != null ? new UnitIndex(int.Parse(text, System.Globalization.CultureInfo.InvariantCulture)) : base.ConvertFrom(context, culture, value);
+		}
+	}
+
 	private class UnitIndexConverter : JsonConverter
 	{
 		public override bool CanConvert(System.Type objectType)

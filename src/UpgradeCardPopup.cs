@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using CardBabies.DataAccess;
 using UnityEngine;
 using System;
 using System.Linq;

@@ -22,17 +22,17 @@ namespace DorvaDex
         /// </summary>
         protected static AbstractManagers instance;
 
-        [Manager] public static WWWManager WWW { get; private set; }
+        [Manager] public static WWWManager WWW { get; protected set; }
 
-        [Manager] public static TimeManager GameTime { get; private set; }
+        [Manager] public static TimeManager GameTime { get; protected set; }
 
         /// <summary>
         /// Stage 0 fully starts before stage 1. Managers without a stage go into one final stage
         /// after all numbered stages.
         /// </summary>
-        [Manager(InitStageArg = 0)] public static PopupManager Popup { get; private set; }
+        [Manager(InitStageArg = 0)] public static PopupManager Popup { get; protected set; }
 
-        [Manager(InitStageArg = 1)] public static DataCacheManager DataCache { get; private set; }
+        [Manager(InitStageArg = 1)] public static DataCacheManager DataCache { get; protected set; }
 
         private int managersStartedCount;
         private int totalManagersCount;
@@ -259,7 +259,7 @@ namespace DorvaDex
             {
                 if (_connectionFailure)
                 {
-                    _Log<SLog.Manager>.Error("Managers startup aborted due to connection failure", null);
+                    _Log<SLog.Manager>.Error("Managers startup aborted due to connection failure");
                     yield break;
                 }
 

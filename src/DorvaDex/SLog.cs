@@ -23,5 +23,10 @@ namespace DorvaDex
 		public class Purchasing : _Log<Purchasing>	{}
 		public class Sprite		: _Log<Sprite>		{}
 		public class Data		: _Log<Data>		{}
+
+		/// <summary>
+		/// A warning on the Default channel.
+		/// </summary>
+		public static void Warn( string msg ) { Default.Warn( msg ); }
 	}
 }

@@ -27,11 +27,14 @@ namespace Player
             }) { IsBackground = true, Name = "stdin" }.Start();
 
             EngineLoop.SceneBuilder = SceneTable.Build;
+            SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("[Player] scene " + scene.name + " loaded");
             SceneManager.LoadScene("BootLoader");
+            var boot = new BootLog();
             while (!EngineLoop.QuitRequested)
             {
                 while (lines.TryDequeue(out string line)) Handle(line.Trim());
                 EngineLoop.Step();
+                boot.Frame();
             }
             EngineLoop.Shutdown();
             server.Stop();

@@ -8,7 +8,7 @@ namespace DorvaDex.Data
         /// <summary>
         /// json을 bool 형태로 만들어 줍니다.
         /// </summary>
-        public static bool ToJSONBool(this JSONObject json, string fieldName, bool defaultValue)
+        public static bool ToJSONBool(this JSONObject json, string fieldName, bool defaultValue = false)
         {
             // Missing field returns defaultValue; any present value that matches none of the
             // checks below returns false, not the default.
@@ -28,7 +28,7 @@ namespace DorvaDex.Data
         /// <summary>
         /// json을 float 형식으로 변환해줍니다.
         /// </summary>
-        public static float ToJSONFloat(this JSONObject json, string fieldName, float defaultValue)
+        public static float ToJSONFloat(this JSONObject json, string fieldName, float defaultValue = 0f)
         {
             if (json == null)
                 return defaultValue;
@@ -47,7 +47,7 @@ namespace DorvaDex.Data
         /// <summary>
         /// json을 int 형식으로 변환해줍니다.
         /// </summary>
-        public static int ToJSONInt(this JSONObject json, string fieldName, int defaultValue)
+        public static int ToJSONInt(this JSONObject json, string fieldName, int defaultValue = 0)
         {
             if (json == null)
                 return defaultValue;
@@ -66,7 +66,7 @@ namespace DorvaDex.Data
         /// <summary>
         /// json을 long 형식으로 변환해줍니다.
         /// </summary>
-        public static long ToJSONLong(this JSONObject json, string fieldName, long defaultValue)
+        public static long ToJSONLong(this JSONObject json, string fieldName, long defaultValue = 0L)
         {
             if (json == null)
                 return defaultValue;
@@ -84,7 +84,7 @@ namespace DorvaDex.Data
         /// <summary>
         /// json을 string 형식으로 변환해줍니다. 없으면 기본값을 제공한다.
         /// </summary>
-        public static string ToJSONString(this JSONObject json, string fieldName, string defaultValue)
+        public static string ToJSONString(this JSONObject json, string fieldName, string defaultValue = "")
         {
             JSONObject field = json.GetField(fieldName);
             // An empty string or a JSON null is treated like a missing field.
@@ -96,7 +96,7 @@ namespace DorvaDex.Data
         /// <summary>
         /// json을 bool 형태로 만들어 줍니다.
         /// </summary>
-        public static bool OwnToJSONBool(this JSONObject json, bool defaultValue)
+        public static bool OwnToJSONBool(this JSONObject json, bool defaultValue = false)
         {
             JSONObject field = json;
             if (field == null)
@@ -113,7 +113,7 @@ namespace DorvaDex.Data
         /// <summary>
         /// json을 int 형식으로 변환해줍니다.
         /// </summary>
-        public static int OwnToJSONInt(this JSONObject json, int defaultValue)
+        public static int OwnToJSONInt(this JSONObject json, int defaultValue = 0)
         {
             JSONObject field = json;
             if (field == null)
@@ -127,7 +127,7 @@ namespace DorvaDex.Data
         /// <summary>
         /// json을 long 형식으로 변환해줍니다.
         /// </summary>
-        public static long OwnToJSONLong(this JSONObject json, long defaultValue)
+        public static long OwnToJSONLong(this JSONObject json, long defaultValue = 0L)
         {
             JSONObject field = json;
             if (field == null)
@@ -141,7 +141,7 @@ namespace DorvaDex.Data
         /// <summary>
         /// json을 string 형식으로 변환해줍니다. 없으면 기본값을 제공한다.
         /// </summary>
-        public static string OwnToJSONString(this JSONObject json, string defaultValue)
+        public static string OwnToJSONString(this JSONObject json, string defaultValue = "")
         {
             JSONObject field = json;
             if (field == null)

@@ -31,7 +31,7 @@ namespace DorvaDex.Data
         /// </summary>
         public virtual ServiceData Create(JSONObject json)
         {
-            MilaNex.Assert(false, $"Implement Create(JSONObject) for '{GetType().Name}'", null);
+            MilaNex.Assert(false, $"Implement Create(JSONObject) for '{GetType().Name}'");
             return null;
         }
     }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Xml;
 using DorvaDex.Data;
-using CardBabies.Managers;
 using LanviMex.Utils;
 
 namespace LanviMex.Data

@@ -1,12 +1,12 @@
 using System;
 using TMPro;
 using Spine;
+using Spine.Unity;
 using LanviMex;
 using UnityEngine;
 using System.IO;
 using System.Collections;
 using System.Collections.Generic;
-using AnimationOrTween;
 
 
 
@@ -316,6 +316,11 @@ namespace LanviMex.Utils
                     callback();
         }
 
+
+        public static bool HasAnimation(this Spine.AnimationState state, string animName)
+        {
+            return state.Data.SkeletonData.FindAnimation(animName) != null;
+        }
 
         public static IEnumerator Play(this SkeletonAnimation obj, string animName = null, int trackIndex = 0)
         {

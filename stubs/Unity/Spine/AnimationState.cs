@@ -13,6 +13,9 @@ namespace Spine
 
         public event EventDelegate Event;
 
+        /// <summary>The skeleton data the animations come from: none is loaded.</summary>
+        public AnimationStateData Data { get; } = new AnimationStateData();
+
         public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop)
         {
             var entry = new TrackEntry();
@@ -31,6 +34,24 @@ namespace Spine
         {
             _tracks.Remove(trackIndex);
         }
+    }
+
+    public class AnimationStateData
+    {
+        public SkeletonData SkeletonData { get; } = new SkeletonData();
+    }
+
+    public class SkeletonData
+    {
+        /// <summary>No skeleton data is loaded, so no animation is found.</summary>
+        public Animation FindAnimation(string animationName)
+        {
+            return null;
+        }
+    }
+
+    public class Animation
+    {
     }
 
     public class TrackEntry

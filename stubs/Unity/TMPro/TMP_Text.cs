@@ -76,6 +76,23 @@ namespace TMPro
             }
         }
 
+        /// <summary>The box around the laid-out lines.</summary>
+        public Bounds bounds
+        {
+            get
+            {
+                TMP_TextInfo info = textInfo;
+                if (info.lineCount == 0) return new Bounds(Vector3.zero, Vector3.zero);
+                Vector2 min = info.lineInfo[0].lineExtents.min, max = info.lineInfo[0].lineExtents.max;
+                for (int i = 1; i < info.lineCount; i++)
+                {
+                    min = new Vector2(Mathf.Min(min.x, info.lineInfo[i].lineExtents.min.x), Mathf.Min(min.y, info.lineInfo[i].lineExtents.min.y));
+                    max = new Vector2(Mathf.Max(max.x, info.lineInfo[i].lineExtents.max.x), Mathf.Max(max.y, info.lineInfo[i].lineExtents.max.y));
+                }
+                return new Bounds(new Vector3((min.x + max.x) / 2, (min.y + max.y) / 2, 0), new Vector3(max.x - min.x, max.y - min.y, 0));
+            }
+        }
+
         public void SetText(string text)
         {
             this.text = text;

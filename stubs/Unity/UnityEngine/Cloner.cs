@@ -40,7 +40,7 @@ namespace UnityEngine
 
         private static GameObject CreateTree(GameObject source, Dictionary<Object, Object> map)
         {
-            var go = new GameObject(source.name) { tag = source.tag, layer = source.layer };
+            var go = new GameObject(source.name) { tag = source.tag, layer = source.layer, placeholder = source.placeholder };
             if (!source.activeSelf) go.SetActive(false);
             if (source._transform is RectTransform srt) go.AddComponent<RectTransform>().sizeDelta = srt.sizeDelta;
             go._transform.localPosition = source._transform.localPosition;

@@ -14,6 +14,8 @@
 //   void PressBack()                   the back key (KeyCode.Escape) is down during the next frame.
 //   void FillPlaceholders(component)   fills the component's serialized reference fields with blank
 //                                      placeholder objects, as Resources.Load does for prefabs.
+//   GameObject NewPlaceholder(name)    a scene object standing for content that was never written: a
+//                                      child or component the game asks it for is made blank on demand.
 //   void Shutdown()                    OnApplicationQuit to all, destroys every object and resets the
 //                                      loop, so that a game can boot again in the same process.
 using System;
@@ -139,7 +141,10 @@ namespace UnityEngine
 
         public static void PressBack() { backPending = true; }
 
-        public static void FillPlaceholders(Component component) { Placeholders.Fill(component, 3); }
+        public static void FillPlaceholders(Component component) { Placeholders.Fill(component, Placeholders.Depth); }
+
+        /// <summary>A scene object whose content was never written: a blank placeholder.</summary>
+        public static GameObject NewPlaceholder(string name) { return new GameObject(name) { placeholder = true }; }
 
         public static void Shutdown()
         {
@@ -230,6 +235,8 @@ namespace UnityEngine
             if (!mb.awoken)
             {
                 mb.awoken = true;
+                // A placeholder's component wakes with the references its (unwritten) prefab held.
+                if (mb.go.placeholder) Placeholders.Fill(mb, Placeholders.Depth);
                 Call(mb, "Awake");
             }
             if (mb.enabled && !mb.live && !mb.destroyed && mb.go.activeInHierarchy)

@@ -16,6 +16,11 @@ namespace UnityEngine
         internal bool isAsset;
         /// <summary>On a root: kept across scene loads (DontDestroyOnLoad).</summary>
         internal bool kept;
+        /// <summary>
+        /// A blank placeholder for scene or prefab content that was never written: what the game asks
+        /// it for (a child by name, a component by concrete type) is made blank on demand.
+        /// </summary>
+        internal bool placeholder;
 
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
@@ -109,14 +114,14 @@ namespace UnityEngine
         {
             foreach (Component c in components)
                 if (c is T t) return t;
-            return default(T);
+            return placeholder && GetComponent(typeof(T)) is T made ? made : default(T);
         }
 
         public Component GetComponent(Type type)
         {
             foreach (Component c in components)
                 if (type.IsInstanceOfType(c)) return c;
-            return null;
+            return placeholder ? Placeholders.Made(this, type) : null;
         }
 
         public T[] GetComponents<T>()
@@ -131,7 +136,7 @@ namespace UnityEngine
         {
             var found = new List<T>();
             Collect(found, includeInactive, true);
-            return found.Count > 0 ? found[0] : default(T);
+            return found.Count > 0 ? found[0] : placeholder ? GetComponent<T>() : default(T);
         }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)

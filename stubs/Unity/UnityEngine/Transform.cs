@@ -80,6 +80,7 @@ namespace UnityEngine
                 Transform next = null;
                 foreach (Transform c in current.children)
                     if (c.name == part) { next = c; break; }
+                if (next == null && current.go.placeholder) next = Placeholders.Child(current.go, part).transform;
                 if (next == null) return null;
                 current = next;
             }

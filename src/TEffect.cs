@@ -1,0 +1,7 @@
+/// <summary>
+/// The effect sets EffectsManager hands out.
+/// </summary>
+public enum TEffect
+{
+	Skill,
+}
