@@ -29,6 +29,12 @@ namespace Havoc.Tests
             Assert.True(Run(() => SceneManager.GetActiveScene().name == "HomeScreen", 30), "Home never loaded");
         }
 
+        /// <summary>Starts the game-server stand-in again after a test stopped it.</summary>
+        public void Restart()
+        {
+            Server = GameServer.StandInServer.Start(Url);
+        }
+
         /// <summary>Runs frames until the condition holds or the timeout passes.</summary>
         public bool Run(Func<bool> condition, double timeoutSeconds = 15)
         {
