@@ -10,7 +10,8 @@
 //                                      (60 when unset).
 //   bool RunUntil(cond, timeout)       runs frames until cond() holds (true) or timeout seconds pass (false).
 //   bool QuitRequested                 set by Application.Quit.
-//   bool SendMessageToActive(name, m)  GameObject.SendMessage(m) to the newest active object so named.
+//   bool SendMessageToActive(name, m)  GameObject.SendMessage(m) to the newest active object so named
+//                                      ("Parent/Child" names a child by its parent's name).
 //   void PressBack()                   the back key (KeyCode.Escape) is down during the next frame.
 //   void FillPlaceholders(component)   fills the component's serialized reference fields with blank
 //                                      placeholder objects, as Resources.Load does for prefabs.
@@ -129,13 +130,23 @@ namespace UnityEngine
         {
             GameObject target = null;
             foreach (GameObject go in LiveGameObjects())
-                if (go.name == objectName && go.activeInHierarchy) target = go;
+                if (NamePathMatches(go, objectName) && go.activeInHierarchy) target = go;
             if (target == null)
             {
                 Debug.Log("No active object named " + objectName);
                 return false;
             }
             target.SendMessage(method);
+            return true;
+        }
+
+        /// <summary>"A/B" names an object B whose parent is A (as GameObject.Find's paths do).</summary>
+        private static bool NamePathMatches(GameObject go, string path)
+        {
+            string[] parts = path.Split('/');
+            Transform t = go.transform;
+            for (int i = parts.Length - 1; i >= 0; i--, t = t.parent)
+                if (t == null || t.gameObject.name != parts[i]) return false;
             return true;
         }
 
