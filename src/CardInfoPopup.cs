@@ -5,7 +5,9 @@ using LanviMex.Utils;
 /// <summary>
 /// Card details: the card, its name, rarity and description, level, combo count, a note about the
 /// card from the caller, and tabs with its skills and health by level. A card in the player's
-/// inventory can be upgraded from here through the UpgradeCardPopup this popup keeps.
+/// inventory can be upgraded from here through the UpgradeCardPopup this popup keeps; an uncrafted
+/// mythic is crafted (CraftCardPopup) once its fragments suffice, else the popup tells where to find
+/// them (FragmentCallToActionPopup). The screen's card lists are told what changed.
 /// </summary>
 public class CardInfoPopup : Popup
 {
@@ -120,8 +122,8 @@ public class CardInfoPopup : Popup
         ComboCountPanel.SetActive(ShowComboCount);
         ComboCountText.text = Managers.Combo.GetCombosByComboCardID(cardData.CardID).Count.ToString();
 
-        // Only the player's own inventory cards can be upgraded.
-        UpgradeButton.SetActive(ShowUpgrade && !IsRewardCard && !IsOpponentCard && Managers.Deck.GetCard(cardData.UnitIndex) != null);
+        // Only the player's own inventory cards can be upgraded, and uncrafted mythics crafted.
+        UpgradeButton.SetActive(ShowUpgrade && !IsRewardCard && !IsOpponentCard && (cardData.IsUncrafted || Managers.Deck.GetCard(cardData.UnitIndex) != null));
 
         SkillsView.showSkillsForCard(cardData.CardID, cardData.Level);
         HealthView.showHealthProgressionForCard(cardData.CardID, cardData.Level);
@@ -144,7 +146,38 @@ public class CardInfoPopup : Popup
     /// </summary>
     public void OnUpgrade()
     {
-        ShowUpgradePopup();
+        if (_cardData.IsUncrafted)
+        {
+            ShowCraftPopup();
+        }
+        else
+        {
+            ShowUpgradePopup();
+        }
+    }
+
+    /// <summary>
+    /// Crafting needs the fragments of the first level; the screen's lists are rebuilt once the
+    /// card has been crafted.
+    /// </summary>
+    private void ShowCraftPopup()
+    {
+        if (!_cardData.IsReadyToUpgrade)
+        {
+            Managers.Popup.Load<FragmentCallToActionPopup>(null).Init(_cardData).Show();
+            return;
+        }
+        CraftCardPopup popup = Managers.Popup.Load<CraftCardPopup>(null).Init(_cardData, Card);
+        popup.setOnHide((Popup a) =>
+        {
+            InventoryCard crafted = Managers.Deck.GetMythicCardById(_cardData.CardID);
+            if (popup.cardCrafted && crafted != null)
+            {
+                ShowCard(new ServiceCardData(crafted));
+                Messenger.Broadcast("REFRESH_CARD_INVENTORY");
+            }
+        });
+        popup.Show();
     }
 
     public void ShowUpgradePopup()
@@ -153,13 +186,28 @@ public class CardInfoPopup : Popup
     }
 
     /// <summary>
-    /// After an upgrade this popup shows the card as it is now.
+    /// After an upgrade this popup shows the card as it is now. A fusion (the card became another
+    /// unit), a mythic or a deck change rebuilds the screen's lists; a plain upgrade updates the
+    /// one card.
     /// </summary>
     private void OnUpgradeCardPopupHidden(Popup popup)
     {
-        if (UpgradeCardPopup.changesMade && Managers.Deck.GetCard(_cardData.UnitIndex) != null)
+        if (!UpgradeCardPopup.changesMade)
         {
-            ShowCard(new ServiceCardData(Managers.Deck.GetCard(_cardData.UnitIndex)));
+            return;
+        }
+        UnitIndex unitIndex = UpgradeCardPopup.cardData.UnitIndex;
+        if (Managers.Deck.GetCard(unitIndex) != null)
+        {
+            ShowCard(new ServiceCardData(Managers.Deck.GetCard(unitIndex)));
+        }
+        if (UpgradeCardPopup.needCardScrollerUpdate || UpgradeCardPopup.isMythic || unitIndex != _cardData.UnitIndex)
+        {
+            Messenger.Broadcast("REFRESH_CARD_INVENTORY");
+        }
+        else if (Managers.Deck.GetCard(unitIndex) != null)
+        {
+            Messenger<ServiceCardData>.Broadcast("UPDATE_CARD_IN_INVENTORY", _cardData);
         }
     }
 

@@ -686,6 +686,7 @@ public class EditDeckSceneController : MonoBehaviour
             }
         }
 
+        hasUnsavedDeckChanges |= numCards > 0;
         DeckCardCountText.text = "0";
         LibraryCardCountText.text = LibraryScroller.UnfilteredCount.ToString();
     }
@@ -1693,6 +1694,15 @@ public class EditDeckSceneController : MonoBehaviour
         LibraryScroller.Init(cardsInInventory, true);
         LibraryScroller.SortBy(CardScrollerViewNew.SortOrder.DustFirst);
         LibraryCardCountText.text = cardsInInventory.Count.ToString();
+    }
+
+    /// <summary>
+    /// The recycle button: salvages every card in the bin. An empty bin does nothing.
+    /// </summary>
+    public void OnRecycleCards()
+    {
+        if (_RecycleCardData.Count == 0) return;
+        StartCoroutine(ConsumeCards());
     }
 
     public void RecycleAllCommonCards()

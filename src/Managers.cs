@@ -51,6 +51,8 @@ public class Managers : AbstractManagers
 	[Manager] public static MailboxManager Mailbox { get; private set; }
 	[Manager] public static PerformanceManager Performance { get; private set; }
 	[Manager] public static NotificationManager Notification { get; private set; }
+	[Manager] public static EffectsManager Effects { get; private set; }
+	[Manager] public static ExperimentManager Experiment { get; private set; }
 	[Manager] public static IAPManager IAP { get; private set; }
 	[Manager] public static SteamManager Steam { get; private set; }
 }

@@ -72,11 +72,13 @@ public class NotificationManager : GameManager
 
 	public void CancelAll()
 	{
+		Debug.Log("Notifications cancelled");
 		LocalNotification.CancelAllNotifications();
 	}
 
 	private static void Schedule(int id, long delaySeconds, string message)
 	{
+		Debug.Log("Notification " + id + " scheduled in " + delaySeconds + " s: " + message);
 		LocalNotification.SendNotification(id, TimeSpan.FromSeconds(delaySeconds), AppInfo.ProductName, message);
 	}
 }

@@ -350,7 +350,7 @@ public class StoreManager : GameManager
 			ServiceRewardData reward = PurchaseReward(item, response);
 			if (!reward.IsEmpty())
 			{
-				Managers.Popup.Load<RewardPopup>().Init(reward, item, true, "UI/cardbabies_crate_open", item.Name).ShowOrQueue();
+				Managers.Popup.Load<RewardPopup>().Init(reward, item, true, "UI/cardbabies_crate_open", item.Name).Show();
 			}
 		}
 		Finish(callback, response);

@@ -151,6 +151,7 @@ namespace Synodex
 				{
 					PlayerPrefs.SetInt(CacheKey, Version);
 					DownloadSize = 0;
+					Debug.Log("Asset bundle " + _data.name + " version " + Version + " downloaded");
 				}
 				else
 				{

@@ -48,13 +48,13 @@ namespace GameServer
         void RegisterAccounts()
         {
             _handlers["getUserAccount"] = GetUserAccount;
-            _handlers["init"] = c => { ClaimLoginBonus(c); AllBlocks(c); };
+            _handlers["init"] = c => { ClaimLoginBonus(c); AllBlocks(c); ResumeBlock(c); };
             _handlers["update"] = AllBlocks;
             _handlers["getUserData"] = c => Send(c, "user_data", "user_tasks");
             _handlers["setUserFlag"] = c => { UserData(c)["flags"][c.Str("flag")] = c.Int("value"); Send(c, "user_data"); };
             _handlers["setUserName"] = c => { UserData(c)["name"] = c.Str("name"); Send(c, "user_data"); };
-            _handlers["setAge"] = c => { UserData(c)["age"] = c.Int("age"); Send(c, "user_data"); };
-            _handlers["skipTutorial"] = c => { UserData(c)["flags"]["tutorial"] = 1; Send(c, "user_data"); };
+            _handlers["setAge"] = c => { UserData(c)["age"] = c.Int("age"); CommonFields(c); Send(c, "user_data"); };
+            _handlers["skipTutorial"] = SkipTutorial;
             _handlers["selectStarterPack"] = SelectStarterPack;
             _handlers["recordAdBoost"] = c =>
             {
@@ -67,7 +67,7 @@ namespace GameServer
             _handlers["getUserProfile"] = GetUserProfile;
             _handlers["getVersionNumber"] = c => { };
             _handlers["recordEvent"] = c => { };
-            _handlers["recordPerformanceData"] = c => { };
+            _handlers["recordPerformanceData"] = c => _performanceReports.Add(c.Str("performance_data"));
             _handlers["getMailMessages"] = c => Send(c, "mail_messages");
             _handlers["markMessageAsRead"] = c => { SetMailStatus(c, 1); Send(c, "mail_messages"); };
             _handlers["claimMessageRewards"] = c =>
@@ -104,6 +104,15 @@ namespace GameServer
             user["last_energy_update_time"] = Now;
             user["last_stam_update_time"] = Now;
             foreach (JToken hero in player["user_heroes"]) hero["user_id"] = user["user_id"];
+            if ((int)Static["config_data"]["show_intro"] == 1)
+            {
+                // With the intro on, a new account starts before the tutorial: no leader chosen, only
+                // the first mission open (skipTutorial gives the rest).
+                user["flags"]["tutorial"] = 0;
+                user["starter_hero_id"] = 0;
+                user["num_missions_won"] = 0;
+                player["missions"] = new JObject { ["1"] = new JObject { ["level"] = 1, ["complete"] = 0 } };
+            }
             Players[id] = player;
             // A new player finds an invite from the first guild.
             ((JArray)Guilds.Properties().First().Value["invites"]).Add(MemberOf(user, Member, "Guild Leader"));
@@ -111,6 +120,7 @@ namespace GameServer
             c.Answer["new_user"] = id;
             c.Answer["new_password"] = player["password"];
             c.Answer["new_install"] = 1;
+            c.Answer["new_user_data"] = user.DeepClone();
             Send(c, "user_data");
         }
 
@@ -120,16 +130,22 @@ namespace GameServer
             foreach (var block in Static) c.Answer[block.Key] = block.Value.DeepClone();
             foreach (var block in c.Player)
                 if (!PrivateKeys.Contains(block.Key)) c.Answer[block.Key] = block.Value.DeepClone();
-            c.Answer["client_version"] = 0;
             c.Answer["max_energy"] = UserData(c)["max_energy"];
             c.Answer["max_stamina"] = UserData(c)["max_stamina"];
             c.Answer["daily_bonus_reset_time"] = (Now / 86400 + 1) * 86400;
             c.Answer["store_items"] = _game["store_items"].DeepClone();
             c.Answer["character_token"] = "";
+            CommonFields(c);
             MissionBlocks(c);
             EventBlocks(c);
             GuildBlocks(c);
             ArenaBlocks(c);
+        }
+
+        /// <summary>The analytics fields the server keeps for the player: the age given to the age question (0: not asked).</summary>
+        static void CommonFields(Call c)
+        {
+            c.Answer["common_fields"] = new JObject { ["player_age"] = (int?)UserData(c)["age"] ?? 0 };
         }
 
         /// <summary>Copies the named player blocks into the answer.</summary>
@@ -230,6 +246,21 @@ namespace GameServer
             deck["commander"] = Hero(c, heroId).DeepClone();
             deck["units"] = new JArray(((JObject)c.Player["user_units"]).Properties().Select(p => p.Value.DeepClone()));
             Send(c, "user_data", "user_units", "user_decks", "user_heroes");
+        }
+
+        /// <summary>Skipping the tutorial leaves the player where the tutorial does: the starting player's leader and missions, tutorial flag 1.</summary>
+        void SkipTutorial(Call c)
+        {
+            JObject user = UserData(c), start = (JObject)_newPlayer["user_data"];
+            user["flags"]["tutorial"] = 1;
+            if ((int)user["starter_hero_id"] == 0) user["starter_hero_id"] = start["starter_hero_id"];
+            user["num_missions_won"] = Math.Max((int)user["num_missions_won"], (int)start["num_missions_won"]);
+            JObject missions = (JObject)c.Player["missions"];
+            foreach (JProperty p in ((JObject)_newPlayer["missions"]).Properties())
+                if (missions[p.Name] == null || (int)p.Value["complete"] > (int)missions[p.Name]["complete"]) missions[p.Name] = p.Value.DeepClone();
+            MissionBlocks(c);
+            AchievementBlocks(c);
+            Send(c, "user_data");
         }
 
         void GetUserProfile(Call c)

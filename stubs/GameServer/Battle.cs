@@ -20,6 +20,7 @@ namespace GameServer
             {
                 JObject mission = Static["mission_data"][c.Str("mission_id")] as JObject;
                 if (mission == null || c.Player["missions"][c.Str("mission_id")] == null) { c.Fail("This mission is locked."); return; }
+                if (!ActiveDeck(c)["units"].Any()) { c.Fail("Your active deck is not valid."); return; }
                 if (!Spend(c, "energy", (int)mission["energy"])) return;
                 StartBattle(c, MissionBattle, (int)mission["id"], (string)mission["enemy_name"], 0, (int)mission["commander"],
                     (int)mission["commander_level"], (JArray)mission["deck"]);
@@ -41,12 +42,12 @@ namespace GameServer
             _handlers["startChallenge"] = StartChallenge;
             _handlers["fightGuildWar"] = c =>
             {
-                if (Guild(c) == null) { c.Fail("You are not in a guild."); return; }
+                if (!StartRumbleFight(c)) return;
                 StartBattle(c, GuildWarBattle, 0, "Rival Guild", 0, 1002, 1, (JArray)_game["opponent_deck"]);
             };
             _handlers["fightGuildSiege"] = c =>
             {
-                if (Guild(c) == null) { c.Fail("You are not in a guild."); return; }
+                if (!StartSiegeFight(c)) return;
                 StartBattle(c, SiegeBattle, c.Int("slot_id"), "Siege Defender", 0, 1003, 1, (JArray)_game["opponent_deck"]);
             };
             _handlers["playCard"] = PlayCard;
@@ -57,6 +58,46 @@ namespace GameServer
                 if (battle == null) { c.Fail("No battle."); return; }
                 EndBattle(c, battle, false);
                 c.Answer["battle_data"] = BattleData(c, battle, new JObject { [((int)battle["turn"]).ToString()] = new JObject() });
+            };
+        }
+
+        /// <summary>A battle left open is answered in init as active_battle_data: the battle at the player's turn, with
+        /// state_data giving both sides' field, hand and health (units keyed by uid + 1, as the client reads them).</summary>
+        void ResumeBlock(Call c)
+        {
+            JObject battle = c.Player["battle"] as JObject;
+            if (battle == null) return;
+            int turn = (int)battle["turn"];
+            JObject data = BattleData(c, battle, new JObject { [(turn - 1).ToString()] = new JObject(), [turn.ToString()] = new JObject() });
+            data["state_data"] = new JObject
+            {
+                ["attacker_state"] = SideState(battle, "field", "hand", "health", "player_maxhealth"),
+                ["defender_state"] = SideState(battle, "enemy_field", null, "enemy_health", "enemy_maxhealth")
+            };
+            c.Answer["active_battle_data"] = data;
+        }
+
+        static JObject SideState(JObject battle, string field, string hand, string health, string maxHealth)
+        {
+            var order = new JObject();
+            var units = new JObject();
+            int at = 0;
+            foreach (JToken uid in battle[field])
+            {
+                order[(string)uid] = (at++).ToString();
+                units[((int)uid + 1).ToString()] = new JObject
+                {
+                    ["a"] = battle["card_map"][(string)uid]["attack"], ["m"] = battle["card_map"][(string)uid]["health"], ["r"] = 0,
+                    ["st"] = new JObject(), ["sk"] = new JObject()
+                };
+            }
+            var cards = new JObject();
+            if (hand != null)
+                foreach (JToken uid in battle[hand]) cards[cards.Count.ToString()] = uid;
+            return new JObject
+            {
+                ["field"] = battle[field].DeepClone(), ["health"] = battle[health], ["max_health"] = battle[maxHealth],
+                ["hidden_field_order"] = order, ["hand"] = cards, ["drawn"] = cards.DeepClone(), ["units"] = units
             };
         }
 
@@ -258,7 +299,11 @@ namespace GameServer
                 reward = new JObject { ["gold"] = 10, ["event"] = new JObject { ["event_id"] = e["id"], ["points"] = points } };
                 c.Answer["active_events"] = ActiveEvents(c);
             }
-            else if (won && type == GuildWarBattle) reward = new JObject { ["guild_war_points"] = 10, ["gold"] = 10 };
+            else if (won && type == GuildWarBattle)
+            {
+                reward = new JObject { ["guild_war_points"] = 10, ["gold"] = 10 };
+                if (Guild(c) != null) Guild(c)["war_kills"] = ((int?)Guild(c)["war_kills"] ?? 0) + 1;
+            }
             else if (won && type == SiegeBattle)
             {
                 JObject guild = Guild(c);

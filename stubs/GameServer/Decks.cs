@@ -49,10 +49,12 @@ namespace GameServer
             _handlers["salvageUnitList"] = c => Salvage(c, c.Ints("units").ToArray());
             _handlers["startFusion"] = c =>
             {
-                var parts = c.Ints("components");
-                if (parts.Count == 0 || parts.Any(i => Units(c)[i.ToString()] == null) || Card(c.Int("fusion_id")) == null) { c.Fail("Cannot fuse these cards."); return; }
-                parts.ForEach(i => Units(c).Remove(i.ToString()));
-                c.Answer["upgraded_unit_index"] = AddUnit(c, c.Int("fusion_id"), 1)["unit_index"];
+                // Two copies of the fusion card at the same level fuse into one a level higher.
+                var parts = c.Ints("components").Distinct().Select(i => Units(c)[i.ToString()]).ToList();
+                if (parts.Count != 2 || parts.Any(u => u == null || (int)u["unit_id"] != c.Int("fusion_id") || (int)u["level"] != (int)parts[0]["level"])
+                    || (int)parts[0]["level"] > ((JArray)Card(c.Int("fusion_id"))["upgrade"]).Count) { c.Fail("Cannot fuse these cards."); return; }
+                parts.ForEach(u => Units(c).Remove((string)u["unit_index"]));
+                c.Answer["upgraded_unit_index"] = AddUnit(c, c.Int("fusion_id"), (int)parts[0]["level"] + 1)["unit_index"];
                 UnitsChanged(c);
             };
             _handlers["craftMythicCard"] = c =>
@@ -67,14 +69,14 @@ namespace GameServer
             {
                 JToken offer = Static["hero_store"].FirstOrDefault(h => (int)h["id"] == c.Int("hero_id"));
                 if (offer == null || Hero(c, c.Int("hero_id")) != null) { c.Fail("This hero cannot be bought."); return; }
-                if (!Spend(c, "money", (int)offer["sc_cost"])) return;
+                if (!Spend(c, "tokens", (int)offer["sc_cost"])) return;
                 AddHero(c, (int?)offer["card_id"] ?? c.Int("hero_id"));
                 Send(c, "user_heroes", "user_data");
             };
             _handlers["tutorialGiveUpgradeCard"] = c =>
             {
                 JObject unit = AddUnit(c, (int)Static["config_data"]["tutorial_upgrade_card"], 1);
-                c.Answer["new_cards"] = new JArray((int)unit["unit_index"]);
+                c.Answer["new_cards"] = new JArray((int)unit["unit_id"]);
                 UnitsChanged(c);
             };
         }

@@ -62,6 +62,7 @@ namespace GameServer
                 if ((long?)e["start_time"] == null) e["start_time"] = Now / 86400 * 86400 - 86400;
                 if ((long?)e["end_time"] == null) e["end_time"] = (long)e["start_time"] + 8 * 86400;
                 if ((int)e["type"] == 8) e["match_start_time"] = Now / 3600 * 3600;
+                if ((int)e["type"] == 9) SiegeTimes(c, e);
                 e["points"] = mine["points"];
                 e["has_claimed"] = mine["has_claimed"];
                 foreach (JToken m in e["milestone_reward"] ?? new JArray())

@@ -28,6 +28,7 @@ namespace GameServer
                     ["members"] = new JArray(), ["invites"] = new JArray(), ["feed"] = new JArray()
                 };
                 Join(c, (JObject)Guilds[id.ToString()], Leader);
+                Send(c, "user_data");
             };
             _handlers["updateGuild"] = GuildBlocks;
             _handlers["joinGuild"] = c =>
@@ -109,7 +110,7 @@ namespace GameServer
             _handlers["getGuildWarStatus"] = GuildBlocks;
             _handlers["joinGuildSiege"] = c =>
             {
-                if (Guild(c) == null) { c.Fail("You are not in a guild."); return; }
+                if (Guild(c) == null || (int)Me(c, Guild(c))["member_role"] < Officer) { c.Fail("Only officers can do this."); return; }
                 Guild(c)["siege_joined"] = 1;
                 GuildBlocks(c);
             };
@@ -117,11 +118,12 @@ namespace GameServer
             _handlers["selectUserGuildSiegeLocation"] = c => { c.Player["siege_slot"] = c.Int("slot_id"); GuildBlocks(c); };
             _handlers["selectGuildSiegeLocation"] = c =>
             {
-                if (Guild(c) == null) { c.Fail("You are not in a guild."); return; }
+                if (Guild(c) == null || (int)Me(c, Guild(c))["member_role"] < Officer) { c.Fail("Only officers can do this."); return; }
                 var slots = c.Ints("slot_id");
                 var locations = c.Ints("location_id");
                 var chosen = (JObject)(Guild(c)["siege_locations"] ?? (Guild(c)["siege_locations"] = new JObject()));
                 for (int i = 0; i < Math.Min(slots.Count, locations.Count); i++) chosen[slots[i].ToString()] = locations[i];
+                Guild(c)["siege_battle_time"] = Now + SiegePrepSeconds;
                 GuildBlocks(c);
             };
             _handlers["setGuildSiegeDefenseDeck"] = c =>
@@ -131,6 +133,59 @@ namespace GameServer
                 GuildBlocks(c);
             };
             _handlers["getGuildSiegeHistory"] = c => c.Answer["guild_siege_history"] = _game["guild_siege_history"].DeepClone();
+        }
+
+        /// <summary>How long the siege's preparation goes on once an officer has picked the islands.</summary>
+        const int SiegePrepSeconds = 10;
+
+        /// <summary>
+        /// The siege event's phase times for the player's guild: opt-in until the guild joins; then (matchmaking at
+        /// once) preparation until SiegePrepSeconds after the islands are picked; then the battle for an hour,
+        /// scoring for an hour and the claim for a day.
+        /// </summary>
+        void SiegeTimes(Call c, JObject e)
+        {
+            JObject guild = Guild(c);
+            long battle = guild == null || (int?)guild["siege_joined"] != 1 ? Now + 7200 : (long?)guild["siege_battle_time"] ?? Now + 3600;
+            e["opt_in_end_time"] = guild == null || (int?)guild["siege_joined"] != 1 ? Now + 3600 : Now - 2;
+            e["matchmaking_end_time"] = (long)e["opt_in_end_time"] + 1;
+            e["prep_end_time"] = battle;
+            e["tracking_end_time"] = battle + 3600;
+            e["scoring_end_time"] = battle + 7200;
+            e["end_time"] = battle + 86400;
+        }
+
+        /// <summary>Rumble energy: full at each new match (hourly), one spent per fight.</summary>
+        int RumbleEnergy(Call c, int spend)
+        {
+            JToken war = _game["events"].First(e => (int)e["type"] == 8);
+            JObject mine = EventProgress(c, (int)war["id"]);
+            if ((long?)mine["energy_match"] != Now / 3600)
+            {
+                mine["energy_match"] = Now / 3600;
+                mine["energy"] = war["energy"]["max_value"];
+            }
+            mine["energy"] = (int)mine["energy"] - spend;
+            return (int)mine["energy"];
+        }
+
+        /// <summary>Checks a rumble fight (a guild, energy left) and spends its energy.</summary>
+        bool StartRumbleFight(Call c)
+        {
+            if (Guild(c) == null) { c.Fail("You are not in a guild."); return false; }
+            if (RumbleEnergy(c, 0) <= 0) { c.Fail("Energy refreshes with each match."); return false; }
+            RumbleEnergy(c, 1);
+            return true;
+        }
+
+        /// <summary>Checks a siege attack: the guild in the siege, its battle phase, attacks left.</summary>
+        bool StartSiegeFight(Call c)
+        {
+            JObject guild = Guild(c);
+            if (guild == null || (int?)guild["siege_joined"] != 1) { c.Fail("Your guild is not in the siege."); return false; }
+            if (((long?)guild["siege_battle_time"] ?? long.MaxValue) > Now) { c.Fail("The siege battle has not begun."); return false; }
+            if (((int?)guild["siege_attacks"] ?? 0) >= (int)_game["guild_siege_status"]["max_attacks"]) { c.Fail("No attacks left."); return false; }
+            return true;
         }
 
         JObject Guild(Call c) { return Guilds[(string)c.Player["faction_id"] ?? "0"] as JObject; }
@@ -186,7 +241,7 @@ namespace GameServer
         static JObject GuildView(JObject guild)
         {
             JObject view = (JObject)guild.DeepClone();
-            foreach (string key in new[] { "feed", "siege_joined", "siege_locations", "siege_points", "siege_attacks" }) view.Remove(key);
+            foreach (string key in new[] { "feed", "siege_joined", "siege_locations", "siege_points", "siege_attacks", "siege_battle_time", "war_kills" }) view.Remove(key);
             view["num_members"] = ((JArray)guild["members"]).Count;
             view["active_members"] = view["online_members"] = view["num_members"];
             view["total_rating"] = guild["members"].Sum(m => (int?)m["level"] ?? 0) * 10;
@@ -222,9 +277,15 @@ namespace GameServer
             c.Answer["guild_war_next_start"] = Now + 86400;
             if (guild != null)
             {
-                c.Answer["guild_war_event_data"] = ActiveEvents(c).First(e => (int)e["id"] == (int)war["id"]);
+                JObject warData = (JObject)ActiveEvents(c).First(e => (int)e["id"] == (int)war["id"]);
+                warData["energy"]["current_value"] = RumbleEnergy(c, 0);
+                c.Answer["guild_war_event_data"] = warData;
                 c.Answer["guild_war_matches"] = _game["guild_war_matches"].DeepClone();
-                c.Answer["guild_war_current_match"] = _game["guild_war_matches"][0].DeepClone();
+                JObject match = (JObject)_game["guild_war_matches"][0].DeepClone();
+                match["us_name"] = guild["name"];
+                match["us_icon"] = guild["icon_id"];
+                match["us_kills"] = guild["war_kills"] ?? 0;
+                c.Answer["guild_war_current_match"] = match;
             }
 
             JObject siege = (JObject)_game["guild_siege_status"].DeepClone();
@@ -242,6 +303,7 @@ namespace GameServer
             }
             else siege["locations"] = new JArray();
             c.Answer["guild_siege_status"] = siege;
+            c.Answer["active_events"] = ActiveEvents(c);
             c.Answer["guild_siege_history"] = _game["guild_siege_history"].DeepClone();
         }
     }

@@ -55,7 +55,9 @@ namespace GameServer
         readonly object _lock = new object();
         readonly Dictionary<string, Action<Call>> _handlers = new Dictionary<string, Action<Call>>();
         readonly Random _random = new Random();
+        const string BundlePath = "/bundles/";
         static readonly HashSet<string> Open = new HashSet<string> { "getUserAccount", "getVersionNumber", "recordEvent", "recordPerformanceData" };
+        readonly List<string> _performanceReports = new List<string>();
         Thread _thread;
 
         /// <summary>Starts listening on the URL's host and port (any path under it) and returns once listening.</summary>
@@ -97,6 +99,24 @@ namespace GameServer
             lock (_lock) return (JObject)Players[userId]?.DeepClone();
         }
 
+        /// <summary>For tests: the performance_data texts recordPerformanceData has received, oldest first.</summary>
+        public string[] PerformanceReports()
+        {
+            lock (_lock) return _performanceReports.ToArray();
+        }
+
+        /// <summary>For tests: changes what the server holds for this player.</summary>
+        public void EditPlayer(string userId, Action<JObject> edit)
+        {
+            lock (_lock) edit((JObject)Players[userId]);
+        }
+
+        /// <summary>For tests: changes the static blocks sent from now on (game.json "static").</summary>
+        public void EditStatic(Action<JObject> edit)
+        {
+            lock (_lock) edit(Static);
+        }
+
         void Serve()
         {
             while (true)
@@ -119,6 +139,12 @@ namespace GameServer
                     AddFields(call.Request, HttpUtility.ParseQueryString(reader.ReadToEnd()));
             }
             string path = context.Request.Url.AbsolutePath.TrimEnd('/');
+            if (path.StartsWith(BundlePath))
+            {
+                // Bundles are art: each is served as a blank placeholder file.
+                Reply(context, "application/octet-stream", Encoding.UTF8.GetBytes("placeholder bundle " + path.Substring(BundlePath.Length)));
+                return;
+            }
             call.Message = call.Str("message", path.Substring(path.LastIndexOf('/') + 1));
 
             string body;
@@ -133,9 +159,13 @@ namespace GameServer
                 }
                 body = call.Answer.ToString(Formatting.None);
             }
-            byte[] bytes = Encoding.UTF8.GetBytes(body);
+            Reply(context, "application/json", Encoding.UTF8.GetBytes(body));
+        }
+
+        static void Reply(HttpListenerContext context, string contentType, byte[] bytes)
+        {
             context.Response.StatusCode = 200;
-            context.Response.ContentType = "application/json";
+            context.Response.ContentType = contentType;
             context.Response.ContentLength64 = bytes.Length;
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             context.Response.Close();
@@ -147,10 +177,38 @@ namespace GameServer
                 if (key != null) into[key] = fields[key];
         }
 
-        /// <summary>What every answer carries: result, the request echoed, the time and a constant version.</summary>
-        static JObject Envelope(JObject request)
+        /// <summary>What every answer carries: result, the request echoed, the time and the server's version.</summary>
+        JObject Envelope(JObject request)
         {
-            return new JObject { ["result"] = true, ["request"] = request, ["time"] = Now, ["version"] = "1" };
+            return new JObject { ["result"] = true, ["request"] = request, ["time"] = Now, ["version"] = Version };
+        }
+
+        /// <summary>The server's version: "1" until changed, as a deploy would, here or in the file "version" of HAVOC_SERVER_DATA.</summary>
+        public string Version
+        {
+            get { return File.Exists(VersionFile) ? File.ReadAllText(VersionFile).Trim() : "1"; }
+            set { File.WriteAllText(VersionFile, value); }
+        }
+
+        string VersionFile { get { return Path.Combine(Path.GetDirectoryName(_worldFile), "version"); } }
+
+        /// <summary>
+        /// The blocks the client may cache (game.json "data_cache": [{id, version}]): a sent block is listed in
+        /// `data_cache`, and left out when the client's `<id>_version` says it holds that version already.
+        /// </summary>
+        void DataCache(Call call)
+        {
+            var listed = new JArray();
+            foreach (JToken entry in _game["data_cache"])
+            {
+                string id = (string)entry["id"];
+                if (call.Answer[id] == null) continue;
+                listed.Add(entry.DeepClone());
+                if (call.Str(id + "_version") != (string)entry["version"]) continue;
+                call.Answer.Remove(id);
+                Console.WriteLine("GameServer: " + id + " left out of " + call.Message + ", the client holds version " + entry["version"]);
+            }
+            if (listed.Count > 0) call.Answer["data_cache"] = listed;
         }
 
         void Handle(Call call)
@@ -169,6 +227,7 @@ namespace GameServer
                 return;
             }
             handler(call);
+            DataCache(call);
             if (call.Player != null) SaveWorld();
         }
 

@@ -18,8 +18,8 @@ namespace GameServer
                 BuyStoreItem(c, c.Int("item_id"), true, item?["box_discount"]);
             };
             _handlers["buyChallengeReward"] = c => BuyStoreItem(c, c.Int("challenge_reward_id"), false, null);
-            _handlers["rechargeEnergy"] = c => Recharge(c, "energy", "max_energy", (int?)Static["config_data"]["energy_recharge_cost"] ?? 0);
-            _handlers["rechargeStamina"] = c => Recharge(c, "stamina", "max_stamina", (int?)Static["config_data"]["stamina_recharge_cost"] ?? 0);
+            _handlers["rechargeEnergy"] = c => Recharge(c, "energy", "max_energy", "energy_recharge_time", "last_energy_update_time", (int?)Static["config_data"]["energy_recharge_cost"] ?? 0);
+            _handlers["rechargeStamina"] = c => Recharge(c, "stamina", "max_stamina", "stamina_recharge_time", "last_stam_update_time", (int?)Static["config_data"]["stamina_recharge_cost"] ?? 0);
             _handlers["refillChallengeEnergy"] = c =>
             {
                 JToken e = _game["events"].FirstOrDefault(ev => (int?)ev["challenge_data"]?["id"] == c.Int("challenge_id"));
@@ -99,10 +99,14 @@ namespace GameServer
             Send(c, "user_data", "user_units", "user_items", "user_heroes");
         }
 
-        void Recharge(Call c, string currency, string max, int gems)
+        /// <summary>Fills energy or stamina up for the recharge cost per missing point, as the client prices it.</summary>
+        void Recharge(Call c, string currency, string max, string every, string last, int gemsPerPoint)
         {
-            if (!Spend(c, "tokens", gems)) return;
-            UserData(c)[currency] = UserData(c)[max];
+            JObject user = UserData(c);
+            Regen(user, currency, max, every, last);
+            if (!Spend(c, "tokens", gemsPerPoint * Math.Max(0, (int)user[max] - (int)user[currency]))) return;
+            user[currency] = user[max];
+            user[last] = Now;
             Send(c, "user_data");
         }
 

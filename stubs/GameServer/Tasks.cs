@@ -16,16 +16,16 @@ namespace GameServer
             {
                 JToken combo = Recipe(c.Int("card1"), c.Int("card2"));
                 if (combo == null) { c.Fail("These cards make no combo."); return; }
-                int rarity = (int)Card((int)combo["card_id"])["rarity"];
-                AddTask(c, Research, c.Int("slot_index"), c.Int("card1"), c.Int("card2"), (int?)Static["research_times"][rarity.ToString()] ?? 60);
+                if (c.Int("slot_index") > (int)UserData(c)["max_research_slots"] || Tasks(c).Any(t => (int)t["task_type"] == Research && (int)t["slot_index"] == c.Int("slot_index")))
+                { c.Fail("This research slot is not free."); return; }
+                AddTask(c, Research, c.Int("slot_index"), c.Int("card1"), c.Int("card2"), ResearchTime(c.Int("card1"), c.Int("card2")));
                 Send(c, "user_tasks", "user_data");
             };
             _handlers["buyResearch"] = c =>
             {
                 JToken combo = Recipe(c.Int("card1"), c.Int("card2"));
                 if (combo == null) { c.Fail("These cards make no combo."); return; }
-                int rarity = (int)Card((int)combo["card_id"])["rarity"];
-                if (!Spend(c, "tokens", FinishNowCost((int?)Static["research_times"][rarity.ToString()] ?? 60, "speed_up"))) return;
+                if (!Spend(c, "tokens", FinishNowCost(ResearchTime(c.Int("card1"), c.Int("card2")), "speed_up"))) return;
                 AddCombo(c, combo);
             };
             _handlers["completeResearch"] = c =>
@@ -46,13 +46,17 @@ namespace GameServer
 
             _handlers["startComboMastery"] = c =>
             {
-                int level = MasteryLevel(c, c.Int("combo_id")) + 1;
-                float days = (float?)Static["combo_mastery_levels"][level.ToString()]?["time"] ?? 0f;
+                int level = MasteryLevel(c, c.Int("combo_id")) + 1, token = 2000000 + c.Int("combo_id");
+                JToken data = Static["combo_mastery_levels"][level.ToString()];
+                if (data == null) { c.Fail("This combo is fully mastered."); return; }
+                if (ItemCount(c, token) < (int)data["shard_cost"]) { c.Fail("Not enough mastery tokens."); return; }
+                AddItem(c, token, -(int)data["shard_cost"]);
+                float days = (float)data["time"];
                 AddTask(c, Mastery, 0, c.Int("combo_id"), 0, (int)(days * 86400));
-                Send(c, "user_tasks", "user_combo_mastery", "user_items");
+                Send(c, "user_tasks", "user_items");
             };
-            _handlers["doInstantComboMastery"] = c => { RaiseMastery(c, c.Int("combo_id")); Send(c, "user_combo_mastery", "user_data"); };
-            _handlers["updateComboMastery"] = c => { FinishMastery(c); Send(c, "user_tasks", "user_combo_mastery"); };
+            _handlers["doInstantComboMastery"] = c => { RaiseMastery(c, c.Int("combo_id")); Send(c, "user_combo_mastery_stats", "user_combo_mastery", "user_data"); };
+            _handlers["updateComboMastery"] = c => { FinishMastery(c); Send(c, "user_tasks", "user_combo_mastery_stats", "user_combo_mastery"); };
             _handlers["speedUpComboMastery"] = c => Rush(c, Mastery, "speed_up");
             _handlers["useComboMasterySpeedUpItem"] = c => UseSpeedUpItem(c, Mastery, "mastery_speed_up_time");
 
@@ -77,6 +81,7 @@ namespace GameServer
                 if (!Spend(c, "tokens", (int?)cost["instant_hc_cost"] ?? 0)) return;
                 hero["training_level"] = (int)hero["training_level"] + 1;
                 UnitsChanged(c);
+                SquadChanged(c);
             };
             _handlers["completeHeroTraining"] = c =>
             {
@@ -85,6 +90,7 @@ namespace GameServer
                 JObject hero = Hero(c, (int)task["task_id_1"]);
                 hero["training_level"] = (int)hero["training_level"] + 1;
                 UnitsChanged(c);
+                SquadChanged(c);
                 Send(c, "user_tasks");
             };
             _handlers["updateHeroTraining"] = c =>
@@ -95,6 +101,7 @@ namespace GameServer
                     hero["training_level"] = (int)hero["training_level"] + 1;
                     task.Remove();
                 }
+                SquadChanged(c);
                 Send(c, "user_tasks", "user_heroes");
                 c.Answer["training_levels"] = Static["training_levels"].DeepClone();
                 c.Answer["hero_training_upgrades"] = Static["hero_training_upgrades"].DeepClone();
@@ -104,16 +111,17 @@ namespace GameServer
                 JObject other = Players[c.Str("target_user_id")] as JObject ?? c.Player;
                 c.Answer["user_hero_squad"] = other["user_hero_squad"].DeepClone();
                 c.Answer["max_hero_squad_slots"] = Static["config_data"]["max_hero_squad_slots"];
-                c.Answer["user_hero_squad_bonuses"] = new JArray();
+                c.Answer["user_hero_squad_bonuses"] = SquadBonuses((JArray)other["user_hero_squad"]);
             };
             _handlers["setHeroSquad"] = c =>
             {
-                c.Player["user_hero_squad"] = new JArray(c.Ints("heroes").Select(id => Hero(c, id)).Where(h => h != null)
-                    .Select((h, i) => { JToken hero = h.DeepClone(); hero["squad_id"] = i + 1; return hero; }));
-                Send(c, "user_hero_squad");
-                c.Answer["user_hero_squad_bonuses"] = new JArray();
+                var chosen = c.Ints("heroes");
+                if (chosen.Count > (int)Static["config_data"]["max_hero_squad_slots"]) { c.Fail("The squad is full."); return; }
+                foreach (JToken hero in c.Player["user_heroes"]) hero["squad_id"] = chosen.Contains((int)hero["hero_id"]) ? 1 : 0;
+                SquadChanged(c);
+                Send(c, "user_heroes");
             };
-            _handlers["getChallengeHeroSquadBonuses"] = c => c.Answer["challenge_hero_squad_bonuses"] = new JArray();
+            _handlers["getChallengeHeroSquadBonuses"] = c => c.Answer["challenge_hero_squad_bonuses"] = SquadBonuses((JArray)c.Player["user_hero_squad"]);
         }
 
         static JArray Tasks(Call c) { return (JArray)c.Player["user_tasks"]; }
@@ -123,6 +131,13 @@ namespace GameServer
             return Static["combo_data"].FirstOrDefault(r =>
                 ((int)r["cards"]["card1"] == card1 && (int)r["cards"]["card2"] == card2) ||
                 ((int)r["cards"]["card1"] == card2 && (int)r["cards"]["card2"] == card1));
+        }
+
+        /// <summary>Seconds from research_times for the ingredients' average rarity, rounded up (an hour if absent).</summary>
+        int ResearchTime(int card1, int card2)
+        {
+            int rarity = (int)Math.Ceiling(((int)Card(card1)["rarity"] + (int)Card(card2)["rarity"]) / 2.0);
+            return (int?)Static["research_times"][rarity.ToString()] ?? 3600;
         }
 
         static void AddTask(Call c, int type, int slot, int id1, int id2, int seconds)
@@ -162,8 +177,7 @@ namespace GameServer
             long left = Math.Max(0, (long)task["end_time"] - Now);
             if (costKey != "" && !Spend(c, "tokens", FinishNowCost(left, costKey))) return;
             task["end_time"] = Now;
-            if (type == Mastery) FinishMastery(c);
-            Send(c, "user_tasks", "user_data", "user_combo_mastery");
+            Send(c, "user_tasks", "user_data");
         }
 
         int FinishNowCost(long seconds, string costKey)
@@ -180,8 +194,7 @@ namespace GameServer
             if (data == null || task == null || ItemCount(c, c.Int("item_id")) < 1) { c.Fail("This item cannot be used."); return; }
             AddItem(c, c.Int("item_id"), -1);
             task["end_time"] = Math.Max(Now, (long)task["end_time"] - ((int?)data[timeKey] ?? 0));
-            if (type == Mastery) FinishMastery(c);
-            Send(c, "user_tasks", "user_items", "user_combo_mastery");
+            Send(c, "user_tasks", "user_items");
         }
 
         void AddCombo(Call c, JToken recipe)
@@ -198,7 +211,32 @@ namespace GameServer
                 ["skills"] = card["skill"].DeepClone()
             };
             UserData(c)["discovered_combos"] = ((JArray)c.Player["user_combos"]).Count;
-            Send(c, "user_combos", "user_tasks", "user_data");
+            if (!c.Player["user_combo_mastery_stats"].Any(m => (int)m["card_id"] == cardId))
+                ((JArray)c.Player["user_combo_mastery_stats"]).Add(new JObject
+                {
+                    ["card_id"] = cardId, ["unit_id"] = cardId, ["level"] = 1, ["mastery_level"] = 0, ["cards"] = recipe["cards"].DeepClone(),
+                    ["max_stats"] = MasteryStats(cardId, 0), ["next_level_stats"] = MasteryStats(cardId, 1)
+                });
+            Send(c, "user_combos", "user_combo_mastery_stats", "user_tasks", "user_data");
+        }
+
+        /// <summary>The squad (heroes with squad_id 1, as they are now) is sent with its bonuses.</summary>
+        void SquadChanged(Call c)
+        {
+            c.Player["user_hero_squad"] = new JArray(c.Player["user_heroes"].Where(h => (int?)h["squad_id"] == 1).Select(h => h.DeepClone()));
+            Send(c, "user_hero_squad");
+            c.Answer["user_hero_squad_bonuses"] = SquadBonuses((JArray)c.Player["user_hero_squad"]);
+        }
+
+        /// <summary>The boosts each squad hero has reached by its training level, summed by type and id.</summary>
+        JArray SquadBonuses(JArray squad)
+        {
+            var boosts = squad.SelectMany(h => Static["hero_training_upgrades"].Where(u => (int)u["id"] == (int)h["hero_id"])
+                .SelectMany(u => u["upgrade"]).Where(l => (int)l["level"] <= (int)h["training_level"]).Select(l => l["boost"]));
+            return new JArray(boosts.GroupBy(b => (string)b["type"] + "/" + (string)b["id"]).Select(g => new JObject
+            {
+                ["type"] = g.First()["type"], ["id"] = g.First()["id"], ["mult"] = g.Sum(b => (float)b["mult"]), ["y"] = g.Sum(b => (int?)b["y"] ?? 0)
+            }));
         }
 
         static int MasteryLevel(Call c, int cardId)
@@ -206,12 +244,31 @@ namespace GameServer
             return (int?)c.Player["user_combo_mastery"][cardId.ToString()]?["level"] ?? 0;
         }
 
-        static void RaiseMastery(Call c, int cardId)
+        void RaiseMastery(Call c, int cardId)
         {
-            c.Player["user_combo_mastery"][cardId.ToString()] = new JObject { ["level"] = MasteryLevel(c, cardId) + 1 };
+            int level = MasteryLevel(c, cardId) + 1;
+            c.Player["user_combo_mastery"][cardId.ToString()] = new JObject { ["level"] = level };
+            JToken stats = c.Player["user_combo_mastery_stats"].FirstOrDefault(m => (int)m["card_id"] == cardId);
+            if (stats == null) return;
+            stats["mastery_level"] = level;
+            stats["max_stats"] = MasteryStats(cardId, level);
+            stats["next_level_stats"] = MasteryStats(cardId, level + 1);
         }
 
-        static void FinishMastery(Call c)
+        /// <summary>The card's top level stats raised by the boost of a mastery level (none at 0).</summary>
+        JObject MasteryStats(int cardId, int masteryLevel)
+        {
+            JObject card = Card(cardId);
+            JToken top = card["upgrade"].LastOrDefault() ?? card;
+            float boost = (float?)Static["combo_mastery_levels"][masteryLevel.ToString()]?["boost"] ?? 1f;
+            return new JObject
+            {
+                ["unit_id"] = cardId, ["level"] = top["level"] ?? 1, ["mastery_level"] = masteryLevel, ["rarity"] = card["rarity"],
+                ["attack"] = (int)Math.Ceiling((int)top["attack"] * boost), ["health"] = (int)Math.Ceiling((int)top["health"] * boost)
+            };
+        }
+
+        void FinishMastery(Call c)
         {
             foreach (JToken task in Tasks(c).Where(t => (int)t["task_type"] == Mastery && (long)t["end_time"] <= Now).ToList())
             {

@@ -1,5 +1,5 @@
 // Part of the Unity player stand-in: prints the boot as it happens, as a player's log would show it:
-// each manager of the Managers object as it reaches Started, and MANAGERS_BECAME_READY.
+// each manager of the Managers object as it reaches Started, MANAGERS_BECAME_READY, and each popup shown.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -9,6 +9,7 @@ namespace Player
     public sealed class BootLog
     {
         private readonly HashSet<string> started = new HashSet<string>();
+        private readonly HashSet<Popup> shown = new HashSet<Popup>();
         private bool listening;
 
         public void Frame()
@@ -27,6 +28,11 @@ namespace Player
                     Console.WriteLine("[Player] manager " + p.Name + " (" + manager.GetType().Name + ") Started");
                 }
             }
+            var visible = new HashSet<Popup>(Array.FindAll(UnityEngine.Object.FindObjectsOfType<Popup>(), x => x.State != Popup.TState.Hidden));
+            foreach (Popup popup in visible)
+                if (!shown.Contains(popup)) Console.WriteLine("[Player] popup " + popup.GetType().Name + " shown");
+            shown.Clear();
+            shown.UnionWith(visible);
         }
     }
 }

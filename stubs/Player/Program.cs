@@ -1,7 +1,8 @@
 // Stand-in for the Unity player running the built game: starts the game-server stand-in on the URL in
 // Resources/AppInfo.json, loads the first scene "BootLoader" from the scene table and runs frames until
 // Application.Quit. Typed lines are the touches: "NAME METHOD" sends METHOD to the active GameObject
-// named NAME (as a tk2d button wired in the scene does), "back" is the device's back key, "quit" quits.
+// named NAME (as a tk2d button wired in the scene does), "back" is the device's back key, "pause" and
+// "resume" send the app to the background and back, "quit" quits.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -17,7 +18,7 @@ namespace Player
         public static int Main(string[] args)
         {
             GameServer.StandInServer server = GameServer.StandInServer.Start(ServerUrl());
-            Console.WriteLine("Havoc player. Type: NAME METHOD (touch), back, quit.");
+            Console.WriteLine("Havoc player. Type: NAME METHOD (touch), back, pause, resume, quit.");
 
             var lines = new ConcurrentQueue<string>();
             new Thread(() =>
@@ -54,10 +55,22 @@ namespace Player
                 EngineLoop.PressBack();
                 return;
             }
+            if (line == "pause" || line == "resume")
+            {
+                EngineLoop.Pause(line == "pause");
+                return;
+            }
+            if (line.StartsWith("type "))
+            {
+                // The device keyboard: the text goes into the newest text field on screen.
+                tk2dUITextInput[] fields = UnityEngine.Object.FindObjectsOfType<tk2dUITextInput>();
+                if (fields.Length > 0) fields[fields.Length - 1].Text = line.Substring(5);
+                return;
+            }
             int space = line.LastIndexOf(' ');
             if (space <= 0)
             {
-                Console.WriteLine("Unknown command: " + line + " (NAME METHOD, back, quit)");
+                Console.WriteLine("Unknown command: " + line + " (NAME METHOD, back, pause, resume, quit)");
                 return;
             }
             EngineLoop.SendMessageToActive(line.Substring(0, space).Trim(), line.Substring(space + 1));

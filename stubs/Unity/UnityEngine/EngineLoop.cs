@@ -13,6 +13,8 @@
 //   bool SendMessageToActive(name, m)  GameObject.SendMessage(m) to the newest active object so named
 //                                      ("Parent/Child" names a child by its parent's name).
 //   void PressBack()                   the back key (KeyCode.Escape) is down during the next frame.
+//   void Pause(paused)                 the app goes to the background (true) or comes back (false):
+//                                      OnApplicationPause(paused) to every active script.
 //   void FillPlaceholders(component)   fills the component's serialized reference fields with blank
 //                                      placeholder objects, as Resources.Load does for prefabs.
 //   GameObject NewPlaceholder(name)    a scene object standing for content that was never written: a
@@ -151,6 +153,12 @@ namespace UnityEngine
         }
 
         public static void PressBack() { backPending = true; }
+
+        public static void Pause(bool paused)
+        {
+            foreach (MonoBehaviour mb in behaviours.ToArray())
+                if (!mb.destroyed && mb.go.activeInHierarchy) Call(mb, "OnApplicationPause", paused);
+        }
 
         public static void FillPlaceholders(Component component) { Placeholders.Fill(component, Placeholders.Depth); }
 

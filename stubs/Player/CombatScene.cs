@@ -1,0 +1,30 @@
+// Stand-in for the content of the game's CombatScreen scene (not written): the board object carries the
+// BoardView and its CombatAnimator, and the animator's Board is that view, as the scene wires them; the
+// play slots (left, right and result card) are full card views.
+using System;
+using UnityEngine;
+
+namespace Player
+{
+    public static class CombatScene
+    {
+        /// <summary>Puts BoardView and CombatAnimator on BoardSceneController.board, and card views on the play slots.</summary>
+        public static void Build(Component controller)
+        {
+            var board = controller.GetType().GetField("board")?.GetValue(controller) as GameObject;
+            Type viewType = SceneTable.GameType("BoardView"), animatorType = SceneTable.GameType("CombatAnimator");
+            if (board == null || viewType == null || animatorType == null) return;
+            Component view = board.AddComponent(viewType);
+            Component animator = board.AddComponent(animatorType);
+            animatorType.GetField("Board").SetValue(animator, view);
+            EngineLoop.FillPlaceholders(view);
+            EngineLoop.FillPlaceholders(animator);
+            Type cardType = SceneTable.GameType("CardViewFull");
+            foreach (string slot in new[] { "PlayLeftCard", "PlayRightCard", "PlayResultCard" })
+            {
+                var slotObject = viewType.GetField(slot)?.GetValue(view) as GameObject;
+                if (slotObject != null && cardType != null) EngineLoop.FillPlaceholders(slotObject.AddComponent(cardType));
+            }
+        }
+    }
+}

@@ -1,0 +1,30 @@
+// Stand-in for the content of the game's EditDeckScreen scene and its popups' prefabs (not written), as
+// their inspectors wire them:
+// - the deck picker's add-deck button prefab: a layout with a button and no DeckEntry (DeckSelectPopup
+//   tells the deck entries from it that way), so a plain object rather than a blank placeholder, which
+//   would make a DeckEntry when asked for one;
+// - the craft popup's rarity effects, one slot a rarity (0 to 5), left empty: the effects are art.
+using System;
+using UnityEngine;
+
+namespace Player
+{
+    public static class EditDeckScene
+    {
+        public static void Build()
+        {
+            Type craftType = SceneTable.GameType("CraftCardPopup");
+            if (Resources.Load("Prefabs/Popups/CraftCardPopup", craftType) is Component craft)
+                craftType.GetField("CardRarityPrefabs").SetValue(craft, new GameObject[6]);
+
+            Type popupType = SceneTable.GameType("DeckSelectPopup");
+            Component popup = Resources.Load("Prefabs/Popups/DeckSelectPopup", popupType) as Component;
+            if (popup == null) return;
+            var button = new GameObject("AddDeckButton");
+            button.AddComponent<tk2dUILayout>();
+            button.AddComponent<tk2dUIItem>();
+            button.SetActive(false);
+            popupType.GetField("AddDeckButtonPrefab").SetValue(popup, button);
+        }
+    }
+}

@@ -1,0 +1,60 @@
+// Stand-in for the content of the game's ResearchScreen scene (not written): the row of research pods
+// as the scene's inspector wires them into ResearchSceneController.ResearchSlots. Pods are named
+// "ResearchSlot 1".."ResearchSlot 3" with Index 1..3, so a pod is touched as
+// "ResearchSlot 1 OnClickHandler"; the mastery pod is the controller's "MasterySlot" field. The
+// progress popups' ItemPrefab (a speed-up item button) carries the two ItemViews those popups read;
+// the complete popup's RarityPrefabs has a slot for each rarity, with no effect art (null).
+using System;
+using UnityEngine;
+
+namespace Player
+{
+    public static class ResearchScene
+    {
+        private const int Pods = 3;
+
+        /// <summary>Fills ResearchSceneController.ResearchSlots with pods numbered from 1.</summary>
+        public static void Build(Component controller)
+        {
+            Type slotType = SceneTable.GameType("ResearchSlot");
+            if (slotType == null) return;
+            Array slots = Array.CreateInstance(slotType, Pods);
+            for (int i = 0; i < Pods; i++)
+            {
+                var slotObject = EngineLoop.NewPlaceholder("ResearchSlot " + (i + 1));
+                slotObject.transform.SetParent(controller.transform, false);
+                Component slot = slotObject.AddComponent(slotType);
+                slotType.GetField("Index").SetValue(slot, i + 1);
+                EngineLoop.FillPlaceholders(slot);
+                slots.SetValue(slot, i);
+            }
+            controller.GetType().GetField("ResearchSlots").SetValue(controller, slots);
+
+            foreach (string popup in new[] { "ResearchProgressPopup", "MasteryProgressPopup" })
+            {
+                var prefab = (GameObject)controller.GetType().GetField(popup + "Prefab").GetValue(controller);
+                Type popupType = SceneTable.GameType(popup);
+                if (prefab != null && popupType != null) popupType.GetField("ItemPrefab").SetValue(prefab.GetComponent(popupType), ItemButton());
+            }
+
+            var complete = (GameObject)controller.GetType().GetField("ResearchCompletePopupPrefab").GetValue(controller);
+            Type completeType = SceneTable.GameType("ResearchCompletePopup");
+            if (complete != null && completeType != null) completeType.GetField("RarityPrefabs").SetValue(complete.GetComponent(completeType), new GameObject[Rarities]);
+        }
+
+        private const int Rarities = 7;
+        private static GameObject _itemButton;
+
+        /// <summary>An inactive item button kept across scene loads, with its two ItemViews.</summary>
+        private static GameObject ItemButton()
+        {
+            if (_itemButton != null) return _itemButton;
+            Type itemView = SceneTable.GameType("ItemView");
+            _itemButton = EngineLoop.NewPlaceholder("ItemPrefab");
+            _itemButton.SetActive(false);
+            UnityEngine.Object.DontDestroyOnLoad(_itemButton);
+            for (int i = 0; i < 2; i++) EngineLoop.FillPlaceholders(_itemButton.AddComponent(itemView));
+            return _itemButton;
+        }
+    }
+}

@@ -1,0 +1,294 @@
+using System.Collections.Generic;
+using System.Linq;
+using DorvaDex.Data;
+using LanviMex.Data;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Havoc.Tests
+{
+    /// <summary>
+    /// The EditDeck screen's card jobs: upgrade, instant upgrade and fusion from the card info popup,
+    /// recycling, mythic crafting, the archive and filters, the free upgrade card tutorial and the
+    /// inventory sync; and the rules they rest on.
+    /// </summary>
+    [Collection("Game")]
+    public class CardTests
+    {
+        private readonly GameFixture game;
+
+        public CardTests(GameFixture game)
+        {
+            this.game = game;
+        }
+
+        private EditDeckSceneController OpenEditDeck()
+        {
+            DeckTests.GoTo(game, TScreen.EditDeck, "EditDeckScreen");
+            return Object.FindObjectOfType<EditDeckSceneController>();
+        }
+
+        private void Leave()
+        {
+            Assert.True(game.Run(() => !Managers.Popup.popupIsOpen, 15), "a popup stayed open");
+            DeckTests.GoTo(game, TScreen.Home, "HomeScreen");
+        }
+
+        private JObject Stored() { return DeckTests.Stored(game); }
+
+        private JToken StoredUnit(UnitIndex index) { return Stored()["user_units"][index.RawValue.ToString()]; }
+
+        /// <summary>Opens the card's info popup from the scroller and its upgrade popup from there.</summary>
+        private UpgradeCardPopup OpenUpgrade(CardScrollerViewNew scroller, InventoryCard card, out CardInfoPopup info)
+        {
+            info = scroller.InfoPopup.Init(new ServiceCardData(card), null);
+            info.Show();
+            Assert.Same(info, DeckTests.Shown<CardInfoPopup>(game));
+            Assert.True(info.UpgradeButton.activeSelf);
+            info.OnUpgrade();
+            return DeckTests.Shown<UpgradeCardPopup>(game);
+        }
+
+        private void CloseUpgrade(UpgradeCardPopup upgrade, CardInfoPopup info)
+        {
+            Assert.True(game.Run(() => upgrade.IsTouchEnabled, 15));
+            upgrade.Hide();
+            Assert.True(game.Run(() => upgrade.State == Popup.TState.Hidden));
+            info.Hide();
+        }
+
+        private InventoryCard UpgradableDeckCard()
+        {
+            return Managers.Deck.CurrentDeckCards.OrderBy(c => c.Level)
+                .First(c => !Managers.Card.IsFusionReady(c) && c.Level < new ServiceCardData(c).Stats.MaxLevel);
+        }
+
+        [Fact]
+        public void Upgrading_a_card_spends_its_salvage_cost_and_the_screen_shows_the_new_level()
+        {
+            EditDeckSceneController screen = OpenEditDeck();
+            InventoryCard card = UpgradableDeckCard();
+            int level = card.Level, rarity = Managers.Card.GetCardByID(card.UnitId).Rarity;
+            int cost = Managers.Card.GetCardUpgradeCost(rarity, level, level + 1);
+            int salvage = (int)Stored()["user_data"]["salvage"];
+            Assert.True(cost > 0 && salvage >= cost);
+
+            UpgradeCardPopup upgrade = OpenUpgrade(screen.DeckScroller, card, out CardInfoPopup info);
+            upgrade.OnNormalUpgradeCard();
+            Assert.True(game.Run(() => (int)StoredUnit(card.UnitIndex)["level"] == level + 1));
+            Assert.Equal(salvage - cost, (int)Stored()["user_data"]["salvage"]);
+            Assert.True(game.Run(() => Managers.Player.SalvagePoints == salvage - cost));
+
+            CloseUpgrade(upgrade, info);
+            Assert.Equal(level + 1, Managers.Deck.GetCard(card.UnitIndex).Level);
+            Assert.Equal(level + 1, screen.DeckScroller.GetAllCardsData().Single(c => c.UnitIndex == card.UnitIndex).Level);
+            Assert.StartsWith("Level " + (level + 1) + "/", info.LevelText.text);
+            Leave();
+        }
+
+        [Fact]
+        public void An_instant_upgrade_spends_gold_at_the_price_per_watt()
+        {
+            EditDeckSceneController screen = OpenEditDeck();
+            InventoryCard card = UpgradableDeckCard();
+            int level = card.Level, rarity = Managers.Card.GetCardByID(card.UnitId).Rarity;
+            int price = Managers.Card.GetInstantCardUpgradeCost(rarity, level, level + 1);
+            Assert.Equal(Mathf.CeilToInt(Managers.Card.GetCardUpgradeCost(rarity, level, level + 1) * Managers.Player.ConfigData.InstantUpgradeSCPerWatt), price);
+            JObject before = Stored();
+
+            UpgradeCardPopup upgrade = OpenUpgrade(screen.DeckScroller, card, out CardInfoPopup info);
+            upgrade.OnInstantUpgradeCard();
+            Assert.True(game.Run(() => (int)StoredUnit(card.UnitIndex)["level"] == level + 1));
+            Assert.Equal((int)before["user_data"]["money"] - price, (int)Stored()["user_data"]["money"]);
+            Assert.Equal((int)before["user_data"]["salvage"], (int)Stored()["user_data"]["salvage"]);
+
+            CloseUpgrade(upgrade, info);
+            Assert.Equal(level + 1, Managers.Deck.GetCard(card.UnitIndex).Level);
+            Leave();
+        }
+
+        [Fact]
+        public void Fusing_two_copies_at_the_end_of_a_tier_makes_one_card_a_level_higher()
+        {
+            EditDeckSceneController screen = OpenEditDeck();
+            InventoryCard card = Managers.Deck.GetCardsInInventory()
+                .First(c => !Managers.Deck.IsCardInDeck(c.UnitIndex) && Managers.Deck.GetFusionCardPair(new ServiceCardData(c)) != null);
+            InventoryCard pair = Managers.Deck.GetFusionCardPair(new ServiceCardData(card));
+            Assert.Equal(card.UnitId, pair.UnitId);
+            Assert.Equal(card.Level, pair.Level);
+            int level = card.Level;
+
+            UpgradeCardPopup upgrade = OpenUpgrade(screen.LibraryScroller, card, out CardInfoPopup info);
+            upgrade.OnNormalUpgradeCard();
+            Assert.True(game.Run(() => StoredUnit(card.UnitIndex) == null && StoredUnit(pair.UnitIndex) == null, 15));
+            JToken fused = Stored()["user_units"].Values().Single(u => (int)u["unit_id"] == card.UnitId && (int)u["level"] == level + 1);
+            UnitIndex fusedIndex = UnitIndex.FromRaw((int)fused["unit_index"]);
+
+            CloseUpgrade(upgrade, info);
+            Assert.Null(Managers.Deck.GetCard(card.UnitIndex));
+            Assert.Null(Managers.Deck.GetCard(pair.UnitIndex));
+            Assert.Equal(level + 1, Managers.Deck.GetCard(fusedIndex).Level);
+            Assert.True(game.Run(() => screen.LibraryScroller.GetAllCardsData().Any(c => c.UnitIndex == fusedIndex)));
+            Assert.DoesNotContain(screen.LibraryScroller.GetAllCardsData(), c => c.UnitIndex == card.UnitIndex || c.UnitIndex == pair.UnitIndex);
+            Leave();
+        }
+
+        [Fact]
+        public void Only_two_copies_of_one_card_at_the_same_tier_end_fuse()
+        {
+            // Copies below the end of their tier have no partner, and a card never pairs with itself.
+            InventoryCard low = Managers.Deck.GetCardsInInventory()
+                .First(c => !Managers.Card.IsFusionReady(c) && Managers.Deck.GetCardsInInventory().Count(o => o.UnitId == c.UnitId && o.Level == c.Level) > 1);
+            Assert.Null(Managers.Deck.GetFusionCardPair(new ServiceCardData(low)));
+            var lowData = new ServiceCardData(low);
+            Assert.False(Managers.Deck.IsValidFusion(lowData, lowData));
+
+            // The server refuses two different cards.
+            List<InventoryCard> cards = Managers.Deck.GetCardsInInventory();
+            InventoryCard a = cards.First(), b = cards.First(c => c.UnitId != a.UnitId);
+            FuseCardResponse response = null;
+            Managers.Deck.FuseCard(a.UnitId, a.UnitIndex, b.UnitIndex, r => response = r);
+            Assert.True(game.Run(() => response != null));
+            Assert.False(response.Response.Result);
+            Assert.NotNull(StoredUnit(a.UnitIndex));
+            Assert.NotNull(StoredUnit(b.UnitIndex));
+        }
+
+        [Fact]
+        public void Recycling_all_commons_removes_them_and_adds_their_recycle_value_in_salvage()
+        {
+            EditDeckSceneController screen = OpenEditDeck();
+            List<UnitIndex> commons = screen.LibraryScroller.GetAllCardsData().Where(c => c.Stats.Rarity == 1).Select(c => c.UnitIndex).ToList();
+            Assert.NotEmpty(commons);
+            int value = commons.Sum(u => Managers.Card.GetCardRecycleValue(Managers.Deck.GetCard(u)));
+            int salvage = (int)Stored()["user_data"]["salvage"];
+
+            screen.RecycleAllCommonCards();
+            Assert.Equal(commons.OrderBy(u => u.RawValue), screen.RecycleScroller.GetAllCardsData().Select(c => c.UnitIndex).OrderBy(u => u.RawValue));
+            Assert.DoesNotContain(screen.LibraryScroller.GetAllCardsData(), c => c.Stats.Rarity == 1);
+
+            screen.OnRecycleCards();
+            Assert.True(game.Run(() => commons.All(u => StoredUnit(u) == null)));
+            Assert.Equal(salvage + value, (int)Stored()["user_data"]["salvage"]);
+            Assert.True(game.Run(() => screen.RecycleScroller.UnfilteredCount == 0, 10));
+            Assert.All(commons, u => Assert.Null(Managers.Deck.GetCard(u)));
+            Assert.Equal(salvage + value, Managers.Player.SalvagePoints);
+            Leave();
+        }
+
+        [Fact]
+        public void The_free_upgrade_card_tutorial_gives_a_boost_card_that_recycles_alone()
+        {
+            EditDeckSceneController screen = OpenEditDeck();
+            int boosts = Managers.Deck.GetUpgradeBoostsInInventory().Count;
+            Messenger<TutorialAction>.Broadcast("TUTORIAL_ACTION", new TutorialAction { { "name", "giveFreeUpgradeCard" } });
+            Assert.True(game.Run(() => Managers.Deck.GetUpgradeBoostsInInventory().Count == boosts + 1));
+            InventoryCard boost = Managers.Deck.GetUpgradeBoostsInInventory().OrderBy(c => c.UnitIndex.RawValue).Last();
+            Assert.NotNull(StoredUnit(boost.UnitIndex));
+
+            Messenger<TutorialAction>.Broadcast("TUTORIAL_ACTION", new TutorialAction { { "name", "showFreeUpgradeCard" } });
+            CardReceivedPopup received = DeckTests.Shown<CardReceivedPopup>(game);
+            Messenger<TutorialAction>.Broadcast("TUTORIAL_ACTION", new TutorialAction { { "name", "putFreeUpgradeCardInInventory" } });
+            Assert.True(game.Run(() => received == null || received.State == Popup.TState.Hidden));
+            Assert.True(game.Run(() => screen.LibraryScroller.GetAllCardsData().Any(c => c.UnitIndex == boost.UnitIndex)));
+
+            // One card recycled on its own.
+            int salvage = (int)Stored()["user_data"]["salvage"];
+            int value = Managers.Card.GetCardRecycleValue(boost);
+            SalvageCardResponse response = null;
+            Managers.Deck.SalvageCard(boost.UnitIndex, r => response = r);
+            Assert.True(game.Run(() => response != null));
+            Assert.Equal(value, response.Rewards.SalvagePoints);
+            Assert.Null(StoredUnit(boost.UnitIndex));
+            Assert.Equal(salvage + value, (int)Stored()["user_data"]["salvage"]);
+            Assert.Null(Managers.Deck.GetCard(boost.UnitIndex));
+            Leave();
+        }
+
+        [Fact]
+        public void A_mythic_is_crafted_from_its_fragments_and_one_without_enough_tells_where_to_find_them()
+        {
+            EditDeckSceneController screen = OpenEditDeck();
+            List<ServiceCardData> mythics = screen.MythicsScroller.GetAllCardsData();
+            ServiceCardData poor = mythics.First(c => c.IsUncrafted && !c.IsReadyToUpgrade);
+            CardInfoPopup info = screen.MythicsScroller.InfoPopup.Init(poor, null);
+            info.Show();
+            DeckTests.Shown<CardInfoPopup>(game);
+            info.OnUpgrade();
+            DeckTests.Shown<FragmentCallToActionPopup>(game).Hide();
+            Assert.True(game.Run(() => Object.FindObjectsOfType<FragmentCallToActionPopup>().All(p => p.State == Popup.TState.Hidden)));
+            Assert.False(Managers.Deck.HasCraftedMythic(poor.CardID));
+
+            ServiceCardData mythic = mythics.First(c => c.IsUncrafted && c.IsReadyToUpgrade);
+            int fragments = Managers.Items.GetNumItem(mythic.CardID);
+            int cost = Managers.Card.GetCardUpgradeCost(5, 0, 1);
+            info.Init(mythic, null);
+            info.OnUpgrade();
+            CraftCardPopup craft = DeckTests.Shown<CraftCardPopup>(game);
+            Assert.True(game.Run(() => craft.cardCrafted && craft.IsTouchEnabled, 15));
+            Assert.Contains(Stored()["user_units"].Values(), u => (int)u["unit_id"] == mythic.CardID);
+            Assert.Equal(fragments - cost, (int)Stored()["user_items"].First(i => (int)i["id"] == mythic.CardID)["number"]);
+            Assert.True(Managers.Deck.HasCraftedMythic(mythic.CardID));
+
+            craft.Hide();
+            Assert.True(game.Run(() => screen.MythicsScroller.GetAllCardsData().Any(c => c.CardID == mythic.CardID && !c.IsUncrafted)));
+            Assert.Equal(fragments - cost, Managers.Items.GetNumItem(mythic.CardID));
+            info.Hide();
+            Leave();
+        }
+
+        [Fact]
+        public void The_archive_lists_every_card_in_columns_of_two_and_a_skill_filter_narrows_the_library()
+        {
+            EditDeckSceneController screen = OpenEditDeck();
+            screen.ShowCardArchive();
+            CardArchivePopup archive = DeckTests.Shown<CardArchivePopup>(game);
+            int cards = Managers.Card.GetAttainableCards().Count;
+            Assert.True(game.Run(() => archive.CardsContainer.ItemCount == (cards + 1) / 2 && !archive.Loading.activeSelf), archive.CardsContainer.ItemCount + " columns for " + cards + " cards, loading " + archive.Loading.activeSelf);
+            archive.Hide();
+            Assert.True(game.Run(() => !Managers.Popup.popupIsOpen));
+
+            List<ServiceCardData> library = screen.LibraryScroller.GetAllCardsData();
+            string skill = library.SelectMany(c => c.Stats.Skills).Select(s => s.SkillID).FirstOrDefault();
+            Assert.NotNull(skill);
+            screen.ShowCardFilterPopup();
+            CardFilterPopup filter = DeckTests.Shown<CardFilterPopup>(game);
+            filter.Skills.Single(t => t.name == skill).IsOn = true;
+            filter.ApplyFilter();
+            int matching = library.Count(c => c.Stats.Skills.Any(s => s.SkillID == skill));
+            Assert.Equal(matching, screen.LibraryScroller.Count);
+            Assert.True(matching < screen.LibraryScroller.UnfilteredCount);
+
+            Assert.True(game.Run(() => !Managers.Popup.popupIsOpen));
+            screen.ShowCardFilterPopup();
+            DeckTests.Shown<CardFilterPopup>(game).ClearFilter();
+            Assert.Equal(screen.LibraryScroller.UnfilteredCount, screen.LibraryScroller.Count);
+            Leave();
+        }
+
+        /// <summary>The checksum the server sends with an inventory delta, over the patched inventory.</summary>
+        private static string Checksum(IEnumerable<InventoryCard> cards)
+        {
+            return TyrantMobileService.getHash(string.Concat(cards.OrderBy(c => c.UnitIndex.RawValue).Select(c => c.UnitId + "-" + c.UnitIndex + "-" + c.Level + "-")));
+        }
+
+        [Fact]
+        public void An_inventory_delta_is_kept_when_its_checksum_matches_and_refetched_when_it_does_not()
+        {
+            InventoryCard gone = Managers.Deck.GetCardsInInventory().First(c => !Managers.Deck.IsCardInDeck(c.UnitIndex));
+            int count = Managers.Deck.Inventory.Count;
+            var rest = Managers.Deck.Inventory.Values.Where(c => c.UnitIndex != gone.UnitIndex).ToList();
+
+            Managers.Deck.OnAPIResponse(new JSONObject("{\"user_units_delta\":{\"deleted\":[" + gone.UnitIndex + "],\"checksum\":\"" + Checksum(rest) + "\"}}"));
+            game.Frames(1);
+            Assert.Null(Managers.Deck.GetCard(gone.UnitIndex));
+            Assert.Equal(count - 1, Managers.Deck.Inventory.Count);
+
+            // A mismatch asks the server for the whole inventory, which still holds the card.
+            Managers.Deck.OnAPIResponse(new JSONObject("{\"user_units_delta\":{\"checksum\":\"stale\"}}"));
+            Assert.True(game.Run(() => Managers.Deck.GetCard(gone.UnitIndex) != null));
+            Assert.Equal(Stored()["user_units"].Count(), Managers.Deck.Inventory.Count);
+        }
+    }
+}

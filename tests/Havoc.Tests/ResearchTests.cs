@@ -1,0 +1,258 @@
+using System;
+using System.Linq;
+using LanviMex.Data;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Havoc.Tests
+{
+    /// <summary>
+    /// The Research screen's jobs: combo research in a pod (started, rushed with gems, collected),
+    /// instant research, combo mastery (started with tokens, sped with an item, collected), and the
+    /// rules they rest on. Data: combo 501 = cards 1 + 2 (rarity 1 + 1), 502 = cards 3 + 11 (1 + 2);
+    /// research_times 1: 60 s, 2: 120 s; mastery level 1: 0.01 days, 1 token; the player holds 3
+    /// tokens of 502 (item 2000502) and one Mastery Boost (item 6, 3600 s).
+    /// </summary>
+    [Collection("Game")]
+    public class ResearchTests
+    {
+        private readonly GameFixture game;
+
+        public ResearchTests(GameFixture game)
+        {
+            this.game = game;
+        }
+
+        [Fact]
+        public void A_player_starts_a_research_rushes_it_with_gems_and_collects_the_combo()
+        {
+            ResearchSceneController research = OpenResearch();
+            try
+            {
+                ResearchSlot slot = research.ResearchSlots[0];
+                Assert.Equal(ResearchSlot.ResearchStatus.empty, slot.Status);
+
+                research.OnResearchSlotClick(slot);
+                ResearchPopup popup = Shown<ResearchPopup>();
+                Drop(popup.LibraryNew, 1, popup.CardSlot1);
+                Drop(popup.LibraryNew, 2, popup.CardSlot2);
+                popup.StartResearch();
+                Assert.True(game.Run(() => slot.Status == ResearchSlot.ResearchStatus.inProgress), "the research never started");
+                JToken task = Player()["user_tasks"].Single(t => (int)t["task_type"] == 1);
+                Assert.Equal(1, (int)task["slot_index"]);
+                Assert.Equal(60, (long)task["end_time"] - (long)task["start_time"]);
+                Assert.InRange(Managers.Combo.GetResearchTimeLeft(1), 55, 60);
+                Assert.Equal(0, Managers.Combo.ResearchSlotsAvailable());
+
+                int gems = Managers.Player.HardCurrency;
+                int cost = Managers.Store.GetFinishNowCost(Managers.Combo.GetResearchTimeLeft(1));
+                research.OnResearchSlotClick(slot);
+                Shown<ResearchProgressPopup>().OnFinishNow();
+                Shown<RechargePopup>().OnRechargeClick();
+                ResearchCompletePopup complete = Shown<ResearchCompletePopup>(20);
+
+                Assert.Equal(501, complete.ComboCard.CardData.CardID);
+                Assert.True(Managers.Combo.IsComboLearned(1, 2));
+                Assert.Equal(gems - cost, Managers.Player.HardCurrency);
+                Assert.Equal(ResearchSlot.ResearchStatus.empty, slot.Status);
+                JObject stored = Player();
+                Assert.Contains(stored["user_combos"], c => (int)c["card_id"] == 501);
+                Assert.DoesNotContain(stored["user_tasks"], t => (int)t["task_type"] == 1);
+                Assert.Equal(gems - cost, (int)stored["user_data"]["tokens"]);
+                complete.Hide();
+            }
+            finally
+            {
+                GoHome();
+            }
+        }
+
+        [Fact]
+        public void Instant_research_costs_gems_and_its_combo_is_mastered_with_tokens_an_item_and_collected()
+        {
+            ResearchSceneController research = OpenResearch();
+            try
+            {
+                // Instant research of combo 502: 120 s of research, bought with gems.
+                int gems = Managers.Player.HardCurrency;
+                research.OnResearchSlotClick(research.ResearchSlots[0]);
+                ResearchPopup popup = Shown<ResearchPopup>();
+                Drop(popup.LibraryNew, 3, popup.CardSlot1);
+                Drop(popup.LibraryNew, 11, popup.CardSlot2);
+                popup.InstantResearch();
+                Shown<RechargePopup>().OnRechargeClick();
+                ResearchCompletePopup complete = Shown<ResearchCompletePopup>(20);
+                Assert.Equal(502, complete.ComboCard.CardData.CardID);
+                Assert.Equal(gems - Managers.Store.GetFinishNowCost(120), Managers.Player.HardCurrency);
+                complete.Hide();
+                Assert.True(game.Run(() => !Managers.Popup.popupIsOpen));
+
+                // Mastery: one token for level 1, 0.01 days.
+                MasterySlot slot = research.MasterySlot;
+                slot.Refresh();
+                Assert.Equal(MasterySlot.MasteryStatus.empty, slot.Status);
+                research.OnMasterySlotClick(slot);
+                MasteryPopup mastery = Shown<MasteryPopup>();
+                Drop(mastery.LibraryNew, 502, mastery.CardSlot);
+                mastery.StartMastery();
+                Assert.True(game.Run(() => slot.Status == MasterySlot.MasteryStatus.inProgress), "the mastery never started");
+                Assert.Equal(2, Managers.Items.GetNumItem(2000502));
+                JToken task = Player()["user_tasks"].Single(t => (int)t["task_type"] == 3);
+                Assert.Equal(502, (int)task["task_id_1"]);
+                Assert.Equal(864, (long)task["end_time"] - (long)task["start_time"]);
+
+                bool sped = false;
+                Managers.Items.UseComboMasterySpeedUpItem(6, r => sped = r.Response.Result);
+                Assert.True(game.Run(() => sped));
+                Assert.Equal(0, Managers.Combo.GetMasteryTimeLeft());
+                slot.Refresh();
+                Assert.Equal(MasterySlot.MasteryStatus.complete, slot.Status);
+
+                research.OnMasterySlotClick(slot);
+                MasteryCompletePopup done = Shown<MasteryCompletePopup>(20);
+                Assert.Equal(1, Managers.Combo.GetComboMasteryCard(502).MasteryLevel);
+                Assert.False(Managers.Combo.IsMasteringCombo());
+                JObject stored = Player();
+                Assert.Equal(1, (int)stored["user_combo_mastery"]["502"]["level"]);
+                Assert.Equal(0, Managers.Items.GetNumItem(6));
+                done.Hide();
+            }
+            finally
+            {
+                GoHome();
+            }
+        }
+
+        [Fact]
+        public void Research_time_follows_the_ingredients_average_rarity_and_rushing_costs_by_time_left()
+        {
+            Combo same = Managers.Combo.GetComboResult(1, 2), mixed = Managers.Combo.GetComboResult(3, 11);
+            Assert.Equal(60f, Managers.Combo.GetResearchTime(same));
+            // Rarities 1 and 2 average 1.5, rounded up to 2.
+            Assert.Equal(120f, Managers.Combo.GetResearchTime(mixed));
+            // ceil(base 1 * (minutes)^0.5)
+            Assert.Equal(1, Managers.Store.GetFinishNowCost(60));
+            Assert.Equal(2, Managers.Store.GetFinishNowCost(120));
+            Assert.Equal(0, Managers.Combo.GetResearchTimeLeft(3));
+        }
+
+        [Fact]
+        public void Combos_are_found_in_either_card_order_and_preview_stats_come_from_the_ingredients()
+        {
+            Assert.Equal(501, Managers.Combo.GetComboResult(2, 1).resultCardID);
+            Assert.Same(Managers.Combo.GetComboResult(1, 2), Managers.Combo.GetComboResult(2, 1));
+            Assert.Null(Managers.Combo.GetComboResult(1, 3));
+            Assert.False(Managers.Combo.IsComboAvailable(1, 11));
+            Assert.Contains(Managers.Combo.GetCombosByComboCardID(11), c => c.resultCardID == 502);
+            Assert.Empty(Managers.Combo.GetCombosByResultCardID(1));
+
+            // Brute 2/4 (rarity 1) + Ranger 2/4 (rarity 2): rarity ceil(1.5) = 2; each stat is the
+            // scaled sum, never below the stronger ingredient.
+            Card result = Managers.Combo.CalculatePreviewComboStats(Managers.Combo.GetComboResult(3, 11));
+            float scale = Managers.Player.ConfigData.ComboBaseMultiplier;
+            Assert.Equal(2, result.Rarity);
+            Assert.Equal(Math.Max(Mathf.CeilToInt(4 * scale * result.ComboAttackMultiplier), 2), result.getLevel(1).Attack);
+            Assert.Equal(Math.Max(Mathf.CeilToInt(8 * scale * result.ComboHealthMultiplier), 4), result.getLevel(1).Health);
+        }
+
+        [Fact]
+        public void Mastery_levels_give_time_in_days_token_cost_and_boost_and_nothing_past_the_table()
+        {
+            Assert.Equal(0.01f * 86400f, Managers.Combo.GetMasteryTime(1), 1);
+            Assert.Equal(2, Managers.Combo.GetMasteryCost(2));
+            Assert.Equal(1.2f, Managers.Combo.GetMasteryBoost(2), 3);
+            Assert.Equal(0f, Managers.Combo.GetMasteryTime(3));
+            Assert.Equal(0, Managers.Combo.GetMasteryCost(3));
+        }
+
+        [Fact]
+        public void Pods_past_the_players_slots_open_ad_locked_and_the_server_keeps_them_closed()
+        {
+            ResearchSceneController research = OpenResearch();
+            try
+            {
+                // max_research_slots is 1; ad_research_tube_enabled keeps pod 2 usable by an ad.
+                ResearchSlot adPod = research.ResearchSlots[1];
+                Assert.Equal(ResearchSlot.ResearchStatus.empty, adPod.Status);
+                research.OnResearchSlotClick(adPod);
+                ResearchPopup popup = Shown<ResearchPopup>();
+                Assert.True(popup.AdLockedButtonPanel.activeSelf);
+                Assert.False(popup.ButtonPanel.activeSelf);
+                popup.Hide();
+
+                ResearchComboResponse answer = null;
+                Managers.Combo.StartResearch(3, 11, 2, r => answer = r);
+                Assert.True(game.Run(() => answer != null));
+                Assert.False(answer.Response.Result);
+                Assert.Null(Managers.Combo.GetResearchedCombo(2));
+            }
+            finally
+            {
+                GoHome();
+            }
+        }
+
+        private ResearchSceneController OpenResearch()
+        {
+            CloseAll();
+            Assert.True(game.Run(() => Managers.Screen.NavigateTo(TScreen.Research), 20), "could not leave " + Managers.Screen.CurrentScreen);
+            Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "ResearchScreen" && Managers.Screen.TouchEnabled, 20), "Research never loaded: " + SceneManager.GetActiveScene().name + " touch " + Managers.Screen.TouchEnabled + " popups " + string.Join(",", Object.FindObjectsOfType<Popup>().Where(p => p.State != Popup.TState.Hidden).Select(p => p.GetType().Name + ":" + p.State)));
+            return Object.FindObjectOfType<ResearchSceneController>();
+        }
+
+        private void CloseAll()
+        {
+            // Home queues its own popups (quests, daily rewards): each is closed as it shows.
+            game.Run(() =>
+            {
+                foreach (Popup popup in Object.FindObjectsOfType<Popup>())
+                    if (popup.State == Popup.TState.Visible) popup.Hide();
+                return !Managers.Popup.popupIsOpen && Managers.Popup.queueIsEmpty;
+            }, 10);
+        }
+
+        private void GoHome()
+        {
+            CloseAll();
+            game.Run(() => Managers.Screen.NavigateTo(TScreen.Home), 20);
+            game.Run(() => SceneManager.GetActiveScene().name == "HomeScreen" && Managers.Screen.TouchEnabled, 20);
+        }
+
+        private T Shown<T>(double seconds = 10) where T : Popup
+        {
+            T found = null;
+            Assert.True(game.Run(() => (found = Object.FindObjectsOfType<T>().FirstOrDefault(p => p.State == Popup.TState.Visible)) != null, seconds),
+                typeof(T).Name + " was never shown; shown: " + string.Join(",", Object.FindObjectsOfType<Popup>().Where(p => p.State != Popup.TState.Hidden).Select(p => p.GetType().Name + ":" + p.State)));
+            return found;
+        }
+
+        /// <summary>A library card dragged out and dropped over a slot: the scroller hands it to the popup's drop handler.</summary>
+        private void Drop(CardScrollerViewNew library, int cardId, GameObject slot)
+        {
+            CardViewFull card = null;
+            int index = -1;
+            Assert.True(game.Run(() =>
+            {
+                for (int i = 0; i < 50; i++)
+                {
+                    Transform t = library.transform.Find(library.name + " Card " + i);
+                    CardViewFull view = t != null ? t.GetComponent<CardViewFull>() : null;
+                    if (view != null && view.gameObject.activeSelf && view.CardData != null && view.CardData.CardID == cardId) { card = view; index = i; return true; }
+                }
+                return false;
+            }), "card " + cardId + " is not in the library");
+            card.transform.position = slot.transform.position;
+            Assert.True(library.OnCardDragEnd(library, index, card));
+            library.Remove(index);
+            game.Frames(0.5);
+        }
+
+        private JObject Player()
+        {
+            return game.Server.GetPlayer(Managers.Authentication.UserID);
+        }
+    }
+}
