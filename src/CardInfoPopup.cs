@@ -197,11 +197,12 @@ public class CardInfoPopup : Popup
             return;
         }
         UnitIndex unitIndex = UpgradeCardPopup.cardData.UnitIndex;
+        bool fused = unitIndex != _cardData.UnitIndex;
         if (Managers.Deck.GetCard(unitIndex) != null)
         {
             ShowCard(new ServiceCardData(Managers.Deck.GetCard(unitIndex)));
         }
-        if (UpgradeCardPopup.needCardScrollerUpdate || UpgradeCardPopup.isMythic || unitIndex != _cardData.UnitIndex)
+        if (UpgradeCardPopup.needCardScrollerUpdate || UpgradeCardPopup.isMythic || fused)
         {
             Messenger.Broadcast("REFRESH_CARD_INVENTORY");
         }

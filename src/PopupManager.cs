@@ -261,8 +261,10 @@ public class PopupManager : GameManager {
 
     public void Hide(Popup popup) {
         // Removing it keeps a hidden popup from reappearing from the queue and lets HideCoroutine
-        // destroy it.
-        popupQueue.Remove(popup);
+        // destroy it. One hidden while still queued, never shown, runs its hide step here, so what
+        // its caller hung on it (e.g. a loading popup's follow-up) still happens.
+        if (popupQueue.Remove(popup) && popup.State == Popup.TState.Hidden)
+            popup.OnHide();
 
         // Seems the best way to clean up resources of wrapper
         if (popup.State == Popup.TState.Hidden && !popup.DontDestroyOnHide)

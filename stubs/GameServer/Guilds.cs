@@ -298,6 +298,7 @@ namespace GameServer
                 {
                     location["faction_id"] = guild["faction_id"];
                     location["location_id"] = guild["siege_locations"]?[(string)location["slot_id"]] ?? location["location_id"];
+                    location["data"] = siege["available_locations"].First(a => (int)a["id"] == (int)location["location_id"]).DeepClone();
                     if ((int?)c.Player["siege_slot"] == (int)location["slot_id"]) ((JArray)location["users"]).Add(MemberOf(UserData(c), Member));
                 }
             }

@@ -200,7 +200,9 @@ namespace GameServer
         void AddCombo(Call c, JToken recipe)
         {
             int cardId = (int)recipe["card_id"];
-            ((JArray)c.Player["user_combos"]).Add(new JObject
+            // A combo researched again stays learned once (the client keys its combos by recipe).
+            if (!c.Player["user_combos"].Any(k => (int)k["card_id"] == cardId))
+                ((JArray)c.Player["user_combos"]).Add(new JObject
             {
                 ["card_id"] = cardId, ["unit_id"] = cardId, ["level"] = 1, ["mastery_level"] = 0, ["cards"] = recipe["cards"].DeepClone()
             });

@@ -1,5 +1,7 @@
 // Stand-in for the content of the game's EditDeckScreen scene and its popups' prefabs (not written), as
 // their inspectors wire them:
+// - the deck, library and mythics scrollers offer upgrades from their card info popup (the recycle
+//   bin's does not);
 // - the deck picker's add-deck button prefab: a layout with a button and no DeckEntry (DeckSelectPopup
 //   tells the deck entries from it that way), so a plain object rather than a blank placeholder, which
 //   would make a DeckEntry when asked for one;
@@ -11,8 +13,14 @@ namespace Player
 {
     public static class EditDeckScene
     {
-        public static void Build()
+        public static void Build(Component controller)
         {
+            foreach (string scroller in new[] { "DeckScroller", "LibraryScroller", "MythicsScroller" })
+            {
+                object view = controller.GetType().GetField(scroller).GetValue(controller);
+                view?.GetType().GetField("ShowUpgrade").SetValue(view, true);
+            }
+
             Type craftType = SceneTable.GameType("CraftCardPopup");
             if (Resources.Load("Prefabs/Popups/CraftCardPopup", craftType) is Component craft)
                 craftType.GetField("CardRarityPrefabs").SetValue(craft, new GameObject[6]);

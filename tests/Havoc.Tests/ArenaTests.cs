@@ -26,7 +26,19 @@ namespace Havoc.Tests
         private void GoTo(TScreen screen, string scene)
         {
             Assert.True(game.Run(() => Managers.Screen.NavigateTo(screen), 20), "could not leave " + Managers.Screen.CurrentScreen);
-            Assert.True(game.Run(() => SceneManager.GetActiveScene().name == scene && Managers.Screen.TouchEnabled, 20), scene + " never loaded");
+            Settle(scene);
+        }
+
+        /// <summary>Waits for the scene, closing what its entry shows (quests done, rewards) as a player would.</summary>
+        private void Settle(string scene)
+        {
+            Assert.True(game.Run(() => SceneManager.GetActiveScene().name == scene, 20), scene + " never loaded");
+            Assert.True(game.Run(() =>
+            {
+                foreach (Popup p in Object.FindObjectsOfType<Popup>())
+                    if (p.State == Popup.TState.Visible && p.CanClose && !(p is LoadingPopup)) p.Hide();
+                return Managers.Screen.TouchEnabled && tk2dUIManager.Instance.InputEnabled;
+            }, 20), scene + " never took touches");
         }
 
         /// <summary>Opens PvP and waits until its intro has run and the rival has come.</summary>
@@ -94,7 +106,7 @@ namespace Havoc.Tests
                 Assert.Equal(before, (int)Stored["rival"]);
                 CallToActionPopup confirm = Object.FindObjectsOfType<CallToActionPopup>().Single(p => p.State != Popup.TState.Hidden);
                 confirm.OnAction();
-                Assert.True(game.Run(() => (int)Stored["rival"] != before && Managers.Screen.TouchEnabled, 10), "rival not refreshed");
+                Assert.True(game.Run(() => Managers.Arena.PVPOpponent.UserID != before && pvp.OpponentNameText.text == Managers.Arena.PVPOpponent.Name, 10), "rival not refreshed");
                 Assert.Equal(money - cost, (int)Stored["user_data"]["money"]);
                 Assert.Equal((int)Stored["rival"], Managers.Arena.PVPOpponent.UserID);
                 Assert.Equal(Managers.Arena.PVPOpponent.Name, pvp.OpponentNameText.text);
@@ -104,7 +116,7 @@ namespace Havoc.Tests
                 int second = (int)Stored["rival"];
                 game.Frames(0.5);
                 pvp.OnRefresh();
-                Assert.True(game.Run(() => (int)Stored["rival"] != second && Managers.Screen.TouchEnabled, 10));
+                Assert.True(game.Run(() => Managers.Arena.PVPOpponent.UserID != second && pvp.OpponentNameText.text == Managers.Arena.PVPOpponent.Name, 10));
                 Assert.False(Shown<CallToActionPopup>());
             }
             finally { Home(); }
@@ -114,10 +126,11 @@ namespace Havoc.Tests
         public void Refreshing_without_the_coins_only_tells_the_player()
         {
             int money = (int)Stored["user_data"]["money"];
-            Edit(p => p["user_data"]["money"] = 1);
             PvPSceneController pvp = OpenPvP();
             try
             {
+                Edit(p => p["user_data"]["money"] = 1);
+                Assert.True(Managers.Player.SoftCurrency < Managers.Arena.PVPOpponent.RefreshCost);
                 int before = (int)Stored["rival"];
                 pvp.OnRefresh();
                 game.Frames(1);

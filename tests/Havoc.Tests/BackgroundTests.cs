@@ -184,6 +184,7 @@ namespace Havoc.Tests
             finally
             {
                 game.Server.EditStatic(s => s["config_data"]["show_download_prompt"] = 0);
+                Visible<AssetBundleDownloadPopup>()?.Hide();
             }
         }
 
@@ -340,19 +341,36 @@ namespace Havoc.Tests
         }
 
         [Fact]
-        public void Analytics_experiments_audio_effects_sign_in_and_frame_rate_run_from_the_start()
+        public void Analytics_events_go_to_kongregate_and_to_amplitude_only_when_the_config_enables_it()
         {
-            // Analytics: Kongregate gets every event; Amplitude only when config_data enables it.
             var kong = KongregateAPI.GetAPI().Analytics;
             int sent = kong.Sent.Count;
             Managers.Analytics.SendBasicEvent("test_event", new Dictionary<string, object> { { "a", 1 } });
             Assert.Contains(kong.Sent.Skip(sent), line => line.Contains("test_event"));
             Assert.DoesNotContain(Amplitude.Instance.Sent, line => line.Contains("test_event"));
 
-            // Experiments: the server's variables replace the old ones.
             try
             {
-                game.Server.EditStatic(s => s["variables"] = JObject.Parse("{\"offer\":\"7\"}"));
+                game.Server.EditStatic(s => s["config_data"]["amplitude_enabled"] = 1);
+                Managers.Initialization.UpdateGame();
+                Assert.True(game.Run(() => Managers.Player.ConfigData.AmplitudeEnabled));
+                Managers.Analytics.SendBasicEvent("test_event", new Dictionary<string, object> { { "a", 1 } });
+                Assert.Contains(Amplitude.Instance.Sent, line => line.Contains("test_event"));
+            }
+            finally
+            {
+                game.Server.EditStatic(s => ((JObject)s["config_data"]).Remove("amplitude_enabled"));
+                Managers.Initialization.UpdateGame();
+                Assert.True(game.Run(() => !Managers.Player.ConfigData.AmplitudeEnabled));
+            }
+        }
+
+        [Fact]
+        public void Experiment_variables_come_from_the_server()
+        {
+            try
+            {
+                game.Server.EditStatic(s => s["variables"] = JObject.Parse("{\"offer\":7}"));
                 Managers.Initialization.UpdateGame();
                 Assert.True(game.Run(() => Managers.Experiment.getVariableInt("offer") == 7));
                 Assert.Equal(3, Managers.Experiment.getVariableInt("missing", 3));
@@ -361,8 +379,11 @@ namespace Havoc.Tests
             {
                 game.Server.EditStatic(s => s.Remove("variables"));
             }
+        }
 
-            // Audio: music by name cross-fades onto the other source; mute follows the settings.
+        [Fact]
+        public void Music_by_name_cross_fades_onto_the_other_source_and_mute_follows_the_settings()
+        {
             Assert.Equal(!Managers.Player.MusicSetting, Managers.Audio.MusicMuted);
             Managers.Audio.PlayCombatMusic();
             Assert.True(game.Run(() => Managers.Audio.musicSource.clip?.name == "BGCombat" || Managers.Audio.musicSource2.clip?.name == "BGCombat"));
@@ -371,7 +392,11 @@ namespace Havoc.Tests
             Assert.True(game.Run(() => combat.volume == 1 && !other.isPlaying, 5));
             Managers.Audio.PlayDefaultMusic();
             Assert.True(game.Run(() => other.isPlaying && other.volume == 1 && !combat.isPlaying, 5));
+        }
 
+        [Fact]
+        public void Start_up_caps_the_frame_rate_tries_google_play_games_and_effects_follow_the_device_quality()
+        {
             // Effects: a device of low quality stops the particles of an effect that wants more.
             var effect = new GameObject("effect");
             var emitter = effect.AddComponent<ParticleEmitter>();

@@ -124,6 +124,7 @@ namespace Havoc.Tests
             Assert.True(game.Run(() => StoredUnit(card.UnitIndex) == null && StoredUnit(pair.UnitIndex) == null, 15));
             JToken fused = Stored()["user_units"].Values().Single(u => (int)u["unit_id"] == card.UnitId && (int)u["level"] == level + 1);
             UnitIndex fusedIndex = UnitIndex.FromRaw((int)fused["unit_index"]);
+            Assert.True(game.Run(() => upgrade.cardData.UnitIndex == fusedIndex, 10), "the popup never showed the fused card");
 
             CloseUpgrade(upgrade, info);
             Assert.Null(Managers.Deck.GetCard(card.UnitIndex));
@@ -244,6 +245,7 @@ namespace Havoc.Tests
             EditDeckSceneController screen = OpenEditDeck();
             screen.ShowCardArchive();
             CardArchivePopup archive = DeckTests.Shown<CardArchivePopup>(game);
+            archive.OnTabChange();
             int cards = Managers.Card.GetAttainableCards().Count;
             Assert.True(game.Run(() => archive.CardsContainer.ItemCount == (cards + 1) / 2 && !archive.Loading.activeSelf), archive.CardsContainer.ItemCount + " columns for " + cards + " cards, loading " + archive.Loading.activeSelf);
             archive.Hide();
@@ -257,13 +259,13 @@ namespace Havoc.Tests
             filter.Skills.Single(t => t.name == skill).IsOn = true;
             filter.ApplyFilter();
             int matching = library.Count(c => c.Stats.Skills.Any(s => s.SkillID == skill));
-            Assert.Equal(matching, screen.LibraryScroller.Count);
+            Assert.True(game.Run(() => screen.LibraryScroller.Count == matching, 5), screen.LibraryScroller.Count + " shown, " + matching + " match");
             Assert.True(matching < screen.LibraryScroller.UnfilteredCount);
 
             Assert.True(game.Run(() => !Managers.Popup.popupIsOpen));
             screen.ShowCardFilterPopup();
             DeckTests.Shown<CardFilterPopup>(game).ClearFilter();
-            Assert.Equal(screen.LibraryScroller.UnfilteredCount, screen.LibraryScroller.Count);
+            Assert.True(game.Run(() => screen.LibraryScroller.Count == screen.LibraryScroller.UnfilteredCount, 5));
             Leave();
         }
 
@@ -276,6 +278,7 @@ namespace Havoc.Tests
         [Fact]
         public void An_inventory_delta_is_kept_when_its_checksum_matches_and_refetched_when_it_does_not()
         {
+            game.Frames(3); // let the screen's own requests settle, so that only a re-fetch can bring the card back
             InventoryCard gone = Managers.Deck.GetCardsInInventory().First(c => !Managers.Deck.IsCardInDeck(c.UnitIndex));
             int count = Managers.Deck.Inventory.Count;
             var rest = Managers.Deck.Inventory.Values.Where(c => c.UnitIndex != gone.UnitIndex).ToList();

@@ -25,8 +25,17 @@ namespace Havoc.Tests
         /// <summary>Waits until the board asks the player for a card; false once the battle is over instead.</summary>
         private static bool WaitForTurn(GameFixture game)
         {
-            Assert.True(game.Run(() => Board == null || (Board.IsWaitingForPlayer && !Managers.Popup.popupIsOpen) || Managers.Combat.CombatData.HasOutcome, 60), "the board never asked for a card");
+            Assert.True(game.Run(() => Board == null || (Board.IsWaitingForPlayer && !Managers.Popup.popupIsOpen) || Managers.Combat.CombatData.HasOutcome, 60), "the board never asked for a card: " + State());
             return Board != null && Board.IsWaitingForPlayer && !Managers.Combat.CombatData.HasOutcome;
+        }
+
+        private static string State()
+        {
+            if (Board == null) return "no board";
+            var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            string state = string.Join(" ", new[] { "_currentPhase", "_currentTurn", "_paused", "_cardPlayedInCurrentPhase" }.Select(n => n + "=" + typeof(BoardSceneController).GetField(n, flags).GetValue(Board)));
+            var view = Object.FindObjectOfType<BoardView>();
+            return state + " ready=" + view.isReady + " popups=" + string.Join(",", Object.FindObjectsOfType<Popup>().Where(p => p.IsVisible).Select(p => p.name));
         }
 
         /// <summary>Plays the first card of the hand each turn, as dropping it on the board does, until the battle ends.</summary>

@@ -24,8 +24,9 @@ namespace Havoc.Tests
 
         internal static void GoTo(GameFixture game, TScreen screen, string scene)
         {
-            Assert.True(game.Run(() => Managers.Screen.NavigateTo(screen), 20), "could not leave " + Managers.Screen.CurrentScreen);
-            Assert.True(game.Run(() => SceneManager.GetActiveScene().name == scene && Object.FindObjectOfType<EditDeckSceneController>() != null == (scene == "EditDeckScreen"), 20), scene + " never loaded");
+            // Forced, so that a test left on the same screen starts it afresh.
+            Assert.True(game.Run(() => Managers.Screen.NavigateTo(screen, null, true), 20), "could not leave " + Managers.Screen.CurrentScreen);
+            Assert.True(game.Run(() => SceneManager.GetActiveScene().name == scene && (Object.FindObjectOfType<EditDeckSceneController>() != null) == (scene == "EditDeckScreen"), 20), scene + " never loaded");
             game.Frames(0.5);
         }
 

@@ -149,6 +149,7 @@ namespace Havoc.Tests
             var member = NewPlayer(game);
             Call(game, "joinGuild", member, "faction_id", guildId.ToString());
             GuildPopup popup = OpenGuildButton<GuildPopup>(game);
+            Managers.Guild.UpdateGuild(null);
             Assert.True(game.Run(() => Entries<GuildMemberEntry>(popup).Count() == 3));
 
             Entries<GuildMemberEntry>(popup).Single(e => e.NameText.text == member.Name).OnPromote();
@@ -314,8 +315,8 @@ namespace Havoc.Tests
         internal static Account NewPlayer(GameFixture game)
         {
             JObject made = Call(game, "getUserAccount", null);
-            var account = new Account { Id = (string)made["new_user"], Password = (string)made["new_password"] };
-            account.Name = (string)game.Server.GetPlayer(account.Id)["user_data"]["name"];
+            var account = new Account { Id = (string)made["new_user"], Password = (string)made["new_password"], Name = "Player " + made["new_user"] };
+            Call(game, "setUserName", account, "name", account.Name);
             return account;
         }
 
@@ -424,9 +425,6 @@ namespace Havoc.Tests
 
         internal static JObject GuildOf(GameFixture game, int guildId)
         {
-            string member = null;
-            foreach (string id in new[] { Managers.Authentication.UserID })
-                member = id;
             JObject view = Call(game, "getGuildInfo", Self(), "faction_id", guildId.ToString());
             return (JObject)view["guild_info"];
         }

@@ -9,10 +9,11 @@ using Object = UnityEngine.Object;
 namespace Havoc.Tests
 {
     /// <summary>
-    /// The HeroSquad screen's jobs: a leader trained with training items, sped with gems and
-    /// collected, and the squad changed. Data: training level 1 takes 60 s and one Training Manual
-    /// (item 1, the player holds 2); hero 1001's level-1 upgrades are a health stat boost and a 10%
-    /// drop boost of item 1.
+    /// The HeroSquad screen's jobs: a leader trained with training items (or instantly with gems),
+    /// sped with gems or an ad and collected, and the squad changed and its bonuses shown. Data:
+    /// training level 1 takes 60 s and one Training Manual (item 1), level 2 300 s and two; hero
+    /// 1001's level-1 upgrades are a health stat boost and a 10% drop boost of item 1. Each training
+    /// test first sets hero 1001 back to level 2, untrained, on the server.
     /// </summary>
     [Collection("Game")]
     public class HeroSquadTests
@@ -24,9 +25,10 @@ namespace Havoc.Tests
             this.game = game;
         }
 
-        [Fact(Skip = "Open: after the gems rush the loading popup is hidden before it shows, so its onHide (completeHeroTraining, LeaderTrainingCompletePopup) never runs")]
+        [Fact]
         public void A_player_trains_a_leader_speeds_and_collects_it_then_sets_the_squad_and_gets_its_bonuses()
         {
+            Reset(2);
             HeroSquadSceneController squad = Open();
             try
             {
@@ -65,6 +67,67 @@ namespace Havoc.Tests
                 Assert.Equal("1", drop.BoostID);
                 Assert.Equal(0.1f, drop.Multiplier, 3);
                 Assert.Equal(1, (int)Player()["user_hero_squad"].Single()["squad_id"]);
+
+                // The squad info popup fetches the squad (getHeroSquad) and shows its drop bonus.
+                squad.ShowSquadBonusesPopup();
+                HeroSquadInfoPopup info = Shown<HeroSquadInfoPopup>();
+                Assert.True(game.Run(() => info.ItemDropBonusText.gameObject.activeSelf), "the drop bonus was never shown");
+                Assert.Equal("x1.1", info.ItemDropBonusText.text);
+                info.Hide();
+
+                // A challenge battle asks for the squad's bonuses.
+                ChallengeHeroSquadBonusesResponse battle = null;
+                Managers.HeroTraining.GetChallengeHeroSquadBonuses(1, r => battle = r);
+                Assert.True(game.Run(() => battle != null));
+                Assert.Contains(battle.bonuses, b => b.BoostType == "drop" && b.BoostID == "1");
+            }
+            finally
+            {
+                GoHome();
+            }
+        }
+
+        [Fact]
+        public void A_short_player_is_sent_for_more_manuals_trains_instantly_with_gems_and_speeds_a_training_by_an_ad()
+        {
+            Reset(0);
+            HeroSquadSceneController squad = Open();
+            try
+            {
+                squad.ShowTrainingPopup();
+                LeaderTrainingPopup training = Shown<LeaderTrainingPopup>();
+                training.StartTraining();
+                Shown<OutOfItemPopup>().Hide();
+                Assert.DoesNotContain(Player()["user_tasks"], t => (int)t["task_type"] == 2);
+
+                // Instant training of level 1: a confirm, then gems; the short manual is in the cost.
+                int gems = Managers.Player.HardCurrency, cost = training.InstantTrainCost;
+                training.OnInstantTrain();
+                Shown<ConfirmPopup>().gameObject.SendMessage("OnYes");
+                LeaderTrainingCompletePopup complete = Shown<LeaderTrainingCompletePopup>(20);
+                Assert.Contains("Rank 1!", complete.MessageText.text);
+                complete.Hide();
+                Assert.Equal(gems - cost, Managers.Player.HardCurrency);
+                JObject stored = Player();
+                Assert.Equal(1, (int)stored["user_heroes"].Single(h => (int)h["hero_id"] == 1001)["training_level"]);
+                Assert.Equal(gems - cost, (int)stored["user_data"]["tokens"]);
+                CloseAll();
+
+                // Level 2 with two manuals (300 s), sped by a watched ad, then collected.
+                SetManuals(2);
+                squad.ShowTrainingPopup();
+                Shown<LeaderTrainingPopup>().StartTraining();
+                Assert.True(game.Run(() => Managers.HeroTraining.GetCurrentTrainingTasks().Count == 1), "the training never started");
+                CloseAll();
+                squad.ShowTrainingProgressPopup();
+                Shown<LeaderTrainingProgressPopup>().OnSpeedUp();
+                Assert.True(game.Run(() => Managers.HeroTraining.GetCurrentTrainingTasks()[0].EndTime <= DorvaDex.AbstractManagers.GameTime.seconds), "the ad never sped the training");
+                Assert.True((long)Player()["user_tasks"].Single(t => (int)t["task_type"] == 2)["end_time"] <= DorvaDex.AbstractManagers.GameTime.seconds + 1);
+                CloseAll();
+                squad.ShowTrainingProgressPopup();
+                Shown<LeaderTrainingCompletePopup>(20).Hide();
+                Assert.Equal(2, Managers.Deck.GetCommander(1001).TrainingLevel);
+                Assert.Equal(2, (int)Player()["user_heroes"].Single(h => (int)h["hero_id"] == 1001)["training_level"]);
             }
             finally
             {
@@ -83,6 +146,32 @@ namespace Havoc.Tests
             Assert.Equal(2, Managers.HeroTraining.GetTrainingReqForLevel(2).IngredientQuantity);
             Assert.Equal(300, Managers.HeroTraining.GetTrainingReqForLevel(2).TimeRequired);
             Assert.Null(Managers.HeroTraining.GetTrainingReqForLevel(3));
+        }
+
+        /// <summary>Hero 1001 back to level 2, untrained, with no training running and the given manuals.</summary>
+        private void Reset(int manuals)
+        {
+            game.Server.EditPlayer(Managers.Authentication.UserID, p =>
+            {
+                JToken hero = p["user_heroes"].Single(h => (int)h["hero_id"] == 1001);
+                hero["level"] = 2;
+                hero["training_level"] = 0;
+                foreach (JToken task in p["user_tasks"].Where(t => (int)t["task_type"] == 2).ToList()) task.Remove();
+            });
+            SetManuals(manuals);
+            Assert.True(game.Run(() => Managers.Deck.GetCommander(1001).TrainingLevel == 0 && Managers.Deck.GetCommander(1001).Level == 2
+                && Managers.HeroTraining.GetCurrentTrainingTasks().Count == 0), "the reset never reached the game");
+        }
+
+        private void SetManuals(int manuals)
+        {
+            game.Server.EditPlayer(Managers.Authentication.UserID, p =>
+            {
+                foreach (JToken item in p["user_items"].Where(i => (int)i["id"] == 1).ToList()) item.Remove();
+                ((JArray)p["user_items"]).Add(new JObject { ["id"] = 1, ["name"] = "Training Manual", ["number"] = manuals });
+            });
+            Managers.Initialization.UpdateGame();
+            Assert.True(game.Run(() => Managers.Items.GetNumItem(1) == manuals), "the manuals never reached the game");
         }
 
         private HeroSquadSceneController Open()

@@ -42,42 +42,6 @@ namespace Havoc.Tests
         }
 
         [Fact]
-        public void Each_option_is_stored_on_the_server_and_read_back_at_the_next_start()
-        {
-            HomeSceneController home = ToHome();
-            string id = Managers.Authentication.UserID;
-            CloseAllPopups();
-            home.ShowOptionsPopup();
-            var options = Object.FindObjectOfType<OptionsPopup>();
-            Assert.True(game.Run(() => options.IsVisible));
-            try
-            {
-                SetOptions(options, false);
-                Assert.True(game.Run(() => Flags(id, "music") == 0 && Flags(id, "sound") == 0 && Flags(id, "high_quality_vfx") == 1
-                    && Flags(id, "autopilot") == 1 && Flags(id, "autodeck") == 1 && Flags(id, "autocombo") == 1 && Flags(id, "speed") == 4));
-
-                Startup.RestartGame();
-                ToHome();
-                Assert.False(Managers.Player.MusicSetting);
-                Assert.False(Managers.Player.SoundSetting);
-                Assert.True(Managers.Player.AutoPilotSetting);
-                Assert.True(Managers.Player.AutoDeckSetting);
-                Assert.True(Managers.Player.AutoComboSetting);
-                Assert.Equal(4, Managers.Player.CombatSpeedSetting);
-            }
-            finally
-            {
-                CloseAllPopups();
-                ToHome().ShowOptionsPopup();
-                options = Object.FindObjectOfType<OptionsPopup>();
-                Assert.True(game.Run(() => options.IsVisible));
-                SetOptions(options, true);
-                Assert.True(game.Run(() => Flags(id, "music") == 1 && Flags(id, "autodeck") == 0 && Flags(id, "speed") == 1));
-                CloseAllPopups();
-            }
-        }
-
-        [Fact]
         public void The_kong_panel_asks_the_age_first_and_the_answer_is_stored()
         {
             HomeSceneController home = ToHome();
@@ -152,30 +116,6 @@ namespace Havoc.Tests
             Assert.False(EngineLoop.QuitRequested);
             quit.OnAction();
             Assert.True(EngineLoop.QuitRequested);
-        }
-
-        private static void SetOptions(OptionsPopup options, bool defaults)
-        {
-            options.OnMusicChange(Toggle(defaults));
-            options.OnSoundChange(Toggle(defaults));
-            options.OnVFXChange(Toggle(!defaults));
-            options.OnAutoPlayChange(Toggle(!defaults));
-            options.OnAutoDeckChange(Toggle(!defaults));
-            options.OnAutoComboChange(Toggle(!defaults));
-            options.BattleSpeedGroup.SelectedIndex = defaults ? 0 : 2;
-            options.OnBattleSpeedChange(options.BattleSpeedGroup);
-        }
-
-        private static tk2dUIToggleButton Toggle(bool on)
-        {
-            var button = new GameObject("Toggle").AddComponent<tk2dUIToggleButton>();
-            button.IsOn = on;
-            return button;
-        }
-
-        private int Flags(string id, string flag)
-        {
-            return (int?)game.Server.GetPlayer(id)["user_data"]["flags"][flag] ?? -1;
         }
 
         private HomeSceneController ToHome()

@@ -11,8 +11,8 @@ namespace Havoc.Tests
 {
     /// <summary>
     /// The Research screen's jobs: combo research in a pod (started, rushed with gems, collected),
-    /// instant research, combo mastery (started with tokens, sped with an item, collected), and the
-    /// rules they rest on. Data: combo 501 = cards 1 + 2 (rarity 1 + 1), 502 = cards 3 + 11 (1 + 2);
+    /// instant research, the item, ad and tutorial rushes, combo mastery (started with tokens, sped
+    /// with an item or gems, collected, instant), and the rules they rest on. Data: combo 501 = cards 1 + 2 (rarity 1 + 1), 502 = cards 3 + 11 (1 + 2);
     /// research_times 1: 60 s, 2: 120 s; mastery level 1: 0.01 days, 1 token; the player holds 3
     /// tokens of 502 (item 2000502) and one Mastery Boost (item 6, 3600 s).
     /// </summary>
@@ -119,6 +119,76 @@ namespace Havoc.Tests
                 Assert.Equal(1, (int)stored["user_combo_mastery"]["502"]["level"]);
                 Assert.Equal(0, Managers.Items.GetNumItem(6));
                 done.Hide();
+
+                // Instant mastery raises it to level 2 at once.
+                UpdateComboMasteryResponse instant = null;
+                Managers.Combo.InstantComboMastery(502, r => instant = r);
+                Assert.True(game.Run(() => instant != null));
+                Assert.True(instant.Response.Result);
+                Assert.Equal(2, Managers.Combo.GetComboMasteryCard(502).MasteryLevel);
+                Assert.Equal(2, (int)Player()["user_combo_mastery"]["502"]["level"]);
+            }
+            finally
+            {
+                GoHome();
+            }
+        }
+
+        [Fact]
+        public void A_research_is_sped_by_an_item_an_ad_and_the_tutorial_rush_and_a_mastery_is_rushed_with_gems()
+        {
+            ResearchSceneController research = OpenResearch();
+            try
+            {
+                ResearchSlot slot = research.ResearchSlots[0];
+                // The Research Boost (item 4) takes an hour off: the 60 s research is done.
+                Start(slot);
+                bool sped = false;
+                Managers.Items.UseResearchSpeedUpItem(4, 1, r => sped = r.Response.Result);
+                Assert.True(game.Run(() => sped));
+                Assert.Equal(0, Managers.Combo.GetResearchTimeLeft(1));
+                Assert.Equal(0, Managers.Items.GetNumItem(4));
+                Assert.DoesNotContain(Player()["user_items"], i => (int)i["id"] == 4 && (int)i["number"] > 0);
+                Collect(slot);
+
+                // The ad boost popup: the video is watched, its thank-you closed, the research rushed.
+                Start(slot);
+                Managers.Popup.Load<ResearchAdBoostPopup>().Init(slot).Show();
+                Shown<ResearchAdBoostPopup>().ShowAdVideo();
+                Shown<MessagePopup>().Hide();
+                Assert.True(game.Run(() => Managers.Combo.GetResearchTimeLeft(1) == 0), "the ad never rushed the research");
+                Assert.True((long)Player()["user_tasks"].Single(t => (int)t["task_type"] == 1)["end_time"] <= DorvaDex.AbstractManagers.GameTime.seconds + 1);
+                Collect(slot);
+
+                // The tutorial's rush is free.
+                Start(slot);
+                int gems = Managers.Player.HardCurrency;
+                bool rushed = false;
+                Managers.Combo.TutorialRushResearch(1, r => rushed = r.Response.Result);
+                Assert.True(game.Run(() => rushed));
+                Assert.Equal(0, Managers.Combo.GetResearchTimeLeft(1));
+                Assert.Equal(gems, Managers.Player.HardCurrency);
+                Collect(slot);
+
+                // Mastery of combo 501 (one token), rushed with gems from its progress popup.
+                game.Server.EditPlayer(Managers.Authentication.UserID, p => ((JArray)p["user_items"]).Add(new JObject { ["id"] = 2000501, ["name"] = "Token", ["number"] = 1 }));
+                MasterComboResponse started = null;
+                Managers.Combo.StartComboMastery(501, r => started = r);
+                Assert.True(game.Run(() => started != null) && started.Response.Result, "the mastery never started");
+                MasterySlot mastery = research.MasterySlot;
+                mastery.Refresh();
+                gems = Managers.Player.HardCurrency;
+                int cost = Managers.Store.GetFinishNowCost(Managers.Combo.GetMasteryTimeLeft());
+                research.OnMasterySlotClick(mastery);
+                Shown<MasteryProgressPopup>().OnFinishNow();
+                Shown<RechargePopup>().OnRechargeClick();
+                Shown<MasteryCompletePopup>(20).Hide();
+                Assert.Equal(1, Managers.Combo.GetComboMasteryCard(501).MasteryLevel);
+                Assert.Equal(gems - cost, Managers.Player.HardCurrency);
+                JObject stored = Player();
+                Assert.Equal(gems - cost, (int)stored["user_data"]["tokens"]);
+                Assert.Equal(1, (int)stored["user_combo_mastery"]["501"]["level"]);
+                Assert.DoesNotContain(stored["user_tasks"], t => (int)t["task_type"] == 3);
             }
             finally
             {
@@ -193,6 +263,25 @@ namespace Havoc.Tests
             {
                 GoHome();
             }
+        }
+
+        /// <summary>Combo 501 (cards 1 + 2) researched in the pod by the game's manager: the pick itself is a drag.</summary>
+        private void Start(ResearchSlot slot)
+        {
+            ResearchComboResponse answer = null;
+            Managers.Combo.StartResearch(1, 2, 1, r => answer = r);
+            Assert.True(game.Run(() => answer != null) && answer.Response.Result, "the research never started");
+            slot.Refresh();
+        }
+
+        private void Collect(ResearchSlot slot)
+        {
+            CompleteResearchResponse answer = null;
+            Managers.Combo.CompleteResearch(1, r => answer = r);
+            Assert.True(game.Run(() => answer != null) && answer.Response.Result, "the research was never collected");
+            Assert.Null(Managers.Combo.GetResearchedCombo(1));
+            CloseAll();
+            slot.Refresh();
         }
 
         private ResearchSceneController OpenResearch()

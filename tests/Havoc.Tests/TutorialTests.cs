@@ -64,7 +64,6 @@ namespace Havoc.Tests
             string id = FreshStart();
             try
             {
-                System.Console.WriteLine("DBG " + PlayerPrefs.GetInt("starting_commander") + " " + PlayerPrefs.GetInt("TutorialComplete_1") + " " + game.Server.GetPlayer(id)["user_data"]);
                 Assert.False(Managers.Tutorial.IsTutorialComplete(1));
                 Assert.False(Managers.Tutorial.IsTutorialComplete(2));
                 Assert.True(Managers.Mission.TutorialMissionsActive);
@@ -95,6 +94,7 @@ namespace Havoc.Tests
             FreshStart();
             try
             {
+                game.Frames(1.5);
                 Managers.Screen.NavigateTo(TScreen.Home);
                 Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "HomeScreen", 20));
                 var home = Object.FindObjectOfType<HomeSceneController>();
@@ -123,8 +123,10 @@ namespace Havoc.Tests
             Startup.RestartGame();
             PlayerPrefs.DeleteKey("user_id");
             PlayerPrefs.DeleteKey("password");
-            // The rest once the old managers are gone, so that no late answer for the old account sets them again.
-            Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "BootLoader"));
+            // The device's tutorial marks go once the new account is made and before its game data comes,
+            // as late answers for the old account set the leader again.
+            Assert.True(game.Run(() => Managers.Authentication != null && Managers.Authentication.Status == TManagerStatus.Started
+                && !string.IsNullOrEmpty(Managers.Authentication.UserID) && Managers.Authentication.UserID != _userId, 60));
             foreach (string key in new[] { "starting_commander", "intro_viewed", "TutorialComplete_1", "TutorialComplete_2" })
                 PlayerPrefs.DeleteKey(key);
             Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "IntroScreen", 60), "a fresh account must start on the intro");

@@ -4,7 +4,9 @@ namespace UnityEngine.UI
 {
     public class ScrollRect : MonoBehaviour
     {
-        public RectTransform content { get; set; }
+        [SerializeField] private RectTransform m_Content;
+
+        public RectTransform content { get { return m_Content; } set { m_Content = value; } }
         public bool inertia { get; set; } = true;
         public Vector2 velocity { get; set; }
     }
