@@ -21,6 +21,8 @@ public class ChallengeEntry : MonoBehaviour
     public void initialize(ServiceEventData data)
     {
         model = data;
+        // Named after its event, so a row of the list can be told apart (like the news banners).
+        gameObject.name = "Challenge " + model.EventID;
         NameText.text = model.Name;
         if (model.ImagePrefab != null)
         {

@@ -88,7 +88,7 @@ namespace GameServer
                 units[((int)uid + 1).ToString()] = new JObject
                 {
                     ["a"] = battle["card_map"][(string)uid]["attack"], ["m"] = battle["card_map"][(string)uid]["health"], ["r"] = 0,
-                    ["st"] = new JObject(), ["sk"] = new JObject()
+                    ["st"] = new JObject { ["wait"] = 0 }, ["sk"] = new JObject()
                 };
             }
             var cards = new JObject();

@@ -5,7 +5,9 @@
 // - the deck picker's add-deck button prefab: a layout with a button and no DeckEntry (DeckSelectPopup
 //   tells the deck entries from it that way), so a plain object rather than a blank placeholder, which
 //   would make a DeckEntry when asked for one;
-// - the craft popup's rarity effects, one slot a rarity (0 to 5), left empty: the effects are art.
+// - the craft popup stacks over the card info popup its card flies out of (it crafts once shown, so
+//   being displaced and shown again would craft twice); its rarity effects, one slot a rarity (0 to
+//   5), are left empty: the effects are art.
 using System;
 using UnityEngine;
 
@@ -23,7 +25,10 @@ namespace Player
 
             Type craftType = SceneTable.GameType("CraftCardPopup");
             if (Resources.Load("Prefabs/Popups/CraftCardPopup", craftType) is Component craft)
+            {
                 craftType.GetField("CardRarityPrefabs").SetValue(craft, new GameObject[6]);
+                craftType.GetField("Stackable").SetValue(craft, true);
+            }
 
             Type popupType = SceneTable.GameType("DeckSelectPopup");
             Component popup = Resources.Load("Prefabs/Popups/DeckSelectPopup", popupType) as Component;

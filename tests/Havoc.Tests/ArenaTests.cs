@@ -29,6 +29,9 @@ namespace Havoc.Tests
             Settle(scene);
         }
 
+        /// <summary>ScreenManager's flag for a screen still loading (its transition still running).</summary>
+        private static readonly System.Reflection.FieldInfo Loading = typeof(ScreenManager).GetField("_isLoading", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
         /// <summary>Waits for the scene, closing what its entry shows (quests done, rewards) as a player would.</summary>
         private void Settle(string scene)
         {
@@ -37,7 +40,7 @@ namespace Havoc.Tests
             {
                 foreach (Popup p in Object.FindObjectsOfType<Popup>())
                     if (p.State == Popup.TState.Visible && p.CanClose && !(p is LoadingPopup)) p.Hide();
-                return Managers.Screen.TouchEnabled && tk2dUIManager.Instance.InputEnabled;
+                return Managers.Screen.TouchEnabled && !(bool)Loading.GetValue(Managers.Screen);
             }, 20), scene + " never took touches");
         }
 

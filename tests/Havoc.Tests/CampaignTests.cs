@@ -16,9 +16,13 @@ namespace Havoc.Tests
         public CampaignTests(GameFixture game)
         {
             this.game = game;
+            // Battles animate at the fastest speed the player can pick.
+            Managers.Player.CombatSpeedSetting = 4;
         }
 
         private JObject Stored { get { return game.Server.GetPlayer(Managers.Authentication.UserID); } }
+
+        private void Edit(System.Action<JObject> edit) { game.Server.EditPlayer(Managers.Authentication.UserID, edit); }
 
         /// <summary>Navigates once the screen manager takes the request, then runs frames until the screen has loaded.</summary>
         internal static void GoTo(GameFixture game, TScreen screen)
@@ -58,8 +62,10 @@ namespace Havoc.Tests
         }
 
         /// <summary>Closes the results popups as their Continue buttons do, until none is open.</summary>
-        internal static void CloseResults(GameFixture game)
+        internal static void CloseResults(GameFixture game, bool waitForResult = true)
         {
+            if (waitForResult)
+                Assert.True(game.Run(() => Object.FindObjectsOfType<Popup>().Any(p => p.IsVisible && (p is VictoryPopup || p is DefeatPopup)), 60), "no result popup");
             Assert.True(game.Run(() =>
             {
                 foreach (RewardPopup r in Object.FindObjectsOfType<RewardPopup>()) if (r.IsVisible) r.OnContinue();
@@ -164,16 +170,16 @@ namespace Havoc.Tests
         {
             int gold = Managers.Player.SoftCurrency;
             OpenMap(game);
-            BossSelectPopup popup = TapMission(game, 1);
+            BossSelectPopup popup = TapMission(game, 2);
             popup.OnAutoBattleButton();
             Assert.True(game.Run(() => Object.FindObjectsOfType<VictoryPopup>().Any(v => v.IsVisible), 30), "no victory popup");
             Assert.Equal(TScreen.Map, Managers.Screen.CurrentScreen);
             CloseResults(game);
             Assert.True(game.Run(() => popup.IsVisible, 20), "the mission popup did not reopen");
 
-            Assert.Equal(2, (int)Stored["missions"]["1"]["level"]);
-            Assert.Equal(2, Managers.Mission.UnlockedMissionData(1).Level);
-            Assert.Equal(gold + 20, Managers.Player.SoftCurrency);
+            Assert.Equal(2, (int)Stored["missions"]["2"]["level"]);
+            Assert.Equal(2, Managers.Mission.UnlockedMissionData(2).Level);
+            Assert.Equal(gold + 25, Managers.Player.SoftCurrency);
             Assert.Null(Stored["battle"]);
             popup.Hide();
             Assert.True(game.Run(() => !Managers.Popup.popupIsOpen, 10));
@@ -185,8 +191,7 @@ namespace Havoc.Tests
         {
             OpenMap(game);
             int energy = (int)Stored["user_data"]["energy"];
-            Stored["user_data"]["energy"] = 1;
-            Stored["user_data"]["last_energy_update_time"] = AbstractManagers.GameTime.seconds;
+            Edit(p => { p["user_data"]["energy"] = 1; p["user_data"]["last_energy_update_time"] = AbstractManagers.GameTime.seconds; });
             Managers.Player.Refresh();
             Assert.True(game.Run(() => Managers.Player.Energy == 1, 10));
             try
@@ -206,7 +211,7 @@ namespace Havoc.Tests
             }
             finally
             {
-                Stored["user_data"]["energy"] = energy;
+                Edit(p => p["user_data"]["energy"] = energy);
                 Managers.Player.Refresh();
                 game.Run(() => Managers.Player.Energy == energy, 10);
             }
@@ -216,9 +221,8 @@ namespace Havoc.Tests
         public void An_invalid_deck_refused_by_the_server_leads_to_edit_deck()
         {
             OpenMap(game);
-            JObject deck = (JObject)Stored["user_decks"][0];
-            JToken units = deck["units"];
-            deck["units"] = new JArray();
+            JToken units = Stored["user_decks"][0]["units"];
+            Edit(p => p["user_decks"][0]["units"] = new JArray());
             try
             {
                 TapMission(game, 3).OnStartBattle();
@@ -230,7 +234,7 @@ namespace Havoc.Tests
             }
             finally
             {
-                deck["units"] = units;
+                Edit(p => p["user_decks"][0]["units"] = units);
             }
             GoTo(game, TScreen.Home);
         }

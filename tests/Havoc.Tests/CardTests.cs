@@ -229,7 +229,7 @@ namespace Havoc.Tests
             CraftCardPopup craft = DeckTests.Shown<CraftCardPopup>(game);
             Assert.True(game.Run(() => craft.cardCrafted && craft.IsTouchEnabled, 15));
             Assert.Contains(Stored()["user_units"].Values(), u => (int)u["unit_id"] == mythic.CardID);
-            Assert.Equal(fragments - cost, (int)Stored()["user_items"].First(i => (int)i["id"] == mythic.CardID)["number"]);
+            Assert.Equal(fragments - cost, ((int?)Stored()["user_items"].FirstOrDefault(i => (int)i["id"] == mythic.CardID)?["number"] ?? 0));
             Assert.True(Managers.Deck.HasCraftedMythic(mythic.CardID));
 
             craft.Hide();
@@ -242,6 +242,10 @@ namespace Havoc.Tests
         [Fact]
         public void The_archive_lists_every_card_in_columns_of_two_and_a_skill_filter_narrows_the_library()
         {
+            // A free upgrade card has no skill, so the library always holds a card the filter hides.
+            TutorialGiveUpgradeCardResponse given = null;
+            Managers.Deck.TutorialGiveUpgradeCard(r => given = r);
+            Assert.True(game.Run(() => given != null));
             EditDeckSceneController screen = OpenEditDeck();
             screen.ShowCardArchive();
             CardArchivePopup archive = DeckTests.Shown<CardArchivePopup>(game);

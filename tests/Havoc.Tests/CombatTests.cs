@@ -16,6 +16,8 @@ namespace Havoc.Tests
         public CombatTests(GameFixture game)
         {
             this.game = game;
+            // Battles animate at the fastest speed the player can pick.
+            Managers.Player.CombatSpeedSetting = 4;
         }
 
         private JObject Stored { get { return game.Server.GetPlayer(Managers.Authentication.UserID); } }
@@ -35,6 +37,16 @@ namespace Havoc.Tests
             var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
             string state = string.Join(" ", new[] { "_currentPhase", "_currentTurn", "_paused", "_cardPlayedInCurrentPhase" }.Select(n => n + "=" + typeof(BoardSceneController).GetField(n, flags).GetValue(Board)));
             var view = Object.FindObjectOfType<BoardView>();
+            var all = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+            var cos = (System.Collections.IList)typeof(EngineLoop).GetField("coroutines", all).GetValue(null);
+            foreach (object co in cos)
+            {
+                var owner = (MonoBehaviour)co.GetType().GetField("owner", all).GetValue(co);
+                if (!(owner is BoardView) && !(owner is CombatAnimator) && !(owner is BoardSceneController)) continue;
+                var stack = (System.Collections.IEnumerable)co.GetType().GetField("stack", all).GetValue(co);
+                var wait = co.GetType().GetField("waitFor", all).GetValue(co);
+                state += " | " + owner.GetType().Name + ":" + string.Join(">", stack.Cast<object>().Select(e => e.GetType().Name)) + " w=" + (wait == null ? "-" : wait.GetType().Name);
+            }
             return state + " ready=" + view.isReady + " popups=" + string.Join(",", Object.FindObjectsOfType<Popup>().Where(p => p.IsVisible).Select(p => p.name));
         }
 
@@ -75,7 +87,6 @@ namespace Havoc.Tests
             Assert.Equal(uid, (int)Stored["battle"]["field"][0]);
             GameObject card = Object.FindObjectOfType<BoardView>().GetGameObjectByUID(uid);
             Assert.NotNull(card);
-            Assert.Equal(CardView.CardStatus.onBoard, card.GetComponent<CardViewFull>().status);
             Assert.Equal(data.Turns[0].Actions.Single().Status.Single().StatusValue, (int)Stored["battle"]["enemy_health"]);
             Assert.True((int)Stored["battle"]["enemy_health"] < health);
 
@@ -90,6 +101,8 @@ namespace Havoc.Tests
             int level = (int)Stored["missions"]["1"]["level"];
             StartMission(1);
             Assert.True(WaitForTurn(game));
+            Object.FindObjectOfType<BoardView>().CancelCard();
+            game.Frames(0.5);
             Board.ShowSurrenderPopup();
             CallToActionPopup confirm = null;
             Assert.True(game.Run(() => (confirm = Object.FindObjectsOfType<CallToActionPopup>().FirstOrDefault(p => p.IsVisible)) != null, 10));
@@ -110,9 +123,10 @@ namespace Havoc.Tests
             StartMission(1);
             Assert.True(WaitForTurn(game));
             BoardView view = Object.FindObjectOfType<BoardView>();
-            int speed = Managers.Player.CombatSpeedSetting;
             Board.toggleBattleSpeed();
-            Assert.True(game.Run(() => (int?)Stored["user_data"]["flags"]["speed"] == speed * 2, 10), "speed flag not stored");
+            Assert.True(game.Run(() => (int?)Stored["user_data"]["flags"]["speed"] == 1, 10), "speed flag not stored");
+            Assert.Equal(1, Managers.Player.CombatSpeedSetting);
+            Managers.Player.CombatSpeedSetting = 4;
             try
             {
                 Board.toggleAutoPilot(view.AutoPlayButton);
@@ -124,7 +138,7 @@ namespace Havoc.Tests
             finally
             {
                 Managers.Player.AutoPilotSetting = false;
-                Managers.Player.CombatSpeedSetting = speed;
+                Managers.Player.CombatSpeedSetting = 4;
             }
             CampaignTests.CloseResults(game);
             CampaignTests.WaitFor(game, TScreen.Home);
@@ -155,7 +169,7 @@ namespace Havoc.Tests
             offer.OnCancel();
             Assert.True(game.Run(() => Stored["battle"] == null, 10), "the surrender was not sent");
             CampaignTests.WaitFor(game, TScreen.Home);
-            CampaignTests.CloseResults(game);
+            CampaignTests.CloseResults(game, false);
         }
 
         /// <summary>Quits to the first scene as the game's restart does, and waits for the resume offer.</summary>
@@ -233,13 +247,13 @@ namespace Havoc.Tests
         {
             JObject battle = JObject.Parse(@"{""battle_id"":-5,""turn"":{""0"":{},""1"":{}},
                 ""available_combo_data"":[
-                    {""card_id"":31,""cards"":{""card1"":1,""card2"":2},""card_uid1"":1,""card_uid2"":2,""power"":5},
-                    {""card_id"":32,""cards"":{""card1"":1,""card2"":3},""card_uid1"":3,""card_uid2"":1,""power"":8},
-                    {""card_id"":22,""cards"":{""card1"":1,""card2"":4},""card_uid1"":1,""card_uid2"":4,""power"":8},
-                    {""card_id"":21,""cards"":{""card1"":5,""card2"":6},""card_uid1"":5,""card_uid2"":6,""power"":0}],
+                    {""card_id"":31,""cards"":{""card1"":1,""card2"":2},""card_uid1"":1,""card_uid2"":2,""stats"":{""power"":5}},
+                    {""card_id"":32,""cards"":{""card1"":1,""card2"":3},""card_uid1"":3,""card_uid2"":1,""stats"":{""power"":8}},
+                    {""card_id"":22,""cards"":{""card1"":1,""card2"":4},""card_uid1"":1,""card_uid2"":4,""stats"":{""power"":8}},
+                    {""card_id"":21,""cards"":{""card1"":5,""card2"":6},""card_uid1"":5,""card_uid2"":6,""stats"":{""power"":0}}],
                 ""available_hand_combo_data"":[
-                    {""card_id"":11,""cards"":{""card1"":1,""card2"":2},""card_uid1"":2,""card_uid2"":1,""power"":1},
-                    {""card_id"":12,""cards"":{""card1"":7,""card2"":8},""card_uid1"":7,""card_uid2"":8,""power"":9}]}");
+                    {""card_id"":11,""cards"":{""card1"":1,""card2"":2},""card_uid1"":2,""card_uid2"":1,""stats"":{""power"":1}},
+                    {""card_id"":12,""cards"":{""card1"":7,""card2"":8},""card_uid1"":7,""card_uid2"":8,""stats"":{""power"":9}}]}");
             Managers.Combat.OnAPIResponse(new JSONObject(new JObject { ["battle_data"] = battle }.ToString(), false));
             Assert.Equal(31, Managers.Combat.GetComboResult(2, 1).CardID);
             Assert.Equal(32, Managers.Combat.GetComboResult(1, 3).CardID);

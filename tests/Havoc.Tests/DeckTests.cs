@@ -43,7 +43,8 @@ namespace Havoc.Tests
         internal static T Shown<T>(GameFixture game) where T : Popup
         {
             T popup = null;
-            Assert.True(game.Run(() => (popup = Object.FindObjectsOfType<T>().FirstOrDefault(p => p.State == Popup.TState.Visible)) != null, 10), typeof(T).Name + " never showed");
+            Assert.True(game.Run(() => (popup = Object.FindObjectsOfType<T>().FirstOrDefault(p => p.State == Popup.TState.Visible)) != null, 10), typeof(T).Name + " never showed; open: "
+                + string.Join(", ", Object.FindObjectsOfType<Popup>().Select(p => p.GetType().Name + " " + p.State)));
             return popup;
         }
 
@@ -217,6 +218,8 @@ namespace Havoc.Tests
 
             popup.SelectLeader(Index(1001));
             Assert.True(game.Run(() => (int)StoredDeck(game, deckId)["commander"]["hero_id"] == 1001));
+            // Closing the popup shows the deck's leader on the screen.
+            Assert.True(game.Run(() => popup.State == Popup.TState.Visible && popup.IsTouchEnabled));
             popup.Hide();
             Assert.True(game.Run(() => !Managers.Popup.popupIsOpen));
             Assert.Equal(1001, screen.Leader.model.ID);

@@ -33,6 +33,9 @@ namespace Havoc.Tests
             Settle(scene);
         }
 
+        /// <summary>ScreenManager's flag for a screen still loading (its transition still running).</summary>
+        private static readonly System.Reflection.FieldInfo Loading = typeof(ScreenManager).GetField("_isLoading", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
         /// <summary>Waits for the scene, closing what its entry shows (quests done, rewards) as a player would.</summary>
         private void Settle(string scene)
         {
@@ -41,7 +44,7 @@ namespace Havoc.Tests
             {
                 foreach (Popup p in Object.FindObjectsOfType<Popup>())
                     if (p.State == Popup.TState.Visible && p.CanClose && !(p is LoadingPopup)) p.Hide();
-                return Managers.Screen.TouchEnabled && tk2dUIManager.Instance.InputEnabled;
+                return Managers.Screen.TouchEnabled && !(bool)Loading.GetValue(Managers.Screen);
             }, 20), scene + " never took touches");
         }
 
@@ -153,7 +156,7 @@ namespace Havoc.Tests
                 boss.gameObject.SendMessage("PreviousLevel");
 
                 boss.gameObject.SendMessage("OnRankingsButtonPressed");
-                Assert.True(game.Run(() => boss.GetComponentsInChildren<LeaderboardEntryView>().Any(r => r.NameText.text == "Mara"), 10), "no rankings DBG " + string.Join(",", boss.GetComponentsInChildren<LeaderboardEntryView>(true).Select(r => r.name + ":" + r.NameText.text + ":" + r.gameObject.activeInHierarchy)));
+                Assert.True(game.Run(() => boss.GetComponentsInChildren<LeaderboardEntryView>().Any(r => r.NameText.text == "Mara"), 10), "no rankings");
 
                 boss.gameObject.SendMessage("OnFightButtonPressed");
                 Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "CombatScreen", 20), "no combat");

@@ -365,8 +365,13 @@ namespace Havoc.Tests
             if (SceneManager.GetActiveScene().name != "HomeScreen")
             {
                 Managers.Screen.NavigateTo(TScreen.Home);
-                Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "HomeScreen" && Object.FindObjectOfType<HomeSceneController>() != null, 30));
             }
+            // Touches count once the screen's load is over (input comes back on).
+            Assert.True(game.Run(() =>
+            {
+                DismissQuests();
+                return SceneManager.GetActiveScene().name == "HomeScreen" && tk2dUIManager.Instance.InputEnabled;
+            }, 30), "Home never loaded");
         }
 
         internal static void CloseAll(GameFixture game)
@@ -402,7 +407,7 @@ namespace Havoc.Tests
         }
 
         /// <summary>Quest rewards finished on the way (the boot's, joining a guild) are closed unopened.</summary>
-        private static void DismissQuests()
+        internal static void DismissQuests()
         {
             foreach (Popup side in Managers.Popup.V2Container.GetComponentsInChildren<Popup>(false))
                 if ((side is QuestCompletePopup || side is RewardPopup) && side.State == Popup.TState.Visible)

@@ -40,8 +40,12 @@ namespace Havoc.Tests
         private T EnterFromHome<T>(Action<HomeSceneController> go, string scene) where T : MonoBehaviour
         {
             go(Object.FindObjectOfType<HomeSceneController>());
-            Assert.True(game.Run(() => SceneManager.GetActiveScene().name == scene && Object.FindObjectOfType<T>() != null, 30),
-                scene + " never loaded: " + Shown<MessagePopup>()?.Message.text);
+            Assert.True(game.Run(() =>
+                {
+                    DismissQuests();
+                    return SceneManager.GetActiveScene().name == scene && Object.FindObjectOfType<T>() != null && tk2dUIManager.Instance.InputEnabled;
+                }, 30),
+                scene + " never loaded: " + Shown<MessagePopup>()?.Message.text + " " + SceneManager.GetActiveScene().name + " " + (Object.FindObjectOfType<T>() != null) + " " + Managers.Screen.CurrentScreen + " ready " + DorvaDex.AbstractManagers.IsReady + " input " + tk2dUIManager.Instance.InputEnabled + " DIAG lock " + Managers.Player.ConfigData.FeatureLockLevel("siege") + " lvl " + Managers.Player.Level + " en " + Managers.Player.ConfigData.SiegeEnabled + " ev " + (Managers.GuildSiege.SiegeEvent != null) + " g " + Managers.Guild.Guild?.MemberCount + " min " + Managers.GuildSiege.SiegeStatus?.MinimumMemberReq + " next " + Managers.Screen.NextScreen + " popup " + Managers.Popup.popupIsOpen);
             return Object.FindObjectOfType<T>();
         }
 
@@ -54,8 +58,8 @@ namespace Havoc.Tests
             Managers.Combat.ForfeitBattle(r => done = true);
             Assert.True(game.Run(() => done));
             Assert.Null(Me["battle"]);
-            Managers.Screen.NavigateTo(TScreen.Home);
-            Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "HomeScreen" && Object.FindObjectOfType<HomeSceneController>() != null, 30));
+            Assert.True(game.Run(() => tk2dUIManager.Instance.InputEnabled, 30));
+            LeaveAnyGuild(game);
         }
 
         [Fact]
@@ -80,7 +84,7 @@ namespace Havoc.Tests
             Assert.Equal(deck, (int)Me["user_deck_types"]["2"]);
 
             Fight(() => war.OnFight(), 10);
-            Assert.Equal(4, Managers.GuildWar.CurrentGuildWar.GuildWarData.Energy);
+            Assert.Equal(4, (int)Me["events"][Managers.GuildWar.CurrentGuildWar.EventID.ToString()]["energy"]);
         }
 
         [Fact]

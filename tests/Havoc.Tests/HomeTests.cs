@@ -110,9 +110,14 @@ namespace Havoc.Tests
             Assert.True(game.Run(() => Object.FindObjectsOfType<CallToActionPopup>().Any(p => p.IsVisible)));
             CloseAllPopups();
 
-            EngineLoop.PressBack();
+            // The back key first takes down any start-up popup that came up late.
             CallToActionPopup quit = null;
-            Assert.True(game.Run(() => (quit = Object.FindObjectsOfType<CallToActionPopup>().FirstOrDefault(p => p.IsVisible)) != null), "the back key on Home asks nothing");
+            Assert.True(game.Run(() =>
+            {
+                quit = Object.FindObjectsOfType<CallToActionPopup>().FirstOrDefault(p => p.IsVisible);
+                if (quit == null && Managers.Screen.TouchEnabled && !Object.FindObjectsOfType<Popup>().Any(p => p.IsVisible)) EngineLoop.PressBack();
+                return quit != null;
+            }), "the back key on Home asks nothing");
             Assert.False(EngineLoop.QuitRequested);
             quit.OnAction();
             Assert.True(EngineLoop.QuitRequested);
@@ -126,15 +131,12 @@ namespace Havoc.Tests
             return Object.FindObjectOfType<HomeSceneController>();
         }
 
+        /// <summary>Loads Home again, which takes every popup down.</summary>
         private void CloseAllPopups()
         {
-            game.Run(() =>
-            {
-                Popup open = Object.FindObjectsOfType<Popup>().FirstOrDefault(p => p.IsVisible);
-                if (open != null) open.Hide();
-                return open == null;
-            }, 15);
-            game.Frames(0.5);
+            game.Run(() => Managers.Screen.NavigateTo(TScreen.Home, null, true), 10);
+            Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "HomeScreen" && Object.FindObjectOfType<HomeSceneController>() != null
+                && !Object.FindObjectsOfType<Popup>().Any(p => p.IsVisible), 30), "Home never came back without popups");
         }
     }
 }

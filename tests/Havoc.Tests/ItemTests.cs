@@ -52,6 +52,14 @@ namespace Havoc.Tests
             then();
         }
 
+        /// <summary>Waits until a reward popup has revealed every reward and offers Continue.</summary>
+        private RewardPopup Revealed()
+        {
+            RewardPopup reward = null;
+            Assert.True(game.Run(() => (reward = Object.FindObjectsOfType<RewardPopup>().FirstOrDefault(r => r.gameObject.activeInHierarchy)) != null && reward.ContinueContainer.activeSelf, 30));
+            return reward;
+        }
+
         [Fact]
         public void Using_an_item_from_the_inventory_spends_one_and_shows_the_card_it_holds()
         {
@@ -65,8 +73,7 @@ namespace Havoc.Tests
             Assert.True(game.Run(() => (items = Object.FindObjectOfType<ItemsPopup>()) != null && items.State == Popup.TState.Visible));
             items.ShowItemDetails(Managers.Items.GetItem(5));
             items.UseItem();
-            RewardPopup reward = null;
-            Assert.True(game.Run(() => (reward = Object.FindObjectOfType<RewardPopup>()) != null && reward.gameObject.activeInHierarchy));
+            Revealed();
             Assert.Equal(1, Managers.Items.GetNumItem(5));
             Assert.Equal(1, StoredItem(5));
             Assert.Equal(units + 1, Stored["user_units"].Count());
@@ -152,7 +159,7 @@ namespace Havoc.Tests
 
             int gold = Managers.Player.SoftCurrency;
             popup.ClaimRewards();
-            Assert.True(game.Run(() => Object.FindObjectsOfType<RewardPopup>().Any(r => r.gameObject.activeInHierarchy)));
+            Revealed();
             Assert.Equal(gold + 120, Managers.Player.SoftCurrency);
             Assert.Equal(ServiceMailData.STATUS_CLAIMED, Managers.Mailbox.GetMail(9, 1).Status);
             Assert.Equal(ServiceMailData.STATUS_CLAIMED, (int)Stored["mail_messages"].First(m => (int)m["mail_id"] == 9)["status"]);
@@ -190,7 +197,7 @@ namespace Havoc.Tests
             Assert.True(game.Run(() => (popup = Object.FindObjectOfType<SlotMachinePopup>()) != null && popup.State == Popup.TState.Visible));
             int gems = Managers.Player.HardCurrency, pulls = (int)Stored["slot_machine_data"]["pulls"];
             popup.OnPullSlotMachine();
-            Assert.True(game.Run(() => Object.FindObjectsOfType<RewardPopup>().Any(r => r.gameObject.activeInHierarchy)));
+            Revealed();
             Assert.Equal(gems - 5, Managers.Player.HardCurrency);
             Assert.Equal(pulls + 1, (int)Stored["slot_machine_data"]["pulls"]);
             CloseAll();
@@ -205,7 +212,7 @@ namespace Havoc.Tests
             int level = (int)Stored["user_data"]["boost_level"];
             Assert.True(Managers.Supersonic.rewardedVideoAvailability);
             popup.ShowAdVideo();
-            Assert.True(game.Run(() => Object.FindObjectsOfType<RewardPopup>().Any(r => r.gameObject.activeInHierarchy)));
+            Revealed();
             Assert.Equal(level + 1, (int)Stored["user_data"]["boost_level"]);
             Assert.Equal(level + 1, Managers.Player.BoostLevel);
             Assert.True(Managers.Player.BoostEndTime > AbstractManagers.GameTime.seconds);

@@ -1,6 +1,7 @@
 // Stand-in for GoKit's GoTweenChain and GoTweenFlow (prime31 GoKit, global namespace): a chain plays its items one
-// after another, a flow plays each item from its insert time. As in GoKit, a new chain or flow registers itself
-// with Go paused and starts on play(); destroying it destroys its items. Items follow the collection's time (their
+// after another, a flow plays each item from its insert time. A new chain or flow registers itself with Go and
+// runs (the game waits on chains it never plays, e.g. CombatAnimator's hit chains); play() on it is harmless;
+// destroying it destroys its items. Items follow the collection's time (their
 // own timeScale is not used).
 using System;
 using System.Collections.Generic;
@@ -11,7 +12,7 @@ public abstract class AbstractGoTweenCollection : AbstractGoTween
 
     protected AbstractGoTweenCollection()
     {
-        state = GoTweenState.Paused;
+        state = GoTweenState.Running;
         Go.addTween(this);
     }
 
