@@ -3,7 +3,8 @@
 // deck select popup's AddDeckButtonPrefab is a plain button. In the siege scene: the guild's and the
 // opponent's islands as the scene's inspector wires them into GuildSiegeSceneController.PlayerIslands and
 // OpponentIslands. Each island ("PlayerIsland 1".., "OpponentIsland 1"..) carries its GuildSiegeIsland,
-// the Animator it drives and the tk2dUIItem whose click the scene sends to OnIslandClick. The officers'
+// the Animator it drives and the tk2dUIItem whose click the scene sends to OnIslandClick. Each guild's name
+// and flag (PlayerGuildName/Flag, OppGuildName/Flag) sit on a panel of their own. The officers'
 // SiegeIslandsSelectPopup prefab holds five chosen-island slots (SelectedIslands) and their empty looks, and
 // its IslandPrefab is a pickable island button. The pick views show no battleground effect art.
 using System;
@@ -27,6 +28,8 @@ namespace Player
             WireDecks(Resources.Load("Prefabs/Popups/DeckSelectPopup") as GameObject);
             AddIslands("PlayerIsland", "PlayerIslands", controller);
             AddIslands("OpponentIsland", "OpponentIslands", controller);
+            GuildPanel(controller, "PlayerGuildName", "PlayerGuildFlag");
+            GuildPanel(controller, "OppGuildName", "OppGuildFlag");
 
             Type popupType = SceneTable.GameType("SiegeIslandsSelectPopup"), viewType = SceneTable.GameType("GuildSiegeIslandSelectView");
             if (!(Resources.Load("Prefabs/Popups/SiegeIslandsSelectPopup", popupType) is Component popup) || viewType == null) return;
@@ -94,6 +97,19 @@ namespace Player
             viewType.GetField("BGESprite").SetValue(view, null);
             viewType.GetField("BGEText").SetValue(view, null);
             return view;
+        }
+
+        /// <summary>A guild's name and flag, on a panel of their own that the screen shows and hides.</summary>
+        private static void GuildPanel(Component controller, string nameField, string flagField)
+        {
+            var panel = new GameObject(nameField + " panel");
+            panel.transform.SetParent(controller.transform, false);
+            foreach (var part in new[] { Tuple.Create(nameField, typeof(TMPro.TextMeshPro)), Tuple.Create(flagField, typeof(tk2dSprite)) })
+            {
+                var partObject = new GameObject(part.Item1);
+                partObject.transform.SetParent(panel.transform, false);
+                controller.GetType().GetField(part.Item1).SetValue(controller, partObject.AddComponent(part.Item2));
+            }
         }
 
         private static void AddIslands(string name, string field, Component controller)

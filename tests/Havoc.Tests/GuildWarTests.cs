@@ -32,7 +32,16 @@ namespace Havoc.Tests
                 Managers.Combat.ForfeitBattle(r => done = true);
                 game.Run(() => done);
             }
+            GoHome();
             LeaveAnyGuild(game);
+        }
+
+        /// <summary>Back to Home before leaving the guild: the guild screens show the player's guild.</summary>
+        private void GoHome()
+        {
+            CloseAll(game);
+            if (SceneManager.GetActiveScene().name != "HomeScreen") Managers.Screen.NavigateTo(TScreen.Home);
+            Assert.True(game.Run(() => { DismissQuests(); return SceneManager.GetActiveScene().name == "HomeScreen" && tk2dUIManager.Instance.InputEnabled; }, 30), "Home never loaded");
         }
 
         private JObject Me { get { return game.Server.GetPlayer(Managers.Authentication.UserID); } }
@@ -45,7 +54,7 @@ namespace Havoc.Tests
                     DismissQuests();
                     return SceneManager.GetActiveScene().name == scene && Object.FindObjectOfType<T>() != null && tk2dUIManager.Instance.InputEnabled;
                 }, 30),
-                scene + " never loaded: " + Shown<MessagePopup>()?.Message.text + " " + SceneManager.GetActiveScene().name + " " + (Object.FindObjectOfType<T>() != null) + " " + Managers.Screen.CurrentScreen + " ready " + DorvaDex.AbstractManagers.IsReady + " input " + tk2dUIManager.Instance.InputEnabled + " DIAG lock " + Managers.Player.ConfigData.FeatureLockLevel("siege") + " lvl " + Managers.Player.Level + " en " + Managers.Player.ConfigData.SiegeEnabled + " ev " + (Managers.GuildSiege.SiegeEvent != null) + " g " + Managers.Guild.Guild?.MemberCount + " min " + Managers.GuildSiege.SiegeStatus?.MinimumMemberReq + " next " + Managers.Screen.NextScreen + " popup " + Managers.Popup.popupIsOpen);
+                scene + " never loaded: " + Shown<MessagePopup>()?.Message.text + " " + SceneManager.GetActiveScene().name + " " + (Object.FindObjectOfType<T>() != null) + " " + Managers.Screen.CurrentScreen + " ready " + DorvaDex.AbstractManagers.IsReady + " input " + tk2dUIManager.Instance.InputEnabled);
             return Object.FindObjectOfType<T>();
         }
 
@@ -59,7 +68,7 @@ namespace Havoc.Tests
             Assert.True(game.Run(() => done));
             Assert.Null(Me["battle"]);
             Assert.True(game.Run(() => tk2dUIManager.Instance.InputEnabled, 30));
-            LeaveAnyGuild(game);
+            GoHome();
         }
 
         [Fact]
@@ -133,6 +142,8 @@ namespace Havoc.Tests
             siege.ShowIslandSelectPopup();
             var select = Await<SiegeIslandsSelectPopup>(game);
             var picks = Entries<GuildSiegeIslandSelectView>(select.ScrollerItems).Reverse().ToList();
+            // The five islands the guild opted in with are emptied from their slots, then picked in reverse.
+            foreach (var slot in select.SelectedIslands) select.OnSelectedIslandClick(slot.GetComponent<tk2dUIItem>());
             foreach (var pick in picks) select.OnIslandClick(pick.GetComponent<tk2dUIItem>());
             select.OnDone();
             Assert.True(game.Run(() => Managers.GuildSiege.SiegeStatus.Locations[0].LocationID == picks[0].Data.LocationID));

@@ -1,6 +1,6 @@
 // Stand-in for 2D Toolkit's tk2dUIManager and tk2dUICamera (global namespace): the UI manager is
-// created on first use, keeps whether input is enabled and raises OnInputUpdate every frame while it
-// is; UI controls are seen by the main camera.
+// created on first use and kept across scene loads, keeps whether input is enabled and raises
+// OnInputUpdate every frame while it is; UI controls are seen by the main camera.
 using System;
 using UnityEngine;
 
@@ -19,6 +19,7 @@ public class tk2dUIManager : MonoBehaviour
             if (s_instance == null)
             {
                 s_instance = new GameObject("tk2dUIManager").AddComponent<tk2dUIManager>();
+                DontDestroyOnLoad(s_instance.gameObject);   // input stays off across a screen's scene swap
             }
             return s_instance;
         }
