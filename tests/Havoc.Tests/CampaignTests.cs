@@ -18,6 +18,11 @@ namespace Havoc.Tests
             this.game = game;
             // Battles animate at the fastest speed the player can pick.
             Managers.Player.CombatSpeedSetting = 4;
+            // Each test starts from the starting player's campaign: missions 1 and 2 beaten, 3 open.
+            Edit(p => p["user_data"]["energy"] = p["user_data"]["max_energy"]);
+            Edit(p => p["missions"] = JObject.Parse("{\"1\":{\"level\":1,\"complete\":1},\"2\":{\"level\":1,\"complete\":1},\"3\":{\"level\":1,\"complete\":0},\"101\":{\"level\":1,\"complete\":0}}"));
+            Managers.Initialization.UpdateGame();
+            Assert.True(game.Run(() => Managers.Mission.UnlockedMissionData(4) == null && Managers.Mission.UnlockedMissionData(3) != null, 10));
         }
 
         private JObject Stored { get { return game.Server.GetPlayer(Managers.Authentication.UserID); } }
@@ -94,6 +99,7 @@ namespace Havoc.Tests
             Assert.True(island.Nodes[3].IsLocked);
             Assert.False(island.IsLocked);
             Assert.True(scroller.NextCampaignView.IsLocked);
+            GoTo(game, TScreen.Home);
         }
 
         [Fact]
