@@ -210,6 +210,13 @@ namespace Havoc.Tests
         [Fact]
         public void A_mythic_is_crafted_from_its_fragments_and_one_without_enough_tells_where_to_find_them()
         {
+            // The starting player's 50 Phoenix fragments, whatever earlier tests did with them.
+            game.Server.EditPlayer(Managers.Authentication.UserID, p =>
+            {
+                foreach (JToken item in p["user_items"]) if ((int)item["id"] == 41) item["number"] = 50;
+            });
+            Managers.Initialization.UpdateGame();
+            Assert.True(game.Run(() => Managers.Items.GetNumItem(41) == 50, 10));
             EditDeckSceneController screen = OpenEditDeck();
             List<ServiceCardData> mythics = screen.MythicsScroller.GetAllCardsData();
             ServiceCardData poor = mythics.First(c => c.IsUncrafted && !c.IsReadyToUpgrade);
