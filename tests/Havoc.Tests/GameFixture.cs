@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -45,6 +47,64 @@ namespace Havoc.Tests
         public void Frames(double seconds)
         {
             EngineLoop.RunUntil(() => false, seconds);
+        }
+
+        /// <summary>The player as the game-server stand-in stores it.</summary>
+        public JObject Stored { get { return Server.GetPlayer(Managers.Authentication.UserID); } }
+
+        /// <summary>Edits the stored player; the game reads it back on its next update.</summary>
+        public void Edit(Action<JObject> edit)
+        {
+            Server.EditPlayer(Managers.Authentication.UserID, edit);
+        }
+
+        /// <summary>ScreenManager's flag for a screen still loading (its transition still running).</summary>
+        private static readonly System.Reflection.FieldInfo Loading = typeof(ScreenManager).GetField("_isLoading", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
+        /// <summary>
+        /// Navigates once the screen manager takes the request (forced, so a test left on the same screen starts it
+        /// afresh), waits for the scene and closes what its entry shows (quests done, rewards) as a player would.
+        /// </summary>
+        public void GoTo(TScreen screen)
+        {
+            string scene = TScreenNames.Get(screen);
+            Assert.True(Run(() => Managers.Screen.NavigateTo(screen, null, true), 20), "could not leave " + Managers.Screen.CurrentScreen);
+            Assert.True(Run(() => SceneManager.GetActiveScene().name == scene && !(bool)Loading.GetValue(Managers.Screen), 30), scene + " never loaded");
+            Assert.True(Run(() =>
+            {
+                foreach (Popup p in UnityEngine.Object.FindObjectsOfType<Popup>())
+                    if (p.State == Popup.TState.Visible && p.CanClose && !(p is LoadingPopup)) p.Hide();
+                return Managers.Screen.TouchEnabled && !(bool)Loading.GetValue(Managers.Screen);
+            }, 20), scene + " never took touches");
+        }
+
+        /// <summary>Ends a battle left running and goes back Home with no popup open.</summary>
+        public void Home()
+        {
+            if (Stored != null && Stored["battle"] != null)
+            {
+                bool forfeited = false;
+                Managers.Combat.ForfeitBattle(x => forfeited = true);
+                Run(() => forfeited);
+            }
+            Managers.Popup.HideAllPopups(true);
+            Frames(0.5);
+            GoTo(TScreen.Home);
+            Assert.True(Run(() =>
+            {
+                if (Managers.Popup.popupIsOpen) Managers.Popup.HideAllPopups(true);
+                return !Managers.Popup.popupIsOpen && Managers.Popup.queueIsEmpty;
+            }, 20), "a popup stayed open on Home");
+            Frames(0.5);
+        }
+
+        /// <summary>Waits for a visible popup of the type.</summary>
+        public T Shown<T>(double seconds = 10) where T : Popup
+        {
+            T popup = null;
+            Assert.True(Run(() => (popup = UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(p => p.State == Popup.TState.Visible)) != null, seconds), typeof(T).Name + " never showed; open: "
+                + string.Join(", ", UnityEngine.Object.FindObjectsOfType<Popup>().Select(p => p.GetType().Name + " " + p.State)));
+            return popup;
         }
 
         public void Dispose()
