@@ -47,7 +47,7 @@ public class ItemManager : GameManager
         {
             // The pass counts only while owned and its DecayTime is later than GameTime.seconds;
             // an equal time counts as expired.
-            return (GetNumItem(VIP_PASS_ID) > 0 && GetItem(VIP_PASS_ID).DecayTime > GameTime.seconds);
+            return (GetNumItem(VIP_PASS_ID) > 0 && GetUserItem(VIP_PASS_ID).DecayTime > GameTime.seconds);
         }
     }
 

@@ -89,8 +89,8 @@ public class StepBoxPopup : Popup {
 
         latestTier = model.CurrentStepBoxTier;
 
-        // Touch is enabled only after the bar value has been set.
-        this.IsTouchEnabled = true;
+        // Touch is enabled (with the popup marked visible) only after the bar value has been set.
+        base.OnAfterShow();
     }
 
     public override void OnHide() {

@@ -13,7 +13,7 @@ namespace GameServer
     {
         /// <summary>Player keys the server keeps to itself; every other key of a stored player is a client block.</summary>
         static readonly string[] PrivateKeys =
-            { "password", "battle", "missions", "events", "rival", "claimed_achievements", "faction_id", "siege_slot", "last_bonus_day", "next_unit_index" };
+            { "password", "battle", "missions", "events", "rival", "claimed_achievements", "faction_id", "siege_slot", "last_bonus_day", "next_unit_index", "step_boxes" };
 
         JObject _game;      // data/game.json: "static" blocks sent as they are, plus the server's own tables
         JObject _newPlayer; // data/player.json: the starting player
@@ -50,7 +50,12 @@ namespace GameServer
             _handlers["getUserAccount"] = GetUserAccount;
             _handlers["init"] = c => { ClaimLoginBonus(c); AllBlocks(c); ResumeBlock(c); };
             _handlers["update"] = AllBlocks;
-            _handlers["getUserData"] = c => Send(c, "user_data", "user_tasks");
+            _handlers["getUserData"] = c =>
+            {
+                // Gems the offerwall's ad network credited (held as offerwall_credit) are handed out once.
+                if (c.Player["offerwall_credit"] is JObject credit) { c.Answer["offerwall_rewards"] = Grant(c, credit); c.Player.Remove("offerwall_credit"); }
+                Send(c, "user_data", "user_tasks");
+            };
             _handlers["setUserFlag"] = c => { UserData(c)["flags"][c.Str("flag")] = c.Int("value"); Send(c, "user_data"); };
             _handlers["setUserName"] = c => { UserData(c)["name"] = c.Str("name"); Send(c, "user_data"); };
             _handlers["setAge"] = c => { UserData(c)["age"] = c.Int("age"); CommonFields(c); Send(c, "user_data"); };
@@ -133,7 +138,7 @@ namespace GameServer
             c.Answer["max_energy"] = UserData(c)["max_energy"];
             c.Answer["max_stamina"] = UserData(c)["max_stamina"];
             c.Answer["daily_bonus_reset_time"] = (Now / 86400 + 1) * 86400;
-            c.Answer["store_items"] = _game["store_items"].DeepClone();
+            c.Answer["store_items"] = StoreItems(c);
             c.Answer["character_token"] = "";
             CommonFields(c);
             MissionBlocks(c);

@@ -56,6 +56,7 @@ namespace GameServer
                 parts.ForEach(u => Units(c).Remove((string)u["unit_index"]));
                 c.Answer["upgraded_unit_index"] = AddUnit(c, c.Int("fusion_id"), (int)parts[0]["level"] + 1)["unit_index"];
                 UnitsChanged(c);
+                c.Answer.Remove("user_decks"); // the client puts the fused card in the deck itself and saves it
             };
             _handlers["craftMythicCard"] = c =>
             {

@@ -35,6 +35,18 @@ namespace GameServer
             };
         }
 
+        /// <summary>For tests: changes an event as sent from now on (game.json "events").</summary>
+        public void EditEvent(int eventId, Action<JObject> edit)
+        {
+            lock (_lock) edit((JObject)_game["events"].First(e => (int)e["id"] == eventId));
+        }
+
+        /// <summary>The player's place among the rivals by event points; 0 (unranked) without points.</summary>
+        int EventRank(int points)
+        {
+            return points > 0 ? 1 + _game["rivals"].Count(r => (int)r["event_points"] > points) : 0;
+        }
+
         /// <summary>The player's standing in an event: points, claims and challenge energy.</summary>
         JObject EventProgress(Call c, int eventId)
         {
@@ -64,6 +76,7 @@ namespace GameServer
                 if ((int)e["type"] == 8) e["match_start_time"] = Now / 3600 * 3600;
                 if ((int)e["type"] == 9) SiegeTimes(c, e);
                 e["points"] = mine["points"];
+                e["rank"] = EventRank((int)mine["points"]);
                 e["has_claimed"] = mine["has_claimed"];
                 foreach (JToken m in e["milestone_reward"] ?? new JArray())
                     m["is_claimed"] = mine["milestones"].Any(t => (int)t == (int)m["tier"]);
@@ -87,7 +100,7 @@ namespace GameServer
             AchievementBlocks(c);
         }
 
-        /// <summary>Milestones: every reached, unclaimed tier. Event rewards: the best tier the player's rank earns, once.</summary>
+        /// <summary>Milestones: every reached, unclaimed tier. Event rewards: the tier whose ranks hold the player's rank, once.</summary>
         void ClaimEvent(Call c, string kind)
         {
             JToken e = _game["events"].FirstOrDefault(ev => (int)ev["id"] == c.Int("event_id"));
@@ -98,7 +111,11 @@ namespace GameServer
             if (kind == "milestone_reward")
                 tiers = tiers.Where(t => (int)t["req"]["min_points"] <= (int)mine["points"] && !mine["milestones"].Any(m => (int)m == (int)t["tier"])).ToList();
             else if ((int)mine["has_claimed"] == 1) tiers.Clear();
-            else tiers = tiers.OrderBy(t => (int)t["tier"]).Take(1).ToList();
+            else
+            {
+                int rank = EventRank((int)mine["points"]);
+                tiers = tiers.OrderBy(t => (int)t["tier"]).Where(t => rank > 0 && rank <= (int)t["req"]["min_rank"]).Take(1).ToList();
+            }
             if (tiers.Count == 0) { c.Fail("Nothing to claim."); return; }
             foreach (JToken tier in tiers)
             {
@@ -113,12 +130,14 @@ namespace GameServer
             Send(c, "user_data", "user_units", "user_items");
         }
 
-        /// <summary>Rankings of the rivals and the player (guild rankings: of the guilds), best first.</summary>
+        /// <summary>Rankings of the rivals and the player (guild rankings: of the guilds; a current rumble or siege match: of a guild's members), best first.</summary>
         void GetRankings(Call c)
         {
             string id = c.Str("ranking_id");
             var rows = new JArray();
-            if (id.StartsWith("event_guild"))
+            if ((id == "event_guild_war" || id == "event_guild_siege") && c.Int("ranking_index") < 2)
+                rows = MemberRanks(c, c.Int("ranking_index") == 1);
+            else if (id.StartsWith("event_guild"))
             {
                 foreach (JToken g in GuildList(g => true))
                     rows.Add(new JObject

@@ -188,6 +188,14 @@ namespace GameServer
             return true;
         }
 
+        /// <summary>A current match's rankings: the members of the player's guild, or of the opponent (Storm Riders).</summary>
+        JArray MemberRanks(Call c, bool opponent)
+        {
+            JObject guild = opponent ? (JObject)Guilds["2"] : Guild(c);
+            return new JArray((guild?["members"] ?? new JArray()).Select(m =>
+                RankRow((JObject)m, new JObject { ["hero_id"] = m["commander_id"], ["level"] = 1 }, 0)));
+        }
+
         JObject Guild(Call c) { return Guilds[(string)c.Player["faction_id"] ?? "0"] as JObject; }
 
         static JToken Me(Call c, JObject guild)

@@ -1,5 +1,6 @@
 // Stand-in for the game's server (not rebuilt): the store, purchases (receipts are not checked:
-// only a receipt naming a known product_id is granted), energy refills, items and the slot machine.
+// only a receipt naming a known product_id is granted), step boxes (the player's tier in step_boxes), energy
+// refills, items and the slot machine.
 using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -10,7 +11,7 @@ namespace GameServer
     {
         void RegisterStore()
         {
-            _handlers["getStoreData"] = c => c.Answer["store_items"] = _game["store_items"].DeepClone();
+            _handlers["getStoreData"] = c => c.Answer["store_items"] = StoreItems(c);
             _handlers["buyStoreItem"] = c => BuyStoreItem(c, c.Int("item_id"), c.Int("cost_type") == 1, null);
             _handlers["buyBoxDiscount"] = c =>
             {
@@ -61,13 +62,33 @@ namespace GameServer
 
         JToken StoreItem(int id) { return _game["store_items"].FirstOrDefault(i => (int)i["id"] == id); }
 
+        /// <summary>For tests: changes the store items (game.json "store_items") sent from now on.</summary>
+        public void EditStore(Action<JArray> edit)
+        {
+            lock (_lock) edit((JArray)_game["store_items"]);
+        }
+
+        /// <summary>The store as this player sees it: a step box at the player's tier, priced by that tier.</summary>
+        JArray StoreItems(Call c)
+        {
+            var items = (JArray)_game["store_items"].DeepClone();
+            foreach (JToken item in items.Where(i => i["step_box_id"] != null))
+            {
+                item["current_tier"] = StepTier(c, item);
+                item["hc_cost"] = item["tier"][StepTier(c, item) - 1]["hc_cost"];
+            }
+            return items;
+        }
+
+        static int StepTier(Call c, JToken item) { return (int?)c.Player["step_boxes"]?[(string)item["step_box_id"]] ?? 1; }
+
         /// <summary>Spends the item's cost (an item cost, else gems for a premium buy, else gold) and adds what it holds.</summary>
         void BuyStoreItem(Call c, int id, bool premium, JToken discount)
         {
             JToken item = StoreItem(id);
             if (item == null) { c.Fail("Unknown store item."); return; }
             if (!string.IsNullOrEmpty((string)item["product_id"])) { c.Fail("This item is sold by the platform's store."); return; }
-            JToken price = discount ?? item;
+            JToken price = discount ?? (item["step_box_id"] != null ? item["tier"][StepTier(c, item) - 1] : item);
             int costItem = (int?)price["cost"]?["item"] ?? 0;
             if (costItem > 0)
             {
@@ -76,6 +97,14 @@ namespace GameServer
             }
             else if (premium || (int?)price["sc_cost"] == null) { if (!Spend(c, "tokens", (int?)price["hc_cost"] ?? 0)) return; }
             else if (!Spend(c, "money", (int)price["sc_cost"])) return;
+            if (item["step_box_id"] != null)
+            {
+                // A step box gives its tier's contents and moves on to the next tier (the last tier repeats).
+                JToken contents = price["contents"];
+                (c.Player["step_boxes"] ??= new JObject())[(string)item["step_box_id"]] = Math.Min(StepTier(c, item) + 1, (int)item["max_tier"]);
+                c.Answer["store_items"] = StoreItems(c);
+                item = new JObject { ["cards"] = new JObject { ["card"] = contents["cards"] }, ["item"] = contents["item"] };
+            }
             GiveStoreItem(c, item);
         }
 
@@ -88,8 +117,20 @@ namespace GameServer
             Grant(c, new JObject
             {
                 ["hc"] = item["hc"], ["gold"] = item["gold"], ["sp"] = item["salvage"], ["item"] = item["item"],
-                ["card"] = new JArray(cards.Select(card => new JObject { ["id"] = card["id"], ["level"] = card["level"] ?? 1, ["num"] = card["number"] ?? card["count"] ?? 1 }))
+                ["card"] = new JArray(cards.Select(card => new JObject { ["id"] = card["id"], ["level"] = card["level"] ?? 1, ["num"] = card["number"] ?? card["count"] ?? card["quantity"] ?? 1 }))
             });
+            foreach (JToken given in item["item"] ?? new JArray())
+            {
+                // A timed item (item_data "duration", e.g. the VIP pass) lasts that long from now.
+                JToken owned = c.Player["user_items"].FirstOrDefault(u => (int)u["id"] == (int)given["id"]);
+                if (owned?["duration"] != null) owned["decay_time"] = Now + (long)owned["duration"];
+            }
+            if (item["hero_xp"] is JObject heroXP)
+            {
+                JObject hero = AddHero(c, (int)heroXP["id"]);
+                hero["xp"] = (int)hero["xp"] + (int)heroXP["xp"];
+                c.Answer["hero_xp"] = new JArray(new JObject { ["hero_id"] = heroXP["id"], ["xp"] = heroXP["xp"] });
+            }
             c.Answer["new_hc"] = item["hc"] ?? 0;
             c.Answer["new_sc"] = item["gold"] ?? 0;
             c.Answer["new_salvage"] = item["salvage"] ?? 0;

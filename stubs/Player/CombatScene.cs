@@ -1,6 +1,7 @@
 // Stand-in for the content of the game's CombatScreen scene (not written): the board object carries the
 // BoardView and its CombatAnimator, and the animator's Board is that view, as the scene wires them; the
-// play slots (left, right and result card) are full card views.
+// play slots (left, right and result card) are full card views; the play panel (PlayUI) starts hidden, as
+// a play shows it.
 using System;
 using UnityEngine;
 
@@ -19,6 +20,7 @@ namespace Player
             animatorType.GetField("Board").SetValue(animator, view);
             EngineLoop.FillPlaceholders(view);
             EngineLoop.FillPlaceholders(animator);
+            (viewType.GetField("PlayUI").GetValue(view) as GameObject)?.SetActive(false);
             Type cardType = SceneTable.GameType("CardViewFull");
             foreach (string slot in new[] { "PlayLeftCard", "PlayRightCard", "PlayResultCard" })
             {

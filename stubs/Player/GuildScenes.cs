@@ -1,6 +1,7 @@
 // Stand-in for the content of the game's GuildWarScreen and GuildSiegeScreen scenes (not written). In both,
 // the rankings popup's row prefab (its field GuildMemberEntryPrefab) is a LeaderboardEntryView row, and the
-// deck select popup's AddDeckButtonPrefab is a plain button. In the siege scene: the guild's and the
+// deck select popup's AddDeckButtonPrefab is a plain button. The rumble's GuildWarInfoPopupPrefab is the
+// event info popup (EventInfoPopup). In the siege scene: the guild's and the
 // opponent's islands as the scene's inspector wires them into GuildSiegeSceneController.PlayerIslands and
 // OpponentIslands. Each island ("PlayerIsland 1".., "OpponentIsland 1"..) carries its GuildSiegeIsland,
 // the Animator it drives and the tk2dUIItem whose click the scene sends to OnIslandClick. Each guild's name
@@ -20,6 +21,7 @@ namespace Player
         {
             WireRows(controller.GetType().GetField("GuildWarMatchRankingsPopupPrefab").GetValue(controller) as GameObject, "GuildWarMatchRankingsPopup");
             WireDecks(controller.GetType().GetField("DeckSelectPopupPrefab").GetValue(controller) as GameObject);
+            controller.GetType().GetField("GuildWarInfoPopupPrefab").SetValue(controller, Resources.Load("Prefabs/Popups/EventInfoPopup") as GameObject);
         }
 
         public static void BuildSiege(Component controller)

@@ -1,7 +1,8 @@
 // Stand-in for the Unity player running the built game: starts the game-server stand-in on the URL in
 // Resources/AppInfo.json, loads the first scene "BootLoader" from the scene table and runs frames until
 // Application.Quit. Typed lines are the touches: "NAME METHOD" sends METHOD to the active GameObject
-// named NAME (as a tk2d button wired in the scene does), "back" is the device's back key, "pause" and
+// named NAME (as a tk2d button wired in the scene does), "drag NAME > TARGET" drags the touchable item NAME
+// over TARGET and lets go, "back" is the device's back key, "pause" and
 // "resume" send the app to the background and back, "quit" quits.
 using System;
 using System.Collections.Concurrent;
@@ -18,7 +19,7 @@ namespace Player
         public static int Main(string[] args)
         {
             GameServer.StandInServer server = GameServer.StandInServer.Start(ServerUrl());
-            Console.WriteLine("Havoc player. Type: NAME METHOD (touch), back, pause, resume, quit.");
+            Console.WriteLine("Havoc player. Type: NAME METHOD (touch), drag NAME > TARGET, type TEXT, back, pause, resume, quit.");
 
             var lines = new ConcurrentQueue<string>();
             new Thread(() =>
@@ -67,10 +68,18 @@ namespace Player
                 if (fields.Length > 0) fields[fields.Length - 1].Text = line.Substring(5);
                 return;
             }
+            if (line.StartsWith("drag ") && line.Contains(" > "))
+            {
+                // A finger drags the touchable item NAME over TARGET and lets go there.
+                string[] ends = line.Substring(5).Split(" > ");
+                GameObject item = EngineLoop.FindActive(ends[0].Trim()), target = EngineLoop.FindActive(ends[1].Trim());
+                if (item != null && target != null) item.GetComponent<tk2dUIItem>()?.SimulateDrag(target.transform.position);
+                return;
+            }
             int space = line.LastIndexOf(' ');
             if (space <= 0)
             {
-                Console.WriteLine("Unknown command: " + line + " (NAME METHOD, back, pause, resume, quit)");
+                Console.WriteLine("Unknown command: " + line + " (NAME METHOD, drag NAME > TARGET, type TEXT, back, pause, resume, quit)");
                 return;
             }
             EngineLoop.SendMessageToActive(line.Substring(0, space).Trim(), line.Substring(space + 1));

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -19,59 +18,15 @@ namespace Havoc.Tests
             this.game = game;
         }
 
-        private JObject Stored { get { return game.Server.GetPlayer(Managers.Authentication.UserID); } }
-
-        private void GoTo(TScreen screen, string scene)
-        {
-            Assert.True(game.Run(() => Managers.Screen.NavigateTo(screen), 20), "could not leave " + Managers.Screen.CurrentScreen);
-            Assert.True(game.Run(() => SceneManager.GetActiveScene().name == scene, 20), scene + " never loaded");
-            Assert.True(game.Run(() => Managers.Screen.TouchEnabled && !(bool)Loading.GetValue(Managers.Screen), 20), scene + " never took touches");
-        }
-
-        /// <summary>ScreenManager's flag for a screen still loading (its transition still running).</summary>
-        private static readonly System.Reflection.FieldInfo Loading = typeof(ScreenManager).GetField("_isLoading", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-
         /// <summary>Opens PvP, waits for the rival and closes what its entry shows.</summary>
         private PvPSceneController OpenPvP()
         {
-            GoTo(TScreen.PvP, "PvPScreen");
+            game.GoTo(TScreen.PvP);
             Assert.True(game.Run(() => Managers.Arena.PVPOpponent != null, 20), "no rival");
             game.Frames(1);
             Managers.Popup.HideAllPopups(true);
             game.Frames(0.5);
             return Object.FindObjectOfType<PvPSceneController>();
-        }
-
-        /// <summary>Ends a battle left running and goes back Home with no popup open.</summary>
-        private void Home()
-        {
-            if (Stored["battle"] != null)
-            {
-                bool forfeited = false;
-                Managers.Combat.ForfeitBattle(x => forfeited = true);
-                game.Run(() => forfeited);
-            }
-            Managers.Popup.HideAllPopups(true);
-            game.Frames(0.5);
-            GoTo(TScreen.Home, "HomeScreen");
-            game.Frames(0.5);
-            Managers.Popup.HideAllPopups(true);
-            game.Frames(0.5);
-            Assert.Null(Stored["battle"]);
-            Assert.DoesNotContain(Object.FindObjectsOfType<Popup>(), p => p.State == Popup.TState.Visible);
-        }
-
-        private void Edit(Action<JObject> edit)
-        {
-            game.Server.EditPlayer(Managers.Authentication.UserID, edit);
-            bool done = false;
-            Managers.Events.UpdateCyclingChallenges(() => done = true);
-            Assert.True(game.Run(() => done));
-        }
-
-        private static bool Shown<T>() where T : Popup
-        {
-            return Object.FindObjectsOfType<T>().Any(p => p.State != Popup.TState.Hidden);
         }
 
         [Fact]
@@ -80,18 +35,18 @@ namespace Havoc.Tests
             PvPSceneController pvp = OpenPvP();
             try
             {
-                int stamina = (int)Stored["user_data"]["stamina"];
+                int stamina = (int)game.Stored["user_data"]["stamina"];
                 pvp.OnPractice();
                 Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "CombatScreen", 20), "no combat");
-                Assert.Equal(stamina, (int)Stored["user_data"]["stamina"]);
-                Assert.Equal((int)Stored["rival"], (int)Stored["battle"]["enemy_id"]);
+                Assert.Equal(stamina, (int)game.Stored["user_data"]["stamina"]);
+                Assert.Equal((int)game.Stored["rival"], (int)game.Stored["battle"]["enemy_id"]);
 
                 bool forfeited = false;
                 Managers.Combat.ForfeitBattle(x => forfeited = true);
                 Assert.True(game.Run(() => forfeited, 10), "forfeit never answered");
-                Assert.Null(Stored["battle"]);
+                Assert.Null(game.Stored["battle"]);
             }
-            finally { Home(); }
+            finally { game.Home(); }
         }
 
         [Fact]
@@ -111,30 +66,31 @@ namespace Havoc.Tests
                 game.Frames(0.5);
                 Assert.True(pvp.OppIsland.gameObject.activeSelf);
             }
-            finally { Home(); }
+            finally { game.Home(); }
         }
 
         [Fact]
         public void The_platinum_welcome_shows_once_on_reaching_a_platinum_rank()
         {
             PlayerPrefs.DeleteKey("platinum_rank_popup");
-            Edit(p => p["pvp_data"]["level"] = 2);
+            ArenaTests.Edit(game, p => p["pvp_data"]["level"] = 2);
             try
             {
                 Assert.True(Managers.Arena.PlayerPvPLevelData.IsPlatinum);
-                GoTo(TScreen.PvP, "PvPScreen");
-                Assert.True(game.Run(() => Shown<PlatinumWelcomePopup>(), 10), "no platinum welcome");
+                Assert.True(game.Run(() => Managers.Screen.NavigateTo(TScreen.PvP), 20));
+                game.Shown<PlatinumWelcomePopup>(20);
                 Assert.True(PlayerPrefs.HasKey("platinum_rank_popup"));
-                Home();
+                game.Home();
 
-                GoTo(TScreen.PvP, "PvPScreen");
+                Assert.True(game.Run(() => Managers.Screen.NavigateTo(TScreen.PvP), 20));
+                Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "PvPScreen" && Managers.Screen.TouchEnabled, 20), "PvP never loaded");
                 game.Frames(2);
-                Assert.False(Shown<PlatinumWelcomePopup>());
+                Assert.False(ArenaTests.IsOpen<PlatinumWelcomePopup>());
             }
             finally
             {
-                Edit(p => p["pvp_data"]["level"] = 1);
-                Home();
+                ArenaTests.Edit(game, p => p["pvp_data"]["level"] = 1);
+                game.Home();
             }
         }
 
@@ -147,7 +103,7 @@ namespace Havoc.Tests
                 void Opens<T>(Action press) where T : Popup
                 {
                     press();
-                    Assert.True(game.Run(() => Shown<T>(), 10), typeof(T).Name + " not shown");
+                    game.Shown<T>();
                     Managers.Popup.HideAllPopups(true);
                     game.Frames(0.5);
                 }
@@ -156,7 +112,7 @@ namespace Havoc.Tests
                 Opens<ItemsPopup>(() => pvp.gameObject.SendMessage("ShowInventoryPopup"));
                 Opens<WatchAdsPopup>(pvp.ShowWatchAdsPopup);
             }
-            finally { Home(); }
+            finally { game.Home(); }
         }
     }
 }

@@ -28,13 +28,6 @@ namespace Havoc.Tests
             return Object.FindObjectsOfType<T>().FirstOrDefault(p => p.State != Popup.TState.Hidden);
         }
 
-        private void GoTo(TScreen screen, string scene)
-        {
-            // NavigateTo refuses while a screen is still loading.
-            Assert.True(game.Run(() => Managers.Screen.NavigateTo(screen), 20), "could not leave " + Managers.Screen.CurrentScreen);
-            Assert.True(game.Run(() => SceneManager.GetActiveScene().name == scene), scene + " never loaded");
-        }
-
         private void WaitForHome()
         {
             Assert.True(game.Run(() => AbstractManagers.IsReady, 60), "managers never became ready");
@@ -58,8 +51,7 @@ namespace Havoc.Tests
                 Managers.Authentication.UserID = "999999";
                 Messenger.Broadcast("CREDENTIALS_UPDATED");
                 Managers.Authentication.GetUserAccount();
-                Assert.True(game.Run(() => Visible<ConfirmSyncPopup>() != null));
-                Visible<ConfirmSyncPopup>().ConfirmSync();
+                game.Shown<ConfirmSyncPopup>().ConfirmSync();
                 string offered = Managers.Authentication.UserID;
                 Assert.NotEqual("999999", offered);
                 Assert.NotNull(game.Server.GetPlayer(offered));
@@ -67,8 +59,7 @@ namespace Havoc.Tests
                 Managers.Authentication.UserID = "999998";
                 Messenger.Broadcast("CREDENTIALS_UPDATED");
                 Managers.Authentication.GetUserAccount();
-                Assert.True(game.Run(() => Visible<ConfirmSyncPopup>() != null));
-                Visible<ConfirmSyncPopup>().DoNotSync();
+                game.Shown<ConfirmSyncPopup>().DoNotSync();
                 Assert.Equal("999998", Managers.Authentication.UserID);
                 Assert.True(Managers.Authentication.NoSync);
 
@@ -111,11 +102,10 @@ namespace Havoc.Tests
             {
                 game.Server.EditStatic(s => s["client_version"] = AppInfo.CLIENT_VERSION + 1);
                 Managers.Initialization.UpdateGame();
-                Assert.True(game.Run(() => Visible<NewUpdatePopup>() != null));
-                Visible<NewUpdatePopup>().Hide();
+                game.Shown<NewUpdatePopup>().Hide();
 
                 global::Startup.RestartGame();
-                Assert.True(game.Run(() => Visible<NewUpdatePopup>() != null, 60));
+                game.Shown<NewUpdatePopup>(60);
                 game.Frames(3);
                 Assert.False(AbstractManagers.IsReady);
                 Assert.NotEqual(TManagerStatus.Started, Managers.Initialization.Status);
@@ -136,14 +126,14 @@ namespace Havoc.Tests
             Messenger.AddListener(MessengerEvents.INITIAL_DATA_UPDATED, onUpdate);
             try
             {
-                GoTo(TScreen.Map, "MapScreen");
-                GoTo(TScreen.Home, "HomeScreen");
+                game.GoTo(TScreen.Map);
+                game.GoTo(TScreen.Home);
                 game.Frames(1);
                 Assert.Equal(0, updates);
 
                 Managers.Initialization.UpdateSeconds = 0;
                 game.Frames(1.1);
-                GoTo(TScreen.Map, "MapScreen");
+                game.GoTo(TScreen.Map);
                 Assert.True(game.Run(() => updates == 1));
                 Assert.True(Managers.Initialization.SecondsSinceLastUpdate <= 1);
             }
@@ -152,7 +142,7 @@ namespace Havoc.Tests
                 Managers.Initialization.UpdateSeconds = 3600;
                 Messenger.RemoveListener(MessengerEvents.INITIAL_DATA_UPDATED, onUpdate);
             }
-            GoTo(TScreen.Home, "HomeScreen");
+            game.GoTo(TScreen.Home);
         }
 
         [Fact]
@@ -168,8 +158,7 @@ namespace Havoc.Tests
                     version = (int)s["asset_bundles"][0]["version"];
                 });
                 global::Startup.RestartGame();
-                Assert.True(game.Run(() => Visible<AssetBundleDownloadPopup>() != null, 60));
-                var popup = Visible<AssetBundleDownloadPopup>();
+                var popup = game.Shown<AssetBundleDownloadPopup>(60);
                 // The size, worded by the language bundle's text.
                 Assert.True(game.Run(() => popup.DownloadLabel.text.EndsWith(" MB")));
                 game.Frames(1);
@@ -203,9 +192,9 @@ namespace Havoc.Tests
             assets.StartCoroutine(assets.LoadBundle(1));
             Assert.True(game.Run(() => assets.IsBundleLoaded(1)));
             assets.keepBundleIDs = new[] { 1 };
-            GoTo(TScreen.Map, "MapScreen");
+            game.GoTo(TScreen.Map);
             Assert.True(assets.IsBundleLoaded(1));
-            GoTo(TScreen.Home, "HomeScreen");
+            game.GoTo(TScreen.Home);
             Assert.False(assets.IsBundleLoaded(1));
             Assert.True(assets.IsBundleLoaded(3));
         }
@@ -218,7 +207,7 @@ namespace Havoc.Tests
             Messenger.AddListener(BaseMessageConstants.SCENE_READY, onReady);
             try
             {
-                GoTo(TScreen.SpriteLoadingTest, "SpriteLoadingTestScreen");
+                game.GoTo(TScreen.SpriteLoadingTest);
                 Assert.True(game.Run(() => ready));
                 Assert.NotNull(Object.FindObjectOfType<SpriteLoadingTestSceneController>());
             }
@@ -245,7 +234,7 @@ namespace Havoc.Tests
             Assert.NotNull(Managers.Sprite.getSpriteByName("icon_e"));
             Object.Destroy(sprite.gameObject);
 
-            GoTo(TScreen.Home, "HomeScreen");
+            game.GoTo(TScreen.Home);
         }
 
         private static IEnumerator Routine(IEnumerator inner, System.Action then)
@@ -300,8 +289,8 @@ namespace Havoc.Tests
                 Managers.Initialization.UpdateGame();
                 game.Frames(1.5);
                 int before = game.Server.PerformanceReports().Length;
-                GoTo(TScreen.Map, "MapScreen");
-                GoTo(TScreen.Home, "HomeScreen");
+                game.GoTo(TScreen.Map);
+                game.GoTo(TScreen.Home);
                 game.Frames(0.5);
                 Assert.True(game.Run(() => game.Server.PerformanceReports().Length > before + 1, 5));
 

@@ -19,28 +19,10 @@ namespace Havoc.Tests
             // Battles animate at the fastest speed the player can pick.
             Managers.Player.CombatSpeedSetting = 4;
             // Each test starts from the starting player's campaign: missions 1 and 2 beaten, 3 open.
-            Edit(p => p["user_data"]["energy"] = p["user_data"]["max_energy"]);
-            Edit(p => p["missions"] = JObject.Parse("{\"1\":{\"level\":1,\"complete\":1},\"2\":{\"level\":1,\"complete\":1},\"3\":{\"level\":1,\"complete\":0},\"101\":{\"level\":1,\"complete\":0}}"));
+            game.Edit(p => p["user_data"]["energy"] = p["user_data"]["max_energy"]);
+            game.Edit(p => p["missions"] = JObject.Parse("{\"1\":{\"level\":1,\"complete\":1},\"2\":{\"level\":1,\"complete\":1},\"3\":{\"level\":1,\"complete\":0},\"101\":{\"level\":1,\"complete\":0}}"));
             Managers.Initialization.UpdateGame();
             Assert.True(game.Run(() => Managers.Mission.UnlockedMissionData(4) == null && Managers.Mission.UnlockedMissionData(3) != null, 10));
-        }
-
-        private JObject Stored { get { return game.Server.GetPlayer(Managers.Authentication.UserID); } }
-
-        private void Edit(System.Action<JObject> edit) { game.Server.EditPlayer(Managers.Authentication.UserID, edit); }
-
-        /// <summary>Navigates once the screen manager takes the request, then runs frames until the screen has loaded.</summary>
-        internal static void GoTo(GameFixture game, TScreen screen)
-        {
-            bool loaded = false;
-            Callback onLoaded = () => loaded = true;
-            Messenger.AddListener("SCREEN_LOADED", onLoaded);
-            try
-            {
-                Assert.True(game.Run(() => Managers.Screen.NavigateTo(screen) && !(loaded = false), 20), "could not leave " + Managers.Screen.CurrentScreen);
-                Assert.True(game.Run(() => loaded, 30), screen + " never loaded");
-            }
-            finally { Messenger.RemoveListener("SCREEN_LOADED", onLoaded); }
         }
 
         /// <summary>Waits for the screen that a game flow navigates to on its own.</summary>
@@ -52,7 +34,7 @@ namespace Havoc.Tests
 
         internal static MapSceneController OpenMap(GameFixture game)
         {
-            if (Managers.Screen.CurrentScreen != TScreen.Map) GoTo(game, TScreen.Map);
+            if (Managers.Screen.CurrentScreen != TScreen.Map) game.GoTo(TScreen.Map);
             return Object.FindObjectOfType<MapSceneController>();
         }
 
@@ -66,7 +48,7 @@ namespace Havoc.Tests
             return popup;
         }
 
-        /// <summary>Closes the results popups as their Continue buttons do, until none is open.</summary>
+        /// <summary>Closes the results popups as their Continue buttons do, until none has been open for a while.</summary>
         internal static void CloseResults(GameFixture game, bool waitForResult = true)
         {
             if (waitForResult)
@@ -77,7 +59,7 @@ namespace Havoc.Tests
             {
                 foreach (RewardPopup r in Object.FindObjectsOfType<RewardPopup>()) if (r.IsVisible) r.OnContinue();
                 foreach (DefeatPopup d in Object.FindObjectsOfType<DefeatPopup>()) if (d.IsVisible) d.OnContinue();
-                if (Managers.Popup.popupIsOpen) quiet.Reset(); else quiet.Start();
+                if (Object.FindObjectsOfType<Popup>().Any(p => p.IsVisible && (p is VictoryPopup || p is DefeatPopup || p is RewardPopup))) quiet.Reset(); else quiet.Start();
                 return quiet.Elapsed.TotalSeconds > 3;
             }, 60), "results popups stayed open");
         }
@@ -85,7 +67,7 @@ namespace Havoc.Tests
         [Fact]
         public void Adventure_opens_the_map_at_the_latest_campaign_with_its_missions_locked_and_open()
         {
-            if (Managers.Screen.CurrentScreen != TScreen.Home) GoTo(game, TScreen.Home);
+            if (Managers.Screen.CurrentScreen != TScreen.Home) game.GoTo(TScreen.Home);
             game.Frames(1);
             Object.FindObjectOfType<HomeSceneController>().SendMessage("GoToMap");
             WaitFor(game, TScreen.Map);
@@ -99,7 +81,7 @@ namespace Havoc.Tests
             Assert.True(island.Nodes[3].IsLocked);
             Assert.False(island.IsLocked);
             Assert.True(scroller.NextCampaignView.IsLocked);
-            GoTo(game, TScreen.Home);
+            game.Home();
         }
 
         [Fact]
@@ -122,7 +104,15 @@ namespace Havoc.Tests
             Assert.True(game.Run(() => map.Scroller.CurrentCampaignIndex == 1, 10));
             Assert.True(game.Run(() => { thumbnails[0].OnAction(); return !chapters.IsVisible; }, 10) || !chapters.IsVisible);
             Assert.True(game.Run(() => map.Scroller.CurrentCampaignIndex == 0 && !Managers.Popup.popupIsOpen, 10));
-            GoTo(game, TScreen.Home);
+            game.Home();
+        }
+
+        [Fact]
+        public void The_event_button_opens_the_event_map()
+        {
+            OpenMap(game).LimitedEventButton.OnTap();
+            Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "EventMapScreen", 30), "the event map never loaded");
+            game.Home();
         }
 
         [Fact]
@@ -147,17 +137,17 @@ namespace Havoc.Tests
             Assert.True(game.Run(() => !Managers.Popup.popupIsOpen, 10));
             Assert.NotNull(mission);
             Assert.Null(Managers.Mission.UnlockedMissionData(4));
-            GoTo(game, TScreen.Home);
+            game.Home();
         }
 
         [Fact]
         public void A_mission_battle_played_card_by_card_is_won_spends_energy_and_unlocks_the_next_mission()
         {
-            int energy = (int)Stored["user_data"]["energy"];
+            int energy = (int)game.Stored["user_data"]["energy"];
             OpenMap(game);
             TapMission(game, 3).OnStartBattle();
             WaitFor(game, TScreen.Combat);
-            Assert.Equal(energy - 2, (int)Stored["user_data"]["energy"]);
+            Assert.Equal(energy - 2, (int)game.Stored["user_data"]["energy"]);
             Assert.Equal(energy - 2, Managers.Player.Energy);
             Assert.Equal(3, Managers.Combat.CombatData.MissionID);
 
@@ -168,15 +158,15 @@ namespace Havoc.Tests
             CloseResults(game);
             WaitFor(game, TScreen.Home);
 
-            Assert.Null(Stored["battle"]);
-            Assert.Equal(1, (int)Stored["missions"]["3"]["complete"]);
-            Assert.NotNull(Stored["missions"]["4"]);
+            Assert.Null(game.Stored["battle"]);
+            Assert.Equal(1, (int)game.Stored["missions"]["3"]["complete"]);
+            Assert.NotNull(game.Stored["missions"]["4"]);
             Assert.True(Managers.Mission.CheckMissionCompletion(3));
             Assert.NotNull(Managers.Mission.UnlockedMissionData(4));
             Assert.Equal(4, Managers.Mission.UnlockedMissionID);
         }
 
-        [Fact(Skip = "unfinished (w3): the post-battle popups are not all closed yet")]
+        [Fact]
         public void Auto_battle_of_a_beaten_mission_shows_the_results_on_the_map_and_raises_its_mastery()
         {
             int gold = Managers.Player.SoftCurrency;
@@ -188,21 +178,21 @@ namespace Havoc.Tests
             CloseResults(game);
             Assert.True(game.Run(() => popup.IsVisible, 20), "the mission popup did not reopen");
 
-            Assert.Equal(2, (int)Stored["missions"]["2"]["level"]);
+            Assert.Equal(2, (int)game.Stored["missions"]["2"]["level"]);
             Assert.Equal(2, Managers.Mission.UnlockedMissionData(2).Level);
             Assert.Equal(gold + 25, Managers.Player.SoftCurrency);
-            Assert.Null(Stored["battle"]);
+            Assert.Null(game.Stored["battle"]);
             popup.Hide();
             Assert.True(game.Run(() => !Managers.Popup.popupIsOpen, 10));
-            GoTo(game, TScreen.Home);
+            game.Home();
         }
 
         [Fact]
         public void Too_little_energy_opens_the_recharge_popup_and_starts_no_battle()
         {
             OpenMap(game);
-            int energy = (int)Stored["user_data"]["energy"];
-            Edit(p => { p["user_data"]["energy"] = 1; p["user_data"]["last_energy_update_time"] = AbstractManagers.GameTime.seconds; });
+            int energy = (int)game.Stored["user_data"]["energy"];
+            game.Edit(p => { p["user_data"]["energy"] = 1; p["user_data"]["last_energy_update_time"] = AbstractManagers.GameTime.seconds; });
             Managers.Player.Refresh();
             Assert.True(game.Run(() => Managers.Player.Energy == 1, 10));
             try
@@ -213,8 +203,8 @@ namespace Havoc.Tests
                 Assert.True(game.Run(() => (recharge = Object.FindObjectsOfType<RechargePopup>().FirstOrDefault(r => r.IsVisible)) != null, 10));
                 game.Frames(1);
                 Assert.Equal(TScreen.Map, Managers.Screen.CurrentScreen);
-                Assert.Null(Stored["battle"]);
-                Assert.Equal(1, (int)Stored["user_data"]["energy"]);
+                Assert.Null(game.Stored["battle"]);
+                Assert.Equal(1, (int)game.Stored["user_data"]["energy"]);
                 recharge.Hide();
                 Assert.True(game.Run(() => !recharge.IsVisible, 10));
                 popup.Hide();
@@ -222,33 +212,33 @@ namespace Havoc.Tests
             }
             finally
             {
-                Edit(p => p["user_data"]["energy"] = energy);
+                game.Edit(p => p["user_data"]["energy"] = energy);
                 Managers.Player.Refresh();
                 game.Run(() => Managers.Player.Energy == energy, 10);
             }
-            GoTo(game, TScreen.Home);
+            game.Home();
         }
 
-        [Fact(Skip = "unfinished (w3): the post-battle popups are not all closed yet")]
+        [Fact]
         public void An_invalid_deck_refused_by_the_server_leads_to_edit_deck()
         {
             OpenMap(game);
-            JToken units = Stored["user_decks"][0]["units"];
-            Edit(p => p["user_decks"][0]["units"] = new JArray());
+            JToken units = game.Stored["user_decks"][0]["units"];
+            game.Edit(p => p["user_decks"][0]["units"] = new JArray());
             try
             {
                 TapMission(game, 3).OnStartBattle();
                 CallToActionPopup prompt = null;
                 Assert.True(game.Run(() => (prompt = Object.FindObjectsOfType<CallToActionPopup>().FirstOrDefault(p => p.IsVisible)) != null, 20), "no invalid deck prompt");
-                Assert.Null(Stored["battle"]);
+                Assert.Null(game.Stored["battle"]);
                 prompt.OnAction();
                 WaitFor(game, TScreen.EditDeck);
             }
             finally
             {
-                Edit(p => p["user_decks"][0]["units"] = units);
+                game.Edit(p => p["user_decks"][0]["units"] = units);
             }
-            GoTo(game, TScreen.Home);
+            game.Home();
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using DorvaDex.Data;
 using LanviMex.Data;
 using Newtonsoft.Json.Linq;
@@ -25,29 +26,21 @@ namespace Havoc.Tests
 
         private EditDeckSceneController OpenEditDeck()
         {
-            DeckTests.GoTo(game, TScreen.EditDeck, "EditDeckScreen");
+            game.GoTo(TScreen.EditDeck);
             return Object.FindObjectOfType<EditDeckSceneController>();
         }
 
-        private void Leave()
-        {
-            Assert.True(game.Run(() => !Managers.Popup.popupIsOpen, 15), "a popup stayed open");
-            DeckTests.GoTo(game, TScreen.Home, "HomeScreen");
-        }
-
-        private JObject Stored() { return DeckTests.Stored(game); }
-
-        private JToken StoredUnit(UnitIndex index) { return Stored()["user_units"][index.RawValue.ToString()]; }
+        private JToken StoredUnit(UnitIndex index) { return game.Stored["user_units"][index.RawValue.ToString()]; }
 
         /// <summary>Opens the card's info popup from the scroller and its upgrade popup from there.</summary>
         private UpgradeCardPopup OpenUpgrade(CardScrollerViewNew scroller, InventoryCard card, out CardInfoPopup info)
         {
             info = scroller.InfoPopup.Init(new ServiceCardData(card), null);
             info.Show();
-            Assert.Same(info, DeckTests.Shown<CardInfoPopup>(game));
+            Assert.Same(info, game.Shown<CardInfoPopup>());
             Assert.True(info.UpgradeButton.activeSelf);
             info.OnUpgrade();
-            return DeckTests.Shown<UpgradeCardPopup>(game);
+            return game.Shown<UpgradeCardPopup>();
         }
 
         private void CloseUpgrade(UpgradeCardPopup upgrade, CardInfoPopup info)
@@ -71,20 +64,20 @@ namespace Havoc.Tests
             InventoryCard card = UpgradableDeckCard();
             int level = card.Level, rarity = Managers.Card.GetCardByID(card.UnitId).Rarity;
             int cost = Managers.Card.GetCardUpgradeCost(rarity, level, level + 1);
-            int salvage = (int)Stored()["user_data"]["salvage"];
+            int salvage = (int)game.Stored["user_data"]["salvage"];
             Assert.True(cost > 0 && salvage >= cost);
 
             UpgradeCardPopup upgrade = OpenUpgrade(screen.DeckScroller, card, out CardInfoPopup info);
             upgrade.OnNormalUpgradeCard();
             Assert.True(game.Run(() => (int)StoredUnit(card.UnitIndex)["level"] == level + 1));
-            Assert.Equal(salvage - cost, (int)Stored()["user_data"]["salvage"]);
+            Assert.Equal(salvage - cost, (int)game.Stored["user_data"]["salvage"]);
             Assert.True(game.Run(() => Managers.Player.SalvagePoints == salvage - cost));
 
             CloseUpgrade(upgrade, info);
             Assert.Equal(level + 1, Managers.Deck.GetCard(card.UnitIndex).Level);
             Assert.Equal(level + 1, screen.DeckScroller.GetAllCardsData().Single(c => c.UnitIndex == card.UnitIndex).Level);
             Assert.StartsWith("Level " + (level + 1) + "/", info.LevelText.text);
-            Leave();
+            game.Home();
         }
 
         [Fact]
@@ -95,17 +88,17 @@ namespace Havoc.Tests
             int level = card.Level, rarity = Managers.Card.GetCardByID(card.UnitId).Rarity;
             int price = Managers.Card.GetInstantCardUpgradeCost(rarity, level, level + 1);
             Assert.Equal(Mathf.CeilToInt(Managers.Card.GetCardUpgradeCost(rarity, level, level + 1) * Managers.Player.ConfigData.InstantUpgradeSCPerWatt), price);
-            JObject before = Stored();
+            JObject before = game.Stored;
 
             UpgradeCardPopup upgrade = OpenUpgrade(screen.DeckScroller, card, out CardInfoPopup info);
             upgrade.OnInstantUpgradeCard();
             Assert.True(game.Run(() => (int)StoredUnit(card.UnitIndex)["level"] == level + 1));
-            Assert.Equal((int)before["user_data"]["money"] - price, (int)Stored()["user_data"]["money"]);
-            Assert.Equal((int)before["user_data"]["salvage"], (int)Stored()["user_data"]["salvage"]);
+            Assert.Equal((int)before["user_data"]["money"] - price, (int)game.Stored["user_data"]["money"]);
+            Assert.Equal((int)before["user_data"]["salvage"], (int)game.Stored["user_data"]["salvage"]);
 
             CloseUpgrade(upgrade, info);
             Assert.Equal(level + 1, Managers.Deck.GetCard(card.UnitIndex).Level);
-            Leave();
+            game.Home();
         }
 
         [Fact]
@@ -122,7 +115,7 @@ namespace Havoc.Tests
             UpgradeCardPopup upgrade = OpenUpgrade(screen.LibraryScroller, card, out CardInfoPopup info);
             upgrade.OnNormalUpgradeCard();
             Assert.True(game.Run(() => StoredUnit(card.UnitIndex) == null && StoredUnit(pair.UnitIndex) == null, 15));
-            JToken fused = Stored()["user_units"].Values().Single(u => (int)u["unit_id"] == card.UnitId && (int)u["level"] == level + 1);
+            JToken fused = game.Stored["user_units"].Values().Last(u => (int)u["unit_id"] == card.UnitId && (int)u["level"] == level + 1);
             UnitIndex fusedIndex = UnitIndex.FromRaw((int)fused["unit_index"]);
             Assert.True(game.Run(() => upgrade.cardData.UnitIndex == fusedIndex, 10), "the popup never showed the fused card");
 
@@ -132,7 +125,73 @@ namespace Havoc.Tests
             Assert.Equal(level + 1, Managers.Deck.GetCard(fusedIndex).Level);
             Assert.True(game.Run(() => screen.LibraryScroller.GetAllCardsData().Any(c => c.UnitIndex == fusedIndex)));
             Assert.DoesNotContain(screen.LibraryScroller.GetAllCardsData(), c => c.UnitIndex == card.UnitIndex || c.UnitIndex == pair.UnitIndex);
-            Leave();
+            game.Home();
+        }
+
+        [Fact]
+        public void Fusing_two_deck_cards_at_the_deck_minimum_waits_for_the_player_and_keeps_the_fused_card_in_the_deck()
+        {
+            // Two fusion-ready copies in the active deck; other copies at their level step aside until the end.
+            int deckId = Managers.Deck.CurrentDeckID, first = 0;
+            List<JToken> aside = null;
+            game.Edit(p =>
+            {
+                aside = p["user_units"].Values().Where(u => (int)u["unit_id"] == 11 && (int)u["level"] == 3).ToList();
+                aside.ForEach(u => u.Parent.Remove());
+                first = (int)p["next_unit_index"];
+                p["next_unit_index"] = first + 2;
+                for (int i = first; i < first + 2; i++)
+                {
+                    var unit = new JObject { ["unit_id"] = 11, ["level"] = 3, ["unit_index"] = i, ["reserved"] = 0 };
+                    p["user_units"][i.ToString()] = unit;
+                    ((JArray)p["user_decks"].First(d => (int)d["deck_id"] == deckId)["units"]).Add(unit.DeepClone());
+                }
+            });
+            Managers.Initialization.UpdateGame();
+            UnitIndex a = UnitIndex.FromRaw(first), b = UnitIndex.FromRaw(first + 1);
+            Assert.True(game.Run(() => Managers.Deck.IsCardInDeck(a) && Managers.Deck.IsCardInDeck(b), 10));
+            EditDeckSceneController screen = OpenEditDeck();
+            InventoryCard card = Managers.Deck.GetCard(a);
+            Assert.Equal(b, Managers.Deck.GetFusionCardPair(new ServiceCardData(card)).UnitIndex);
+
+            PropertyInfo min = typeof(DeckManager).GetProperty("MinDeckCards");
+            int oldMin = Managers.Deck.MinDeckCards;
+            min.SetValue(Managers.Deck, Managers.Deck.getNumDeckCards(deckId));
+            UpgradeCardPopup upgrade;
+            CardInfoPopup info;
+            try
+            {
+                upgrade = OpenUpgrade(screen.DeckScroller, card, out info);
+                upgrade.OnNormalUpgradeCard();
+                FusionConfirmPopup confirm = game.Shown<FusionConfirmPopup>();
+                Assert.Contains(Managers.Deck.MinDeckCards.ToString(), confirm.Message.text);
+                // Autofill with cards left in the library, else Fuse; no Edit Deck on the EditDeck screen.
+                bool library = Managers.Deck.getNumCardsNotInDeck() > 0;
+                Assert.Equal(library, confirm.AutofillButton.activeSelf);
+                Assert.Equal(!library, confirm.FuseButton.activeSelf);
+                Assert.False(confirm.EditDeckButton.activeSelf);
+                game.Frames(1);
+                Assert.NotNull(StoredUnit(a));
+                if (library) confirm.OnAutofillClick(); else confirm.OnFuseClick();
+                Assert.True(game.Run(() => StoredUnit(a) == null && StoredUnit(b) == null, 15));
+            }
+            finally
+            {
+                min.SetValue(Managers.Deck, oldMin);
+                game.Edit(p => aside.ForEach(u => p["user_units"][(string)u["unit_index"]] = u));
+            }
+            JToken fused = game.Stored["user_units"].Values().Single(u => (int)u["unit_id"] == 11 && (int)u["level"] == 4 && (int)u["unit_index"] > first);
+            UnitIndex fusedIndex = UnitIndex.FromRaw((int)fused["unit_index"]);
+            Assert.True(game.Run(() => upgrade.cardData.UnitIndex == fusedIndex, 10), "the popup never showed the fused card");
+            CloseUpgrade(upgrade, info);
+            Assert.True(Managers.Deck.IsCardInDeck(fusedIndex));
+
+            // Leaving the screen stores the fused card in the deck.
+            screen.GoBack();
+            Assert.True(game.Run(() => Managers.Screen.CurrentScreen == TScreen.Home && game.Stored["user_decks"].First(d => (int)d["deck_id"] == deckId)["units"].Any(u => (int)u["unit_index"] == fusedIndex.RawValue), 20));
+            Managers.Initialization.UpdateGame();
+            Assert.True(game.Run(() => aside.All(u => Managers.Deck.GetCard(UnitIndex.FromRaw((int)u["unit_index"])) != null)));
+            game.Home();
         }
 
         [Fact]
@@ -163,7 +222,7 @@ namespace Havoc.Tests
             List<UnitIndex> commons = screen.LibraryScroller.GetAllCardsData().Where(c => c.Stats.Rarity == 1).Select(c => c.UnitIndex).ToList();
             Assert.NotEmpty(commons);
             int value = commons.Sum(u => Managers.Card.GetCardRecycleValue(Managers.Deck.GetCard(u)));
-            int salvage = (int)Stored()["user_data"]["salvage"];
+            int salvage = (int)game.Stored["user_data"]["salvage"];
 
             screen.RecycleAllCommonCards();
             Assert.Equal(commons.OrderBy(u => u.RawValue), screen.RecycleScroller.GetAllCardsData().Select(c => c.UnitIndex).OrderBy(u => u.RawValue));
@@ -171,11 +230,11 @@ namespace Havoc.Tests
 
             screen.OnRecycleCards();
             Assert.True(game.Run(() => commons.All(u => StoredUnit(u) == null)));
-            Assert.Equal(salvage + value, (int)Stored()["user_data"]["salvage"]);
+            Assert.Equal(salvage + value, (int)game.Stored["user_data"]["salvage"]);
             Assert.True(game.Run(() => screen.RecycleScroller.UnfilteredCount == 0, 10));
             Assert.All(commons, u => Assert.Null(Managers.Deck.GetCard(u)));
             Assert.Equal(salvage + value, Managers.Player.SalvagePoints);
-            Leave();
+            game.Home();
         }
 
         [Fact]
@@ -189,42 +248,44 @@ namespace Havoc.Tests
             Assert.NotNull(StoredUnit(boost.UnitIndex));
 
             Messenger<TutorialAction>.Broadcast("TUTORIAL_ACTION", new TutorialAction { { "name", "showFreeUpgradeCard" } });
-            CardReceivedPopup received = DeckTests.Shown<CardReceivedPopup>(game);
+            CardReceivedPopup received = game.Shown<CardReceivedPopup>();
             Messenger<TutorialAction>.Broadcast("TUTORIAL_ACTION", new TutorialAction { { "name", "putFreeUpgradeCardInInventory" } });
             Assert.True(game.Run(() => received == null || received.State == Popup.TState.Hidden));
             Assert.True(game.Run(() => screen.LibraryScroller.GetAllCardsData().Any(c => c.UnitIndex == boost.UnitIndex)));
 
-            // One card recycled on its own.
-            int salvage = (int)Stored()["user_data"]["salvage"];
+            // Dropped on the deck, the boost goes to the recycle bin instead, and is recycled alone.
+            int salvage = (int)game.Stored["user_data"]["salvage"];
             int value = Managers.Card.GetCardRecycleValue(boost);
-            SalvageCardResponse response = null;
-            Managers.Deck.SalvageCard(boost.UnitIndex, r => response = r);
-            Assert.True(game.Run(() => response != null));
-            Assert.Equal(value, response.Rewards.SalvagePoints);
-            Assert.Null(StoredUnit(boost.UnitIndex));
-            Assert.Equal(salvage + value, (int)Stored()["user_data"]["salvage"]);
-            Assert.Null(Managers.Deck.GetCard(boost.UnitIndex));
-            Leave();
+            Assert.True(DeckTests.Drop(game, screen.LibraryScroller, screen.DeckScroller, out _, c => c.UnitIndex == boost.UnitIndex));
+            Assert.Equal(1, screen.UpperTabs.SelectedIndex);
+            Assert.Equal(new[] { boost.UnitIndex }, screen.RecycleScroller.GetAllCardsData().Select(c => c.UnitIndex));
+            Assert.False(Managers.Deck.IsCardInDeck(boost.UnitIndex));
+            screen.OnRecycleCards();
+            Assert.True(game.Run(() => StoredUnit(boost.UnitIndex) == null));
+            Assert.Equal(salvage + value, (int)game.Stored["user_data"]["salvage"]);
+            Assert.True(game.Run(() => Managers.Deck.GetCard(boost.UnitIndex) == null && screen.RecycleScroller.UnfilteredCount == 0, 10));
+            game.Home();
         }
 
         [Fact]
         public void A_mythic_is_crafted_from_its_fragments_and_one_without_enough_tells_where_to_find_them()
         {
-            // The starting player's 50 Phoenix fragments, whatever earlier tests did with them.
-            game.Server.EditPlayer(Managers.Authentication.UserID, p =>
+            // The starting player's 50 Phoenix fragments and no Phoenix, whatever earlier tests did (a Mystery Box may give one).
+            game.Edit(p =>
             {
                 foreach (JToken item in p["user_items"]) if ((int)item["id"] == 41) item["number"] = 50;
+                foreach (JProperty unit in ((JObject)p["user_units"]).Properties().Where(u => (int)u.Value["unit_id"] == 41).ToList()) unit.Remove();
             });
             Managers.Initialization.UpdateGame();
-            Assert.True(game.Run(() => Managers.Items.GetNumItem(41) == 50, 10));
+            Assert.True(game.Run(() => Managers.Items.GetNumItem(41) == 50 && !Managers.Deck.HasCraftedMythic(41), 10));
             EditDeckSceneController screen = OpenEditDeck();
             List<ServiceCardData> mythics = screen.MythicsScroller.GetAllCardsData();
             ServiceCardData poor = mythics.First(c => c.IsUncrafted && !c.IsReadyToUpgrade);
             CardInfoPopup info = screen.MythicsScroller.InfoPopup.Init(poor, null);
             info.Show();
-            DeckTests.Shown<CardInfoPopup>(game);
+            game.Shown<CardInfoPopup>();
             info.OnUpgrade();
-            DeckTests.Shown<FragmentCallToActionPopup>(game).Hide();
+            game.Shown<FragmentCallToActionPopup>().Hide();
             Assert.True(game.Run(() => Object.FindObjectsOfType<FragmentCallToActionPopup>().All(p => p.State == Popup.TState.Hidden)));
             Assert.False(Managers.Deck.HasCraftedMythic(poor.CardID));
 
@@ -233,17 +294,17 @@ namespace Havoc.Tests
             int cost = Managers.Card.GetCardUpgradeCost(5, 0, 1);
             info.Init(mythic, null);
             info.OnUpgrade();
-            CraftCardPopup craft = DeckTests.Shown<CraftCardPopup>(game);
+            CraftCardPopup craft = game.Shown<CraftCardPopup>();
             Assert.True(game.Run(() => craft.cardCrafted && craft.IsTouchEnabled, 15));
-            Assert.Contains(Stored()["user_units"].Values(), u => (int)u["unit_id"] == mythic.CardID);
-            Assert.Equal(fragments - cost, ((int?)Stored()["user_items"].FirstOrDefault(i => (int)i["id"] == mythic.CardID)?["number"] ?? 0));
+            Assert.Contains(game.Stored["user_units"].Values(), u => (int)u["unit_id"] == mythic.CardID);
+            Assert.Equal(fragments - cost, ((int?)game.Stored["user_items"].FirstOrDefault(i => (int)i["id"] == mythic.CardID)?["number"] ?? 0));
             Assert.True(Managers.Deck.HasCraftedMythic(mythic.CardID));
 
             craft.Hide();
             Assert.True(game.Run(() => screen.MythicsScroller.GetAllCardsData().Any(c => c.CardID == mythic.CardID && !c.IsUncrafted)));
             Assert.Equal(fragments - cost, Managers.Items.GetNumItem(mythic.CardID));
             info.Hide();
-            Leave();
+            game.Home();
         }
 
         [Fact]
@@ -255,7 +316,7 @@ namespace Havoc.Tests
             Assert.True(game.Run(() => given != null));
             EditDeckSceneController screen = OpenEditDeck();
             screen.ShowCardArchive();
-            CardArchivePopup archive = DeckTests.Shown<CardArchivePopup>(game);
+            CardArchivePopup archive = game.Shown<CardArchivePopup>();
             archive.OnTabChange();
             int cards = Managers.Card.GetAttainableCards().Count;
             Assert.True(game.Run(() => archive.CardsContainer.ItemCount == (cards + 1) / 2 && !archive.Loading.activeSelf), archive.CardsContainer.ItemCount + " columns for " + cards + " cards, loading " + archive.Loading.activeSelf);
@@ -266,7 +327,7 @@ namespace Havoc.Tests
             string skill = library.SelectMany(c => c.Stats.Skills).Select(s => s.SkillID).FirstOrDefault();
             Assert.NotNull(skill);
             screen.ShowCardFilterPopup();
-            CardFilterPopup filter = DeckTests.Shown<CardFilterPopup>(game);
+            CardFilterPopup filter = game.Shown<CardFilterPopup>();
             filter.Skills.Single(t => t.name == skill).IsOn = true;
             filter.ApplyFilter();
             int matching = library.Count(c => c.Stats.Skills.Any(s => s.SkillID == skill));
@@ -275,9 +336,9 @@ namespace Havoc.Tests
 
             Assert.True(game.Run(() => !Managers.Popup.popupIsOpen));
             screen.ShowCardFilterPopup();
-            DeckTests.Shown<CardFilterPopup>(game).ClearFilter();
+            game.Shown<CardFilterPopup>().ClearFilter();
             Assert.True(game.Run(() => screen.LibraryScroller.Count == screen.LibraryScroller.UnfilteredCount, 5));
-            Leave();
+            game.Home();
         }
 
         /// <summary>The checksum the server sends with an inventory delta, over the patched inventory.</summary>
@@ -302,7 +363,7 @@ namespace Havoc.Tests
             // A mismatch asks the server for the whole inventory, which still holds the card.
             Managers.Deck.OnAPIResponse(new JSONObject("{\"user_units_delta\":{\"checksum\":\"stale\"}}"));
             Assert.True(game.Run(() => Managers.Deck.GetCard(gone.UnitIndex) != null));
-            Assert.Equal(Stored()["user_units"].Count(), Managers.Deck.Inventory.Count);
+            Assert.Equal(game.Stored["user_units"].Count(), Managers.Deck.Inventory.Count);
         }
     }
 }

@@ -20,8 +20,6 @@ namespace Havoc.Tests
             Managers.Player.CombatSpeedSetting = 4;
         }
 
-        private JObject Stored { get { return game.Server.GetPlayer(Managers.Authentication.UserID); } }
-
         private static BoardSceneController Board { get { return Object.FindObjectOfType<BoardSceneController>(); } }
 
         /// <summary>Waits until the board asks the player for a card; false once the battle is over instead.</summary>
@@ -50,7 +48,10 @@ namespace Havoc.Tests
             return state + " ready=" + view.isReady + " popups=" + string.Join(",", Object.FindObjectsOfType<Popup>().Where(p => p.IsVisible).Select(p => p.name));
         }
 
-        /// <summary>Plays the first card of the hand each turn, as dropping it on the board does, until the battle ends.</summary>
+        /// <summary>
+        /// Plays the first card of the hand each turn, as dropping it on the board does, and skips the turn's
+        /// animations with the skip button, until the battle ends.
+        /// </summary>
         internal static int PlayOut(GameFixture game)
         {
             int plays = 0;
@@ -60,6 +61,7 @@ namespace Havoc.Tests
                 Messenger<int, int, bool>.Broadcast("COMBAT_CARD_PLAY", uid, 0, false);
                 plays++;
                 Assert.False(Board.IsWaitingForPlayer);
+                Board.skipTurn();
             }
             return plays;
         }
@@ -71,12 +73,12 @@ namespace Havoc.Tests
             CampaignTests.WaitFor(game, TScreen.Combat);
         }
 
-        [Fact(Skip = "unfinished (w3): the post-battle popups are not all closed yet")]
+        [Fact]
         public void A_played_card_goes_to_the_board_and_the_turns_the_server_answers_are_played_out()
         {
             StartMission(1);
             Assert.True(WaitForTurn(game));
-            int health = (int)Stored["battle"]["enemy_health"];
+            int health = (int)game.Stored["battle"]["enemy_health"];
             int uid = Managers.Combat.CombatData.AutoplayCardIds[0];
             Messenger<int, int, bool>.Broadcast("COMBAT_CARD_PLAY", uid, 0, false);
             Assert.True(WaitForTurn(game));
@@ -84,21 +86,45 @@ namespace Havoc.Tests
             ServiceCombatData data = Managers.Combat.CombatData;
             Assert.Equal(uid, data.Turns[0].Plays.Single().CardUID);
             Assert.Equal(101, data.Turns[1].Plays.Single().CardUID);
-            Assert.Equal(uid, (int)Stored["battle"]["field"][0]);
+            Assert.Equal(uid, (int)game.Stored["battle"]["field"][0]);
             GameObject card = Object.FindObjectOfType<BoardView>().GetGameObjectByUID(uid);
             Assert.NotNull(card);
-            Assert.Equal(data.Turns[0].Actions.Single().Status.Single().StatusValue, (int)Stored["battle"]["enemy_health"]);
-            Assert.True((int)Stored["battle"]["enemy_health"] < health);
-
-            PlayOut(game);
-            CampaignTests.CloseResults(game);
-            CampaignTests.WaitFor(game, TScreen.Home);
+            Assert.Equal(data.Turns[0].Actions.Single().Status.Single().StatusValue, (int)game.Stored["battle"]["enemy_health"]);
+            Assert.True((int)game.Stored["battle"]["enemy_health"] < health);
+            game.Home();
         }
 
-        [Fact(Skip = "unfinished (w3): the post-battle popups are not all closed yet")]
+        [Fact]
+        public void A_win_that_leaves_no_energy_suggests_the_arena_on_the_map_and_the_suggestion_leads_there()
+        {
+            int energy = (int)game.Stored["user_data"]["energy"];
+            game.Edit(p => { p["user_data"]["energy"] = 1; p["user_data"]["last_energy_update_time"] = DorvaDex.AbstractManagers.GameTime.seconds; });
+            Managers.Player.Refresh();
+            try
+            {
+                Assert.True(game.Run(() => Managers.Player.Energy == 1, 10));
+                StartMission(1);
+                PlayOut(game);
+                CampaignTests.CloseResults(game);
+                CampaignTests.WaitFor(game, TScreen.Map);
+                PostBattleSuggestionPopup prompt = game.Shown<PostBattleSuggestionPopup>();
+                Assert.True(Managers.Player.SessionEventExists("ARENA_PROMPT"));
+                prompt.OnAction();
+                CampaignTests.WaitFor(game, TScreen.PvP);
+            }
+            finally
+            {
+                game.Edit(p => p["user_data"]["energy"] = energy);
+                Managers.Player.Refresh();
+                game.Run(() => Managers.Player.Energy == energy, 10);
+            }
+            game.Home();
+        }
+
+        [Fact]
         public void Surrender_forfeits_the_battle_shows_the_defeat_and_goes_home()
         {
-            int level = (int)Stored["missions"]["1"]["level"];
+            int level = (int)game.Stored["missions"]["1"]["level"];
             StartMission(1);
             Assert.True(WaitForTurn(game));
             Object.FindObjectOfType<BoardView>().CancelCard();
@@ -110,28 +136,29 @@ namespace Havoc.Tests
             Assert.True(game.Run(() => Object.FindObjectsOfType<DefeatPopup>().Any(p => p.IsVisible), 30), "no defeat popup");
             Assert.True(Managers.Combat.CombatData.HasOutcome);
             Assert.False(Managers.Combat.CombatData.IsWinner);
-            Assert.Null(Stored["battle"]);
+            Assert.Null(game.Stored["battle"]);
             CampaignTests.CloseResults(game);
-            CampaignTests.WaitFor(game, TScreen.Home);
-            Assert.Equal(level, (int)Stored["missions"]["1"]["level"]);
+            CampaignTests.WaitFor(game, TScreen.Map);
+            Assert.Equal(level, (int)game.Stored["missions"]["1"]["level"]);
             Assert.Equal(0, PlayerPrefs.GetInt("review_wins"));
+            game.Home();
         }
 
-        [Fact(Skip = "unfinished (w3): the post-battle popups are not all closed yet")]
+        [Fact]
         public void Auto_pilot_and_battle_speed_are_user_flags_and_the_auto_pilot_plays_the_battle_out()
         {
             StartMission(1);
             Assert.True(WaitForTurn(game));
             BoardView view = Object.FindObjectOfType<BoardView>();
             Board.toggleBattleSpeed();
-            Assert.True(game.Run(() => (int?)Stored["user_data"]["flags"]["speed"] == 1, 10), "speed flag not stored");
+            Assert.True(game.Run(() => (int?)game.Stored["user_data"]["flags"]["speed"] == 1, 10), "speed flag not stored");
             Assert.Equal(1, Managers.Player.CombatSpeedSetting);
             Managers.Player.CombatSpeedSetting = 4;
             try
             {
                 Board.toggleAutoPilot(view.AutoPlayButton);
                 Assert.True(view.AutoPlayButton.IsOn);
-                Assert.True(game.Run(() => (int?)Stored["user_data"]["flags"]["autopilot"] == 1, 10), "autopilot flag not stored");
+                Assert.True(game.Run(() => (int?)game.Stored["user_data"]["flags"]["autopilot"] == 1, 10), "autopilot flag not stored");
                 Assert.True(game.Run(() => Managers.Combat.CombatData.HasOutcome, 90), "the auto-pilot did not finish the battle");
                 Assert.True(Managers.Combat.CombatData.IsWinner);
             }
@@ -141,19 +168,20 @@ namespace Havoc.Tests
                 Managers.Player.CombatSpeedSetting = 4;
             }
             CampaignTests.CloseResults(game);
-            CampaignTests.WaitFor(game, TScreen.Home);
-            Assert.True(game.Run(() => (int?)Stored["user_data"]["flags"]["autopilot"] == 0, 10));
+            CampaignTests.WaitFor(game, TScreen.Map);
+            Assert.True(game.Run(() => (int?)game.Stored["user_data"]["flags"]["autopilot"] == 0, 10));
+            game.Home();
         }
 
-        [Fact(Skip = "unfinished (w3): the post-battle popups are not all closed yet")]
+        [Fact]
         public void A_battle_left_open_is_offered_at_the_next_start_to_resume_or_to_surrender()
         {
             StartMission(1);
             Assert.True(WaitForTurn(game));
             Messenger<int, int, bool>.Broadcast("COMBAT_CARD_PLAY", Managers.Combat.CombatData.AutoplayCardIds[0], 0, false);
             Assert.True(WaitForTurn(game));
-            JArray hand = (JArray)Stored["battle"]["hand"].DeepClone();
-            int enemyHealth = (int)Stored["battle"]["enemy_health"];
+            JArray hand = (JArray)game.Stored["battle"]["hand"].DeepClone();
+            int enemyHealth = (int)game.Stored["battle"]["enemy_health"];
 
             ResumeBattlePopup offer = Restart();
             offer.OnAction();
@@ -162,12 +190,12 @@ namespace Havoc.Tests
             BoardView view = Object.FindObjectOfType<BoardView>();
             foreach (JToken uid in hand)
                 Assert.Equal(CardView.CardStatus.inHand, view.GetGameObjectByUID((int)uid).GetComponent<CardViewFull>().status);
-            Assert.NotNull(view.GetGameObjectByUID((int)Stored["battle"]["field"][0]));
+            Assert.NotNull(view.GetGameObjectByUID((int)game.Stored["battle"]["field"][0]));
             Assert.Equal(enemyHealth, Managers.Combat.CombatData.DefenderHealth);
 
             offer = Restart();
             offer.OnCancel();
-            Assert.True(game.Run(() => Stored["battle"] == null, 10), "the surrender was not sent");
+            Assert.True(game.Run(() => game.Stored["battle"] == null, 10), "the surrender was not sent");
             CampaignTests.WaitFor(game, TScreen.Home);
             CampaignTests.CloseResults(game, false);
         }

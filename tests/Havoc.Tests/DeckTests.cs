@@ -10,7 +10,8 @@ namespace Havoc.Tests
 {
     /// <summary>
     /// The EditDeck screen's deck jobs: building and saving the deck, switching, adding and renaming
-    /// decks, auto-deck and deck types, choosing and unlocking the leader; and the rules they rest on.
+    /// decks, auto-deck, choosing, buying and being given a leader; and the rules they rest on
+    /// (deck types are set from the guild war screen: GuildWarTests).
     /// </summary>
     [Collection("Game")]
     public class DeckTests
@@ -22,30 +23,9 @@ namespace Havoc.Tests
             this.game = game;
         }
 
-        internal static void GoTo(GameFixture game, TScreen screen, string scene)
+        private JToken StoredDeck(int deckId)
         {
-            // Forced, so that a test left on the same screen starts it afresh.
-            Assert.True(game.Run(() => Managers.Screen.NavigateTo(screen, null, true), 20), "could not leave " + Managers.Screen.CurrentScreen);
-            Assert.True(game.Run(() => SceneManager.GetActiveScene().name == scene && (Object.FindObjectOfType<EditDeckSceneController>() != null) == (scene == "EditDeckScreen"), 20), scene + " never loaded");
-            game.Frames(0.5);
-        }
-
-        internal static JObject Stored(GameFixture game)
-        {
-            return game.Server.GetPlayer(Managers.Authentication.UserID);
-        }
-
-        internal static JToken StoredDeck(GameFixture game, int deckId)
-        {
-            return Stored(game)["user_decks"].First(d => (int)d["deck_id"] == deckId);
-        }
-
-        internal static T Shown<T>(GameFixture game) where T : Popup
-        {
-            T popup = null;
-            Assert.True(game.Run(() => (popup = Object.FindObjectsOfType<T>().FirstOrDefault(p => p.State == Popup.TState.Visible)) != null, 10), typeof(T).Name + " never showed; open: "
-                + string.Join(", ", Object.FindObjectsOfType<Popup>().Select(p => p.GetType().Name + " " + p.State)));
-            return popup;
+            return game.Stored["user_decks"].First(d => (int)d["deck_id"] == deckId);
         }
 
         private static List<int> Units(JToken deck)
@@ -61,60 +41,84 @@ namespace Havoc.Tests
             bool saved = false;
             Managers.Deck.SaveDeck(deckId, r => saved = true);
             Assert.True(game.Run(() => saved));
-            Assert.Equal(units, Units(StoredDeck(game, deckId)));
+            Assert.Equal(units, Units(StoredDeck(deckId)));
         }
 
         [Fact]
         public void Clearing_the_deck_and_leaving_EditDeck_stores_the_new_deck_for_the_next_start()
         {
             int deckId = Managers.Deck.CurrentDeckID;
-            List<int> before = Units(StoredDeck(game, deckId));
-            GoTo(game, TScreen.EditDeck, "EditDeckScreen");
+            List<int> before = Units(StoredDeck(deckId));
+            game.GoTo(TScreen.EditDeck);
             var screen = Object.FindObjectOfType<EditDeckSceneController>();
 
             screen.ClearDeck();
-            Shown<CallToActionPopup>(game).OnAction();
+            game.Shown<CallToActionPopup>().OnAction();
             Assert.True(game.Run(() => screen.DeckScroller.UnfilteredCount == 0 && !Managers.Popup.popupIsOpen));
             Assert.Empty(Managers.Deck.CurrentDeckCards);
             Assert.Equal(before.Count, screen.LibraryScroller.GetAllCardsData().Count(c => before.Contains(c.UnitIndex.RawValue)));
 
             screen.GoBack();
             Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "HomeScreen", 20));
-            Assert.Empty(StoredDeck(game, deckId)["units"]);
+            Assert.Empty(StoredDeck(deckId)["units"]);
 
             Restore(before);
         }
 
+        /// <summary>
+        /// A shown card of one scroller (the first that passes the check) dropped on another, as the scroller's drag
+        /// hands it to the screen; a taken drop leaves the source scroller as the scroller does.
+        /// </summary>
+        internal static bool Drop(GameFixture game, CardScrollerViewNew from, CardScrollerViewNew to, out UnitIndex moved, System.Func<ServiceCardData, bool> pick = null)
+        {
+            int index = from.Cards.FindIndex(v => v.gameObject.activeSelf && v.CardData != null && (pick == null || pick(v.CardData)));
+            CardViewFull card = from.Cards[index];
+            moved = card.CardData.UnitIndex;
+            card.transform.position = to.transform.position;
+            bool taken = from.OnCardDragEnd(from, index, card);
+            if (taken) from.Remove(index);
+            game.Frames(0.5);
+            return taken;
+        }
+
         [Fact]
-        public void Leaving_is_refused_outside_the_deck_size_limits_and_a_deck_over_the_maximum_is_not_set()
+        public void Cards_dragged_between_library_and_deck_stay_within_the_size_limits_and_leaving_saves_the_deck()
         {
             int deckId = Managers.Deck.CurrentDeckID;
-            List<int> before = Units(StoredDeck(game, deckId));
-            GoTo(game, TScreen.EditDeck, "EditDeckScreen");
+            List<int> before = Units(StoredDeck(deckId));
+            game.GoTo(TScreen.EditDeck);
             var screen = Object.FindObjectOfType<EditDeckSceneController>();
 
-            // Over the maximum: SetDeck leaves the deck as it was.
-            List<UnitIndex> tooMany = Enumerable.Range(1, Managers.Deck.MaxDeckCards + 1).Select(UnitIndex.FromRaw).ToList();
-            Assert.False(Managers.Deck.SetDeck(deckId, tooMany));
-            Assert.Equal(before, Managers.Deck.CurrentDeckCards.Select(c => c.UnitIndex.RawValue).OrderBy(i => i).ToList());
-
-            // Under the minimum: the player is told and stays on the screen.
-            PropertyInfo min = typeof(DeckManager).GetProperty("MinDeckCards");
-            int oldMin = Managers.Deck.MinDeckCards;
-            min.SetValue(Managers.Deck, before.Count + 1);
+            // At the minimum no card leaves the deck, at the maximum none comes in, under the minimum the screen stays.
+            PropertyInfo min = typeof(DeckManager).GetProperty("MinDeckCards"), max = typeof(DeckManager).GetProperty("MaxDeckCards");
+            int oldMin = Managers.Deck.MinDeckCards, oldMax = Managers.Deck.MaxDeckCards;
             try
             {
+                min.SetValue(Managers.Deck, before.Count);
+                max.SetValue(Managers.Deck, before.Count);
+                Assert.False(Drop(game, screen.DeckScroller, screen.LibraryScroller, out _));
+                game.Shown<MessagePopup>().Hide();
+                Assert.False(Drop(game, screen.LibraryScroller, screen.DeckScroller, out _, c => !c.IsUpgradeBoost));
+                game.Shown<MessagePopup>().Hide();
+                Assert.Equal(before.Count, screen.DeckScroller.UnfilteredCount);
+                min.SetValue(Managers.Deck, before.Count + 1);
                 screen.GoBack();
-                Shown<MessagePopup>(game);
+                game.Shown<MessagePopup>();
                 game.Frames(1);
                 Assert.Equal("EditDeckScreen", SceneManager.GetActiveScene().name);
             }
-            finally { min.SetValue(Managers.Deck, oldMin); }
+            finally { min.SetValue(Managers.Deck, oldMin); max.SetValue(Managers.Deck, oldMax); }
+            Assert.True(game.Run(() => !Managers.Popup.popupIsOpen));
 
-            // At the limits it leaves.
+            // Within the limits one card goes out, another comes in, and leaving stores the deck.
+            Assert.True(Drop(game, screen.DeckScroller, screen.LibraryScroller, out UnitIndex removed));
+            Assert.True(Drop(game, screen.LibraryScroller, screen.DeckScroller, out UnitIndex added, c => c.UnitIndex != removed && !c.IsUpgradeBoost));
+            Assert.True(screen.DeckScroller.GetAllCardsData().Any(c => c.UnitIndex == added));
             screen.GoBack();
             Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "HomeScreen", 20));
-            Assert.Equal(before, Units(StoredDeck(game, deckId)));
+            List<int> expected = before.Where(i => i != removed.RawValue).Append(added.RawValue).OrderBy(i => i).ToList();
+            Assert.Equal(expected, Units(StoredDeck(deckId)));
+            Restore(before);
         }
 
         [Fact]
@@ -122,45 +126,45 @@ namespace Havoc.Tests
         {
             int firstDeck = Managers.Deck.CurrentDeckID;
             int decks = Managers.Deck.Decks.Count;
-            GoTo(game, TScreen.EditDeck, "EditDeckScreen");
+            game.GoTo(TScreen.EditDeck);
             var screen = Object.FindObjectOfType<EditDeckSceneController>();
 
             screen.SwapDeck();
-            DeckSelectPopup picker = Shown<DeckSelectPopup>(game);
+            DeckSelectPopup picker = game.Shown<DeckSelectPopup>();
             picker.OnAddDeck();
             Assert.True(game.Run(() => Managers.Deck.Decks.Count == decks + 1));
-            Assert.Equal(decks + 1, Stored(game)["user_decks"].Count());
+            Assert.Equal(decks + 1, game.Stored["user_decks"].Count());
             int newDeck = Managers.Deck.Decks.Max(d => d.DeckID);
 
             DeckEntry entry = null;
             Assert.True(game.Run(() => (entry = Object.FindObjectsOfType<DeckEntry>().FirstOrDefault(e => e.Model != null && e.Model.DeckID == newDeck)) != null));
             entry.OnRename();
-            DeckRenamePopup rename = Shown<DeckRenamePopup>(game);
+            DeckRenamePopup rename = game.Shown<DeckRenamePopup>();
             rename.TextInput.Text = "Rumble";
             rename.OnRename();
-            Assert.True(game.Run(() => (string)StoredDeck(game, newDeck)["name"] == "Rumble" && rename.State == Popup.TState.Hidden));
+            Assert.True(game.Run(() => (string)StoredDeck(newDeck)["name"] == "Rumble" && rename.State == Popup.TState.Hidden));
             Assert.Equal("Rumble", Managers.Deck.GetDeckByID(newDeck).Name);
 
             entry.OnTap();
             Assert.True(game.Run(() => Managers.Deck.CurrentDeckID == newDeck && !Managers.Popup.popupIsOpen));
-            Assert.Equal(newDeck, (int)Stored(game)["user_data"]["active_deck"]);
+            Assert.Equal(newDeck, (int)game.Stored["user_data"]["active_deck"]);
             Assert.Equal("Rumble", Managers.Deck.CurrentDeck.Name);
 
             Managers.Deck.SetActiveDeck(firstDeck, null);
             Assert.True(game.Run(() => Managers.Deck.CurrentDeckID == firstDeck));
-            GoTo(game, TScreen.Home, "HomeScreen");
+            game.Home();
         }
 
         [Fact]
-        public void Auto_deck_and_a_defence_deck_type_are_stored()
+        public void Auto_deck_is_stored_and_hides_clearing_the_deck()
         {
             int deckId = Managers.Deck.CurrentDeckID;
-            GoTo(game, TScreen.EditDeck, "EditDeckScreen");
+            game.GoTo(TScreen.EditDeck);
             var screen = Object.FindObjectOfType<EditDeckSceneController>();
 
             screen.AutoDeckButton.IsOn = true;
             screen.OnAutoOptimizeToggle(screen.AutoDeckButton);
-            Assert.True(game.Run(() => (int)StoredDeck(game, deckId)["autodeck"] == 1 && !Managers.Popup.popupIsOpen));
+            Assert.True(game.Run(() => (int)StoredDeck(deckId)["autodeck"] == 1 && !Managers.Popup.popupIsOpen));
             Assert.True(Managers.Deck.CurrentDeck.AutoDeck);
             Assert.False(screen.ClearDeckButton.gameObject.activeSelf);
 
@@ -172,58 +176,74 @@ namespace Havoc.Tests
 
             screen.AutoDeckButton.IsOn = false;
             screen.OnAutoOptimizeToggle(screen.AutoDeckButton);
-            Assert.True(game.Run(() => (int)StoredDeck(game, deckId)["autodeck"] == 0 && !Managers.Popup.popupIsOpen));
+            Assert.True(game.Run(() => (int)StoredDeck(deckId)["autodeck"] == 0 && !Managers.Popup.popupIsOpen));
 
-            if (Managers.Deck.CurrentSiegeDefenseDeckID != deckId)
-            {
-                SetDeckResponse set = null;
-                Managers.Deck.SetSiegeDefenseDeck(deckId, r => set = r);
-                Assert.True(game.Run(() => set != null));
-            }
-            Assert.Equal(deckId, Managers.Deck.CurrentSiegeDefenseDeckID);
-            Assert.Equal(deckId, (int)Stored(game)["user_deck_types"]["1"]);
-            GoTo(game, TScreen.Home, "HomeScreen");
+            game.Home();
         }
 
         [Fact]
         public void A_leader_is_bought_for_gems_and_led_the_deck_and_a_locked_one_cannot_be_bought()
         {
             int deckId = Managers.Deck.CurrentDeckID;
-            GoTo(game, TScreen.EditDeck, "EditDeckScreen");
+            game.GoTo(TScreen.EditDeck);
             var screen = Object.FindObjectOfType<EditDeckSceneController>();
             screen.ShowLeaderSelectPopup();
-            LeaderSelectPopup popup = Shown<LeaderSelectPopup>(game);
+            LeaderSelectPopup popup = game.Shown<LeaderSelectPopup>();
             int Index(int cardId) => popup.Leaders.Leaders.FindIndex(l => l.model.ID == cardId);
 
             // A leader behind an arena rank only explains itself.
-            JObject before = Stored(game);
+            JObject before = game.Stored;
             popup.SelectLeader(Index(1002));
-            Shown<MessagePopup>(game);
+            game.Shown<MessagePopup>();
             game.Frames(0.5);
-            Assert.Equal((int)before["user_data"]["tokens"], (int)Stored(game)["user_data"]["tokens"]);
-            Assert.DoesNotContain(Stored(game)["user_heroes"], h => (int)h["hero_id"] == 1002);
+            Assert.Equal((int)before["user_data"]["tokens"], (int)game.Stored["user_data"]["tokens"]);
+            Assert.DoesNotContain(game.Stored["user_heroes"], h => (int)h["hero_id"] == 1002);
 
             // An open leader is bought after the player confirms, then leads the deck.
             if (!Managers.Deck.GetUnlockedCommanders().Exists(c => c.CardID == 1004))
             {
                 int cost = Managers.Card.GetCommanderUnlockData(1004).RegularCost;
                 popup.SelectLeader(Index(1004));
-                Shown<ConfirmPopup>(game).gameObject.SendMessage("OnYes");
+                game.Shown<ConfirmPopup>().gameObject.SendMessage("OnYes");
                 Assert.True(game.Run(() => Managers.Deck.GetUnlockedCommanders().Exists(c => c.CardID == 1004)));
-                Assert.Equal((int)before["user_data"]["tokens"] - cost, (int)Stored(game)["user_data"]["tokens"]);
+                Assert.Equal((int)before["user_data"]["tokens"] - cost, (int)game.Stored["user_data"]["tokens"]);
             }
             popup.SelectLeader(Index(1004));
-            Assert.True(game.Run(() => (int)StoredDeck(game, deckId)["commander"]["hero_id"] == 1004));
+            Assert.True(game.Run(() => (int)StoredDeck(deckId)["commander"]["hero_id"] == 1004));
             Assert.Equal(1004, Managers.Deck.CurrentDeckCommander.CardID);
 
             popup.SelectLeader(Index(1001));
-            Assert.True(game.Run(() => (int)StoredDeck(game, deckId)["commander"]["hero_id"] == 1001));
+            Assert.True(game.Run(() => (int)StoredDeck(deckId)["commander"]["hero_id"] == 1001));
             // Closing the popup shows the deck's leader on the screen.
             Assert.True(game.Run(() => popup.State == Popup.TState.Visible && popup.IsTouchEnabled));
             popup.Hide();
             Assert.True(game.Run(() => !Managers.Popup.popupIsOpen));
             Assert.Equal(1001, screen.Leader.model.ID);
-            GoTo(game, TScreen.Home, "HomeScreen");
+            game.Home();
+        }
+
+        [Fact]
+        public void A_leader_won_outside_the_store_is_announced_on_coming_home()
+        {
+            game.Home();
+            game.Edit(p => ((JArray)p["user_heroes"]).Add(new JObject { ["hero_id"] = 1002, ["level"] = 1, ["xp"] = 0, ["next_level_xp"] = 10, ["base_level_xp"] = 0, ["unlocked"] = 1, ["training_level"] = 0, ["user_id"] = p["user_data"]["user_id"] }));
+            try
+            {
+                Managers.Initialization.UpdateGame();
+                Assert.True(game.Run(() => Managers.Deck.UnlockedCommanderID == 1002, 10));
+                Assert.True(game.Run(() => Managers.Screen.NavigateTo(TScreen.Home, null, true), 20));
+                LeaderUnlockPopup popup = game.Shown<LeaderUnlockPopup>(20);
+                Assert.Equal("You Unlocked Warlord!", popup.Title.text);
+                Assert.Equal(0, Managers.Deck.UnlockedCommanderID);
+                Assert.True(game.Run(() => popup.State == Popup.TState.Hidden, 15), "the popup never closed itself");
+            }
+            finally
+            {
+                game.Edit(p => p["user_heroes"].First(h => (int)h["hero_id"] == 1002).Remove());
+                Managers.Initialization.UpdateGame();
+                game.Run(() => !Managers.Deck.GetUnlockedCommanders().Exists(c => c.CardID == 1002), 10);
+            }
+            game.Home();
         }
     }
 }

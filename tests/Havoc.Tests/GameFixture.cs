@@ -28,7 +28,15 @@ namespace Havoc.Tests
             EngineLoop.SceneBuilder = Player.SceneTable.Build;
             SceneManager.LoadScene("BootLoader");
             Assert.True(Run(() => DorvaDex.AbstractManagers.IsReady, 60), "managers never became ready");
-            Assert.True(Run(() => SceneManager.GetActiveScene().name == "HomeScreen", 30), "Home never loaded");
+            // A fresh account starts on the first-run intro. The player skips the tutorial (skipTutorial), and
+            // the next start opens Home.
+            Assert.True(Run(() => SceneManager.GetActiveScene().name == "IntroScreen", 30), "a fresh account never started on the intro");
+            bool skipped = false;
+            Managers.Player.SkipTutorial(r => skipped = r.Response.Result);
+            Assert.True(Run(() => skipped), "the tutorial was never skipped");
+            Startup.RestartGame();
+            Assert.True(Run(() => SceneManager.GetActiveScene().name == "HomeScreen" && DorvaDex.AbstractManagers.IsReady, 60), "Home never loaded");
+            Home();
         }
 
         /// <summary>Starts the game-server stand-in again after a test stopped it.</summary>
@@ -88,14 +96,12 @@ namespace Havoc.Tests
                 Run(() => forfeited);
             }
             Managers.Popup.HideAllPopups(true);
-            Frames(0.5);
-            GoTo(TScreen.Home);
+            if (SceneManager.GetActiveScene().name != "HomeScreen" || Managers.Screen.CurrentScreen != TScreen.Home) GoTo(TScreen.Home);
             Assert.True(Run(() =>
             {
                 if (Managers.Popup.popupIsOpen) Managers.Popup.HideAllPopups(true);
                 return !Managers.Popup.popupIsOpen && Managers.Popup.queueIsEmpty;
             }, 20), "a popup stayed open on Home");
-            Frames(0.5);
         }
 
         /// <summary>Waits for a visible popup of the type.</summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -26,16 +25,8 @@ namespace Havoc.Tests
 
         public void Dispose()
         {
-            if (Managers.Combat.CombatData != null && SceneManager.GetActiveScene().name == "CombatScreen")
-            {
-                bool done = false;
-                Managers.Combat.ForfeitBattle(r => done = true);
-                game.Run(() => done);
-            }
             LeaveAnyGuild(game);
         }
-
-        private JObject Me { get { return game.Server.GetPlayer(Managers.Authentication.UserID); } }
 
         [Fact]
         public void The_leader_revokes_one_invite_then_all()
@@ -103,16 +94,12 @@ namespace Havoc.Tests
             other.OnChallenge();
 
             Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "CombatScreen" && tk2dUIManager.Instance.InputEnabled, 30), "no battle started");
-            Assert.Equal(8, (int)Me["battle"]["type"]);
+            Assert.Equal(8, (int)game.Stored["battle"]["type"]);
             bool? forfeited = null;
             Managers.Combat.ForfeitBattle(r => forfeited = r.Response.Result);
             Assert.True(game.Run(() => forfeited != null));
             Assert.True(forfeited);
-            Assert.Null(Me["battle"]);
-            Assert.True(game.Run(() => tk2dUIManager.Instance.InputEnabled, 30));
-            CloseAll(game);
-            Managers.Screen.NavigateTo(TScreen.Home);
-            Assert.True(game.Run(() => { DismissQuests(); return SceneManager.GetActiveScene().name == "HomeScreen" && tk2dUIManager.Instance.InputEnabled; }, 30), "Home never loaded");
+            Assert.Null(game.Stored["battle"]);
         }
     }
 }

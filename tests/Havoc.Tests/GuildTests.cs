@@ -30,8 +30,6 @@ namespace Havoc.Tests
             LeaveAnyGuild(game);
         }
 
-        private JObject Me { get { return game.Server.GetPlayer(Managers.Authentication.UserID); } }
-
         [Fact]
         public void A_player_finds_a_guild_by_name_views_it_and_joins_it()
         {
@@ -58,7 +56,7 @@ namespace Havoc.Tests
             GuildPopup popup = Await<GuildPopup>(game);
             Assert.Equal("Iron Wolves", Managers.Guild.Guild.Name);
             Assert.True(game.Run(() => Entries<GuildMemberEntry>(popup).Count() == 3));
-            Assert.Equal(1, (int)Me["faction_id"]);
+            Assert.Equal(1, (int)game.Stored["faction_id"]);
             Assert.Contains(Managers.Player.UserID, GuildOf(1)["members"].Select(m => (int)m["user_id"]));
         }
 
@@ -71,7 +69,7 @@ namespace Havoc.Tests
             Await<CallToActionPopup>(game).OnAction();
 
             Assert.True(game.Run(() => !Managers.Guild.PlayerHasGuild && !popup.IsVisible));
-            Assert.Equal(0, (int)Me["faction_id"]);
+            Assert.Equal(0, (int)game.Stored["faction_id"]);
             Assert.DoesNotContain(Managers.Player.UserID, GuildOf(1)["members"].Select(m => (int)m["user_id"]));
         }
 
@@ -92,11 +90,11 @@ namespace Havoc.Tests
             Assert.Equal("Night Owls", Managers.Guild.Guild.Name);
             Assert.True(Managers.Guild.PlayerIsLeader);
             Assert.Equal(gold - Managers.Guild.CreateGuildCost, Managers.Player.SoftCurrency);
-            JObject guild = GuildOf((int)Me["faction_id"]);
+            JObject guild = GuildOf((int)game.Stored["faction_id"]);
             Assert.Equal("Night Owls", (string)guild["name"]);
             Assert.Equal(1, (int)guild["recruitment_status"]);
             Assert.Equal(Managers.Player.UserID, (int)guild["leader_id"]);
-            Assert.Equal(gold - 500, (int)Me["user_data"]["money"]);
+            Assert.Equal(gold - 500, (int)game.Stored["user_data"]["money"]);
         }
 
         [Fact]
@@ -204,8 +202,8 @@ namespace Havoc.Tests
             Managers.Guild.UpdateGuild(null);
             Assert.True(game.Run(() => Managers.Guild.PlayerIsLeader && popup.SettingsTab.activeSelf));
             popup.OnLeaveGuild();
-            Assert.True(game.Run(() => Shown<MessagePopup>() != null));
-            Assert.Equal(guildId, (int)Me["faction_id"]);
+            game.Shown<MessagePopup>();
+            Assert.Equal(guildId, (int)game.Stored["faction_id"]);
             popup = Await<GuildPopup>(game);
             Entries<GuildMemberEntry>(popup).Single(e => e.NameText.text == leader.Name).OnPromote();
             Await<CallToActionPopup>(game).OnAction();
@@ -222,9 +220,9 @@ namespace Havoc.Tests
                 SetPlayer(game, "level", Managers.Guild.CreateGuildLevelReq - 1, () => Managers.Player.Level < Managers.Guild.CreateGuildLevelReq);
                 JoinGuildPopup join = OpenGuildButton<JoinGuildPopup>(game);
                 join.ShowCreateGuildPopup();
-                Assert.True(game.Run(() => Shown<MessagePopup>() != null));
-                Assert.Null(Shown<CreateGuildPopup>());
-                CloseAll(game);
+                game.Shown<MessagePopup>();
+                Assert.DoesNotContain(Object.FindObjectsOfType<CreateGuildPopup>(), p => p.State == Popup.TState.Visible);
+                game.Home();
 
                 SetPlayer(game, "level", level, () => Managers.Player.Level == level);
                 SetPlayer(game, "money", Managers.Guild.CreateGuildCost - 1, () => Managers.Player.SoftCurrency < Managers.Guild.CreateGuildCost);
@@ -233,15 +231,15 @@ namespace Havoc.Tests
                 CreateGuildPopup create = Await<CreateGuildPopup>(game);
                 create.GuildNameInputField.Text = "Too Poor";
                 create.SendMessage("CreateGuild");
-                Assert.True(game.Run(() => Shown<MessagePopup>() != null));
+                game.Shown<MessagePopup>();
                 game.Frames(1);
                 Assert.False(Managers.Guild.PlayerHasGuild);
-                Assert.Equal(0, (int)Me["faction_id"]);
-                Assert.Equal(Managers.Guild.CreateGuildCost - 1, (int)Me["user_data"]["money"]);
+                Assert.Equal(0, (int)game.Stored["faction_id"]);
+                Assert.Equal(Managers.Guild.CreateGuildCost - 1, (int)game.Stored["user_data"]["money"]);
             }
             finally
             {
-                CloseAll(game);
+                game.Home();
                 SetPlayer(game, "level", level, () => Managers.Player.Level == level);
                 SetPlayer(game, "money", gold, () => Managers.Player.SoftCurrency == gold);
             }
@@ -292,9 +290,9 @@ namespace Havoc.Tests
                 Assert.True(Managers.GuildWar.GuildWarActive);
                 GuildPopup popup = OpenGuildButton<GuildPopup>(game);
                 popup.OnLeaveGuild();
-                Assert.True(game.Run(() => Shown<MessagePopup>() != null));
-                Assert.Null(Shown<CallToActionPopup>());
-                Assert.Equal(1, (int)Me["faction_id"]);
+                game.Shown<MessagePopup>();
+                Assert.DoesNotContain(Object.FindObjectsOfType<CallToActionPopup>(), p => p.State == Popup.TState.Visible);
+                Assert.Equal(1, (int)game.Stored["faction_id"]);
             }
             finally
             {
@@ -352,36 +350,16 @@ namespace Havoc.Tests
             Assert.True(game.Run(() => Managers.Guild.Guild?.GuildID == guildId));
         }
 
-        /// <summary>Leaves any guild (a leader's guild passes to the next member), closes popups and returns Home.</summary>
+        /// <summary>Back Home (the guild screens show the player's guild), then leaves any guild (a leader's guild passes to the next member).</summary>
         internal static void LeaveAnyGuild(GameFixture game)
         {
-            CloseAll(game);
-            if (Managers.Guild.PlayerHasGuild)
-            {
-                Managers.Guild.LeaveGuild(null);
-                Assert.True(game.Run(() => !Managers.Guild.PlayerHasGuild));
-            }
-            CloseAll(game);
-            if (SceneManager.GetActiveScene().name != "HomeScreen")
-            {
-                Managers.Screen.NavigateTo(TScreen.Home);
-            }
-            // Touches count once the screen's load is over (input comes back on).
-            Assert.True(game.Run(() =>
-            {
-                DismissQuests();
-                return SceneManager.GetActiveScene().name == "HomeScreen" && tk2dUIManager.Instance.InputEnabled;
-            }, 30), "Home never loaded");
-        }
-
-        internal static void CloseAll(GameFixture game)
-        {
-            game.Run(() =>
-            {
-                DismissQuests();
-                Managers.Popup.HideAllPopups(true);
-                return !Managers.Popup.popupIsOpen;
-            }, 10);
+            Action home = () => { if (SceneManager.GetActiveScene().name != "HomeScreen" || !tk2dUIManager.Instance.InputEnabled || Managers.Popup.popupIsOpen || !Managers.Popup.queueIsEmpty) game.Home(); };
+            home();
+            if (!Managers.Guild.PlayerHasGuild) return;
+            Managers.Guild.LeaveGuild(null);
+            Assert.True(game.Run(() => !Managers.Guild.PlayerHasGuild));
+            game.Frames(0.5);
+            home();
         }
 
         /// <summary>The Home guild button's popup: the guild's own, or the way into one.</summary>
@@ -391,19 +369,11 @@ namespace Havoc.Tests
             return Await<T>(game);
         }
 
-        internal static T Shown<T>() where T : Popup
-        {
-            return Managers.Popup.V2Container.GetComponentsInChildren<T>(false).LastOrDefault(p => p.State == Popup.TState.Visible);
-        }
-
+        /// <summary>Waits for the popup, closing quest rewards that show on the way.</summary>
         internal static T Await<T>(GameFixture game) where T : Popup
         {
-            Assert.True(game.Run(() =>
-            {
-                DismissQuests();
-                return Shown<T>() != null;
-            }), typeof(T).Name + " never showed");
-            return Shown<T>();
+            game.Run(() => { DismissQuests(); return Object.FindObjectsOfType<T>().Any(p => p.State == Popup.TState.Visible); });
+            return game.Shown<T>(1);
         }
 
         /// <summary>Quest rewards finished on the way (the boot's, joining a guild) are closed unopened.</summary>

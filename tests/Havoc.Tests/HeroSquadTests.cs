@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -10,7 +9,7 @@ namespace Havoc.Tests
 {
     /// <summary>
     /// The HeroSquad screen's jobs: a leader trained with training items (or instantly with gems),
-    /// sped with gems or an ad and collected, and the squad changed and its bonuses shown. Data:
+    /// sped with gems or an ad and collected, the squad changed and its bonuses shown, its intro. Data:
     /// training level 1 takes 60 s and one Training Manual (item 1), level 2 300 s and two; hero
     /// 1001's level-1 upgrades are a health stat boost and a 10% drop boost of item 1. Each training
     /// test first sets hero 1001 back to level 2, untrained, on the server.
@@ -34,27 +33,26 @@ namespace Havoc.Tests
             {
                 int manuals = Managers.Items.GetNumItem(1);
                 squad.ShowTrainingPopup();
-                LeaderTrainingPopup training = Shown<LeaderTrainingPopup>();
+                LeaderTrainingPopup training = game.Shown<LeaderTrainingPopup>();
                 training.StartTraining();
                 Assert.True(game.Run(() => Managers.HeroTraining.GetCurrentTrainingTasks().Count == 1), "the training never started");
                 ServiceUserTaskData task = Managers.HeroTraining.GetCurrentTrainingTasks()[0];
                 Assert.Equal(1001, task.TaskID1);
                 Assert.Equal(60, task.EndTime - task.StartTime);
                 Assert.Equal(manuals - 1, Managers.Items.GetNumItem(1));
-                training.Hide();
-                game.Run(() => !Managers.Popup.popupIsOpen, 5);
+                CloseAll();
 
                 int gems = Managers.Player.HardCurrency;
                 squad.ShowTrainingProgressPopup();
-                LeaderTrainingProgressPopup progress = Shown<LeaderTrainingProgressPopup>();
+                LeaderTrainingProgressPopup progress = game.Shown<LeaderTrainingProgressPopup>();
                 int cost = progress.FinishNowCost;
                 Assert.Equal(Managers.Store.GetTrainingFinishNowCost(task.EndTime - DorvaDex.AbstractManagers.GameTime.seconds), cost);
                 progress.OnFinishNow();
-                Shown<LeaderTrainingCompletePopup>(20).Hide();
+                game.Shown<LeaderTrainingCompletePopup>(20).Hide();
                 Assert.Empty(Managers.HeroTraining.GetCurrentTrainingTasks());
                 Assert.Equal(gems - cost, Managers.Player.HardCurrency);
                 Assert.Equal(1, Managers.Deck.GetCommander(1001).TrainingLevel);
-                JObject stored = Player();
+                JObject stored = game.Stored;
                 Assert.Equal(1, (int)stored["user_heroes"].Single(h => (int)h["hero_id"] == 1001)["training_level"]);
                 Assert.DoesNotContain(stored["user_tasks"], t => (int)t["task_type"] == 2);
 
@@ -66,11 +64,11 @@ namespace Havoc.Tests
                 ServiceHeroTrainingBoostLevelData drop = Managers.HeroTraining.PlayerBoostTotals.Single(b => b.BoostType == "drop");
                 Assert.Equal("1", drop.BoostID);
                 Assert.Equal(0.1f, drop.Multiplier, 3);
-                Assert.Equal(1, (int)Player()["user_hero_squad"].Single()["squad_id"]);
+                Assert.Equal(1, (int)game.Stored["user_hero_squad"].Single()["squad_id"]);
 
                 // The squad info popup fetches the squad (getHeroSquad) and shows its drop bonus.
                 squad.ShowSquadBonusesPopup();
-                HeroSquadInfoPopup info = Shown<HeroSquadInfoPopup>();
+                HeroSquadInfoPopup info = game.Shown<HeroSquadInfoPopup>();
                 Assert.True(game.Run(() => info.ItemDropBonusText.gameObject.activeSelf), "the drop bonus was never shown");
                 Assert.Equal("x1.1", info.ItemDropBonusText.text);
                 info.Hide();
@@ -83,7 +81,7 @@ namespace Havoc.Tests
             }
             finally
             {
-                GoHome();
+                game.Home();
             }
         }
 
@@ -95,20 +93,20 @@ namespace Havoc.Tests
             try
             {
                 squad.ShowTrainingPopup();
-                LeaderTrainingPopup training = Shown<LeaderTrainingPopup>();
+                LeaderTrainingPopup training = game.Shown<LeaderTrainingPopup>();
                 training.StartTraining();
-                Shown<OutOfItemPopup>().Hide();
-                Assert.DoesNotContain(Player()["user_tasks"], t => (int)t["task_type"] == 2);
+                game.Shown<OutOfItemPopup>().Hide();
+                Assert.DoesNotContain(game.Stored["user_tasks"], t => (int)t["task_type"] == 2);
 
                 // Instant training of level 1: a confirm, then gems; the short manual is in the cost.
                 int gems = Managers.Player.HardCurrency, cost = training.InstantTrainCost;
                 training.OnInstantTrain();
-                Shown<ConfirmPopup>().gameObject.SendMessage("OnYes");
-                LeaderTrainingCompletePopup complete = Shown<LeaderTrainingCompletePopup>(20);
+                game.Shown<ConfirmPopup>().gameObject.SendMessage("OnYes");
+                LeaderTrainingCompletePopup complete = game.Shown<LeaderTrainingCompletePopup>(20);
                 Assert.Contains("Rank 1!", complete.MessageText.text);
                 complete.Hide();
                 Assert.Equal(gems - cost, Managers.Player.HardCurrency);
-                JObject stored = Player();
+                JObject stored = game.Stored;
                 Assert.Equal(1, (int)stored["user_heroes"].Single(h => (int)h["hero_id"] == 1001)["training_level"]);
                 Assert.Equal(gems - cost, (int)stored["user_data"]["tokens"]);
                 CloseAll();
@@ -116,22 +114,22 @@ namespace Havoc.Tests
                 // Level 2 with two manuals (300 s), sped by a watched ad, then collected.
                 SetManuals(2);
                 squad.ShowTrainingPopup();
-                Shown<LeaderTrainingPopup>().StartTraining();
+                game.Shown<LeaderTrainingPopup>().StartTraining();
                 Assert.True(game.Run(() => Managers.HeroTraining.GetCurrentTrainingTasks().Count == 1), "the training never started");
                 CloseAll();
                 squad.ShowTrainingProgressPopup();
-                Shown<LeaderTrainingProgressPopup>().OnSpeedUp();
+                game.Shown<LeaderTrainingProgressPopup>().OnSpeedUp();
                 Assert.True(game.Run(() => Managers.HeroTraining.GetCurrentTrainingTasks()[0].EndTime <= DorvaDex.AbstractManagers.GameTime.seconds), "the ad never sped the training");
-                Assert.True((long)Player()["user_tasks"].Single(t => (int)t["task_type"] == 2)["end_time"] <= DorvaDex.AbstractManagers.GameTime.seconds + 1);
+                Assert.True((long)game.Stored["user_tasks"].Single(t => (int)t["task_type"] == 2)["end_time"] <= DorvaDex.AbstractManagers.GameTime.seconds + 1);
                 CloseAll();
                 squad.ShowTrainingProgressPopup();
-                Shown<LeaderTrainingCompletePopup>(20).Hide();
+                game.Shown<LeaderTrainingCompletePopup>(20).Hide();
                 Assert.Equal(2, Managers.Deck.GetCommander(1001).TrainingLevel);
-                Assert.Equal(2, (int)Player()["user_heroes"].Single(h => (int)h["hero_id"] == 1001)["training_level"]);
+                Assert.Equal(2, (int)game.Stored["user_heroes"].Single(h => (int)h["hero_id"] == 1001)["training_level"]);
             }
             finally
             {
-                GoHome();
+                game.Home();
             }
         }
 
@@ -148,10 +146,59 @@ namespace Havoc.Tests
             Assert.Null(Managers.HeroTraining.GetTrainingReqForLevel(3));
         }
 
+        /// <summary>
+        /// A player who did not skip the tutorials (flag 0) gets tutorial 770 on first entering the screen: the intro
+        /// popup fills the event's name and the training item into the messages; two taps end it.
+        /// </summary>
+        [Fact]
+        public void The_first_visit_to_the_hero_squad_runs_its_intro()
+        {
+            game.Edit(p => p["user_data"]["flags"]["tutorial"] = 0);
+            PlayerPrefs.DeleteKey("TutorialComplete_770");
+            try
+            {
+                // The tutorial manager reads its data before the player manager reads the flag: the second answer starts 770.
+                Refresh();
+                Refresh();
+                Assert.Equal(0, Managers.Player.TutorialSetting);
+                Assert.True(game.Run(() => Managers.Screen.NavigateTo(TScreen.HeroSquad), 20));
+                HeroSquadIntroPopup intro = game.Shown<HeroSquadIntroPopup>(20);
+                TutorialMessageView message = Object.FindObjectOfType<TutorialMessageView>();
+                Assert.Equal("Welcome to " + Managers.Events.CurrentHeroSquadEvent.Name + "! Train your leaders here.", message.Text.text);
+
+                // Taps on the tutorial overlay (it takes them once faded in) move the intro on.
+                tk2dUIItem overlay = message.transform.parent.GetComponent<tk2dUIItem>();
+                game.Frames(0.5);
+                overlay.SimulateClick();
+                Assert.True(game.Run(() => message.Text.text.StartsWith("Training takes " + Managers.Items.GetItem(1).NamePlural + ":")), "the intro never advanced");
+                game.Frames(0.5);
+                overlay.SimulateClick();
+                Assert.True(game.Run(() => intro.State != Popup.TState.Visible && !Managers.Tutorial.IsActive && Managers.Screen.TouchEnabled), "the intro never ended");
+                Assert.Equal(1, PlayerPrefs.GetInt("TutorialComplete_770"));
+            }
+            finally
+            {
+                game.Edit(p => p["user_data"]["flags"]["tutorial"] = 1);
+                Refresh();
+                game.Home();
+            }
+        }
+
+        /// <summary>The game reads its data again (as on a refresh) and this waits for the answer.</summary>
+        private void Refresh()
+        {
+            bool updated = false;
+            Callback onUpdate = () => updated = true;
+            Messenger.AddListener(MessengerEvents.INITIAL_DATA_UPDATED, onUpdate);
+            Managers.Initialization.StartCoroutine(Managers.Initialization.ForceRefresh());
+            Assert.True(game.Run(() => updated), "the game data never came again");
+            Messenger.RemoveListener(MessengerEvents.INITIAL_DATA_UPDATED, onUpdate);
+        }
+
         /// <summary>Hero 1001 back to level 2, untrained, with no training running and the given manuals.</summary>
         private void Reset(int manuals)
         {
-            game.Server.EditPlayer(Managers.Authentication.UserID, p =>
+            game.Edit(p =>
             {
                 JToken hero = p["user_heroes"].Single(h => (int)h["hero_id"] == 1001);
                 hero["level"] = 2;
@@ -165,7 +212,7 @@ namespace Havoc.Tests
 
         private void SetManuals(int manuals)
         {
-            game.Server.EditPlayer(Managers.Authentication.UserID, p =>
+            game.Edit(p =>
             {
                 foreach (JToken item in p["user_items"].Where(i => (int)i["id"] == 1).ToList()) item.Remove();
                 ((JArray)p["user_items"]).Add(new JObject { ["id"] = 1, ["name"] = "Training Manual", ["number"] = manuals });
@@ -176,9 +223,7 @@ namespace Havoc.Tests
 
         private HeroSquadSceneController Open()
         {
-            CloseAll();
-            Assert.True(game.Run(() => Managers.Screen.NavigateTo(TScreen.HeroSquad), 20), "could not leave " + Managers.Screen.CurrentScreen);
-            Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "HeroSquadScreen" && Managers.Screen.TouchEnabled, 20), "HeroSquad never loaded");
+            game.GoTo(TScreen.HeroSquad);
             return Object.FindObjectOfType<HeroSquadSceneController>();
         }
 
@@ -190,26 +235,6 @@ namespace Havoc.Tests
                     if (popup.State == Popup.TState.Visible) popup.Hide();
                 return !Managers.Popup.popupIsOpen && Managers.Popup.queueIsEmpty;
             }, 10);
-        }
-
-        private void GoHome()
-        {
-            CloseAll();
-            game.Run(() => Managers.Screen.NavigateTo(TScreen.Home), 20);
-            game.Run(() => SceneManager.GetActiveScene().name == "HomeScreen" && Managers.Screen.TouchEnabled, 20);
-        }
-
-        private T Shown<T>(double seconds = 10) where T : Popup
-        {
-            T found = null;
-            Assert.True(game.Run(() => (found = Object.FindObjectsOfType<T>().FirstOrDefault(p => p.State == Popup.TState.Visible)) != null, seconds),
-                typeof(T).Name + " was never shown");
-            return found;
-        }
-
-        private JObject Player()
-        {
-            return game.Server.GetPlayer(Managers.Authentication.UserID);
         }
     }
 }

@@ -1,9 +1,9 @@
+using System.Collections.Generic;
 using System.Linq;
 using DorvaDex;
 using DorvaDex.Data;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Havoc.Tests
@@ -18,25 +18,9 @@ namespace Havoc.Tests
             this.game = game;
         }
 
-        private string UserId { get { return Managers.Authentication.UserID; } }
+        private HomeSceneController HomeScreen { get { return Object.FindObjectOfType<HomeSceneController>(); } }
 
-        private JObject Stored { get { return game.Server.GetPlayer(UserId); } }
-
-        private int StoredItem(int id) { return (int?)Stored["user_items"].FirstOrDefault(i => (int)i["id"] == id)?["number"] ?? 0; }
-
-        private HomeSceneController Home()
-        {
-            Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "HomeScreen" && Object.FindObjectOfType<HomeSceneController>() != null, 20));
-            return Object.FindObjectOfType<HomeSceneController>();
-        }
-
-        /// <summary>Closes every popup and waits until none is open, so the next test starts on a bare Home.</summary>
-        private void CloseAll()
-        {
-            Managers.Popup.HideAllPopups(true);
-            Assert.True(game.Run(() => !Managers.Popup.popupIsOpen, 20));
-            game.Frames(0.5);
-        }
+        private int StoredItem(int id) { return (int?)game.Stored["user_items"].FirstOrDefault(i => (int)i["id"] == id)?["number"] ?? 0; }
 
         /// <summary>Sends "update", which brings every block the server holds for the player.</summary>
         private void Update()
@@ -55,63 +39,64 @@ namespace Havoc.Tests
         /// <summary>Waits until a reward popup has revealed every reward and offers Continue.</summary>
         private RewardPopup Revealed()
         {
-            RewardPopup reward = null;
-            Assert.True(game.Run(() => (reward = Object.FindObjectsOfType<RewardPopup>().FirstOrDefault(r => r.gameObject.activeInHierarchy)) != null && reward.ContinueContainer.activeSelf, 30));
+            RewardPopup reward = game.Shown<RewardPopup>(20);
+            Assert.True(game.Run(() => reward.ContinueContainer.activeSelf, 30));
             return reward;
         }
 
         [Fact]
-        public void Using_an_item_from_the_inventory_spends_one_and_shows_the_card_it_holds()
+        public void An_item_in_the_inventory_shows_the_cards_it_may_hold_and_using_it_spends_one_and_shows_the_card()
         {
-            Home();
-            game.Server.EditPlayer(UserId, p => ((JArray)p["user_items"]).Add(new JObject { ["id"] = 5, ["name"] = "Epic Card Crate", ["number"] = 2 }));
+            game.Edit(p => ((JArray)p["user_items"]).Add(new JObject { ["id"] = 5, ["name"] = "Epic Card Crate", ["number"] = 2 }));
             Update();
             Assert.Equal(2, Managers.Items.GetNumItem(5));
-            int units = Stored["user_units"].Count();
-            Home().ShowItemsPopup();
-            ItemsPopup items = null;
-            Assert.True(game.Run(() => (items = Object.FindObjectOfType<ItemsPopup>()) != null && items.State == Popup.TState.Visible));
+            int units = game.Stored["user_units"].Count();
+            HomeScreen.ShowItemsPopup();
+            ItemsPopup items = game.Shown<ItemsPopup>();
             items.ShowItemDetails(Managers.Items.GetItem(5));
+            Assert.True(items.InfoButton.activeSelf);
+            items.SendMessage("OnClickInfoButton");
+            CardListPopup pool = game.Shown<CardListPopup>();
+            List<int> epics = Managers.Card.GetAllCards().Where(c => c.Rarity == 3 && c.CardSet == 1).Select(c => c.ID).OrderBy(i => i).ToList();
+            Assert.NotEmpty(epics);
+            Assert.True(game.Run(() => pool.GetComponentsInChildren<CardViewFull>().Select(v => v.cardID).OrderBy(i => i).SequenceEqual(epics)));
+            pool.Hide();
             items.UseItem();
             Revealed();
             Assert.Equal(1, Managers.Items.GetNumItem(5));
             Assert.Equal(1, StoredItem(5));
-            Assert.Equal(units + 1, Stored["user_units"].Count());
-            CloseAll();
+            Assert.Equal(units + 1, game.Stored["user_units"].Count());
+            game.Home();
         }
 
         [Fact]
         public void A_reward_choice_from_the_server_is_offered_and_the_picked_item_given()
         {
-            Home();
             int drinks = StoredItem(2);
-            game.Server.EditPlayer(UserId, p => ((JArray)p["active_choices"]).Add(JObject.Parse(
+            game.Edit(p => ((JArray)p["active_choices"]).Add(JObject.Parse(
                 "{\"user_id\":0,\"type\":7,\"options\":[{\"id\":1,\"item\":[{\"id\":2,\"quantity\":3}]},{\"id\":2,\"item\":[{\"id\":1,\"quantity\":1}]}]}")));
             Update();
-            RewardChoicePopup popup = null;
-            Assert.True(game.Run(() => (popup = Object.FindObjectOfType<RewardChoicePopup>()) != null && popup.State == Popup.TState.Visible));
+            RewardChoicePopup popup = game.Shown<RewardChoicePopup>();
             RewardChoice first = null;
             Assert.True(game.Run(() => (first = popup.GetComponentsInChildren<RewardChoice>(true).FirstOrDefault(c => c.ID == 1)) != null));
             popup.SendMessage("OnChoiceClick", first.GetComponent<tk2dUIItem>());
             popup.OnAcceptClick();
             Assert.True(game.Run(() => Managers.Items.GetNumItem(2) == drinks + 3));
             Assert.Equal(drinks + 3, StoredItem(2));
-            Assert.Empty(Stored["active_choices"]);
-            CloseAll();
+            Assert.Empty(game.Stored["active_choices"]);
+            game.Home();
         }
 
         [Fact]
         public void The_login_bonus_the_server_claimed_is_shown_once_with_its_day_checked()
         {
-            Home();
-            Assert.Equal(1, (int)Stored["login_bonus"][0]["num_bonuses_claimed"]);
+            Assert.Equal(1, (int)game.Stored["login_bonus"][0]["num_bonuses_claimed"]);
             Assert.Equal(1, Managers.LoginBonus.WeeklyLoginBonus.NumBonusesClaimed);
             Assert.Null(Managers.LoginBonus.MonthlyLoginBonus);
             PlayerPrefs.DeleteKey("login_bonus_shown_1_1");
             bool done = false;
             Managers.LoginBonus.StartCoroutine(Run(Managers.LoginBonus.ShowLoginBonus(), () => done = true));
-            DailyRewardsPopup popup = null;
-            Assert.True(game.Run(() => (popup = Object.FindObjectOfType<DailyRewardsPopup>()) != null && popup.State == Popup.TState.Visible));
+            DailyRewardsPopup popup = game.Shown<DailyRewardsPopup>();
             Assert.Equal("+50", popup.WeeklyRewards[0].QuantityText.text);
             Assert.Equal("6 Days Remaining", popup.WeeklyDaysRemainingText.text);
             popup.Tabs.SelectedIndex = 1;
@@ -121,7 +106,7 @@ namespace Havoc.Tests
             Assert.False(popup.WeeklyRewards[1].Checkmark.activeSelf);
             popup.Hide();
             Assert.True(game.Run(() => done));
-            CloseAll();
+            game.Home();
 
             done = false;
             Managers.LoginBonus.StartCoroutine(Run(Managers.LoginBonus.ShowLoginBonus(), () => done = true));
@@ -143,8 +128,7 @@ namespace Havoc.Tests
         [Fact]
         public void A_mail_is_read_claimed_and_deleted_from_the_mailbox()
         {
-            Home();
-            game.Server.EditPlayer(UserId, p => ((JArray)p["mail_messages"]).Add(JObject.Parse(
+            game.Edit(p => ((JArray)p["mail_messages"]).Add(JObject.Parse(
                 "{\"mail_id\":9,\"type\":1,\"user_id\":0,\"timestamp\":5,\"status\":0,\"subject\":\"Gift\",\"message\":\"For you.\",\"icon_type\":1,\"link\":\"\",\"reward\":{\"gold\":120}}")));
             MailboxPopup popup = Managers.Popup.Load<MailboxPopup>();
             popup.Init();
@@ -154,100 +138,207 @@ namespace Havoc.Tests
             Assert.True(Managers.Mailbox.HasNewMail || Managers.Mailbox.GetMail(9, 1).Status == ServiceMailData.STATUS_UNREAD);
 
             popup.ShowDetails(mail);
-            Assert.True(game.Run(() => (int)Stored["mail_messages"].First(m => (int)m["mail_id"] == 9)["status"] == ServiceMailData.STATUS_READ));
+            Assert.True(game.Run(() => (int)game.Stored["mail_messages"].First(m => (int)m["mail_id"] == 9)["status"] == ServiceMailData.STATUS_READ));
             Assert.True(popup.ClaimButton.activeSelf);
 
             int gold = Managers.Player.SoftCurrency;
             popup.ClaimRewards();
             Revealed();
             Assert.Equal(gold + 120, Managers.Player.SoftCurrency);
-            Assert.Equal(ServiceMailData.STATUS_CLAIMED, Managers.Mailbox.GetMail(9, 1).Status);
-            Assert.Equal(ServiceMailData.STATUS_CLAIMED, (int)Stored["mail_messages"].First(m => (int)m["mail_id"] == 9)["status"]);
+            Assert.True(game.Run(() => Managers.Mailbox.GetMail(9, 1).Status == ServiceMailData.STATUS_CLAIMED));
+            Assert.Equal(ServiceMailData.STATUS_CLAIMED, (int)game.Stored["mail_messages"].First(m => (int)m["mail_id"] == 9)["status"]);
 
             popup.ShowDetails(Managers.Mailbox.GetMail(9, 1));
             Assert.False(popup.ClaimButton.activeSelf);
             popup.DeleteMessage();
             Assert.True(game.Run(() => Managers.Mailbox.GetMail(9, 1) == null));
-            Assert.DoesNotContain(Stored["mail_messages"], m => (int)m["mail_id"] == 9);
-            CloseAll();
+            Assert.DoesNotContain(game.Stored["mail_messages"], m => (int)m["mail_id"] == 9);
+            game.Home();
         }
 
         [Fact]
         public void A_claimed_mail_cannot_be_claimed_again()
         {
-            game.Server.EditPlayer(UserId, p => ((JArray)p["mail_messages"]).Add(JObject.Parse(
+            game.Edit(p => ((JArray)p["mail_messages"]).Add(JObject.Parse(
                 "{\"mail_id\":10,\"type\":1,\"status\":2,\"subject\":\"Old\",\"message\":\"\",\"reward\":{\"gold\":50}}")));
             Managers.Mailbox.GetMailMessages();
             Assert.True(game.Run(() => Managers.Mailbox.GetMail(10, 1) != null));
             Assert.False(Managers.Mailbox.GetMail(10, 1).IsClaimable);
-            int gold = (int)Stored["user_data"]["money"];
+            int gold = (int)game.Stored["user_data"]["money"];
             MailboxRewardsResponse answer = null;
             Managers.Mailbox.ClaimMessageRewards(10, 1, r => answer = r);
             Assert.True(game.Run(() => answer != null));
             Assert.False(answer.Response.Result);
-            Assert.Equal(gold, (int)Stored["user_data"]["money"]);
-            CloseAll();
+            Assert.Equal(gold, (int)game.Stored["user_data"]["money"]);
         }
 
         [Fact]
         public void Pulling_the_slot_machine_costs_gems_and_shows_the_prize()
         {
-            Home().ShowSlotMachinePopup();
-            SlotMachinePopup popup = null;
-            Assert.True(game.Run(() => (popup = Object.FindObjectOfType<SlotMachinePopup>()) != null && popup.State == Popup.TState.Visible));
-            int gems = Managers.Player.HardCurrency, pulls = (int)Stored["slot_machine_data"]["pulls"];
+            HomeScreen.ShowSlotMachinePopup();
+            SlotMachinePopup popup = game.Shown<SlotMachinePopup>();
+            int gems = Managers.Player.HardCurrency, pulls = (int)game.Stored["slot_machine_data"]["pulls"];
             popup.OnPullSlotMachine();
             Revealed();
             Assert.Equal(gems - 5, Managers.Player.HardCurrency);
-            Assert.Equal(pulls + 1, (int)Stored["slot_machine_data"]["pulls"]);
-            CloseAll();
+            Assert.Equal(pulls + 1, (int)game.Stored["slot_machine_data"]["pulls"]);
+            game.Home();
+        }
+
+        [Fact]
+        public void The_prize_pool_lists_the_slot_machines_prizes_and_tells_what_one_gives()
+        {
+            HomeScreen.ShowSlotMachinePopup();
+            game.Shown<SlotMachinePopup>().ShowPrizePool();
+            PrizePoolPopup pool = game.Shown<PrizePoolPopup>();
+            EventRewardView[] prizes = pool.RewardsContainer.GetComponentsInChildren<EventRewardView>(true);
+            Assert.Equal(game.Stored["slot_machine_data"]["rewards"].Count(), prizes.Length);
+            prizes[0].OnTap();
+            Assert.Equal("+100 Coins", game.Shown<MessagePopup>().Message.text);
+            game.Home();
+        }
+
+        [Fact]
+        public void An_ad_crate_brought_from_a_battle_opens_after_an_ad_and_gives_its_card()
+        {
+            game.Edit(p => ((JArray)p["user_items"]).Add(new JObject { ["id"] = 30001, ["number"] = 1 }));
+            Update();
+            int units = game.Stored["user_units"].Count();
+            Assert.True(game.Run(() => Managers.Screen.NavigateTo(TScreen.Map, new Dictionary<string, string> { { "SHOW_AD_CRATE", "30001" } }, true), 20));
+            game.Shown<AdCratePopup>(30).SendMessage("ShowAdVideo");
+            MessagePopup thanks = game.Shown<MessagePopup>();
+            Assert.Contains("Thanks for watching", thanks.Message.text);
+            thanks.Hide();
+            Revealed();
+            Assert.Equal(0, Managers.Items.GetNumItem(30001));
+            Assert.Equal(0, StoredItem(30001));
+            Assert.Equal(units + 1, game.Stored["user_units"].Count());
+            game.Home();
+        }
+
+        /// <summary>Sets the stored loot boost (null: none) and has the game read it.</summary>
+        private void LootBoost(bool? active, long endTime = 0)
+        {
+            game.Edit(p =>
+            {
+                var user = (JObject)p["user_data"];
+                user.Remove("loot_booster_active");
+                user.Remove("loot_booster_end_time");
+                if (active != null) { user["loot_booster_active"] = active.Value ? 1 : 0; user["loot_booster_end_time"] = endTime; }
+            });
+            Update();
+        }
+
+        [Fact]
+        public void Under_a_loot_boost_an_ad_crate_in_the_inventory_opens_without_an_ad()
+        {
+            int level = (int)game.Stored["user_data"]["boost_level"];
+            game.Edit(p => ((JArray)p["user_items"]).Add(new JObject { ["id"] = 30001, ["number"] = 1 }));
+            LootBoost(true, AbstractManagers.GameTime.seconds + 600);
+            try
+            {
+                HomeScreen.ShowItemsPopup();
+                ItemsPopup items = game.Shown<ItemsPopup>();
+                items.ShowItemDetails(Managers.Items.GetItem(30001));
+                items.UseItem();
+                Revealed();
+                Assert.Equal(0, StoredItem(30001));
+                Assert.Equal(level, (int)game.Stored["user_data"]["boost_level"]);
+            }
+            finally
+            {
+                LootBoost(null);
+            }
+            game.Home();
+        }
+
+        [Fact]
+        public void The_loot_booster_counts_down_an_active_boost_and_else_sends_to_the_shop()
+        {
+            LootBoost(true, AbstractManagers.GameTime.seconds + 7200);
+            try
+            {
+                HomeScreen.ShowLootBoosterPopup();
+                LootBoosterPopup popup = game.Shown<LootBoosterPopup>();
+                Assert.True(game.Run(() => popup.TimerText.text.StartsWith("01:59") || popup.TimerText.text == "02:00:00"), popup.TimerText.text);
+                Assert.False(popup.GoToShopButton.activeSelf);
+
+                // A boost the server calls inactive shows no time left, though its end time lies ahead.
+                LootBoost(false, AbstractManagers.GameTime.seconds + 7200);
+                Assert.True(game.Run(() => popup.TimerText.text == "00:00:00" && popup.GoToShopButton.activeSelf));
+                popup.ShowAdVideo();
+                game.Shown<ShopPopup>();
+            }
+            finally
+            {
+                LootBoost(null);
+            }
+            game.Home();
+        }
+
+        [Fact]
+        public void Gems_the_offerwall_credited_come_when_it_closes_and_Home_shows_them()
+        {
+            int gems = (int)game.Stored["user_data"]["tokens"];
+            // The ad network credits the game server for offers done on the wall.
+            game.Edit(p => p["offerwall_credit"] = new JObject { ["hc"] = 25 });
+            ShopPopup shop = Managers.Popup.Shop(2);
+            shop.Show();
+            ShopItemView wall = null;
+            Assert.True(game.Run(() => (wall = shop.ItemsContainer.GetComponentsInChildren<ShopItemView>(true).FirstOrDefault(v => v.Model.ItemID == 10)) != null));
+            wall.BuyClicked();
+            game.Shown<MessagePopup>().Hide();
+            Assert.True(game.Run(() => PlayerPrefs.GetInt("offerwall_rewards") == 25));
+            Assert.Equal(gems + 25, Managers.Player.HardCurrency);
+            Assert.Equal(gems + 25, (int)game.Stored["user_data"]["tokens"]);
+            Assert.Null(game.Stored["offerwall_credit"]);
+
+            Managers.Popup.HideAllPopups(true);
+            Assert.True(game.Run(() => Managers.Screen.NavigateTo(TScreen.Home, null, true), 20));
+            Assert.True(game.Run(() => Object.FindObjectsOfType<RewardPopup>().Any(r => r.State == Popup.TState.Visible && r.Title.text == "Offerwall Reward"), 30));
+            Assert.False(PlayerPrefs.HasKey("offerwall_rewards"));
+            game.Home();
         }
 
         [Fact]
         public void Watching_an_ad_raises_the_boost_and_shows_the_thanks()
         {
-            Home().ShowWatchAdsPopup();
-            WatchAdsPopup popup = null;
-            Assert.True(game.Run(() => (popup = Object.FindObjectOfType<WatchAdsPopup>()) != null && popup.State == Popup.TState.Visible));
-            int level = (int)Stored["user_data"]["boost_level"];
+            HomeScreen.ShowWatchAdsPopup();
+            WatchAdsPopup popup = game.Shown<WatchAdsPopup>();
+            int level = (int)game.Stored["user_data"]["boost_level"];
             Assert.True(Managers.Supersonic.rewardedVideoAvailability);
             popup.ShowAdVideo();
             Revealed();
-            Assert.Equal(level + 1, (int)Stored["user_data"]["boost_level"]);
+            Assert.Equal(level + 1, (int)game.Stored["user_data"]["boost_level"]);
             Assert.Equal(level + 1, Managers.Player.BoostLevel);
             Assert.True(Managers.Player.BoostEndTime > AbstractManagers.GameTime.seconds);
-            CloseAll();
+            game.Home();
         }
 
         [Fact]
         public void A_vip_pass_holder_is_told_the_ad_bonus_comes_by_itself_and_no_ad_runs()
         {
-            int level = (int)Stored["user_data"]["boost_level"];
+            int level = (int)game.Stored["user_data"]["boost_level"];
             long until = AbstractManagers.GameTime.seconds + 3600;
-            game.Server.EditStatic(s => ((JArray)s["item_data"]).Add(new JObject { ["id"] = 212, ["name"] = "VIP Pass", ["decay_time"] = until }));
-            game.Server.EditPlayer(UserId, p => ((JArray)p["user_items"]).Add(new JObject { ["id"] = 212, ["number"] = 1 }));
+            game.Edit(p => ((JArray)p["user_items"]).Add(new JObject { ["id"] = 212, ["number"] = 1, ["decay_time"] = until }));
             try
             {
                 Update();
                 Assert.True(Managers.Items.HasVIPPass);
-                Home().ShowWatchAdsPopup();
-                WatchAdsPopup popup = null;
-                Assert.True(game.Run(() => (popup = Object.FindObjectOfType<WatchAdsPopup>()) != null && popup.State == Popup.TState.Visible));
+                HomeScreen.ShowWatchAdsPopup();
+                WatchAdsPopup popup = game.Shown<WatchAdsPopup>();
                 popup.ShowAdVideo();
-                MessagePopup message = null;
-                Assert.True(game.Run(() => (message = Object.FindObjectsOfType<MessagePopup>().FirstOrDefault(m => m.gameObject.activeInHierarchy)) != null));
-                Assert.Contains("VIP", message.Message.text);
+                Assert.Contains("VIP", game.Shown<MessagePopup>().Message.text);
                 game.Frames(1);
-                Assert.Equal(level, (int)Stored["user_data"]["boost_level"]);
+                Assert.Equal(level, (int)game.Stored["user_data"]["boost_level"]);
             }
             finally
             {
-                game.Server.EditStatic(s => s["item_data"].First(i => (int)i["id"] == 212).Remove());
-                game.Server.EditPlayer(UserId, p => p["user_items"].First(i => (int)i["id"] == 212).Remove());
+                game.Edit(p => p["user_items"].First(i => (int)i["id"] == 212).Remove());
                 Update();
             }
             Assert.False(Managers.Items.HasVIPPass);
-            CloseAll();
+            game.Home();
         }
 
         [Fact]
@@ -262,7 +353,6 @@ namespace Havoc.Tests
             Assert.False(answer.Response.Result);
             Assert.Equal(drinks, StoredItem(2));
             Assert.Null(Object.FindObjectsOfType<RewardPopup>().FirstOrDefault(r => r.gameObject.activeInHierarchy));
-            CloseAll();
         }
 
         [Fact]

@@ -1,7 +1,5 @@
-using System.Linq;
 using LanviMex.Data;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -46,52 +44,30 @@ namespace Havoc.Tests
             }
             finally
             {
-                GoHome();
+                game.Home();
             }
         }
 
         [Fact]
         public void The_hero_squad_screen_shows_the_hero_squad_events_info()
         {
-            CloseAll();
-            Assert.True(game.Run(() => Managers.Screen.NavigateTo(TScreen.HeroSquad), 20), "could not leave " + Managers.Screen.CurrentScreen);
+            game.GoTo(TScreen.HeroSquad);
             try
             {
-                Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "HeroSquadScreen" && Managers.Screen.TouchEnabled, 20), "HeroSquad never loaded");
                 ServiceEventData squadEvent = Managers.Events.CurrentHeroSquadEvent;
                 Assert.NotNull(squadEvent);
                 Assert.True(Managers.Events.IsHeroSquadChallengeEvent(squadEvent.EventID));
 
                 Object.FindObjectOfType<HeroSquadSceneController>().ShowEventInfoPopup();
-                EventInfoPopup info = null;
-                Assert.True(game.Run(() => (info = Object.FindObjectsOfType<EventInfoPopup>().FirstOrDefault(p => p.State == Popup.TState.Visible)) != null, 10),
-                    "EventInfoPopup was never shown");
+                EventInfoPopup info = game.Shown<EventInfoPopup>();
                 Assert.True(game.Run(() => info.TitleText.text == squadEvent.Name, 10), "the event's name was never shown");
                 Assert.Equal(squadEvent.Desc, info.DescriptionText.text);
                 info.Hide();
             }
             finally
             {
-                GoHome();
+                game.Home();
             }
-        }
-
-        private void CloseAll()
-        {
-            game.Run(() =>
-            {
-                foreach (Popup popup in Object.FindObjectsOfType<Popup>())
-                    if (popup.State == Popup.TState.Visible) popup.Hide();
-                return !Managers.Popup.popupIsOpen && Managers.Popup.queueIsEmpty;
-            }, 10);
-        }
-
-        private void GoHome()
-        {
-            CloseAll();
-            game.Run(() => Managers.Screen.NavigateTo(TScreen.Home), 20);
-            Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "HomeScreen" && Managers.Screen.TouchEnabled, 20), "Home never came back");
-            Assert.False(Managers.Popup.popupIsOpen);
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Linq;
 using LanviMex.Data;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -36,12 +35,12 @@ namespace Havoc.Tests
                 Assert.Equal(ResearchSlot.ResearchStatus.empty, slot.Status);
 
                 research.OnResearchSlotClick(slot);
-                ResearchPopup popup = Shown<ResearchPopup>();
+                ResearchPopup popup = game.Shown<ResearchPopup>();
                 Drop(popup.LibraryNew, 1, popup.CardSlot1);
                 Drop(popup.LibraryNew, 2, popup.CardSlot2);
                 popup.StartResearch();
                 Assert.True(game.Run(() => slot.Status == ResearchSlot.ResearchStatus.inProgress), "the research never started");
-                JToken task = Player()["user_tasks"].Single(t => (int)t["task_type"] == 1);
+                JToken task = game.Stored["user_tasks"].Single(t => (int)t["task_type"] == 1);
                 Assert.Equal(1, (int)task["slot_index"]);
                 Assert.Equal(60, (long)task["end_time"] - (long)task["start_time"]);
                 Assert.InRange(Managers.Combo.GetResearchTimeLeft(1), 55, 60);
@@ -50,15 +49,15 @@ namespace Havoc.Tests
                 int gems = Managers.Player.HardCurrency;
                 int cost = Managers.Store.GetFinishNowCost(Managers.Combo.GetResearchTimeLeft(1));
                 research.OnResearchSlotClick(slot);
-                Shown<ResearchProgressPopup>().OnFinishNow();
-                Shown<RechargePopup>().OnRechargeClick();
-                ResearchCompletePopup complete = Shown<ResearchCompletePopup>(20);
+                game.Shown<ResearchProgressPopup>().OnFinishNow();
+                game.Shown<RechargePopup>().OnRechargeClick();
+                ResearchCompletePopup complete = game.Shown<ResearchCompletePopup>(20);
 
                 Assert.Equal(501, complete.ComboCard.CardData.CardID);
                 Assert.True(Managers.Combo.IsComboLearned(1, 2));
                 Assert.Equal(gems - cost, Managers.Player.HardCurrency);
                 Assert.Equal(ResearchSlot.ResearchStatus.empty, slot.Status);
-                JObject stored = Player();
+                JObject stored = game.Stored;
                 Assert.Contains(stored["user_combos"], c => (int)c["card_id"] == 501);
                 Assert.DoesNotContain(stored["user_tasks"], t => (int)t["task_type"] == 1);
                 Assert.Equal(gems - cost, (int)stored["user_data"]["tokens"]);
@@ -66,7 +65,7 @@ namespace Havoc.Tests
             }
             finally
             {
-                GoHome();
+                game.Home();
             }
         }
 
@@ -79,12 +78,12 @@ namespace Havoc.Tests
                 // Instant research of combo 502: 120 s of research, bought with gems.
                 int gems = Managers.Player.HardCurrency;
                 research.OnResearchSlotClick(research.ResearchSlots[0]);
-                ResearchPopup popup = Shown<ResearchPopup>();
+                ResearchPopup popup = game.Shown<ResearchPopup>();
                 Drop(popup.LibraryNew, 3, popup.CardSlot1);
                 Drop(popup.LibraryNew, 11, popup.CardSlot2);
                 popup.InstantResearch();
-                Shown<RechargePopup>().OnRechargeClick();
-                ResearchCompletePopup complete = Shown<ResearchCompletePopup>(20);
+                game.Shown<RechargePopup>().OnRechargeClick();
+                ResearchCompletePopup complete = game.Shown<ResearchCompletePopup>(20);
                 Assert.Equal(502, complete.ComboCard.CardData.CardID);
                 Assert.Equal(gems - Managers.Store.GetFinishNowCost(120), Managers.Player.HardCurrency);
                 complete.Hide();
@@ -95,12 +94,12 @@ namespace Havoc.Tests
                 slot.Refresh();
                 Assert.Equal(MasterySlot.MasteryStatus.empty, slot.Status);
                 research.OnMasterySlotClick(slot);
-                MasteryPopup mastery = Shown<MasteryPopup>();
+                MasteryPopup mastery = game.Shown<MasteryPopup>();
                 Drop(mastery.LibraryNew, 502, mastery.CardSlot);
                 mastery.StartMastery();
                 Assert.True(game.Run(() => slot.Status == MasterySlot.MasteryStatus.inProgress), "the mastery never started");
                 Assert.Equal(2, Managers.Items.GetNumItem(2000502));
-                JToken task = Player()["user_tasks"].Single(t => (int)t["task_type"] == 3);
+                JToken task = game.Stored["user_tasks"].Single(t => (int)t["task_type"] == 3);
                 Assert.Equal(502, (int)task["task_id_1"]);
                 Assert.Equal(864, (long)task["end_time"] - (long)task["start_time"]);
 
@@ -112,10 +111,10 @@ namespace Havoc.Tests
                 Assert.Equal(MasterySlot.MasteryStatus.complete, slot.Status);
 
                 research.OnMasterySlotClick(slot);
-                MasteryCompletePopup done = Shown<MasteryCompletePopup>(20);
+                MasteryCompletePopup done = game.Shown<MasteryCompletePopup>(20);
                 Assert.Equal(1, Managers.Combo.GetComboMasteryCard(502).MasteryLevel);
                 Assert.False(Managers.Combo.IsMasteringCombo());
-                JObject stored = Player();
+                JObject stored = game.Stored;
                 Assert.Equal(1, (int)stored["user_combo_mastery"]["502"]["level"]);
                 Assert.Equal(0, Managers.Items.GetNumItem(6));
                 done.Hide();
@@ -126,11 +125,11 @@ namespace Havoc.Tests
                 Assert.True(game.Run(() => instant != null));
                 Assert.True(instant.Response.Result);
                 Assert.Equal(2, Managers.Combo.GetComboMasteryCard(502).MasteryLevel);
-                Assert.Equal(2, (int)Player()["user_combo_mastery"]["502"]["level"]);
+                Assert.Equal(2, (int)game.Stored["user_combo_mastery"]["502"]["level"]);
             }
             finally
             {
-                GoHome();
+                game.Home();
             }
         }
 
@@ -148,16 +147,16 @@ namespace Havoc.Tests
                 Assert.True(game.Run(() => sped));
                 Assert.Equal(0, Managers.Combo.GetResearchTimeLeft(1));
                 Assert.Equal(0, Managers.Items.GetNumItem(4));
-                Assert.DoesNotContain(Player()["user_items"], i => (int)i["id"] == 4 && (int)i["number"] > 0);
+                Assert.DoesNotContain(game.Stored["user_items"], i => (int)i["id"] == 4 && (int)i["number"] > 0);
                 Collect(slot);
 
                 // The ad boost popup: the video is watched, its thank-you closed, the research rushed.
                 Start(slot);
                 Managers.Popup.Load<ResearchAdBoostPopup>().Init(slot).Show();
-                Shown<ResearchAdBoostPopup>().ShowAdVideo();
-                Shown<MessagePopup>().Hide();
+                game.Shown<ResearchAdBoostPopup>().ShowAdVideo();
+                game.Shown<MessagePopup>().Hide();
                 Assert.True(game.Run(() => Managers.Combo.GetResearchTimeLeft(1) == 0), "the ad never rushed the research");
-                Assert.True((long)Player()["user_tasks"].Single(t => (int)t["task_type"] == 1)["end_time"] <= DorvaDex.AbstractManagers.GameTime.seconds + 1);
+                Assert.True((long)game.Stored["user_tasks"].Single(t => (int)t["task_type"] == 1)["end_time"] <= DorvaDex.AbstractManagers.GameTime.seconds + 1);
                 Collect(slot);
 
                 // The tutorial's rush is free.
@@ -171,7 +170,7 @@ namespace Havoc.Tests
                 Collect(slot);
 
                 // Mastery of combo 501 (one token), rushed with gems from its progress popup.
-                game.Server.EditPlayer(Managers.Authentication.UserID, p => ((JArray)p["user_items"]).Add(new JObject { ["id"] = 2000501, ["name"] = "Token", ["number"] = 1 }));
+                game.Edit(p => ((JArray)p["user_items"]).Add(new JObject { ["id"] = 2000501, ["name"] = "Token", ["number"] = 1 }));
                 MasterComboResponse started = null;
                 Managers.Combo.StartComboMastery(501, r => started = r);
                 Assert.True(game.Run(() => started != null) && started.Response.Result, "the mastery never started");
@@ -180,19 +179,19 @@ namespace Havoc.Tests
                 gems = Managers.Player.HardCurrency;
                 int cost = Managers.Store.GetFinishNowCost(Managers.Combo.GetMasteryTimeLeft());
                 research.OnMasterySlotClick(mastery);
-                Shown<MasteryProgressPopup>().OnFinishNow();
-                Shown<RechargePopup>().OnRechargeClick();
-                Shown<MasteryCompletePopup>(20).Hide();
+                game.Shown<MasteryProgressPopup>().OnFinishNow();
+                game.Shown<RechargePopup>().OnRechargeClick();
+                game.Shown<MasteryCompletePopup>(20).Hide();
                 Assert.Equal(1, Managers.Combo.GetComboMasteryCard(501).MasteryLevel);
                 Assert.Equal(gems - cost, Managers.Player.HardCurrency);
-                JObject stored = Player();
+                JObject stored = game.Stored;
                 Assert.Equal(gems - cost, (int)stored["user_data"]["tokens"]);
                 Assert.Equal(1, (int)stored["user_combo_mastery"]["501"]["level"]);
                 Assert.DoesNotContain(stored["user_tasks"], t => (int)t["task_type"] == 3);
             }
             finally
             {
-                GoHome();
+                game.Home();
             }
         }
 
@@ -248,7 +247,7 @@ namespace Havoc.Tests
                 ResearchSlot adPod = research.ResearchSlots[1];
                 Assert.Equal(ResearchSlot.ResearchStatus.empty, adPod.Status);
                 research.OnResearchSlotClick(adPod);
-                ResearchPopup popup = Shown<ResearchPopup>();
+                ResearchPopup popup = game.Shown<ResearchPopup>();
                 Assert.True(popup.AdLockedButtonPanel.activeSelf);
                 Assert.False(popup.ButtonPanel.activeSelf);
                 popup.Hide();
@@ -261,7 +260,7 @@ namespace Havoc.Tests
             }
             finally
             {
-                GoHome();
+                game.Home();
             }
         }
 
@@ -286,9 +285,7 @@ namespace Havoc.Tests
 
         private ResearchSceneController OpenResearch()
         {
-            CloseAll();
-            Assert.True(game.Run(() => Managers.Screen.NavigateTo(TScreen.Research), 20), "could not leave " + Managers.Screen.CurrentScreen);
-            Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "ResearchScreen" && Managers.Screen.TouchEnabled, 20), "Research never loaded: " + SceneManager.GetActiveScene().name + " touch " + Managers.Screen.TouchEnabled + " popups " + string.Join(",", Object.FindObjectsOfType<Popup>().Where(p => p.State != Popup.TState.Hidden).Select(p => p.GetType().Name + ":" + p.State)));
+            game.GoTo(TScreen.Research);
             return Object.FindObjectOfType<ResearchSceneController>();
         }
 
@@ -301,21 +298,6 @@ namespace Havoc.Tests
                     if (popup.State == Popup.TState.Visible) popup.Hide();
                 return !Managers.Popup.popupIsOpen && Managers.Popup.queueIsEmpty;
             }, 10);
-        }
-
-        private void GoHome()
-        {
-            CloseAll();
-            game.Run(() => Managers.Screen.NavigateTo(TScreen.Home), 20);
-            game.Run(() => SceneManager.GetActiveScene().name == "HomeScreen" && Managers.Screen.TouchEnabled, 20);
-        }
-
-        private T Shown<T>(double seconds = 10) where T : Popup
-        {
-            T found = null;
-            Assert.True(game.Run(() => (found = Object.FindObjectsOfType<T>().FirstOrDefault(p => p.State == Popup.TState.Visible)) != null, seconds),
-                typeof(T).Name + " was never shown; shown: " + string.Join(",", Object.FindObjectsOfType<Popup>().Where(p => p.State != Popup.TState.Hidden).Select(p => p.GetType().Name + ":" + p.State)));
-            return found;
         }
 
         /// <summary>A library card dragged out and dropped over a slot: the scroller hands it to the popup's drop handler.</summary>
@@ -337,11 +319,6 @@ namespace Havoc.Tests
             Assert.True(library.OnCardDragEnd(library, index, card));
             library.Remove(index);
             game.Frames(0.5);
-        }
-
-        private JObject Player()
-        {
-            return game.Server.GetPlayer(Managers.Authentication.UserID);
         }
     }
 }

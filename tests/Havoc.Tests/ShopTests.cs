@@ -3,7 +3,6 @@ using DorvaDex;
 using DorvaDex.Data;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Havoc.Tests
@@ -18,11 +17,20 @@ namespace Havoc.Tests
             this.game = game;
         }
 
-        private JObject Stored { get { return game.Server.GetPlayer(Managers.Authentication.UserID); } }
+        private int StoredUser(string key) { return (int)game.Stored["user_data"][key]; }
 
-        private int StoredUser(string key) { return (int)Stored["user_data"][key]; }
+        private int StoredItem(int id) { return (int?)game.Stored["user_items"].FirstOrDefault(i => (int)i["id"] == id)?["number"] ?? 0; }
 
-        private int StoredItem(int id) { return (int?)Stored["user_items"].FirstOrDefault(i => (int)i["id"] == id)?["number"] ?? 0; }
+        private int StoredHeroXP(int heroId) { return (int?)game.Stored["user_heroes"].FirstOrDefault(h => (int)h["hero_id"] == heroId)?["xp"] ?? 0; }
+
+        /// <summary>Tops the player's gems up on the server, when short, and lets the game read them again.</summary>
+        private void GemsAtLeast(int gems)
+        {
+            if (Managers.Player.HardCurrency >= gems) return;
+            game.Edit(p => p["user_data"]["tokens"] = gems);
+            Managers.Initialization.UpdateGame();
+            Assert.True(game.Run(() => Managers.Player.HardCurrency == gems));
+        }
 
         /// <summary>Opens the shop screen on its featured tab, as the player does from Home.</summary>
         private ShopPopup OpenShop()
@@ -40,29 +48,19 @@ namespace Havoc.Tests
             return shop.ItemsContainer.GetComponentsInChildren<ShopItemView>(true).First(v => v.Model.ItemID == itemId);
         }
 
-        private void BackHome()
-        {
-            Assert.True(game.Run(() => Managers.Screen.CurrentScreen == TScreen.Home || Managers.Screen.NavigateTo(TScreen.Home), 20));
-            Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "HomeScreen" && Object.FindObjectOfType<HomeSceneController>() != null, 20));
-            game.Frames(1);
-        }
-
         [Fact]
         public void A_pack_bought_with_gems_shows_its_card_and_the_server_keeps_it()
         {
             ShopPopup shop = OpenShop();
-            int gems = Managers.Player.HardCurrency, units = Stored["user_units"].Count(), held = Managers.Deck.GetCardsInInventory().Count;
+            int gems = Managers.Player.HardCurrency, units = game.Stored["user_units"].Count(), held = Managers.Deck.GetCardsInInventory().Count;
             View(shop, 2).BuyClicked();
-            CardpoolPopup pool = null;
-            Assert.True(game.Run(() => (pool = Object.FindObjectOfType<CardpoolPopup>()) != null));
-            pool.OnBuyItem();
-            RewardPopup reward = null;
-            Assert.True(game.Run(() => (reward = Object.FindObjectOfType<RewardPopup>()) != null));
+            game.Shown<CardpoolPopup>().OnBuyItem();
+            game.Shown<RewardPopup>();
             Assert.Equal(gems - 50, Managers.Player.HardCurrency);
             Assert.Equal(gems - 50, StoredUser("tokens"));
-            Assert.Equal(units + 1, Stored["user_units"].Count());
+            Assert.Equal(units + 1, game.Stored["user_units"].Count());
             Assert.True(game.Run(() => Managers.Deck.GetCardsInInventory().Count == held + 1));
-            BackHome();
+            game.Home();
         }
 
         [Fact]
@@ -71,14 +69,12 @@ namespace Havoc.Tests
             ShopPopup shop = OpenShop();
             int gold = Managers.Player.SoftCurrency, manuals = Managers.Items.GetNumItem(1);
             View(shop, 5).BuyClicked();
-            SaleBundleListPopup bundle = null;
-            Assert.True(game.Run(() => (bundle = Object.FindObjectOfType<SaleBundleListPopup>()) != null));
-            bundle.OnBuyItem();
-            Assert.True(game.Run(() => Object.FindObjectOfType<RewardPopup>() != null));
+            game.Shown<SaleBundleListPopup>().OnBuyItem();
+            game.Shown<RewardPopup>();
             Assert.Equal(gold - 300, Managers.Player.SoftCurrency);
             Assert.Equal(manuals + 3, Managers.Items.GetNumItem(1));
             Assert.Equal(manuals + 3, StoredItem(1));
-            BackHome();
+            game.Home();
         }
 
         [Fact]
@@ -86,10 +82,10 @@ namespace Havoc.Tests
         {
             ShopPopup shop = OpenShop();
             View(shop, 3).BuyClicked();
-            Assert.True(game.Run(() => Object.FindObjectOfType<SaleItemPopup>() != null));
+            game.Shown<SaleItemPopup>();
             Assert.Null(Object.FindObjectOfType<CardpoolPopup>());
             Assert.Null(Object.FindObjectOfType<SaleBundleListPopup>());
-            BackHome();
+            game.Home();
         }
 
         [Fact]
@@ -102,12 +98,10 @@ namespace Havoc.Tests
             Managers.Store.BuyItem(item, "test", r => { called = true; answer = r; });
             Assert.True(called);
             Assert.Null(answer);
-            MessagePopup message = null;
-            Assert.True(game.Run(() => (message = Object.FindObjectOfType<MessagePopup>()) != null));
-            Assert.Contains("coins", message.Message.text);
+            Assert.Contains("coins", game.Shown<MessagePopup>().Message.text);
             game.Frames(1);
             Assert.Equal(gold, StoredUser("money"));
-            BackHome();
+            game.Home();
         }
 
         [Fact]
@@ -121,13 +115,12 @@ namespace Havoc.Tests
             int cost = Managers.Player.EnergyRefillCost * (Managers.Player.MaxEnergy - Managers.Player.Energy);
             RechargePopup popup = Managers.Popup.Load<RechargePopup>().Init(false);
             popup.Show();
-            Assert.True(game.Run(() => popup.State == Popup.TState.Visible));
-            popup.OnRechargeClick();
+            game.Shown<RechargePopup>().OnRechargeClick();
             Assert.True(game.Run(() => Managers.Player.Energy == Managers.Player.MaxEnergy));
             Assert.Equal(gems - cost, Managers.Player.HardCurrency);
             Assert.Equal(gems - cost, StoredUser("tokens"));
             Assert.Equal(StoredUser("max_energy"), StoredUser("energy"));
-            BackHome();
+            game.Home();
         }
 
         [Fact]
@@ -136,16 +129,12 @@ namespace Havoc.Tests
             ShopPopup shop = OpenShop();
             int gems = StoredUser("tokens");
             View(shop, 3).BuyClicked();
-            SaleItemPopup sale = null;
-            Assert.True(game.Run(() => (sale = Object.FindObjectOfType<SaleItemPopup>()) != null && sale.State == Popup.TState.Visible));
-            sale.OnBuyItem();
-            MessagePopup message = null;
-            Assert.True(game.Run(() => (message = Object.FindObjectOfType<MessagePopup>()) != null));
-            Assert.Contains("canceled", message.Message.text);
+            game.Shown<SaleItemPopup>().OnBuyItem();
+            Assert.Contains("canceled", game.Shown<MessagePopup>().Message.text);
             game.Frames(1);
             Assert.Null(Object.FindObjectOfType<RewardPopup>());
             Assert.Equal(gems, StoredUser("tokens"));
-            BackHome();
+            game.Home();
         }
 
         [Fact]
@@ -160,8 +149,97 @@ namespace Havoc.Tests
             Assert.True(answer.Response.Result);
             Assert.Equal(gems + 100, StoredUser("tokens"));
             Assert.True(game.Run(() => Managers.Player.HardCurrency == gems + 100));
-            Assert.True(game.Run(() => Object.FindObjectOfType<RewardPopup>() != null));
-            BackHome();
+            game.Shown<RewardPopup>();
+            game.Home();
+        }
+
+        [Fact]
+        public void A_step_box_shows_its_tiers_and_each_buy_moves_to_the_next_tier()
+        {
+            GemsAtLeast(10);
+            ShopPopup shop = OpenShop();
+            int gems = Managers.Player.HardCurrency, manuals = StoredItem(1);
+            View(shop, 7).BuyClicked();
+            game.Shown<StepBoxPopup>().SendMessage("OnClickInfoButton");
+            game.Shown<StepBoxTiersPopup>().Hide();
+            Assert.Equal(3, Object.FindObjectsOfType<StepBoxTierView>().Length);
+            game.Shown<StepBoxPopup>().SendMessage("OnClickBuyButton");
+            Assert.True(game.Run(() => Managers.Store.GetStoreItemByID(7).CurrentStepBoxTier == 2));
+            game.Shown<RewardPopup>();
+            Assert.Equal(20, Managers.Store.GetStoreItemByID(7).PremiumCost);
+            Assert.Equal(gems - 10, Managers.Player.HardCurrency);
+            Assert.Equal(2, (int)game.Stored["step_boxes"]["1"]);
+            Assert.Equal(manuals + 1, StoredItem(1));
+            game.Home();
+        }
+
+        [Fact]
+        public void A_hero_on_sale_shows_the_leader_and_buying_brings_him_in()
+        {
+            GemsAtLeast(40);
+            ShopPopup shop = OpenShop();
+            int gems = Managers.Player.HardCurrency, xp = StoredHeroXP(1003);
+            View(shop, 8).BuyClicked();
+            LeaderSalePopup sale = game.Shown<LeaderSalePopup>();
+            Assert.Equal("Overseer", sale.TitleText.text);
+            sale.OnBuy();
+            game.Shown<RewardPopup>();
+            Assert.Equal(gems - 40, Managers.Player.HardCurrency);
+            Assert.Equal(xp + 5, StoredHeroXP(1003));
+            Assert.True(game.Run(() => Managers.Deck.GetUnlockedCommanders().Exists(c => c.CardID == 1003)));
+            game.Home();
+        }
+
+        [Fact]
+        public void A_store_item_opened_from_a_link_shows_over_Home_and_buys_from_there()
+        {
+            GemsAtLeast(40);
+            int gems = Managers.Player.HardCurrency, xp = StoredHeroXP(1003);
+            Messenger<int, string>.Broadcast("DISPLAY_STORE_ITEM", 8, "store_thumbnail");
+            LeaderSalePopup sale = game.Shown<LeaderSalePopup>();
+            Assert.Equal(TScreen.Home, Managers.Screen.CurrentScreen);
+            sale.OnBuy();
+            game.Shown<RewardPopup>();
+            Assert.NotEqual(Popup.TState.Visible, sale.State);
+            Assert.Equal(gems - 40, Managers.Player.HardCurrency);
+            Assert.Equal(xp + 5, StoredHeroXP(1003));
+            game.Home();
+        }
+
+        [Fact]
+        public void A_lapsed_VIP_pass_is_offered_at_Home_and_a_paid_renewal_is_verified()
+        {
+            Managers.Items.HadVIPPass = true;
+            Assert.True(game.Run(() => Managers.Screen.NavigateTo(TScreen.Home, null, true), 20));
+            VIPPassPopup vip = game.Shown<VIPPassPopup>(30);
+            GoogleIAB.TestPayNextPurchase = true;
+            vip.OnBuyItem();
+            Assert.True(game.Run(() => Managers.Items.HasVIPPass));
+            game.Shown<RewardPopup>();
+            Assert.True((long)game.Stored["user_items"].First(i => (int)i["id"] == 212)["decay_time"] > DorvaDex.AbstractManagers.GameTime.seconds);
+            Assert.False(Managers.Items.HadVIPPass && !Managers.Items.HasVIPPass);
+            game.Edit(p => p["user_items"].First(i => (int)i["id"] == 212).Remove());
+            Managers.Initialization.UpdateGame();
+            Assert.True(game.Run(() => !Managers.Items.HasVIPPass));
+            Managers.Items.HadVIPPass = false;
+            game.Home();
+        }
+
+        [Fact]
+        public void A_paid_purchase_left_unconsumed_is_verified_when_Home_checks()
+        {
+            int gems = StoredUser("tokens");
+            GoogleIAB.TestOwnUnconsumedPurchase("com.havoc.gems500");
+            game.Server.EditStore(s => s.Add(new JObject { ["id"] = 20, ["item_type"] = 3, ["name"] = "Gem Sack", ["product_id"] = "com.havoc.gems500", ["hc"] = 500 }));
+            Managers.Store.Refresh();
+            Assert.True(game.Run(() => Managers.Store.GetStoreItemByID(20)?.PurchasePrice == "$0.99"));
+            Object.FindObjectOfType<HomeSceneController>().ShowEventPopup();
+            game.Shown<EventNewsPopup>().Hide();
+            Assert.True(game.Run(() => Managers.Player.HardCurrency == gems + 500));
+            Assert.Equal(gems + 500, StoredUser("tokens"));
+            game.Server.EditStore(s => s.Remove(s.First(i => (int)i["id"] == 20)));
+            Managers.Store.Refresh();
+            game.Home();
         }
     }
 }

@@ -8,8 +8,8 @@ using Xunit;
 namespace Havoc.Tests
 {
     /// <summary>
-    /// The first-run intro and tutorial. Each test starts as a new player on this device with the intro
-    /// on (no account stored, no leader chosen), and ends back on Home with the fixture's player.
+    /// The first-run intro and tutorial. Each test starts as a new player on this device (no account
+    /// stored, no leader chosen), and ends back on Home with the fixture's player.
     /// </summary>
     [Collection("Game")]
     public class TutorialTests
@@ -95,8 +95,7 @@ namespace Havoc.Tests
             try
             {
                 game.Frames(1.5);
-                Managers.Screen.NavigateTo(TScreen.Home);
-                Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "HomeScreen", 20));
+                game.GoTo(TScreen.Home);
                 var home = Object.FindObjectOfType<HomeSceneController>();
                 Assert.False(home.UIContainer.activeSelf);
 
@@ -119,7 +118,6 @@ namespace Havoc.Tests
         {
             _userId = PlayerPrefs.GetString("user_id");
             _password = PlayerPrefs.GetString("password");
-            game.Server.EditStatic(s => s["config_data"]["show_intro"] = 1);
             Startup.RestartGame();
             PlayerPrefs.DeleteKey("user_id");
             PlayerPrefs.DeleteKey("password");
@@ -137,12 +135,12 @@ namespace Havoc.Tests
 
         private void BackToTheFixturePlayer()
         {
-            game.Server.EditStatic(s => s["config_data"]["show_intro"] = 0);
             PlayerPrefs.SetString("user_id", _userId);
             PlayerPrefs.SetString("password", _password);
             Startup.RestartGame();
             Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "HomeScreen" && AbstractManagers.IsReady
                 && Managers.Authentication.UserID == _userId, 60), "the fixture's player never came back to Home");
+            game.Home();
         }
     }
 }

@@ -1,7 +1,9 @@
 // Stand-in for prime31's Google In-App Billing plugin (global GoogleIAB, GoogleIABManager, GooglePurchase,
-// GoogleSkuInfo). Billing answers unpaid: init reports billing supported, an inventory query finds no purchases and
-// one SKU at "$0.99" for each id asked, and every purchase fails as cancelled by the user. Only a test may make one
-// purchase succeed, by setting GoogleIAB.TestPayNextPurchase. Events are raised on a later frame, as the plugin's are.
+// GoogleSkuInfo). Billing answers unpaid: init reports billing supported, an inventory query lists the owned
+// purchases not yet consumed (none unless a test made one) and one SKU at "$0.99" for each id asked, and every
+// purchase fails as cancelled by the user. Only a test may make one purchase succeed, by setting
+// GoogleIAB.TestPayNextPurchase, or leave a paid one unconsumed (TestOwnUnconsumedPurchase). Events are raised on a
+// later frame, as the plugin's are.
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using UnityEngine;
@@ -11,6 +13,13 @@ public static class GoogleIAB
     /// <summary>Stand-in only, for tests: when set, the next purchaseProduct succeeds (raising
     /// purchaseCompleteAwaitingVerificationEvent, then purchaseSucceededEvent) and clears it.</summary>
     public static bool TestPayNextPurchase;
+
+    /// <summary>Stand-in only, for tests: the platform holds a paid purchase of the sku that the game never
+    /// consumed (as when it closed before verifying it); inventory queries list it until it is consumed.</summary>
+    public static void TestOwnUnconsumedPurchase(string sku)
+    {
+        _owned[sku] = new GooglePurchase(sku);
+    }
 
     internal const string UserCancelled = "User canceled. (response: 1:User Canceled)";
 
@@ -39,7 +48,7 @@ public static class GoogleIAB
         var skuInfos = new List<GoogleSkuInfo>();
         foreach (string sku in skus)
             skuInfos.Add(new GoogleSkuInfo(sku, "$0.99"));
-        StandInLoop.Later(() => GoogleIABManager.raiseQueryInventorySucceeded(new List<GooglePurchase>(), skuInfos));
+        StandInLoop.Later(() => GoogleIABManager.raiseQueryInventorySucceeded(new List<GooglePurchase>(_owned.Values), skuInfos));
     }
 
     public static void purchaseProduct(string sku)

@@ -12,6 +12,7 @@
 //   bool QuitRequested                 set by Application.Quit.
 //   bool SendMessageToActive(name, m)  GameObject.SendMessage(m) to the newest active object so named
 //                                      ("Parent/Child" names a child by its parent's name).
+//   GameObject FindActive(name)        that newest active object so named, else null.
 //   void PressBack()                   the back key (KeyCode.Escape) is down during the next frame.
 //   void Pause(paused)                 the app goes to the background (true) or comes back (false):
 //                                      OnApplicationPause(paused) to every active script.
@@ -130,16 +131,20 @@ namespace UnityEngine
 
         public static bool SendMessageToActive(string objectName, string method)
         {
+            GameObject target = FindActive(objectName);
+            if (target == null) return false;
+            target.SendMessage(method);
+            return true;
+        }
+
+        /// <summary>The newest active object so named, else null (and a log line).</summary>
+        public static GameObject FindActive(string objectName)
+        {
             GameObject target = null;
             foreach (GameObject go in LiveGameObjects())
                 if (NamePathMatches(go, objectName) && go.activeInHierarchy) target = go;
-            if (target == null)
-            {
-                Debug.Log("No active object named " + objectName);
-                return false;
-            }
-            target.SendMessage(method);
-            return true;
+            if (target == null) Debug.Log("No active object named " + objectName);
+            return target;
         }
 
         /// <summary>"A/B" names an object B whose parent is A (as GameObject.Find's paths do).</summary>

@@ -9,6 +9,11 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
+        /// <summary>A blank texture asset, as a placeholder field gets one.</summary>
+        internal Texture2D()
+        {
+        }
+
         public Texture2D(int width, int height)
         {
             this.width = width;

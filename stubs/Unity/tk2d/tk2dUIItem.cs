@@ -1,6 +1,6 @@
 // Stand-in for 2D Toolkit's tk2dUIItem and tk2dUITouch (global namespace): a touchable item keeps the
 // handlers the game subscribes. Touches come from the console player as messages sent straight to the
-// game's methods, so nothing here raises these events.
+// game's methods; "NAME SimulateClick" raises an item's events as a tap does, "drag NAME > TARGET" as a drag.
 using System;
 using UnityEngine;
 
@@ -24,6 +24,32 @@ public class tk2dUIItem : MonoBehaviour
     public tk2dUITouch Touch => _touch;
 
     public bool IsPressed => _isPressed;
+
+    /// <summary>A tap: down, up, click and release, in tk2d's order.</summary>
+    public void SimulateClick()
+    {
+        OnDown?.Invoke();
+        OnDownUIItem?.Invoke(this);
+        OnUpUIItem?.Invoke(this);
+        OnClick?.Invoke();
+        OnClickUIItem?.Invoke(this);
+        OnRelease?.Invoke();
+        OnReleaseUIItem?.Invoke(this);
+        if (SendMessageOnClickMethodName != "") SendMessage(SendMessageOnClickMethodName);
+    }
+
+    /// <summary>A drag: down, the item carried to the point, then up and release (no click).</summary>
+    public void SimulateDrag(Vector3 to)
+    {
+        _isPressed = true;
+        OnDown?.Invoke();
+        OnDownUIItem?.Invoke(this);
+        transform.position = to;
+        _isPressed = false;
+        OnUpUIItem?.Invoke(this);
+        OnRelease?.Invoke();
+        OnReleaseUIItem?.Invoke(this);
+    }
 }
 
 public struct tk2dUITouch
