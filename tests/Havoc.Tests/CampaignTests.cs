@@ -240,5 +240,33 @@ namespace Havoc.Tests
             }
             game.Home();
         }
+
+        [Fact]
+        public void After_a_winning_streak_the_map_asks_for_a_rating_once_and_rating_stops_it()
+        {
+            game.Server.EditStatic(s => { s["config_data"]["review_popup"] = 1; s["config_data"]["review_trigger_threshold"] = 2; s["config_data"]["review_min_level"] = 1; });
+            Managers.Initialization.UpdateGame();
+            try
+            {
+                Assert.True(game.Run(() => Managers.Player.ConfigData.ReviewEnabled, 10));
+                PlayerPrefs.SetInt("review_wins", 2);
+                Managers.Player.PostBattleGuide = null;
+                // The map as a won battle leaves for it, with a prompt to follow.
+                Assert.True(game.Run(() => Managers.Screen.NavigateTo(TScreen.Map, new System.Collections.Generic.Dictionary<string, string> { { "POPUP_PROMPT", "NONE" } }, true), 20));
+                RateUs5StarPopup rate = game.Shown<RateUs5StarPopup>(20);
+                Assert.True(Managers.Player.SessionEventExists("RATE_US_PROMPT"));
+                Assert.True(game.Run(() => rate.IsTouchEnabled));
+                rate.GoToRate();
+                Assert.True(PlayerPrefs.GetInt("num_review_shown") > Managers.Player.ConfigData.ReviewMaxCount);
+            }
+            finally
+            {
+                game.Server.EditStatic(s => s["config_data"]["review_popup"] = 0);
+                Managers.Initialization.UpdateGame();
+                PlayerPrefs.SetInt("review_wins", 0);
+                game.Run(() => !Managers.Player.ConfigData.ReviewEnabled, 10);
+            }
+            game.Home();
+        }
     }
 }
