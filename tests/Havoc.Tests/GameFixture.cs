@@ -66,6 +66,26 @@ namespace Havoc.Tests
             Server.EditPlayer(Managers.Authentication.UserID, edit);
         }
 
+        /// <summary>How many of the item the stored player holds.</summary>
+        public int StoredItem(int id)
+        {
+            return (int?)Stored["user_items"].FirstOrDefault(i => (int)i["id"] == id)?["number"] ?? 0;
+        }
+
+        /// <summary>The game reads its data again (the update message, as on a refresh) and this waits for the answer.</summary>
+        public void Refresh()
+        {
+            bool updated = false;
+            Callback onUpdate = () => updated = true;
+            Messenger.AddListener(MessengerEvents.INITIAL_DATA_UPDATED, onUpdate);
+            try
+            {
+                Managers.Initialization.StartCoroutine(Managers.Initialization.ForceRefresh());
+                Assert.True(Run(() => updated, 20), "the game data never came again");
+            }
+            finally { Messenger.RemoveListener(MessengerEvents.INITIAL_DATA_UPDATED, onUpdate); }
+        }
+
         /// <summary>ScreenManager's flag for a screen still loading (its transition still running).</summary>
         private static readonly System.Reflection.FieldInfo Loading = typeof(ScreenManager).GetField("_isLoading", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 

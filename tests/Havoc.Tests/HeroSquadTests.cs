@@ -158,8 +158,8 @@ namespace Havoc.Tests
             try
             {
                 // The tutorial manager reads its data before the player manager reads the flag: the second answer starts 770.
-                Refresh();
-                Refresh();
+                game.Refresh();
+                game.Refresh();
                 Assert.Equal(0, Managers.Player.TutorialSetting);
                 Assert.True(game.Run(() => Managers.Screen.NavigateTo(TScreen.HeroSquad), 20));
                 HeroSquadIntroPopup intro = game.Shown<HeroSquadIntroPopup>(20);
@@ -179,21 +179,11 @@ namespace Havoc.Tests
             finally
             {
                 game.Edit(p => p["user_data"]["flags"]["tutorial"] = 1);
-                Refresh();
+                game.Refresh();
                 game.Home();
             }
         }
 
-        /// <summary>The game reads its data again (as on a refresh) and this waits for the answer.</summary>
-        private void Refresh()
-        {
-            bool updated = false;
-            Callback onUpdate = () => updated = true;
-            Messenger.AddListener(MessengerEvents.INITIAL_DATA_UPDATED, onUpdate);
-            Managers.Initialization.StartCoroutine(Managers.Initialization.ForceRefresh());
-            Assert.True(game.Run(() => updated), "the game data never came again");
-            Messenger.RemoveListener(MessengerEvents.INITIAL_DATA_UPDATED, onUpdate);
-        }
 
         /// <summary>Hero 1001 back to level 2, untrained, with no training running and the given manuals.</summary>
         private void Reset(int manuals)

@@ -20,16 +20,6 @@ namespace Havoc.Tests
 
         private HomeSceneController HomeScreen { get { return Object.FindObjectOfType<HomeSceneController>(); } }
 
-        private int StoredItem(int id) { return (int?)game.Stored["user_items"].FirstOrDefault(i => (int)i["id"] == id)?["number"] ?? 0; }
-
-        /// <summary>Sends "update", which brings every block the server holds for the player.</summary>
-        private void Update()
-        {
-            bool done = false;
-            Managers.Initialization.StartCoroutine(Run(Managers.Initialization.ForceRefresh(), () => done = true));
-            Assert.True(game.Run(() => done, 20));
-        }
-
         private static System.Collections.IEnumerator Run(System.Collections.IEnumerator routine, System.Action then)
         {
             yield return routine;
@@ -48,7 +38,7 @@ namespace Havoc.Tests
         public void An_item_in_the_inventory_shows_the_cards_it_may_hold_and_using_it_spends_one_and_shows_the_card()
         {
             game.Edit(p => ((JArray)p["user_items"]).Add(new JObject { ["id"] = 5, ["name"] = "Epic Card Crate", ["number"] = 2 }));
-            Update();
+            game.Refresh();
             Assert.Equal(2, Managers.Items.GetNumItem(5));
             int units = game.Stored["user_units"].Count();
             HomeScreen.ShowItemsPopup();
@@ -64,7 +54,7 @@ namespace Havoc.Tests
             items.UseItem();
             Revealed();
             Assert.Equal(1, Managers.Items.GetNumItem(5));
-            Assert.Equal(1, StoredItem(5));
+            Assert.Equal(1, game.StoredItem(5));
             Assert.Equal(units + 1, game.Stored["user_units"].Count());
             game.Home();
         }
@@ -72,17 +62,17 @@ namespace Havoc.Tests
         [Fact]
         public void A_reward_choice_from_the_server_is_offered_and_the_picked_item_given()
         {
-            int drinks = StoredItem(2);
+            int drinks = game.StoredItem(2);
             game.Edit(p => ((JArray)p["active_choices"]).Add(JObject.Parse(
                 "{\"user_id\":0,\"type\":7,\"options\":[{\"id\":1,\"item\":[{\"id\":2,\"quantity\":3}]},{\"id\":2,\"item\":[{\"id\":1,\"quantity\":1}]}]}")));
-            Update();
+            game.Refresh();
             RewardChoicePopup popup = game.Shown<RewardChoicePopup>();
             RewardChoice first = null;
             Assert.True(game.Run(() => (first = popup.GetComponentsInChildren<RewardChoice>(true).FirstOrDefault(c => c.ID == 1)) != null));
             popup.SendMessage("OnChoiceClick", first.GetComponent<tk2dUIItem>());
             popup.OnAcceptClick();
             Assert.True(game.Run(() => Managers.Items.GetNumItem(2) == drinks + 3));
-            Assert.Equal(drinks + 3, StoredItem(2));
+            Assert.Equal(drinks + 3, game.StoredItem(2));
             Assert.Empty(game.Stored["active_choices"]);
             game.Home();
         }
@@ -202,7 +192,7 @@ namespace Havoc.Tests
         public void An_ad_crate_brought_from_a_battle_opens_after_an_ad_and_gives_its_card()
         {
             game.Edit(p => ((JArray)p["user_items"]).Add(new JObject { ["id"] = 30001, ["number"] = 1 }));
-            Update();
+            game.Refresh();
             int units = game.Stored["user_units"].Count();
             Assert.True(game.Run(() => Managers.Screen.NavigateTo(TScreen.Map, new Dictionary<string, string> { { "SHOW_AD_CRATE", "30001" } }, true), 20));
             game.Shown<AdCratePopup>(30).SendMessage("ShowAdVideo");
@@ -211,7 +201,7 @@ namespace Havoc.Tests
             thanks.Hide();
             Revealed();
             Assert.Equal(0, Managers.Items.GetNumItem(30001));
-            Assert.Equal(0, StoredItem(30001));
+            Assert.Equal(0, game.StoredItem(30001));
             Assert.Equal(units + 1, game.Stored["user_units"].Count());
             game.Home();
         }
@@ -226,7 +216,7 @@ namespace Havoc.Tests
                 user.Remove("loot_booster_end_time");
                 if (active != null) { user["loot_booster_active"] = active.Value ? 1 : 0; user["loot_booster_end_time"] = endTime; }
             });
-            Update();
+            game.Refresh();
         }
 
         [Fact]
@@ -242,7 +232,7 @@ namespace Havoc.Tests
                 items.ShowItemDetails(Managers.Items.GetItem(30001));
                 items.UseItem();
                 Revealed();
-                Assert.Equal(0, StoredItem(30001));
+                Assert.Equal(0, game.StoredItem(30001));
                 Assert.Equal(level, (int)game.Stored["user_data"]["boost_level"]);
             }
             finally
@@ -323,7 +313,7 @@ namespace Havoc.Tests
             game.Edit(p => ((JArray)p["user_items"]).Add(new JObject { ["id"] = 212, ["number"] = 1, ["decay_time"] = until }));
             try
             {
-                Update();
+                game.Refresh();
                 Assert.True(Managers.Items.HasVIPPass);
                 HomeScreen.ShowWatchAdsPopup();
                 WatchAdsPopup popup = game.Shown<WatchAdsPopup>();
@@ -335,7 +325,7 @@ namespace Havoc.Tests
             finally
             {
                 game.Edit(p => p["user_items"].First(i => (int)i["id"] == 212).Remove());
-                Update();
+                game.Refresh();
             }
             Assert.False(Managers.Items.HasVIPPass);
             game.Home();
@@ -351,7 +341,7 @@ namespace Havoc.Tests
             Managers.Items.UseItem(2, drinks + 1, r => answer = r);
             Assert.True(game.Run(() => answer != null));
             Assert.False(answer.Response.Result);
-            Assert.Equal(drinks, StoredItem(2));
+            Assert.Equal(drinks, game.StoredItem(2));
             Assert.Null(Object.FindObjectsOfType<RewardPopup>().FirstOrDefault(r => r.gameObject.activeInHierarchy));
         }
 

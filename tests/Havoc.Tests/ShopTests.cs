@@ -19,8 +19,6 @@ namespace Havoc.Tests
 
         private int StoredUser(string key) { return (int)game.Stored["user_data"][key]; }
 
-        private int StoredItem(int id) { return (int?)game.Stored["user_items"].FirstOrDefault(i => (int)i["id"] == id)?["number"] ?? 0; }
-
         private int StoredHeroXP(int heroId) { return (int?)game.Stored["user_heroes"].FirstOrDefault(h => (int)h["hero_id"] == heroId)?["xp"] ?? 0; }
 
         /// <summary>Tops the player's gems up on the server, when short, and lets the game read them again.</summary>
@@ -73,7 +71,7 @@ namespace Havoc.Tests
             game.Shown<RewardPopup>();
             Assert.Equal(gold - 300, Managers.Player.SoftCurrency);
             Assert.Equal(manuals + 3, Managers.Items.GetNumItem(1));
-            Assert.Equal(manuals + 3, StoredItem(1));
+            Assert.Equal(manuals + 3, game.StoredItem(1));
             game.Home();
         }
 
@@ -158,7 +156,7 @@ namespace Havoc.Tests
         {
             GemsAtLeast(10);
             ShopPopup shop = OpenShop();
-            int gems = Managers.Player.HardCurrency, manuals = StoredItem(1);
+            int gems = Managers.Player.HardCurrency, manuals = game.StoredItem(1);
             View(shop, 7).BuyClicked();
             game.Shown<StepBoxPopup>().SendMessage("OnClickInfoButton");
             game.Shown<StepBoxTiersPopup>().Hide();
@@ -169,7 +167,7 @@ namespace Havoc.Tests
             Assert.Equal(20, Managers.Store.GetStoreItemByID(7).PremiumCost);
             Assert.Equal(gems - 10, Managers.Player.HardCurrency);
             Assert.Equal(2, (int)game.Stored["step_boxes"]["1"]);
-            Assert.Equal(manuals + 1, StoredItem(1));
+            Assert.Equal(manuals + 1, game.StoredItem(1));
             game.Home();
         }
 
