@@ -127,8 +127,14 @@ namespace Havoc.Tests
             Assert.True(game.Run(() => (mail = Managers.Mailbox.GetMail(9, 1)) != null));
             Assert.True(Managers.Mailbox.HasNewMail || Managers.Mailbox.GetMail(9, 1).Status == ServiceMailData.STATUS_UNREAD);
 
+            // The mark-read answer carries the mail list; the claim waits for it, as a player's next tap does.
+            bool answered = false;
+            Callback onMail = () => answered = true;
+            Messenger.AddListener("MAILBOX_UPDATED", onMail);
             popup.ShowDetails(mail);
-            Assert.True(game.Run(() => (int)game.Stored["mail_messages"].First(m => (int)m["mail_id"] == 9)["status"] == ServiceMailData.STATUS_READ));
+            Assert.True(game.Run(() => answered));
+            Messenger.RemoveListener("MAILBOX_UPDATED", onMail);
+            Assert.Equal(ServiceMailData.STATUS_READ, (int)game.Stored["mail_messages"].First(m => (int)m["mail_id"] == 9)["status"]);
             Assert.True(popup.ClaimButton.activeSelf);
 
             int gold = Managers.Player.SoftCurrency;
