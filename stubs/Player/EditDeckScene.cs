@@ -1,5 +1,6 @@
 // Stand-in for the content of the game's EditDeckScreen scene and its popups' prefabs (not written), as
 // their inspectors wire them:
+// - the auto-deck toggle sends its taps to the controller's OnAutoOptimizeToggle;
 // - the deck, library and mythics scrollers offer upgrades from their card info popup (the recycle
 //   bin's does not);
 // - the deck picker's add-deck button prefab: a layout with a button and no DeckEntry (DeckSelectPopup
@@ -22,6 +23,10 @@ namespace Player
                 object view = controller.GetType().GetField(scroller).GetValue(controller);
                 view?.GetType().GetField("ShowUpgrade").SetValue(view, true);
             }
+
+            var autoDeck = (tk2dUIToggleButton)controller.GetType().GetField("AutoDeckButton").GetValue(controller);
+            autoDeck.sendMessageTarget = controller.gameObject;
+            autoDeck.SendMessageOnToggleMethodName = "OnAutoOptimizeToggle";
 
             Type craftType = SceneTable.GameType("CraftCardPopup");
             if (Resources.Load("Prefabs/Popups/CraftCardPopup", craftType) is Component craft)

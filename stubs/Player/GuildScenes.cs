@@ -4,10 +4,12 @@
 // event info popup (EventInfoPopup). In the siege scene: the guild's and the
 // opponent's islands as the scene's inspector wires them into GuildSiegeSceneController.PlayerIslands and
 // OpponentIslands. Each island ("PlayerIsland 1".., "OpponentIsland 1"..) carries its GuildSiegeIsland,
-// the Animator it drives and the tk2dUIItem whose click the scene sends to OnIslandClick. Each guild's name
-// and flag (PlayerGuildName/Flag, OppGuildName/Flag) sit on a panel of their own. The officers'
-// SiegeIslandsSelectPopup prefab holds five chosen-island slots (SelectedIslands) and their empty looks, and
-// its IslandPrefab is a pickable island button. The pick views show no battleground effect art.
+// the Animator it drives and the tk2dUIItem whose click (with the item) the scene sends to OnIslandClick.
+// Each guild's name and flag (PlayerGuildName/Flag, OppGuildName/Flag) sit on a panel of their own. The
+// officers' SiegeIslandsSelectPopup prefab holds five chosen-island slots (SelectedIslands "SelectedIsland
+// 1".., whose taps go to OnSelectedIslandClick) and their empty looks, and its IslandPrefab is the island
+// list's first pickable island ("Island"; the copies are "Island(Clone)"), whose taps go to OnIslandClick.
+// The pick views show no battleground effect art.
 using System;
 using UnityEngine;
 
@@ -35,29 +37,35 @@ namespace Player
 
             Type popupType = SceneTable.GameType("SiegeIslandsSelectPopup"), viewType = SceneTable.GameType("GuildSiegeIslandSelectView");
             if (!(Resources.Load("Prefabs/Popups/SiegeIslandsSelectPopup", popupType) is Component popup) || viewType == null) return;
-            // The prefab's parts wait, inactive through their holder, in the scene.
-            var holder = new GameObject("SiegeIslandsSelectPopup parts");
-            holder.SetActive(false);
+            if (((Array)popupType.GetField("SelectedIslands").GetValue(popup)).Length > 0) return;
+            // The prefab's parts are blank children of the popup, made on demand; the item taps go to the popup.
             Array chosen = Array.CreateInstance(viewType, ChosenSlots);
             var empty = new GameObject[ChosenSlots];
             for (int i = 0; i < ChosenSlots; i++)
             {
-                var slot = new GameObject("SelectedIsland " + (i + 1));
-                slot.transform.SetParent(holder.transform, false);
-                slot.AddComponent<tk2dUIItem>();
+                GameObject slot = popup.transform.Find("SelectedIsland " + (i + 1)).gameObject;
+                Tap(slot, popup.gameObject, "OnSelectedIslandClick");
                 chosen.SetValue(PickView(slot, viewType), i);
-                empty[i] = new GameObject("EmptyIsland " + (i + 1));
-                empty[i].transform.SetParent(holder.transform, false);
+                empty[i] = popup.transform.Find("EmptyIsland " + (i + 1)).gameObject;
             }
             popupType.GetField("SelectedIslands").SetValue(popup, chosen);
             popupType.GetField("EmptyIslands").SetValue(popup, empty);
 
-            var island = new GameObject("IslandPrefab");
-            island.transform.SetParent(holder.transform, false);
-            island.AddComponent<tk2dUILayout>();
-            island.AddComponent<tk2dUIItem>();
+            // The list's first island is the prefab the others are copied from.
+            var list = (tk2dUILayoutContainerSizer)popupType.GetField("ScrollerItems").GetValue(popup);
+            GameObject island = list.transform.Find("Island").gameObject;
+            Tap(island, popup.gameObject, "OnIslandClick");
             PickView(island, viewType);
+            list.AddLayout(island.GetComponent<tk2dUILayout>(), tk2dUILayoutItem.FixedSizeLayoutItem());
             popupType.GetField("IslandPrefab").SetValue(popup, island);
+        }
+
+        /// <summary>The object's tk2dUIItem sends its taps, with itself, to the target's method.</summary>
+        private static void Tap(GameObject on, GameObject target, string method)
+        {
+            tk2dUIItem item = on.GetComponent<tk2dUIItem>() ?? on.AddComponent<tk2dUIItem>();
+            item.sendMessageTarget = target;
+            item.SendMessageOnClickMethodName = method;
         }
 
         private static void WireRows(GameObject prefab, string popupClass)
@@ -124,7 +132,7 @@ namespace Player
                 var islandObject = EngineLoop.NewPlaceholder(name + " " + (i + 1));
                 islandObject.transform.SetParent(controller.transform, false);
                 islandObject.AddComponent<Animator>();
-                islandObject.AddComponent<tk2dUIItem>();
+                Tap(islandObject, controller.gameObject, "OnIslandClick");
                 Component island = islandObject.AddComponent(islandType);
                 EngineLoop.FillPlaceholders(island);
                 islands.SetValue(island, i);

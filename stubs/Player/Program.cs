@@ -1,7 +1,8 @@
 // Stand-in for the Unity player running the built game: starts the game-server stand-in on the URL in
 // Resources/AppInfo.json, loads the first scene "BootLoader" from the scene table and runs frames until
 // Application.Quit. Typed lines are the touches: "NAME METHOD" sends METHOD to the active GameObject
-// named NAME (as a tk2d button wired in the scene does), "drag NAME > TARGET" drags the touchable item NAME
+// named NAME (as a tk2d button wired in the scene does; "NAME#2" the second so named), "drag NAME > TARGET"
+// drags the touchable item NAME
 // over TARGET and lets go, "back" is the device's back key, "pause" and
 // "resume" send the app to the background and back, "quit" quits.
 using System;
@@ -63,9 +64,10 @@ namespace Player
             }
             if (line.StartsWith("type "))
             {
-                // The device keyboard: the text goes into the newest text field on screen.
+                // The device keyboard: the text goes into the field a tap focused, else the newest on screen.
                 tk2dUITextInput[] fields = UnityEngine.Object.FindObjectsOfType<tk2dUITextInput>();
-                if (fields.Length > 0) fields[fields.Length - 1].Text = line.Substring(5);
+                tk2dUITextInput focused = Array.Find(fields, f => f.IsFocus);
+                if (fields.Length > 0) (focused ?? fields[fields.Length - 1]).Text = line.Substring(5);
                 return;
             }
             if (line.StartsWith("drag ") && line.Contains(" > "))

@@ -12,7 +12,8 @@
 //   bool QuitRequested                 set by Application.Quit.
 //   bool SendMessageToActive(name, m)  GameObject.SendMessage(m) to the newest active object so named
 //                                      ("Parent/Child" names a child by its parent's name).
-//   GameObject FindActive(name)        that newest active object so named, else null.
+//   GameObject FindActive(name)        that newest active object so named ("NAME#N": the Nth so named,
+//                                      oldest first), else null.
 //   void PressBack()                   the back key (KeyCode.Escape) is down during the next frame.
 //   void Pause(paused)                 the app goes to the background (true) or comes back (false):
 //                                      OnApplicationPause(paused) to every active script.
@@ -137,12 +138,15 @@ namespace UnityEngine
             return true;
         }
 
-        /// <summary>The newest active object so named, else null (and a log line).</summary>
+        /// <summary>The newest active object so named ("NAME#N": the Nth from the oldest), else null (and a log line).</summary>
         public static GameObject FindActive(string objectName)
         {
-            GameObject target = null;
+            int hash = objectName.LastIndexOf('#'), nth = 0;
+            string name = hash > 0 && int.TryParse(objectName.Substring(hash + 1), out nth) ? objectName.Substring(0, hash) : objectName;
+            var found = new List<GameObject>();
             foreach (GameObject go in LiveGameObjects())
-                if (NamePathMatches(go, objectName) && go.activeInHierarchy) target = go;
+                if (NamePathMatches(go, name) && go.activeInHierarchy) found.Add(go);
+            GameObject target = nth <= 0 ? (found.Count > 0 ? found[found.Count - 1] : null) : nth <= found.Count ? found[nth - 1] : null;
             if (target == null) Debug.Log("No active object named " + objectName);
             return target;
         }

@@ -1,12 +1,15 @@
 // Stand-in for 2D Toolkit's tk2dUIItem and tk2dUITouch (global namespace): a touchable item keeps the
 // handlers the game subscribes. Touches come from the console player as messages sent straight to the
 // game's methods; "NAME SimulateClick" raises an item's events as a tap does, "drag NAME > TARGET" as a drag.
+// A tap sends SendMessageOnClickMethodName with the item to sendMessageTarget (set by the scene's wiring),
+// else to the item's own object.
 using System;
 using UnityEngine;
 
 public class tk2dUIItem : MonoBehaviour
 {
     public string SendMessageOnClickMethodName = "";
+    public GameObject sendMessageTarget { get; set; }
 
     private tk2dUITouch _touch;
     private bool _isPressed;
@@ -35,7 +38,7 @@ public class tk2dUIItem : MonoBehaviour
         OnClickUIItem?.Invoke(this);
         OnRelease?.Invoke();
         OnReleaseUIItem?.Invoke(this);
-        if (SendMessageOnClickMethodName != "") SendMessage(SendMessageOnClickMethodName);
+        if (SendMessageOnClickMethodName != "") (sendMessageTarget ?? gameObject).SendMessage(SendMessageOnClickMethodName, this);
     }
 
     /// <summary>A drag: down, the item carried to the point, then up and release (no click).</summary>

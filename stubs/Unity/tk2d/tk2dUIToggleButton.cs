@@ -1,16 +1,26 @@
 // Stand-in for 2D Toolkit's tk2dUIToggleButton and tk2dUIToggleButtonGroup (global namespace): a
-// toggle keeps its state and raises OnToggle when the state changes; a group keeps one of its buttons
-// on, the one at SelectedIndex, and raises OnChange when the selection is set.
+// toggle keeps its state and raises OnToggle when the state changes; a tap on the tk2dUIItem of its
+// object flips it (a toggle of a group only turns on) and sends SendMessageOnToggleMethodName with the
+// toggle to sendMessageTarget. A group keeps one of its buttons on, the one at SelectedIndex, and raises
+// OnChange when the selection is set; when a tap selects another button, it sends
+// SendMessageOnChangeMethodName with the group to sendMessageTarget. The targets are set by the scene's
+// wiring (properties, so that blank placeholders leave them unset and copies keep them).
 using System;
 using UnityEngine;
 
 public class tk2dUIToggleButton : MonoBehaviour
 {
     public GameObject offStateGO;
+    public string SendMessageOnToggleMethodName = "";
 
     [SerializeField] private bool isOn = true;
 
+    private tk2dUIItem _uiItem;
+    internal bool isInToggleGroup;
+
     public event Action<tk2dUIToggleButton> OnToggle;
+
+    public GameObject sendMessageTarget { get; set; }
 
     public bool IsOn
     {
@@ -24,16 +34,37 @@ public class tk2dUIToggleButton : MonoBehaviour
             }
         }
     }
+
+    private void OnEnable()
+    {
+        _uiItem = GetComponent<tk2dUIItem>();
+        if (_uiItem != null) _uiItem.OnClick += ButtonClick;
+    }
+
+    private void OnDisable()
+    {
+        if (_uiItem != null) _uiItem.OnClick -= ButtonClick;
+    }
+
+    private void ButtonClick()
+    {
+        if (isInToggleGroup && isOn) return;
+        IsOn = !isOn;
+        if (sendMessageTarget != null && SendMessageOnToggleMethodName != "") sendMessageTarget.SendMessage(SendMessageOnToggleMethodName, this);
+    }
 }
 
 public class tk2dUIToggleButtonGroup : MonoBehaviour
 {
     [SerializeField] private tk2dUIToggleButton[] toggleBtns = new tk2dUIToggleButton[0];
     [SerializeField] private int selectedIndex;
+    public string SendMessageOnChangeMethodName = "";
 
     private tk2dUIToggleButton _selectedToggleButton;
 
     public event Action<tk2dUIToggleButtonGroup> OnChange;
+
+    public GameObject sendMessageTarget { get; set; }
 
     public tk2dUIToggleButton[] ToggleBtns => toggleBtns;
 
@@ -64,6 +95,7 @@ public class tk2dUIToggleButtonGroup : MonoBehaviour
             if (btn != null)
             {
                 btn.OnToggle -= ButtonToggle;
+                btn.isInToggleGroup = false;
                 btn.IsOn = false;
             }
         }
@@ -83,6 +115,7 @@ public class tk2dUIToggleButtonGroup : MonoBehaviour
         {
             if (btn != null)
             {
+                btn.isInToggleGroup = true;
                 btn.IsOn = false;
                 btn.OnToggle += ButtonToggle;
             }
@@ -108,12 +141,13 @@ public class tk2dUIToggleButtonGroup : MonoBehaviour
         OnChange?.Invoke(this);
     }
 
-    /// <summary>A button of the group turned on becomes the selected one.</summary>
+    /// <summary>A button of the group turned on (by a tap) becomes the selected one.</summary>
     private void ButtonToggle(tk2dUIToggleButton btn)
     {
-        if (btn.IsOn)
+        if (btn.IsOn && Array.IndexOf(toggleBtns, btn) != selectedIndex)
         {
             SelectedIndex = Array.IndexOf(toggleBtns, btn);
+            if (sendMessageTarget != null && SendMessageOnChangeMethodName != "") sendMessageTarget.SendMessage(SendMessageOnChangeMethodName, this);
         }
     }
 }
