@@ -38,26 +38,35 @@ namespace Player
             Type popupType = SceneTable.GameType("SiegeIslandsSelectPopup"), viewType = SceneTable.GameType("GuildSiegeIslandSelectView");
             if (!(Resources.Load("Prefabs/Popups/SiegeIslandsSelectPopup", popupType) is Component popup) || viewType == null) return;
             if (((Array)popupType.GetField("SelectedIslands").GetValue(popup)).Length > 0) return;
-            // The prefab's parts are blank children of the popup, made on demand; the item taps go to the popup.
+            // The prefab's parts are its children, saved inactive (the popup shows them); their taps go to the popup.
             Array chosen = Array.CreateInstance(viewType, ChosenSlots);
             var empty = new GameObject[ChosenSlots];
             for (int i = 0; i < ChosenSlots; i++)
             {
-                GameObject slot = popup.transform.Find("SelectedIsland " + (i + 1)).gameObject;
+                GameObject slot = PrefabPart("SelectedIsland " + (i + 1), popup.transform);
                 Tap(slot, popup.gameObject, "OnSelectedIslandClick");
                 chosen.SetValue(PickView(slot, viewType), i);
-                empty[i] = popup.transform.Find("EmptyIsland " + (i + 1)).gameObject;
+                empty[i] = PrefabPart("EmptyIsland " + (i + 1), popup.transform);
             }
             popupType.GetField("SelectedIslands").SetValue(popup, chosen);
             popupType.GetField("EmptyIslands").SetValue(popup, empty);
 
             // The list's first island is the prefab the others are copied from.
             var list = (tk2dUILayoutContainerSizer)popupType.GetField("ScrollerItems").GetValue(popup);
-            GameObject island = list.transform.Find("Island").gameObject;
+            GameObject island = PrefabPart("Island", list.transform);
             Tap(island, popup.gameObject, "OnIslandClick");
             PickView(island, viewType);
-            list.AddLayout(island.GetComponent<tk2dUILayout>(), tk2dUILayoutItem.FixedSizeLayoutItem());
+            list.AddLayout(island.AddComponent<tk2dUILayout>(), tk2dUILayoutItem.FixedSizeLayoutItem());
             popupType.GetField("IslandPrefab").SetValue(popup, island);
+        }
+
+        /// <summary>A plain part of a prefab, saved inactive, under parent.</summary>
+        private static GameObject PrefabPart(string name, Transform parent)
+        {
+            var part = new GameObject(name);
+            part.SetActive(false);
+            part.transform.SetParent(parent, false);
+            return part;
         }
 
         /// <summary>The object's tk2dUIItem sends its taps, with itself, to the target's method.</summary>
