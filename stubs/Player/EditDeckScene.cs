@@ -2,6 +2,11 @@
 // their inspectors wire them:
 // - the deck, library and mythics scrollers offer upgrades from their card info popup (the recycle
 //   bin's does not);
+// - the card scrollers lie on the screen as the scene places them (LayScroller): the deck and the recycle
+//   bin on the upper half, the library and the mythics on the lower, each eight cards wide;
+// - the card archive's columns (CardsColumnPrefab: a layout a card wide and two high, with a card slot
+//   in each half, as Resources/Prefabs/Popups/CardArchivePopup.json declares) line up across its scrollers' containers (horizontal sizers), which start at the left of
+//   the visible area, a screen's width of the popup;
 // - the deck picker's add-deck button prefab: a layout with a button and no DeckEntry (DeckSelectPopup
 //   tells the deck entries from it that way), so a plain object rather than a blank placeholder, which
 //   would make a DeckEntry when asked for one;
@@ -9,6 +14,7 @@
 //   being displaced and shown again would craft twice); its rarity effects, one slot a rarity (0 to
 //   5), are left empty: the effects are art.
 using System;
+using System.Reflection;
 using UnityEngine;
 
 namespace Player
@@ -22,6 +28,12 @@ namespace Player
                 object view = controller.GetType().GetField(scroller).GetValue(controller);
                 view?.GetType().GetField("ShowUpgrade").SetValue(view, true);
             }
+            foreach (string scroller in new[] { "DeckScroller", "RecycleScroller" })
+                LayScroller(controller.GetType().GetField(scroller).GetValue(controller) as Component, controller.transform, new Vector3(0f, 2.2f, 0f));
+            foreach (string scroller in new[] { "LibraryScroller", "MythicsScroller" })
+                LayScroller(controller.GetType().GetField(scroller).GetValue(controller) as Component, controller.transform, new Vector3(0f, -2.6f, 0f));
+
+            LayArchive(controller.GetType().GetField("CardArchivePopupPrefab").GetValue(controller) as GameObject);
 
             Type craftType = SceneTable.GameType("CraftCardPopup");
             if (Resources.Load("Prefabs/Popups/CraftCardPopup", craftType) is Component craft)
@@ -38,6 +50,51 @@ namespace Player
             button.AddComponent<tk2dUIItem>();
             button.SetActive(false);
             popupType.GetField("AddDeckButtonPrefab").SetValue(popup, button);
+        }
+
+        /// <summary>The card archive popup's visible area, its horizontal containers and its column's card slots.</summary>
+        private static void LayArchive(GameObject prefab)
+        {
+            Type archiveType = SceneTable.GameType("CardArchivePopup"), columnType = SceneTable.GameType("CardsColumn");
+            Component archive = prefab != null ? prefab.GetComponent(archiveType) : null;
+            if (archive == null) return;
+            Vector3 card = CardSize * 0.5f;
+            ((BoxCollider)archiveType.GetField("ScrollerVisibleArea").GetValue(archive)).size = new Vector3(16.5f, 2 * card.y + 0.4f, 0f);
+            foreach (string sizer in new[] { "CardsContainer", "CombosContainer" })
+            {
+                var container = (tk2dUILayoutContainerSizer)archiveType.GetField(sizer).GetValue(archive);
+                typeof(tk2dUILayoutContainerSizer).GetField("horizontal", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(container, true);
+                container.transform.localPosition = new Vector3(-8.25f, card.y + 0.2f, 0f);
+            }
+            foreach (string scroller in new[] { "CardsScroller", "CombosScroller" })
+                ((tk2dUIScrollableArea)archiveType.GetField(scroller).GetValue(archive)).VisibleAreaLength = 16.5f;
+
+            // Its two slots (Resources/Prefabs/Popups/CardArchivePopup.json) one above the other.
+            var column = (GameObject)archiveType.GetField("CardsColumnPrefab").GetValue(archive);
+            var slots = (Transform[])columnType.GetField("Slots").GetValue(column.GetComponent(columnType));
+            for (int i = 0; i < slots.Length; i++)
+                slots[i].localPosition = new Vector3(card.x / 2f + 0.05f, -card.y / 2f - 0.05f - i * (card.y + 0.1f), 0f);
+        }
+
+        /// <summary>Cards of a scroller: a 4 by 6 collider, which the scroller shows at half size.</summary>
+        public static readonly Vector3 CardSize = new Vector3(4f, 6f, 0f);
+
+        /// <summary>
+        /// A card scroller (CardScrollerViewNew) as a scene or prefab lays it out before its Awake: under the
+        /// parent, centred at the local position, eight cards wide (each shown 1.03 times its half-size width,
+        /// the scroller's spacing) and a card high, with a collider of that size (the touch and drop area), its
+        /// card prefab with the card's collider.
+        /// </summary>
+        public static void LayScroller(Component scroller, Transform parent, Vector3 position)
+        {
+            if (scroller == null) return;
+            RectTransform rect = scroller.gameObject.GetComponent<RectTransform>();
+            rect.sizeDelta = new Vector2(8 * CardSize.x * 0.5f * 1.03f, CardSize.y * 0.5f + 0.2f);
+            scroller.gameObject.GetComponent<BoxCollider>().size = new Vector3(rect.sizeDelta.x, rect.sizeDelta.y, 0f);
+            rect.SetParent(parent, false);
+            rect.localPosition = position;
+            var prefab = scroller.GetType().GetField("CardPrefab").GetValue(scroller) as GameObject;
+            if (prefab != null && prefab.GetComponent<BoxCollider>() is BoxCollider collider) collider.size = CardSize;
         }
     }
 }

@@ -1,8 +1,9 @@
 // Stand-in for the Unity player running the built game: starts the game-server stand-in on the URL in
 // Resources/AppInfo.json, loads the first scene "BootLoader" from the scene table and runs frames until
 // Application.Quit. Typed lines are the touches: "NAME METHOD" sends METHOD to the active GameObject
-// named NAME (as a tk2d button wired in the scene does), "drag NAME > TARGET" drags the touchable item NAME
-// over TARGET and lets go, "back" is the device's back key, "pause" and
+// named NAME (as a tk2d button wired in the scene does), "tap NAME" taps the touchable item at NAME (the card
+// a scroller names "SCROLLER Card N" through its scroller), "drag NAME > TARGET" presses it there, moves the
+// finger over TARGET over some frames and lets go, "back" is the device's back key, "pause" and
 // "resume" send the app to the background and back, "quit" quits.
 using System;
 using System.Collections.Concurrent;
@@ -70,10 +71,20 @@ namespace Player
             }
             if (line.StartsWith("drag ") && line.Contains(" > "))
             {
-                // A finger drags the touchable item NAME over TARGET and lets go there.
+                // A finger presses NAME where it lies, moves over TARGET over some frames and lets go there.
                 string[] ends = line.Substring(5).Split(" > ");
-                GameObject item = EngineLoop.FindActive(ends[0].Trim()), target = EngineLoop.FindActive(ends[1].Trim());
-                if (item != null && target != null) item.GetComponent<tk2dUIItem>()?.SimulateDrag(target.transform.position);
+                GameObject from = EngineLoop.FindActive(ends[0].Trim()), target = EngineLoop.FindActive(ends[1].Trim());
+                tk2dUIItem item = Touched(from);
+                if (item == null || target == null) return;
+                foreach (int step in item.SimulateDrag(tk2dUIItem.ScreenPoint(from.transform.position), tk2dUIItem.ScreenPoint(target.transform.position)))
+                    EngineLoop.Step();
+                return;
+            }
+            if (line.StartsWith("tap "))
+            {
+                // A finger taps NAME where it lies.
+                GameObject at = EngineLoop.FindActive(line.Substring(4).Trim());
+                Touched(at)?.SimulateClick(tk2dUIItem.ScreenPoint(at.transform.position));
                 return;
             }
             int space = line.LastIndexOf(' ');
@@ -83,6 +94,18 @@ namespace Player
                 return;
             }
             EngineLoop.SendMessageToActive(line.Substring(0, space).Trim(), line.Substring(space + 1));
+        }
+
+        /// <summary>
+        /// The touchable item a finger on the object presses: its own, else its nearest parent's (a card that a
+        /// scroller shows is touched through the scroller); an object with neither gets one, as before.
+        /// </summary>
+        private static tk2dUIItem Touched(GameObject at)
+        {
+            if (at == null) return null;
+            for (Transform t = at.transform; t != null; t = t.parent)
+                if (t.gameObject.GetComponents<tk2dUIItem>().Length > 0) return t.gameObject.GetComponents<tk2dUIItem>()[0];
+            return at.GetComponent<tk2dUIItem>();
         }
 
         /// <summary>The server URL the AppInfo asset gives for its build configuration.</summary>

@@ -3,7 +3,11 @@
 // "ResearchSlot 1".."ResearchSlot 3" with Index 1..3, so a pod is touched as
 // "ResearchSlot 1 OnClickHandler"; the mastery pod is the controller's "MasterySlot" field. The
 // progress popups' ItemPrefab (a speed-up item button) carries the two ItemViews those popups read;
-// the complete popup's RarityPrefabs has a slot for each rarity, with no effect art (null).
+// the complete popup's RarityPrefabs has a slot for each rarity, with no effect art (null). The research
+// and mastery popups hold their card slots on the top panel and their card scroller (LibraryNew) on the
+// bottom one, as the popups' pop-in moves them; the research popup's scroller is named "LibraryScroller"
+// (its tutorial finds "LibraryScroller Card 0" under it), so a card is dragged as
+// "drag LibraryScroller Card 0 > CardSlot1", and the mastery one's as "drag LibraryNew Card 0 > CardSlot".
 using System;
 using UnityEngine;
 
@@ -37,9 +41,31 @@ namespace Player
                 if (prefab != null && popupType != null) popupType.GetField("ItemPrefab").SetValue(prefab.GetComponent(popupType), ItemButton());
             }
 
+            LayPopup((GameObject)controller.GetType().GetField("ResearchPopupPrefab").GetValue(controller), "ResearchPopup", "CardSlot1", "CardSlot2");
+            LayPopup((GameObject)controller.GetType().GetField("MasteryPopupPrefab").GetValue(controller), "MasteryPopup", "CardSlot");
+
             var complete = (GameObject)controller.GetType().GetField("ResearchCompletePopupPrefab").GetValue(controller);
             Type completeType = SceneTable.GameType("ResearchCompletePopup");
             if (complete != null && completeType != null) completeType.GetField("RarityPrefabs").SetValue(complete.GetComponent(completeType), new GameObject[Rarities]);
+        }
+
+        /// <summary>The popup's slots side by side on its top panel, a card's size each, and its scroller on the bottom panel.</summary>
+        private static void LayPopup(GameObject prefab, string popupClass, params string[] slots)
+        {
+            Type popupType = SceneTable.GameType(popupClass);
+            Component popup = prefab != null && popupType != null ? prefab.GetComponent(popupType) : null;
+            if (popup == null) return;
+            var top = (Transform)popupType.GetField("TopPanel").GetValue(popup);
+            for (int i = 0; i < slots.Length; i++)
+            {
+                var slot = (GameObject)popupType.GetField(slots[i]).GetValue(popup);
+                slot.transform.SetParent(top, false);
+                slot.transform.localPosition = new Vector3((i - (slots.Length - 1) / 2f) * 4f, 1.8f, 0f);
+                slot.GetComponent<BoxCollider>().size = EditDeckScene.CardSize * 0.55f;
+            }
+            var library = (Component)popupType.GetField("LibraryNew").GetValue(popup);
+            if (popupClass == "ResearchPopup") library.gameObject.name = "LibraryScroller";
+            EditDeckScene.LayScroller(library, (Transform)popupType.GetField("BottomPanel").GetValue(popup), new Vector3(0f, -2.6f, 0f));
         }
 
         private const int Rarities = 7;

@@ -41,6 +41,14 @@ namespace UnityEngine
                                p.y + (position.y - pixelHeight / 2f) / PixelsPerUnit, p.z + position.z);
         }
 
+        /// <summary>The pixel a world point falls on; z is its distance in front of the camera.</summary>
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector3 p = transform.position;
+            return new Vector3((position.x - p.x) * PixelsPerUnit + pixelWidth / 2f,
+                               (position.y - p.y) * PixelsPerUnit + pixelHeight / 2f, position.z - p.z);
+        }
+
         public Ray ScreenPointToRay(Vector3 position)
         {
             return new Ray(ScreenToWorldPoint(new Vector3(position.x, position.y, 0f)), new Vector3(0f, 0f, 1f));

@@ -1,12 +1,18 @@
 // Stand-in for 2D Toolkit's tk2dUIItem and tk2dUITouch (global namespace): a touchable item keeps the
-// handlers the game subscribes. Touches come from the console player as messages sent straight to the
-// game's methods; "NAME SimulateClick" raises an item's events as a tap does, "drag NAME > TARGET" as a drag.
+// handlers the game subscribes. Touches come from the console player as a finger does them: "NAME SimulateClick"
+// or "tap NAME" taps the item at a screen point, "drag NAME > TARGET" presses it, moves the finger over some
+// frames and lets go; Touch holds the finger's screen position and its last move, as tk2d sets them, and the
+// enabled drag items on the pressed item or under it follow the finger (tk2dUIDragItem).
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 public class tk2dUIItem : MonoBehaviour
 {
     public string SendMessageOnClickMethodName = "";
+
+    /// <summary>Frames a drag's finger takes for each leg of its path.</summary>
+    private const int DragFrames = 8;
 
     private tk2dUITouch _touch;
     private bool _isPressed;
@@ -25,9 +31,22 @@ public class tk2dUIItem : MonoBehaviour
 
     public bool IsPressed => _isPressed;
 
-    /// <summary>A tap: down, up, click and release, in tk2d's order.</summary>
+    /// <summary>The screen point of a world position, as the main camera sees it.</summary>
+    public static Vector2 ScreenPoint(Vector3 world)
+    {
+        return Camera.main != null ? (Vector2)Camera.main.WorldToScreenPoint(world) : default(Vector2);
+    }
+
+    /// <summary>A tap on the item where it lies.</summary>
     public void SimulateClick()
     {
+        SimulateClick(ScreenPoint(transform.position));
+    }
+
+    /// <summary>A tap at the screen point: down, up, click and release, in tk2d's order.</summary>
+    public void SimulateClick(Vector2 at)
+    {
+        _touch = new tk2dUITouch { position = at };
         OnDown?.Invoke();
         OnDownUIItem?.Invoke(this);
         OnUpUIItem?.Invoke(this);
@@ -38,13 +57,34 @@ public class tk2dUIItem : MonoBehaviour
         if (SendMessageOnClickMethodName != "") SendMessage(SendMessageOnClickMethodName);
     }
 
-    /// <summary>A drag: down, the item carried to the point, then up and release (no click).</summary>
-    public void SimulateDrag(Vector3 to)
+    /// <summary>
+    /// A drag from one screen point to another: down at the first, the finger moving a step each frame (first
+    /// up or down to the end's height, then across), then up and release at the end (no click). Each step is
+    /// one frame for the caller to run; while pressed, tk2dUIManager's input update reads Touch.
+    /// </summary>
+    public IEnumerable<int> SimulateDrag(Vector2 from, Vector2 to)
     {
+        _touch = new tk2dUITouch { position = from };
         _isPressed = true;
         OnDown?.Invoke();
         OnDownUIItem?.Invoke(this);
-        transform.position = to;
+        yield return 0;
+        var corner = new Vector2(from.x, to.y);
+        foreach (var leg in new[] { new[] { from, corner }, new[] { corner, to } })
+        {
+            if (leg[0] == leg[1]) continue;
+            for (int i = 1; i <= DragFrames; i++)
+            {
+                Vector2 last = _touch.position;
+                _touch = new tk2dUITouch { position = (Vector3)leg[0] + ((Vector3)leg[1] - (Vector3)leg[0]) * ((float)i / DragFrames) };
+                _touch.deltaPosition = _touch.position - last;
+                Vector3 moved = Camera.main.ScreenToWorldPoint(_touch.position) - Camera.main.ScreenToWorldPoint(last);
+                foreach (tk2dUIDragItem drag in GetComponentsInChildren<tk2dUIDragItem>())
+                    if (drag.enabled) drag.transform.position += moved;
+                yield return i;
+            }
+        }
+        _touch.deltaPosition = default(Vector2);
         _isPressed = false;
         OnUpUIItem?.Invoke(this);
         OnRelease?.Invoke();
