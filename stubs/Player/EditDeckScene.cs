@@ -23,17 +23,17 @@ namespace Player
     {
         public static void Build(Component controller)
         {
+            foreach (string scroller in new[] { "DeckScroller", "RecycleScroller" })
+                LayScroller(controller.GetType().GetField(scroller).GetValue(controller) as Component, controller.transform, new Vector3(0f, 2.2f, 0f));
+            foreach (string scroller in new[] { "LibraryScroller", "MythicsScroller" })
+                LayScroller(controller.GetType().GetField(scroller).GetValue(controller) as Component, controller.transform, new Vector3(0f, -2.6f, 0f));
+            LayArchive(controller.GetType().GetField("CardArchivePopupPrefab").GetValue(controller) as GameObject);
+
             foreach (string scroller in new[] { "DeckScroller", "LibraryScroller", "MythicsScroller" })
             {
                 object view = controller.GetType().GetField(scroller).GetValue(controller);
                 view?.GetType().GetField("ShowUpgrade").SetValue(view, true);
             }
-            foreach (string scroller in new[] { "DeckScroller", "RecycleScroller" })
-                LayScroller(controller.GetType().GetField(scroller).GetValue(controller) as Component, controller.transform, new Vector3(0f, 2.2f, 0f));
-            foreach (string scroller in new[] { "LibraryScroller", "MythicsScroller" })
-                LayScroller(controller.GetType().GetField(scroller).GetValue(controller) as Component, controller.transform, new Vector3(0f, -2.6f, 0f));
-
-            LayArchive(controller.GetType().GetField("CardArchivePopupPrefab").GetValue(controller) as GameObject);
 
             Type craftType = SceneTable.GameType("CraftCardPopup");
             if (Resources.Load("Prefabs/Popups/CraftCardPopup", craftType) is Component craft)
