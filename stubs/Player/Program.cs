@@ -1,10 +1,11 @@
 // Stand-in for the Unity player running the built game: starts the game-server stand-in on the URL in
 // Resources/AppInfo.json, loads the first scene "BootLoader" from the scene table and runs frames until
 // Application.Quit. Typed lines are the touches: "NAME METHOD" sends METHOD to the active GameObject
-// named NAME (as a tk2d button wired in the scene does), "tap NAME" taps the touchable item at NAME (the card
-// a scroller names "SCROLLER Card N" through its scroller), "drag NAME > TARGET" presses it there, moves the
-// finger over TARGET over some frames and lets go, "back" is the device's back key, "pause" and
+// named NAME (as a tk2d button wired in the scene does), "drag NAME > TARGET" drags the touchable item NAME
+// over TARGET and lets go, "back" is the device's back key, "pause" and
 // "resume" send the app to the background and back, "quit" quits.
+// A finger touches where the object lies: "tap NAME" taps there, a drag presses there and moves over some
+// frames; a card that a scroller shows ("SCROLLER Card N") is touched through the scroller's item.
 using System;
 using System.Collections.Concurrent;
 using System.IO;

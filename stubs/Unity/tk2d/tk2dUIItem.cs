@@ -1,21 +1,16 @@
 // Stand-in for 2D Toolkit's tk2dUIItem and tk2dUITouch (global namespace): a touchable item keeps the
-// handlers the game subscribes. Touches come from the console player as a finger does them: "NAME SimulateClick"
-// or "tap NAME" taps the item at a screen point, "drag NAME > TARGET" presses it, moves the finger over some
-// frames and lets go; Touch holds the finger's screen position and its last move, as tk2d sets them, and the
-// enabled drag items on the pressed item or under it follow the finger (tk2dUIDragItem).
+// handlers the game subscribes. Touches come from the console player as messages sent straight to the
+// game's methods; "NAME SimulateClick" raises an item's events as a tap does, "drag NAME > TARGET" as a drag.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 public class tk2dUIItem : MonoBehaviour
 {
     public string SendMessageOnClickMethodName = "";
 
-    /// <summary>Frames a drag's finger takes for each leg of its path.</summary>
-    private const int DragFrames = 8;
-
     private tk2dUITouch _touch;
     private bool _isPressed;
+    private Vector2? _tapAt;
 
     public event Action OnDown;
     public event Action OnRelease;
@@ -37,16 +32,18 @@ public class tk2dUIItem : MonoBehaviour
         return Camera.main != null ? (Vector2)Camera.main.WorldToScreenPoint(world) : default(Vector2);
     }
 
-    /// <summary>A tap on the item where it lies.</summary>
-    public void SimulateClick()
-    {
-        SimulateClick(ScreenPoint(transform.position));
-    }
-
-    /// <summary>A tap at the screen point: down, up, click and release, in tk2d's order.</summary>
+    /// <summary>A tap at the screen point (the finger's Touch position).</summary>
     public void SimulateClick(Vector2 at)
     {
-        _touch = new tk2dUITouch { position = at };
+        _tapAt = at;
+        SimulateClick();
+    }
+
+    /// <summary>A tap: down, up, click and release, in tk2d's order, at the point given, else where the item lies.</summary>
+    public void SimulateClick()
+    {
+        _touch = new tk2dUITouch { position = _tapAt ?? ScreenPoint(transform.position) };
+        _tapAt = null;
         OnDown?.Invoke();
         OnDownUIItem?.Invoke(this);
         OnUpUIItem?.Invoke(this);
@@ -57,12 +54,17 @@ public class tk2dUIItem : MonoBehaviour
         if (SendMessageOnClickMethodName != "") SendMessage(SendMessageOnClickMethodName);
     }
 
+    /// <summary>Frames a drag's finger takes for each leg of its path.</summary>
+    private const int DragFrames = 8;
+
     /// <summary>
-    /// A drag from one screen point to another: down at the first, the finger moving a step each frame (first
-    /// up or down to the end's height, then across), then up and release at the end (no click). Each step is
-    /// one frame for the caller to run; while pressed, tk2dUIManager's input update reads Touch.
+    /// A drag as a finger does it, from one screen point to another: down at the first, the finger moving a
+    /// step each frame (first up or down to the end's height, then across), then up and release at the end (no
+    /// click). Touch holds the finger's position and last move, which tk2dUIManager's input update lets the
+    /// game read each frame; the enabled drag items (tk2dUIDragItem) on the item or under it follow the
+    /// finger. Each step is one frame for the caller to run.
     /// </summary>
-    public IEnumerable<int> SimulateDrag(Vector2 from, Vector2 to)
+    public System.Collections.Generic.IEnumerable<int> SimulateDrag(Vector2 from, Vector2 to)
     {
         _touch = new tk2dUITouch { position = from };
         _isPressed = true;
