@@ -4,9 +4,10 @@
 //   bin's does not);
 // - the card scrollers lie on the screen as the scene places them (LayScroller): the deck and the recycle
 //   bin on the upper half, the library and the mythics on the lower, each eight cards wide;
-// - the card archive's columns (CardsColumnPrefab: a layout a card wide and two high, with a card slot
-//   in each half, as Resources/Prefabs/Popups/CardArchivePopup.json declares) line up across its scrollers' containers (horizontal sizers), which start at the left of
-//   the visible area, a screen's width of the popup;
+// - the card archive's columns (CardsColumnPrefab: a layout a card wide and two high, with a card slot in
+//   each half, as Resources/Prefabs/Popups/CardArchivePopup.json declares) line up across its scrollers'
+//   containers (horizontal sizers), which start at the left of the visible area, a screen's width of the
+//   popup; its card info popup (that file too) stacks over it, as the archive destroys it when hidden;
 // - the deck picker's add-deck button prefab: a layout with a button and no DeckEntry (DeckSelectPopup
 //   tells the deck entries from it that way), so a plain object rather than a blank placeholder, which
 //   would make a DeckEntry when asked for one;
