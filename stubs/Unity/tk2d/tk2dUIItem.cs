@@ -13,6 +13,7 @@ public class tk2dUIItem : MonoBehaviour
 
     private tk2dUITouch _touch;
     private bool _isPressed;
+    private Vector2? _tapAt;
 
     public event Action OnDown;
     public event Action OnRelease;
@@ -28,9 +29,24 @@ public class tk2dUIItem : MonoBehaviour
 
     public bool IsPressed => _isPressed;
 
-    /// <summary>A tap: down, up, click and release, in tk2d's order.</summary>
+    /// <summary>The screen point of a world position, as the main camera sees it.</summary>
+    public static Vector2 ScreenPoint(Vector3 world)
+    {
+        return Camera.main != null ? (Vector2)Camera.main.WorldToScreenPoint(world) : default(Vector2);
+    }
+
+    /// <summary>A tap at the screen point (the finger's Touch position).</summary>
+    public void SimulateClick(Vector2 at)
+    {
+        _tapAt = at;
+        SimulateClick();
+    }
+
+    /// <summary>A tap: down, up, click and release, in tk2d's order, at the point given, else where the item lies.</summary>
     public void SimulateClick()
     {
+        _touch = new tk2dUITouch { position = _tapAt ?? ScreenPoint(transform.position) };
+        _tapAt = null;
         OnDown?.Invoke();
         OnDownUIItem?.Invoke(this);
         OnUpUIItem?.Invoke(this);
@@ -41,13 +57,39 @@ public class tk2dUIItem : MonoBehaviour
         if (SendMessageOnClickMethodName != "") (sendMessageTarget ?? gameObject).SendMessage(SendMessageOnClickMethodName, this);
     }
 
-    /// <summary>A drag: down, the item carried to the point, then up and release (no click).</summary>
-    public void SimulateDrag(Vector3 to)
+    /// <summary>Frames a drag's finger takes for each leg of its path.</summary>
+    private const int DragFrames = 8;
+
+    /// <summary>
+    /// A drag as a finger does it, from one screen point to another: down at the first, the finger moving a
+    /// step each frame (first up or down to the end's height, then across), then up and release at the end (no
+    /// click). Touch holds the finger's position and last move, which tk2dUIManager's input update lets the
+    /// game read each frame; the enabled drag items (tk2dUIDragItem) on the item or under it follow the
+    /// finger. Each step is one frame for the caller to run.
+    /// </summary>
+    public System.Collections.Generic.IEnumerable<int> SimulateDrag(Vector2 from, Vector2 to)
     {
+        _touch = new tk2dUITouch { position = from };
         _isPressed = true;
         OnDown?.Invoke();
         OnDownUIItem?.Invoke(this);
-        transform.position = to;
+        yield return 0;
+        var corner = new Vector2(from.x, to.y);
+        foreach (var leg in new[] { new[] { from, corner }, new[] { corner, to } })
+        {
+            if (leg[0] == leg[1]) continue;
+            for (int i = 1; i <= DragFrames; i++)
+            {
+                Vector2 last = _touch.position;
+                _touch = new tk2dUITouch { position = (Vector3)leg[0] + ((Vector3)leg[1] - (Vector3)leg[0]) * ((float)i / DragFrames) };
+                _touch.deltaPosition = _touch.position - last;
+                Vector3 moved = Camera.main.ScreenToWorldPoint(_touch.position) - Camera.main.ScreenToWorldPoint(last);
+                foreach (tk2dUIDragItem drag in GetComponentsInChildren<tk2dUIDragItem>())
+                    if (drag.enabled) drag.transform.position += moved;
+                yield return i;
+            }
+        }
+        _touch.deltaPosition = default(Vector2);
         _isPressed = false;
         OnUpUIItem?.Invoke(this);
         OnRelease?.Invoke();
