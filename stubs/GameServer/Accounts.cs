@@ -63,9 +63,19 @@ namespace GameServer
             _handlers["selectStarterPack"] = SelectStarterPack;
             _handlers["recordAdBoost"] = c =>
             {
-                UserData(c)["boost_level"] = (int)UserData(c)["boost_level"] + 1;
-                UserData(c)["boost_end_time"] = Now + 3600;
-                c.Answer["rewards"] = new JObject();
+                // Each ad watched raises the running boost a tier (config_data boost_reward; an ended boost starts
+                // again at the first) for that tier's duration; the day's first ad also gives daily_ad_hc_amount gems.
+                JObject user = UserData(c), config = (JObject)Static["config_data"];
+                JArray tiers = (JArray)config["boost_reward"];
+                int level = (long)user["boost_end_time"] > Now ? (int)user["boost_level"] : 0;
+                user["boost_level"] = Math.Min(level + 1, tiers.Count);
+                user["boost_end_time"] = Now + (int)tiers[(int)user["boost_level"] - 1]["duration"];
+                if ((int?)config["daily_ad_hc_enabled"] == 1 && (long?)user["daily_ad_day"] != Now / 86400)
+                {
+                    user["daily_ad_day"] = Now / 86400;
+                    user["daily_ad_viewed"] = true;
+                    c.Answer["rewards"] = Grant(c, new JObject { ["hc"] = config["daily_ad_hc_amount"] });
+                }
                 Send(c, "user_data");
             };
             _handlers["getBoostLevel"] = c => Send(c, "user_data");
@@ -109,6 +119,7 @@ namespace GameServer
             user["last_energy_update_time"] = Now;
             user["last_stam_update_time"] = Now;
             foreach (JToken hero in player["user_heroes"]) hero["user_id"] = user["user_id"];
+            foreach (JObject item in player["user_items"]) item.Merge(Static["item_data"].FirstOrDefault(i => (int)i["id"] == (int)item["id"]));
             if ((int)Static["config_data"]["show_intro"] == 1)
             {
                 // With the intro on, a new account starts before the tutorial: no leader chosen, only

@@ -268,7 +268,7 @@ namespace GameServer
             if (battle["winner"] != null)
             {
                 data["winner"] = battle["winner"];
-                data["rewards"] = new JArray(battle["rewards"]);
+                if (battle["rewards"].HasValues) data["rewards"] = new JArray(battle["rewards"]);
             }
             return data;
         }
@@ -296,7 +296,11 @@ namespace GameServer
                 JToken e = _game["events"].First(ev => (int?)ev["challenge_data"]?["id"] == (int)battle["extra_id"]);
                 int points = (int?)e["challenge_data"]["battle_reward"]?["win_points"] ?? 1;
                 EventProgress(c, (int)e["id"])["points"] = (int)EventProgress(c, (int)e["id"])["points"] + points;
+                // The item of the level fought (battle_reward_levels), else the challenge's own reward item.
+                JToken tier = e["challenge_data"]["battle_reward_levels"]?.ElementAtOrDefault((int)battle["defend_commander_level"] - 1) ?? e["challenge_data"];
                 reward = new JObject { ["gold"] = 10, ["event"] = new JObject { ["event_id"] = e["id"], ["points"] = points } };
+                if ((int?)tier["reward_item_id"] > 0)
+                    reward["item"] = new JArray(new JObject { ["id"] = tier["reward_item_id"], ["quantity"] = tier["reward_item_amount"] ?? 1 });
                 c.Answer["active_events"] = ActiveEvents(c);
             }
             else if (won && type == GuildWarBattle)
@@ -317,6 +321,7 @@ namespace GameServer
             if (type == MissionBattle) MissionBlocks(c);
             if (type == HuntingBattle) ArenaBlocks(c);
             if (type == SiegeBattle || type == GuildWarBattle) GuildBlocks(c);
+            AchievementBlocks(c);
         }
     }
 }

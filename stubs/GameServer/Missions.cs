@@ -40,13 +40,15 @@ namespace GameServer
             JObject progress = (JObject)c.Player["missions"];
             JObject mine = (JObject)progress[missionId.ToString()];
             JObject mission = (JObject)Static["mission_data"][missionId.ToString()];
-            var reward = new JObject { ["gold"] = mission["gold"], ["xp"] = mission["xp"], ["card"] = new JArray() };
+            var reward = new JObject { ["gold"] = mission["gold"], ["xp"] = mission["xp"], ["card"] = new JArray(), ["item"] = new JArray() };
             UserData(c)["num_missions_won"] = (int)UserData(c)["num_missions_won"] + 1;
             if ((int)mine["complete"] == 0)
             {
                 mine["complete"] = 1;
                 foreach (JToken card in mission["rewards"]?["card"] ?? new JArray())
                     ((JArray)reward["card"]).Add(new JObject { ["id"] = card["id"], ["num"] = card["number"] ?? 1 });
+                foreach (JToken item in mission["rewards"]?["item"] ?? new JArray())
+                    ((JArray)reward["item"]).Add(new JObject { ["id"] = item["id"], ["quantity"] = item["number"] ?? 1 });
                 JObject campaign = (JObject)Static["campaign_data"][(string)mission["campaign_id"]];
                 var order = campaign["missions"].Select(m => (int)m).ToList();
                 int at = order.IndexOf(missionId);

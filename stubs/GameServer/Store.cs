@@ -44,7 +44,10 @@ namespace GameServer
                 if (option == null) { c.Fail("Unknown choice."); return; }
                 choice.Remove();
                 JToken item = option["item"];
-                c.Answer["rewards"] = Grant(c, new JObject { ["item"] = item is JArray ? item : item == null ? new JArray() : new JArray(item) });
+                c.Answer["rewards"] = Grant(c, new JObject
+                {
+                    ["item"] = item is JArray ? item : item == null ? new JArray() : new JArray(item), ["card"] = option["give_card"] ?? new JArray()
+                });
                 Send(c, "active_choices", "user_items", "user_units");
             };
             _handlers["slotMachinePull"] = c =>
@@ -169,18 +172,31 @@ namespace GameServer
             int id = c.Int("item_id");
             JToken data = Static["item_data"].FirstOrDefault(i => (int)i["id"] == id);
             if (data == null || ItemCount(c, id) < number) { c.Fail("You do not have this item."); return; }
+            if ((int?)data["usable"] == 0) { c.Fail("This item cannot be used."); return; }
             AddItem(c, id, -number);
             var reward = new JObject { ["card"] = new JArray() };
             JObject user = UserData(c);
             user["stamina"] = (int)user["stamina"] + number * ((int?)data["stamina_refill"] ?? 0);
             foreach (JToken give in data["give_card"] ?? new JArray())
-            {
-                var pool = ((JObject)Static["card_data"]).Properties().Where(p => (int)p.Value["rarity"] == (int)give["rarity"] && (int)p.Value["commander"] == 0).ToList();
-                for (int i = 0; i < number && pool.Count > 0; i++)
-                    ((JArray)reward["card"]).Add(new JObject { ["id"] = pool[_random.Next(pool.Count)].Value["id"] });
-            }
+                for (int i = 0; i < number; i++) ((JArray)reward["card"]).Add(new JObject { ["id"] = RandomCard((int)give["rarity"]) });
+            // An item of choices (item_data "choice") offers one card of each option's rarity; confirmUserChoice gives the one picked.
+            for (int i = 0; i < number && data["choice"] is JArray choice; i++)
+                ((JArray)c.Player["active_choices"]).Add(new JObject
+                {
+                    ["user_id"] = user["user_id"], ["type"] = id, ["options"] = new JArray(choice.Select((o, at) => new JObject
+                    {
+                        ["id"] = at + 1, ["give_card"] = new JArray(new JObject { ["id"] = RandomCard((int)o["give_card"][0]["rarity"]) })
+                    }))
+                });
             c.Answer["rewards"] = Grant(c, reward);
-            Send(c, "user_data", "user_items", "user_units");
+            Send(c, "user_data", "user_items", "user_units", "active_choices");
+        }
+
+        /// <summary>A card of the rarity, drawn from the cards that are not leaders.</summary>
+        int RandomCard(int rarity)
+        {
+            var pool = ((JObject)Static["card_data"]).Properties().Where(p => (int)p.Value["rarity"] == rarity && (int)p.Value["commander"] == 0).ToList();
+            return (int)pool[_random.Next(pool.Count)].Value["id"];
         }
     }
 }

@@ -72,7 +72,14 @@ namespace GameServer
                 Send(c, "user_tasks", "user_heroes", "user_items");
             };
             _handlers["rushHeroTraining"] = c => Rush(c, Training, "hero_squad_speed_up");
-            _handlers["triggerTrainingSpeedupAd"] = c => { Rush(c, Training, ""); c.Answer["rewards"] = new JObject(); };
+            _handlers["triggerTrainingSpeedupAd"] = c =>
+            {
+                // A watched ad takes config_data hero_training_ad_speedup_time off the training.
+                JToken task = FindTask(c, Training);
+                if (task == null) return;
+                task["end_time"] = Math.Max(Now, (long)task["end_time"] - ((int?)Static["config_data"]["hero_training_ad_speedup_time"] ?? 0));
+                Send(c, "user_tasks", "user_data");
+            };
             _handlers["instantHeroTraining"] = c =>
             {
                 JObject hero = Hero(c, c.Int("hero_id"));

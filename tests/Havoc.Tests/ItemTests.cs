@@ -299,6 +299,8 @@ namespace Havoc.Tests
         [Fact]
         public void Watching_an_ad_raises_the_boost_and_shows_the_thanks()
         {
+            // The day's first ad: its gems are the reward shown.
+            game.Edit(p => ((JObject)p["user_data"]).Remove("daily_ad_day"));
             HomeScreen.ShowWatchAdsPopup();
             WatchAdsPopup popup = game.Shown<WatchAdsPopup>();
             int level = (int)game.Stored["user_data"]["boost_level"];
