@@ -118,7 +118,9 @@ namespace Havoc.Tests
                 Assert.True(game.Run(() => Managers.HeroTraining.GetCurrentTrainingTasks().Count == 1), "the training never started");
                 CloseAll();
                 squad.ShowTrainingProgressPopup();
-                game.Shown<LeaderTrainingProgressPopup>().OnSpeedUp();
+                LeaderTrainingProgressPopup sped = game.Shown<LeaderTrainingProgressPopup>();
+                Assert.True(game.Run(() => sped.SpeedUpButton.activeSelf), "no ad speed-up offered");
+                sped.OnSpeedUp();
                 Assert.True(game.Run(() => Managers.HeroTraining.GetCurrentTrainingTasks()[0].EndTime <= DorvaDex.AbstractManagers.GameTime.seconds), "the ad never sped the training");
                 Assert.True((long)game.Stored["user_tasks"].Single(t => (int)t["task_type"] == 2)["end_time"] <= DorvaDex.AbstractManagers.GameTime.seconds + 1);
                 CloseAll();

@@ -299,8 +299,8 @@ namespace Havoc.Tests
         [Fact]
         public void Watching_an_ad_raises_the_boost_and_shows_the_thanks()
         {
-            // The day's first ad: its gems are the reward shown.
-            game.Edit(p => ((JObject)p["user_data"]).Remove("daily_ad_day"));
+            // No boost running and the day's first ad: its gems are the reward shown.
+            game.Edit(p => { p["user_data"]["boost_level"] = 0; p["user_data"]["boost_end_time"] = 0; ((JObject)p["user_data"]).Remove("daily_ad_day"); });
             HomeScreen.ShowWatchAdsPopup();
             WatchAdsPopup popup = game.Shown<WatchAdsPopup>();
             int level = (int)game.Stored["user_data"]["boost_level"];
