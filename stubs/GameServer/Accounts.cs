@@ -90,10 +90,35 @@ namespace GameServer
             };
         }
 
+        /// <summary>
+        /// The account: the stored one, or the one the signed-in Kongregate player (kong_id, sent for a player who is
+        /// not a guest) is linked to, offered in its place unless the player declined (no_sync); else a new account.
+        /// A Kongregate player is linked to the first account it signs in with. Credentials the server does not
+        /// know are invalid.
+        /// </summary>
         void GetUserAccount(Call c)
         {
+            JObject links = (JObject)(_world["kong_links"] ?? (_world["kong_links"] = new JObject()));
+            string kong = c.Str("kong_id");
+            JObject linked = kong == "" ? null : Players[(string)links[kong] ?? ""] as JObject;
+            if (c.Player == null && c.Str("user_id") != "")
+            {
+                c.Fail("Invalid credentials");
+                c.Answer["invalid_credentials"] = 1;
+                return;
+            }
+            if (linked != null && linked != c.Player && c.Str("no_sync") == "")
+            {
+                c.Answer["new_user"] = (string)linked["user_data"]["user_id"];
+                c.Answer["new_password"] = linked["password"];
+                c.Answer["new_user_data"] = linked["user_data"].DeepClone();
+                if (c.Player == null) c.Player = linked;
+                Send(c, "user_data");
+                return;
+            }
             if (c.Player != null)
             {
+                if (kong != "" && linked == null) links[kong] = (string)UserData(c)["user_id"];
                 c.Answer["new_user"] = "";
                 Send(c, "user_data");
                 return;
@@ -119,6 +144,7 @@ namespace GameServer
                 player["missions"] = new JObject { ["1"] = new JObject { ["level"] = 1, ["complete"] = 0 } };
             }
             Players[id] = player;
+            if (kong != "" && linked == null) links[kong] = id;
             // A new player finds an invite from the first guild.
             ((JArray)Guilds.Properties().First().Value["invites"]).Add(MemberOf(user, Member, "Guild Leader"));
             c.Player = player;
@@ -127,6 +153,18 @@ namespace GameServer
             c.Answer["new_install"] = 1;
             c.Answer["new_user_data"] = user.DeepClone();
             Send(c, "user_data");
+        }
+
+        /// <summary>The offerwall's ad network credits gems for an offer the player completed; getUserData hands them out.</summary>
+        public void CreditOfferwall(string userId, int gems)
+        {
+            lock (_lock)
+            {
+                if (!(Players[userId ?? ""] is JObject player)) return;
+                JObject credit = (JObject)(player["offerwall_credit"] ?? (player["offerwall_credit"] = new JObject()));
+                credit["hc"] = ((int?)credit["hc"] ?? 0) + gems;
+                SaveWorld();
+            }
         }
 
         /// <summary>Everything the managers read: the static blocks, the player's blocks and the computed ones.</summary>

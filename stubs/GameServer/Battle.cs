@@ -303,12 +303,14 @@ namespace GameServer
             {
                 reward = new JObject { ["guild_war_points"] = 10, ["gold"] = 10 };
                 if (Guild(c) != null) Guild(c)["war_kills"] = ((int?)Guild(c)["war_kills"] ?? 0) + 1;
+                GuildFight(c, "war", (int)reward["guild_war_points"]);
             }
             else if (won && type == SiegeBattle)
             {
                 JObject guild = Guild(c);
                 guild["siege_points"] = ((int?)guild["siege_points"] ?? 0) + 10;
                 reward = new JObject { ["points"] = 10, ["gold"] = 10 };
+                GuildFight(c, "siege", (int)reward["points"]);
             }
             if (type == SiegeBattle && Guild(c) != null)
                 Guild(c)["siege_attacks"] = ((int?)Guild(c)["siege_attacks"] ?? 0) + 1;

@@ -136,7 +136,7 @@ namespace GameServer
             string id = c.Str("ranking_id");
             var rows = new JArray();
             if ((id == "event_guild_war" || id == "event_guild_siege") && c.Int("ranking_index") < 2)
-                rows = MemberRanks(c, c.Int("ranking_index") == 1);
+                rows = MemberRanks(c, c.Int("ranking_index") == 1, id == "event_guild_war" ? "war" : "siege");
             else if (id.StartsWith("event_guild"))
             {
                 foreach (JToken g in GuildList(g => true))

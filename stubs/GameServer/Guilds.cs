@@ -1,6 +1,7 @@
 // Stand-in for the game's server (not rebuilt): guilds ("factions") with members, roles (0 member,
 // 5 officer, 10 leader), invites and a feed; the guild war and the guild siege of the player's guild.
 using System;
+using System.Globalization;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 
@@ -64,7 +65,8 @@ namespace GameServer
             };
             _handlers["setGuildSettings"] = c => ByOfficer(c, (guild, target) =>
             {
-                guild["name"] = c.Str("name", (string)guild["name"]);
+                // The settings tab sends its name field, which the game leaves empty: an empty name keeps the stored one.
+                if (c.Str("name") != "") guild["name"] = c.Str("name");
                 guild["recruitment_status"] = c.Int("recruitment_status");
                 guild["min_rating"] = c.Int("min_rating");
                 guild["message"] = c.Str("text");
@@ -132,7 +134,7 @@ namespace GameServer
                 Send(c, "user_deck_types");
                 GuildBlocks(c);
             };
-            _handlers["getGuildSiegeHistory"] = c => c.Answer["guild_siege_history"] = _game["guild_siege_history"].DeepClone();
+            _handlers["getGuildSiegeHistory"] = c => c.Answer["guild_siege_history"] = SiegeHistory(Guild(c));
         }
 
         /// <summary>How long the siege's preparation goes on once an officer has picked the islands.</summary>
@@ -188,12 +190,47 @@ namespace GameServer
             return true;
         }
 
-        /// <summary>A current match's rankings: the members of the player's guild, or of the opponent (Storm Riders).</summary>
-        JArray MemberRanks(Call c, bool opponent)
+        /// <summary>A current match's rankings: the members of the player's guild, or of the opponent (Storm Riders), each with the points of its won fights of that kind ("war" or "siege").</summary>
+        JArray MemberRanks(Call c, bool opponent, string kind)
         {
             JObject guild = opponent ? (JObject)Guilds["2"] : Guild(c);
             return new JArray((guild?["members"] ?? new JArray()).Select(m =>
-                RankRow((JObject)m, new JObject { ["hero_id"] = m["commander_id"], ["level"] = 1 }, 0)));
+                RankRow((JObject)m, new JObject { ["hero_id"] = m["commander_id"], ["level"] = 1 },
+                    (guild["fights"] ?? new JArray()).Where(f => (string)f["kind"] == kind && (int)f["user_id"] == (int)m["user_id"]).Sum(f => (int)f["points"]))));
+        }
+
+        /// <summary>Keeps a won rumble ("war") or siege fight with the player's guild: who won it and its points.</summary>
+        void GuildFight(Call c, string kind, int points)
+        {
+            if (Guild(c) == null) return;
+            JArray fights = (JArray)(Guild(c)["fights"] ?? (Guild(c)["fights"] = new JArray()));
+            fights.Add(new JObject { ["user_id"] = UserData(c)["user_id"], ["kind"] = kind, ["points"] = points, ["time"] = Now });
+        }
+
+        /// <summary>
+        /// The guild's finished sieges, newest first: its own siege once the battle phase is over (its points from the
+        /// siege fights, against the opponent's), then the older ones stored with the guild.
+        /// </summary>
+        JArray SiegeHistory(JObject guild)
+        {
+            var history = new JArray();
+            long battle = (long?)guild?["siege_battle_time"] ?? long.MaxValue;
+            if (guild != null && (int?)guild["siege_joined"] == 1 && Now >= battle + 3600)
+            {
+                JToken status = _game["guild_siege_status"];
+                int points = (guild["fights"] ?? new JArray()).Where(f => (string)f["kind"] == "siege").Sum(f => (int)f["points"]);
+                bool won = points > (int)status["enemy_points"];
+                history.Add(new JObject
+                {
+                    ["event_id"] = _game["events"].First(e => (int)e["type"] == 9)["id"],
+                    ["date"] = DateTimeOffset.FromUnixTimeSeconds(battle).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
+                    ["is_win"] = won ? 1 : 0, ["points"] = points, ["end_rank"] = won ? 1 : 2,
+                    ["enemy_faction_id"] = status["enemy_faction_id"], ["enemy_faction_name"] = status["enemy_faction_name"],
+                    ["enemy_faction_icon"] = status["enemy_faction_icon"], ["enemy_points"] = status["enemy_points"], ["enemy_end_rank"] = won ? 2 : 1
+                });
+            }
+            foreach (JToken past in guild?["siege_history"] ?? new JArray()) history.Add(past.DeepClone());
+            return history;
         }
 
         JObject Guild(Call c) { return Guilds[(string)c.Player["faction_id"] ?? "0"] as JObject; }
@@ -249,7 +286,7 @@ namespace GameServer
         static JObject GuildView(JObject guild)
         {
             JObject view = (JObject)guild.DeepClone();
-            foreach (string key in new[] { "feed", "siege_joined", "siege_locations", "siege_points", "siege_attacks", "siege_battle_time", "war_kills" }) view.Remove(key);
+            foreach (string key in new[] { "feed", "siege_joined", "siege_locations", "siege_points", "siege_attacks", "siege_battle_time", "war_kills", "fights", "siege_history" }) view.Remove(key);
             view["num_members"] = ((JArray)guild["members"]).Count;
             view["active_members"] = view["online_members"] = view["num_members"];
             view["total_rating"] = guild["members"].Sum(m => (int?)m["level"] ?? 0) * 10;
@@ -313,7 +350,7 @@ namespace GameServer
             else siege["locations"] = new JArray();
             c.Answer["guild_siege_status"] = siege;
             c.Answer["active_events"] = ActiveEvents(c);
-            c.Answer["guild_siege_history"] = _game["guild_siege_history"].DeepClone();
+            c.Answer["guild_siege_history"] = SiegeHistory(guild);
         }
     }
 }

@@ -125,7 +125,11 @@ namespace GameServer
                 try { context = _listener.GetContext(); }
                 catch (Exception) { return; }
                 try { Answer(context); }
-                catch (Exception e) { Console.Error.WriteLine("GameServer: " + e); }
+                catch (Exception e)
+                {
+                    // Once stopped (the game quit), a request still open has nobody to answer.
+                    if (_listener.IsListening) Console.Error.WriteLine("GameServer: " + e);
+                }
             }
         }
 
@@ -219,7 +223,11 @@ namespace GameServer
             if (player != null && (string)player["password"] == call.Str("password")) call.Player = player;
 
             Action<Call> handler;
-            if (!_handlers.TryGetValue(call.Message, out handler)) return;
+            if (!_handlers.TryGetValue(call.Message, out handler))
+            {
+                call.Fail("Unknown message \"" + call.Message + "\".");
+                return;
+            }
             if (call.Player == null && !Open.Contains(call.Message))
             {
                 call.Fail("Invalid credentials");

@@ -19,6 +19,8 @@ namespace Player
         public static int Main(string[] args)
         {
             GameServer.StandInServer server = GameServer.StandInServer.Start(ServerUrl());
+            // The offerwall's network credits completed offers on the game's server.
+            Supersonic.OfferwallCallback = server.CreditOfferwall;
             Console.WriteLine("Havoc player. Type: NAME METHOD (touch), drag NAME > TARGET, type TEXT, back, pause, resume, quit.");
 
             var lines = new ConcurrentQueue<string>();

@@ -42,35 +42,38 @@ namespace Havoc.Tests
         }
 
         [Fact]
-        public void A_server_offered_profile_is_taken_on_yes_and_declined_with_no_sync_on_no()
+        public void A_profile_linked_to_the_signed_in_kongregate_player_is_taken_on_yes_and_kept_out_on_no()
         {
             string userId = Managers.Authentication.UserID, password = Managers.Authentication.Password;
+            // Another account, to which a Kongregate player signed in first; that player now signs in here.
+            GuildTests.Account linked = GuildTests.NewPlayer(game);
+            string kong = "7" + linked.Id;
+            GuildTests.Call(game, "getUserAccount", linked, "kong_id", kong);
+            System.Environment.SetEnvironmentVariable("HAVOC_KONG_USER", kong + " Kim");
             try
             {
-                // Credentials the server does not know: it offers a new profile.
-                Managers.Authentication.UserID = "999999";
-                Messenger.Broadcast("CREDENTIALS_UPDATED");
                 Managers.Authentication.GetUserAccount();
                 game.Shown<ConfirmSyncPopup>().ConfirmSync();
-                string offered = Managers.Authentication.UserID;
-                Assert.NotEqual("999999", offered);
-                Assert.NotNull(game.Server.GetPlayer(offered));
+                Assert.Equal(linked.Id, Managers.Authentication.UserID);
+                Assert.Equal(linked.Password, Managers.Authentication.Password);
 
-                Managers.Authentication.UserID = "999998";
+                Managers.Authentication.UserID = userId;
+                Managers.Authentication.Password = password;
                 Messenger.Broadcast("CREDENTIALS_UPDATED");
                 Managers.Authentication.GetUserAccount();
                 game.Shown<ConfirmSyncPopup>().DoNotSync();
-                Assert.Equal("999998", Managers.Authentication.UserID);
+                Assert.Equal(userId, Managers.Authentication.UserID);
                 Assert.True(Managers.Authentication.NoSync);
 
-                // Once declined, a later offer takes the "no" path without asking.
+                // Once declined, it is offered no more.
                 Managers.Authentication.GetUserAccount();
                 game.Frames(1);
                 Assert.Null(Visible<ConfirmSyncPopup>());
-                Assert.Equal("999998", Managers.Authentication.UserID);
+                Assert.Equal(userId, Managers.Authentication.UserID);
             }
             finally
             {
+                System.Environment.SetEnvironmentVariable("HAVOC_KONG_USER", null);
                 Managers.Authentication.ResetSync();
                 Managers.Authentication.UserID = userId;
                 Managers.Authentication.Password = password;

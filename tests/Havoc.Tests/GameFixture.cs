@@ -25,6 +25,7 @@ namespace Havoc.Tests
             Environment.SetEnvironmentVariable("HAVOC_SERVER_DATA", Path.Combine(root, "server"));
             Url = Player.Program.ServerUrl();
             Server = GameServer.StandInServer.Start(Url);
+            Supersonic.OfferwallCallback = (user, gems) => Server.CreditOfferwall(user, gems);
             EngineLoop.SceneBuilder = Player.SceneTable.Build;
             SceneManager.LoadScene("BootLoader");
             Assert.True(Run(() => DorvaDex.AbstractManagers.IsReady, 60), "managers never became ready");

@@ -73,7 +73,7 @@ namespace Havoc.Tests
             Messenger.AddListener("CHARACTER_TOKEN_UPDATED", onUpdated);
             try
             {
-                Object.FindObjectOfType<KongGameObject>().gameObject.SendMessage("HandleKongregateEvent", "KONG_API_EVENT_CHARACTER_TOKEN_REQUEST");
+                Object.FindObjectOfType<HomeSceneController>().ShowGuildChatPopup();   // the chat window asks for a token
                 Assert.True(game.Run(() => updated > 0));
                 Assert.False(string.IsNullOrEmpty(Managers.Guild.CharacterToken));
                 Assert.NotEqual(before, Managers.Guild.CharacterToken);

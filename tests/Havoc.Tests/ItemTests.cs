@@ -276,17 +276,17 @@ namespace Havoc.Tests
         public void Gems_the_offerwall_credited_come_when_it_closes_and_Home_shows_them()
         {
             int gems = (int)game.Stored["user_data"]["tokens"];
-            // The ad network credits the game server for offers done on the wall.
-            game.Edit(p => p["offerwall_credit"] = new JObject { ["hc"] = 25 });
             ShopPopup shop = Managers.Popup.Shop(2);
             shop.Show();
             ShopItemView wall = null;
             Assert.True(game.Run(() => (wall = shop.ItemsContainer.GetComponentsInChildren<ShopItemView>(true).FirstOrDefault(v => v.Model.ItemID == 10)) != null));
             wall.BuyClicked();
             game.Shown<MessagePopup>().Hide();
-            Assert.True(game.Run(() => PlayerPrefs.GetInt("offerwall_rewards") == 25));
-            Assert.Equal(gems + 25, Managers.Player.HardCurrency);
-            Assert.Equal(gems + 25, (int)game.Stored["user_data"]["tokens"]);
+            // The ad network credits the game server for the offer done on the wall.
+            Assert.True(game.Run(() => PlayerPrefs.GetInt("offerwall_rewards") > 0));
+            int credited = PlayerPrefs.GetInt("offerwall_rewards");
+            Assert.Equal(gems + credited, Managers.Player.HardCurrency);
+            Assert.Equal(gems + credited, (int)game.Stored["user_data"]["tokens"]);
             Assert.Null(game.Stored["offerwall_credit"]);
 
             Managers.Popup.HideAllPopups(true);

@@ -1,8 +1,11 @@
 // Stand-in for the Kongregate mobile SDK for Unity (global KongregateAPI): sign-in is ready at once with a guest
-// player (user id 0, "Guest") and a game auth token made once per process. After Initialize, on a following frame,
+// player (user id 0, "Guest"), or with the signed-in player that the environment variable HAVOC_KONG_USER names
+// ("ID NAME", read when asked), and a game auth token made once per process. After Initialize, on a following frame,
 // the events the game handles (ready, user changed, game auth token changed) go to the listener object set with
 // SetEventListener, by GameObject.SendMessage as the real SDK does. Analytics calls are recorded in memory
-// (Analytics.Sent); no receipt ever verifies (unpaid). Windows, buttons and settings do nothing.
+// (Analytics.Sent); no receipt ever verifies (unpaid). Opening the guild chat window asks the game for a character
+// token (the character-token request event) and logs the token it sets; other windows, buttons and settings do
+// nothing.
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
@@ -72,15 +75,19 @@ public class KongregateAPI
 
     private void sendSignInEvents()
     {
+        send("KONG_API_EVENT_READY", "KONG_API_EVENT_USER_CHANGED", "KONG_API_EVENT_GAME_AUTH_TOKEN_CHANGED");
+    }
+
+    private void send(params string[] eventNames)
+    {
         var listener = GameObject.Find(_listenerObject);
         if (listener == null)
         {
             UnityEngine.Debug.LogWarning("Kongregate: no event listener object named " + _listenerObject);
             return;
         }
-        listener.SendMessage(_listenerMethod, "KONG_API_EVENT_READY");
-        listener.SendMessage(_listenerMethod, "KONG_API_EVENT_USER_CHANGED");
-        listener.SendMessage(_listenerMethod, "KONG_API_EVENT_GAME_AUTH_TOKEN_CHANGED");
+        foreach (string eventName in eventNames)
+            listener.SendMessage(_listenerMethod, eventName);
     }
 
     /// <summary>The game's acknowledgement of an event.</summary>
@@ -100,19 +107,27 @@ public class KongregateAPI
     {
         private static readonly string _gameAuthToken = Guid.NewGuid().ToString("N");
 
+        /// <summary>The signed-in player, "ID NAME" from HAVOC_KONG_USER; null for a guest.</summary>
+        private static string[] signedIn()
+        {
+            string user = Environment.GetEnvironmentVariable("HAVOC_KONG_USER");
+            return string.IsNullOrWhiteSpace(user) ? null : user.Trim().Split(' ', 2);
+        }
+
         public bool IsGuest()
         {
-            return true;
+            return signedIn() == null;
         }
 
         public long GetUserId()
         {
-            return 0;
+            return signedIn() == null ? 0 : long.Parse(signedIn()[0]);
         }
 
         public string GetUsername()
         {
-            return "Guest";
+            string[] user = signedIn();
+            return user == null ? "Guest" : user.Length > 1 ? user[1] : user[0];
         }
 
         public string GetGameAuthToken()
@@ -125,8 +140,10 @@ public class KongregateAPI
             return false;
         }
 
+        /// <summary>The guild chat's token: logged, not kept.</summary>
         public void SetCharacterToken(string characterToken)
         {
+            UnityEngine.Debug.Log("Kongregate: character token set");
         }
     }
 
@@ -209,9 +226,12 @@ public class KongregateAPI
 
     public class MobileAPI
     {
+        /// <summary>The guild chat needs the player's character token: the game is asked for it on the next frame.</summary>
         public void OpenKongregateWindow(string target = null)
         {
             UnityEngine.Debug.Log("Kongregate: open window " + (target ?? "home"));
+            if (target == "guild_chat")
+                StandInLoop.Later(() => _api.send("KONG_API_EVENT_CHARACTER_TOKEN_REQUEST"));
         }
 
         public void ButtonHide()

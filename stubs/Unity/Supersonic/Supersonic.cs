@@ -1,7 +1,8 @@
 // Stand-in for the Supersonic (ironSource) ads SDK's Unity plugin (global namespace: Supersonic,
 // SupersonicEvents, SupersonicPlacement). No ad network is reached: once initialised, a rewarded
-// video is always available, "plays" at once and is reported watched, then closed; the offerwall
-// opens and closes without crediting anything.
+// video is always available, "plays" at once and is reported watched, then closed; on the offerwall
+// the player completes its one offer at once, which the network credits on the game's server (see
+// OfferwallCallback), then the wall closes.
 using System;
 
 public class Supersonic
@@ -9,6 +10,17 @@ public class Supersonic
     private static readonly Supersonic s_agent = new Supersonic();
 
     private bool _rewardedVideoReady;
+    private string _offerwallUserId;
+
+    /// <summary>What the offerwall's one offer is worth, in gems.</summary>
+    private const int OfferGems = 10;
+
+    /// <summary>
+    /// The network's server-to-server callback that credits a completed offer to the game's server, here a plain
+    /// call: whoever runs the game-server stand-in (the player, the tests) sets it to credit the gems there. It gets
+    /// the user id given to initOfferwall and the offer's gems.
+    /// </summary>
+    public static Action<string, int> OfferwallCallback;
 
     /// <summary>The SDK's single agent.</summary>
     public static Supersonic Agent
@@ -44,11 +56,13 @@ public class Supersonic
 
     public void initOfferwall(string appKey, string userId)
     {
+        _offerwallUserId = userId;
     }
 
-    /// <summary>Opens and closes at once; nothing is credited.</summary>
+    /// <summary>The player completes the wall's offer at once: the network credits it to the game's server, then the wall closes.</summary>
     public void showOfferwall()
     {
+        OfferwallCallback?.Invoke(_offerwallUserId, OfferGems);
         SupersonicEvents.RaiseOfferwallClosed();
     }
 }
