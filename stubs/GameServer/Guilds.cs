@@ -214,8 +214,8 @@ namespace GameServer
         JArray SiegeHistory(JObject guild)
         {
             var history = new JArray();
-            long battle = (long?)guild?["siege_battle_time"] ?? long.MaxValue;
-            if (guild != null && (int?)guild["siege_joined"] == 1 && Now >= battle + 3600)
+            long? battle = (long?)guild?["siege_battle_time"];
+            if (battle != null && (int?)guild["siege_joined"] == 1 && Now >= battle + 3600)
             {
                 JToken status = _game["guild_siege_status"];
                 int points = (guild["fights"] ?? new JArray()).Where(f => (string)f["kind"] == "siege").Sum(f => (int)f["points"]);
@@ -223,7 +223,7 @@ namespace GameServer
                 history.Add(new JObject
                 {
                     ["event_id"] = _game["events"].First(e => (int)e["type"] == 9)["id"],
-                    ["date"] = DateTimeOffset.FromUnixTimeSeconds(battle).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
+                    ["date"] = DateTimeOffset.FromUnixTimeSeconds((long)battle).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
                     ["is_win"] = won ? 1 : 0, ["points"] = points, ["end_rank"] = won ? 1 : 2,
                     ["enemy_faction_id"] = status["enemy_faction_id"], ["enemy_faction_name"] = status["enemy_faction_name"],
                     ["enemy_faction_icon"] = status["enemy_faction_icon"], ["enemy_points"] = status["enemy_points"], ["enemy_end_rank"] = won ? 2 : 1

@@ -125,11 +125,7 @@ namespace GameServer
                 try { context = _listener.GetContext(); }
                 catch (Exception) { return; }
                 try { Answer(context); }
-                catch (Exception e)
-                {
-                    // Once stopped (the game quit), a request still open has nobody to answer.
-                    if (_listener.IsListening) Console.Error.WriteLine("GameServer: " + e);
-                }
+                catch (Exception e) { Console.Error.WriteLine("GameServer: " + e); }
             }
         }
 
@@ -168,11 +164,18 @@ namespace GameServer
 
         static void Reply(HttpListenerContext context, string contentType, byte[] bytes)
         {
-            context.Response.StatusCode = 200;
-            context.Response.ContentType = contentType;
-            context.Response.ContentLength64 = bytes.Length;
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            context.Response.Close();
+            try
+            {
+                context.Response.StatusCode = 200;
+                context.Response.ContentType = contentType;
+                context.Response.ContentLength64 = bytes.Length;
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Response.Close();
+            }
+            catch (Exception e) when (e is HttpListenerException || e is InvalidOperationException || e is ObjectDisposedException)
+            {
+                // The caller is gone (the game quit with the request still open) or the server has stopped: nobody to answer.
+            }
         }
 
         static void AddFields(JObject into, NameValueCollection fields)

@@ -1,9 +1,9 @@
 // Stand-in for the Unity player running the built game: starts the game-server stand-in on the URL in
 // Resources/AppInfo.json, loads the first scene "BootLoader" from the scene table and runs frames until
 // Application.Quit. Typed lines are the touches: "NAME METHOD" sends METHOD to the active GameObject
-// named NAME (as a tk2d button wired in the scene does), "drag NAME > TARGET" drags the touchable item NAME
-// over TARGET and lets go, "back" is the device's back key, "pause" and
-// "resume" send the app to the background and back, "quit" quits.
+// named NAME (as a tk2d button wired in the scene does; on a text field it focuses the field for "type"),
+// "drag NAME > TARGET" drags the touchable item NAME over TARGET and lets go, "back" is the device's back
+// key, "pause" and "resume" send the app to the background and back, "quit" quits.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -65,9 +65,10 @@ namespace Player
             }
             if (line.StartsWith("type "))
             {
-                // The device keyboard: the text goes into the newest text field on screen.
+                // The device keyboard: the text goes into the text field last touched, else the newest on screen.
                 tk2dUITextInput[] fields = UnityEngine.Object.FindObjectsOfType<tk2dUITextInput>();
-                if (fields.Length > 0) fields[fields.Length - 1].Text = line.Substring(5);
+                if (_focused != null && Array.IndexOf(fields, _focused) >= 0) _focused.Text = line.Substring(5);
+                else if (fields.Length > 0) fields[fields.Length - 1].Text = line.Substring(5);
                 return;
             }
             if (line.StartsWith("drag ") && line.Contains(" > "))
@@ -84,8 +85,14 @@ namespace Player
                 Console.WriteLine("Unknown command: " + line + " (NAME METHOD, drag NAME > TARGET, type TEXT, back, pause, resume, quit)");
                 return;
             }
-            EngineLoop.SendMessageToActive(line.Substring(0, space).Trim(), line.Substring(space + 1));
+            // A touch on a text field (any METHOD) focuses it for the keyboard.
+            GameObject touched = EngineLoop.FindActive(line.Substring(0, space).Trim());
+            tk2dUITextInput[] field = touched?.GetComponents<tk2dUITextInput>();
+            if (field?.Length > 0) _focused = field[0];
+            else touched?.SendMessage(line.Substring(space + 1));
         }
+
+        private static tk2dUITextInput _focused;
 
         /// <summary>The server URL the AppInfo asset gives for its build configuration.</summary>
         public static string ServerUrl()
