@@ -164,11 +164,18 @@ namespace GameServer
 
         static void Reply(HttpListenerContext context, string contentType, byte[] bytes)
         {
-            context.Response.StatusCode = 200;
-            context.Response.ContentType = contentType;
-            context.Response.ContentLength64 = bytes.Length;
-            context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            context.Response.Close();
+            try
+            {
+                context.Response.StatusCode = 200;
+                context.Response.ContentType = contentType;
+                context.Response.ContentLength64 = bytes.Length;
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Response.Close();
+            }
+            catch (Exception e) when (e is HttpListenerException || e is InvalidOperationException || e is ObjectDisposedException)
+            {
+                // The caller is gone (the game quit with the request still open) or the server has stopped: nobody to answer.
+            }
         }
 
         static void AddFields(JObject into, NameValueCollection fields)
@@ -219,7 +226,11 @@ namespace GameServer
             if (player != null && (string)player["password"] == call.Str("password")) call.Player = player;
 
             Action<Call> handler;
-            if (!_handlers.TryGetValue(call.Message, out handler)) return;
+            if (!_handlers.TryGetValue(call.Message, out handler))
+            {
+                call.Fail("Unknown message \"" + call.Message + "\".");
+                return;
+            }
             if (call.Player == null && !Open.Contains(call.Message))
             {
                 call.Fail("Invalid credentials");
