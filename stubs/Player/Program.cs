@@ -2,9 +2,9 @@
 // Resources/AppInfo.json, loads the first scene "BootLoader" from the scene table and runs frames until
 // Application.Quit. Typed lines are the touches: "NAME METHOD" sends METHOD to the active GameObject
 // named NAME (as a tk2d button wired in the scene does; "NAME#2" the second so named), "drag NAME > TARGET"
-// drags the touchable item NAME
-// over TARGET and lets go, "back" is the device's back key, "pause" and
-// "resume" send the app to the background and back, "quit" quits.
+// drags the touchable item NAME over TARGET and lets go, "type TEXT" types into the field last tapped (else
+// the newest), "back" is the device's back key, "pause" and "resume" send the app to the background and
+// back, "quit" quits.
 using System;
 using System.Collections.Concurrent;
 using System.IO;

@@ -80,6 +80,21 @@ namespace Havoc.Tests
         }
 
         [Fact]
+        public void A_challenge_info_lists_its_rankings()
+        {
+            try
+            {
+                OpenChallenges().Single(e => e.model.EventID == Challenge).OnTap();
+                EventInfoPopup info = game.Shown<EventInfoPopup>();
+                info.SelectTab(EventInfoPopup.PopupTabs.Rankings);
+                Assert.True(game.Run(() => !info.RankingsLoading.activeSelf, 10), "no rankings");
+                Assert.True(info.RankingsPanel.activeSelf);
+                Assert.NotEmpty(info.RankingsContainer.GetComponentsInChildren<LeaderboardEntryView>());
+            }
+            finally { game.Home(); }
+        }
+
+        [Fact]
         public void Without_challenge_energy_the_fight_offers_the_refill_which_restores_it_for_gems()
         {
             Edit(p => ((JObject)p["events"])[Challenge.ToString()]["energy"] = 0);
