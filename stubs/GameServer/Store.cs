@@ -44,10 +44,10 @@ namespace GameServer
                 if (option == null) { c.Fail("Unknown choice."); return; }
                 choice.Remove();
                 JToken item = option["item"];
-                c.Answer["rewards"] = Grant(c, new JObject
-                {
-                    ["item"] = item is JArray ? item : item == null ? new JArray() : new JArray(item), ["card"] = option["give_card"] ?? new JArray()
-                });
+                JArray items = item is JArray list ? list : item == null ? new JArray() : new JArray(item);
+                foreach (JToken fragments in option["give_mythic_fragment"] ?? new JArray())
+                    items.Add(new JObject { ["id"] = (int)fragments["fragment_id"], ["quantity"] = fragments["quantity"] });
+                c.Answer["rewards"] = Grant(c, new JObject { ["item"] = items, ["card"] = option["give_card"] ?? new JArray() });
                 Send(c, "active_choices", "user_items", "user_units");
             };
             _handlers["slotMachinePull"] = c =>
@@ -179,13 +179,15 @@ namespace GameServer
             user["stamina"] = (int)user["stamina"] + number * ((int?)data["stamina_refill"] ?? 0);
             foreach (JToken give in data["give_card"] ?? new JArray())
                 for (int i = 0; i < number; i++) ((JArray)reward["card"]).Add(new JObject { ["id"] = RandomCard((int)give["rarity"]) });
-            // An item of choices (item_data "choice") offers one card of each option's rarity; confirmUserChoice gives the one picked.
+            // An item of choices (item_data "choice") offers each option: a card drawn at each give_card rarity and the
+            // mythic fragments of its give_mythic_fragment; confirmUserChoice gives the one picked.
             for (int i = 0; i < number && data["choice"] is JArray choice; i++)
                 ((JArray)c.Player["active_choices"]).Add(new JObject
                 {
                     ["user_id"] = user["user_id"], ["type"] = id, ["options"] = new JArray(choice.Select((o, at) => new JObject
                     {
-                        ["id"] = at + 1, ["give_card"] = new JArray(new JObject { ["id"] = RandomCard((int)o["give_card"][0]["rarity"]) })
+                        ["id"] = at + 1, ["give_mythic_fragment"] = o["give_mythic_fragment"]?.DeepClone() ?? new JArray(),
+                        ["give_card"] = new JArray((o["give_card"] ?? new JArray()).Select(g => new JObject { ["id"] = RandomCard((int)g["rarity"]) }))
                     }))
                 });
             c.Answer["rewards"] = Grant(c, reward);
