@@ -49,6 +49,17 @@ namespace Havoc.Tests
         }
 
         [Fact]
+        public void A_quests_Go_link_opens_the_screen_of_what_it_counts()
+        {
+            // Veteran counts missions won: its link opens the campaign map.
+            game.GoTo(TScreen.Home);
+            Object.FindObjectOfType<HomeSceneController>().ShowQuestsPopup();
+            game.Shown<QuestsPopup>().HandleQuestAction(2);
+            Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "MapScreen", 20), "the link stayed on " + SceneManager.GetActiveScene().name);
+            game.Home();
+        }
+
+        [Fact]
         public void The_kong_panel_asks_the_age_first_and_the_answer_is_stored()
         {
             HomeSceneController home = Home();
