@@ -8,7 +8,7 @@ namespace Havoc.Tests
 {
     /// <summary>
     /// The card popups reached from other jobs: the cards an item can give (CardListPopup) with one
-    /// previewed at max fusion (MaxFusionPreviewPopup).
+    /// previewed at max fusion (MaxFusionPreviewPopup); the card archive's cards and their info.
     /// </summary>
     [Collection("Game")]
     public class CardMoreTests
@@ -51,6 +51,28 @@ namespace Havoc.Tests
             list.Hide();
             Assert.True(game.Run(() => list == null || list.State == Popup.TState.Hidden));
             items.Hide();
+            game.Home();
+        }
+
+        [Fact]
+        public void The_archive_shows_every_card_face_up_or_down_and_a_tapped_one_shows_its_info()
+        {
+            game.GoTo(TScreen.EditDeck);
+            Object.FindObjectOfType<EditDeckSceneController>().ShowCardArchive();
+            CardArchivePopup archive = game.Shown<CardArchivePopup>();
+            archive.OnTabChange();
+            int cards = Managers.Card.GetAttainableCards().Count;
+            List<CardViewFull> shown = null;
+            Assert.True(game.Run(() => (shown = archive.CardsContainer.GetComponentsInChildren<CardViewFull>().ToList()).Count == cards));
+            Assert.True(archive.CardsScroller.ContentLength > 0);
+
+            CardViewFull card = shown.First(v => v.transform.localEulerAngles == Vector3.zero);
+            card.GetComponent<tk2dUIItem>().SimulateClick();
+            CardInfoPopup info = game.Shown<CardInfoPopup>();
+            Assert.Equal(card.cardID, info.Card.cardID);
+            info.Hide();
+            Assert.True(game.Run(() => archive.State == Popup.TState.Visible && info.State == Popup.TState.Hidden));
+            archive.Hide();
             game.Home();
         }
     }
