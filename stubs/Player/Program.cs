@@ -4,8 +4,6 @@
 // named NAME (as a tk2d button wired in the scene does), "drag NAME > TARGET" drags the touchable item NAME
 // over TARGET and lets go, "back" is the device's back key, "pause" and
 // "resume" send the app to the background and back, "quit" quits.
-// A finger touches where the object lies: "tap NAME" taps there, a drag presses there and moves over some
-// frames; a card that a scroller shows ("SCROLLER Card N") is touched through the scroller's item.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -83,7 +81,7 @@ namespace Player
             }
             if (line.StartsWith("tap "))
             {
-                // A finger taps NAME where it lies.
+                // A finger taps NAME where it lies ("SCROLLER Card N", a card a scroller shows, through the scroller).
                 GameObject at = EngineLoop.FindActive(line.Substring(4).Trim());
                 Touched(at)?.SimulateClick(tk2dUIItem.ScreenPoint(at.transform.position));
                 return;
