@@ -8,6 +8,8 @@
 //   each half, as Resources/Prefabs/Popups/CardArchivePopup.json declares) line up across its scrollers'
 //   containers (horizontal sizers), which start at the left of the visible area, a screen's width of the
 //   popup; its card info popup (that file too) stacks over it, as the archive destroys it when hidden;
+// - the upper tabs (buttons "Deck" and "Recycle") and the lower tabs ("Inventory" and "Mythics"): a tap on
+//   a tab selects it and sends the controller OnUpperTabChange or OnLowerTabChange;
 // - the deck picker's add-deck button prefab: a layout with a button and no DeckEntry (DeckSelectPopup
 //   tells the deck entries from it that way), so a plain object rather than a blank placeholder, which
 //   would make a DeckEntry when asked for one;
@@ -29,6 +31,8 @@ namespace Player
             foreach (string scroller in new[] { "LibraryScroller", "MythicsScroller" })
                 LayScroller(controller.GetType().GetField(scroller).GetValue(controller) as Component, controller.transform, new Vector3(0f, -2.6f, 0f));
             LayArchive(controller.GetType().GetField("CardArchivePopupPrefab").GetValue(controller) as GameObject);
+            Tabs(controller, "UpperTabs", "OnUpperTabChange", "Deck", "Recycle");
+            Tabs(controller, "LowerTabs", "OnLowerTabChange", "Inventory", "Mythics");
 
             foreach (string scroller in new[] { "DeckScroller", "LibraryScroller", "MythicsScroller" })
             {
@@ -51,6 +55,25 @@ namespace Player
             button.AddComponent<tk2dUIItem>();
             button.SetActive(false);
             popupType.GetField("AddDeckButtonPrefab").SetValue(popup, button);
+        }
+
+        /// <summary>Gives the controller's tab group its buttons, each tapped through its tk2dUIItem.</summary>
+        private static void Tabs(Component controller, string field, string message, params string[] names)
+        {
+            var group = (tk2dUIToggleButtonGroup)controller.GetType().GetField(field).GetValue(controller);
+            var buttons = new tk2dUIToggleButton[names.Length];
+            for (int i = 0; i < names.Length; i++)
+            {
+                GameObject button = EngineLoop.NewPlaceholder(names[i]);
+                button.transform.SetParent(group.transform, false);
+                tk2dUIToggleButton toggle = buttons[i] = button.AddComponent<tk2dUIToggleButton>();
+                button.AddComponent<tk2dUIItem>().OnClick += () =>
+                {
+                    group.SelectedToggleButton = toggle;
+                    controller.SendMessage(message);
+                };
+            }
+            group.AddNewToggleButtons(buttons);
         }
 
         /// <summary>The card archive popup's visible area, its horizontal containers and its column's card slots.</summary>
