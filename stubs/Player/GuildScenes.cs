@@ -124,7 +124,7 @@ namespace Player
                 var islandObject = EngineLoop.NewPlaceholder(name + " " + (i + 1));
                 islandObject.transform.SetParent(controller.transform, false);
                 islandObject.AddComponent<Animator>();
-                islandObject.AddComponent<tk2dUIItem>();
+                islandObject.AddComponent<tk2dUIItem>().OnClickUIItem += item => controller.GetType().GetMethod("OnIslandClick").Invoke(controller, new object[] { item });
                 Component island = islandObject.AddComponent(islandType);
                 EngineLoop.FillPlaceholders(island);
                 islands.SetValue(island, i);
