@@ -1051,6 +1051,11 @@ public class HomeSceneController : MonoBehaviour
         Managers.Achievement.ShowQuestsPopup(0);
     }
 
+    public void ShowMailboxPopup()
+    {
+        Managers.Popup.Load<MailboxPopup>().Init().Show();
+    }
+
     public void ShowItemsPopup()
     {
         // The popup is re-initialized with -1 on every show.

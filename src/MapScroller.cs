@@ -138,7 +138,7 @@ public class MapScroller : MonoBehaviour {
 					// Mastery is the service level minus one. Locked missions count as 0.
 					node.Mastery = (missionData == null) ? 0 : (missionData.Level - 1);
 					// The just-unlocked node is drawn locked here; UnlockRoutine animates it open.
-					if (node.MissionID == Managers.Mission.UnlockedMissionID) {
+					if (node.gameObject.activeSelf && node.MissionID == Managers.Mission.UnlockedMissionID) {
 						node.IsLocked = true;
 						_unlockedNode = node;
 						if (node.IsFirstMissionInCampaign) {
@@ -147,7 +147,7 @@ public class MapScroller : MonoBehaviour {
 						}
 					}
 					
-					if (node.MissionID == Managers.Mission.IncreasedMissionMastery) {
+					if (node.gameObject.activeSelf && node.MissionID == Managers.Mission.IncreasedMissionMastery) {
 						// Only mastery 3, 6, 9 and 12 have a tier animation. The node is set to
 						// its look before the change, and UnlockRoutine's switch must keep the
 						// same values.

@@ -39,6 +39,7 @@ public class ResumeBattlePopup : Popup
 
 	public void OnAction() {
 		Managers.Combat.ParsePreviousBattleData();
+		Managers.Mission.LastMissionID = Managers.Combat.PrevBattleData.MissionID;
 		Managers.Screen.NavigateTo(TScreen.Combat);
 		Hide();
 	}

@@ -214,6 +214,8 @@ public class Startup : MonoBehaviour {
         }
         else {
             Managers m = managerObject.GetComponent<Managers>();
+            // Popups go first, so that no queued show or timed hide runs on the torn-down managers.
+            Managers.Popup.unloadAllPopups();
             m.DestroyAllManagers();
         }
 

@@ -120,9 +120,8 @@ namespace Havoc.Tests
         {
             game.Edit(p => ((JArray)p["mail_messages"]).Add(JObject.Parse(
                 "{\"mail_id\":9,\"type\":1,\"user_id\":0,\"timestamp\":5,\"status\":0,\"subject\":\"Gift\",\"message\":\"For you.\",\"icon_type\":1,\"link\":\"\",\"reward\":{\"gold\":120}}")));
-            MailboxPopup popup = Managers.Popup.Load<MailboxPopup>();
-            popup.Init();
-            popup.Show();
+            HomeScreen.ShowMailboxPopup();
+            MailboxPopup popup = game.Shown<MailboxPopup>();
             ServiceMailData mail = null;
             Assert.True(game.Run(() => (mail = Managers.Mailbox.GetMail(9, 1)) != null));
             Assert.True(Managers.Mailbox.HasNewMail || Managers.Mailbox.GetMail(9, 1).Status == ServiceMailData.STATUS_UNREAD);
