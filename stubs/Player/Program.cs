@@ -22,7 +22,7 @@ namespace Player
             GameServer.StandInServer server = GameServer.StandInServer.Start(ServerUrl());
             // The offerwall's network credits completed offers on the game's server.
             Supersonic.OfferwallCallback = server.CreditOfferwall;
-            Console.WriteLine("Havoc player. Type: NAME METHOD (touch), drag NAME > TARGET, type TEXT, back, pause, resume, quit.");
+            Console.WriteLine("Havoc player. Type: NAME METHOD (touch), tap NAME, drag NAME > TARGET, type TEXT, back, pause, resume, quit.");
 
             var lines = new ConcurrentQueue<string>();
             new Thread(() =>
@@ -93,7 +93,7 @@ namespace Player
             int space = line.LastIndexOf(' ');
             if (space <= 0)
             {
-                Console.WriteLine("Unknown command: " + line + " (NAME METHOD, drag NAME > TARGET, type TEXT, back, pause, resume, quit)");
+                Console.WriteLine("Unknown command: " + line + " (NAME METHOD, tap NAME, drag NAME > TARGET, type TEXT, back, pause, resume, quit)");
                 return;
             }
             EngineLoop.SendMessageToActive(line.Substring(0, space).Trim(), line.Substring(space + 1));
