@@ -52,14 +52,22 @@ namespace Havoc.Tests
             game.GoTo(TScreen.EditDeck);
             var screen = Object.FindObjectOfType<EditDeckSceneController>();
 
-            screen.ClearDeck();
-            game.Shown<CallToActionPopup>().OnAction();
-            Assert.True(game.Run(() => screen.DeckScroller.UnfilteredCount == 0 && !Managers.Popup.popupIsOpen));
-            Assert.Empty(Managers.Deck.CurrentDeckCards);
-            Assert.Equal(before.Count, screen.LibraryScroller.GetAllCardsData().Count(c => before.Contains(c.UnitIndex.RawValue)));
+            // An empty deck may be left only where there is no minimum deck size.
+            PropertyInfo min = typeof(DeckManager).GetProperty("MinDeckCards");
+            int oldMin = Managers.Deck.MinDeckCards;
+            min.SetValue(Managers.Deck, 0);
+            try
+            {
+                screen.ClearDeck();
+                game.Shown<CallToActionPopup>().OnAction();
+                Assert.True(game.Run(() => screen.DeckScroller.UnfilteredCount == 0 && !Managers.Popup.popupIsOpen));
+                Assert.Empty(Managers.Deck.CurrentDeckCards);
+                Assert.Equal(before.Count, screen.LibraryScroller.GetAllCardsData().Count(c => before.Contains(c.UnitIndex.RawValue)));
 
-            screen.GoBack();
-            Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "HomeScreen", 20));
+                screen.GoBack();
+                Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "HomeScreen", 20));
+            }
+            finally { min.SetValue(Managers.Deck, oldMin); }
             Assert.Empty(StoredDeck(deckId)["units"]);
 
             Restore(before);
