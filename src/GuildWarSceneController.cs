@@ -142,7 +142,8 @@ public class GuildWarSceneController : MonoBehaviour
         Messenger.RemoveListener("SCREEN_TRANSITION_OUT", new Callback(this.ScreenTransitionOut));
         Messenger.RemoveListener("SCREEN_INITIALIZED", new Callback(this.OnScreenInitialized));
         Messenger.RemoveListener("SCREEN_LOADED", new Callback(this.OnScreenLoaded));
-        if (Managers.GuildWar.CurrentGuildWar != null)
+        // A restart has cleared the managers before the scene unloads; the listener goes then too.
+        if (Managers.GuildWar == null || Managers.GuildWar.CurrentGuildWar != null)
         {
             Messenger.RemoveListener("UPDATE_GUILD_WAR_STATUS", new Callback(this.OnUpdateGuildWarStatus));
         }

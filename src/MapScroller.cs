@@ -293,7 +293,7 @@ public class MapScroller : MonoBehaviour {
 			// the scroll to the new campaign, then its unlock tween, and only then the node's
 			// path-in and unlock.
 			if (_unlockedCampaign) {	//Unlocking a new campaign
-				MapNodeView previousNode = CurrentCampaignView.Nodes[CurrentCampaignView.Nodes.Length-1];
+				MapNodeView previousNode = System.Array.FindLast(CurrentCampaignView.Nodes, x => x.gameObject.activeSelf);
 				yield return StartCoroutine (previousNode.ShowOutPathRoutine());
 				int index = Campaigns.FindIndex(x=>x.ID == _unlockedCampaign.CampaignID);
 				var tween = _unlockedCampaign.UnlockTween();

@@ -240,7 +240,9 @@ public class PvPSceneController : MonoBehaviour
         Messenger.RemoveListener("TUTORIAL_DEACTIVATED", EndTutorial);
         Messenger<TutorialAction>.RemoveListener("TUTORIAL_ACTION", OnTutorialAction);
 
-        Managers.Arena.PvpDataUpdated -= OnPvpDataUpdated;
+        // A restart has cleared the managers before the scene unloads.
+        if (Managers.Arena != null)
+            Managers.Arena.PvpDataUpdated -= OnPvpDataUpdated;
     }
 
     private void OnPvpDataUpdated(PlayerPvpData data)
