@@ -62,7 +62,7 @@ namespace Player
             popupType.GetField("AddDeckButtonPrefab").SetValue(popup, button);
         }
 
-        /// <summary>Gives the controller's tab group its buttons, each tapped through its tk2dUIItem.</summary>
+        /// <summary>Gives the controller's tab group its buttons, each tapped through its tk2dUIItem; a tap that selects another sends the message.</summary>
         private static void Tabs(Component controller, string field, string message, params string[] names)
         {
             var group = (tk2dUIToggleButtonGroup)controller.GetType().GetField(field).GetValue(controller);
@@ -71,14 +71,12 @@ namespace Player
             {
                 GameObject button = EngineLoop.NewPlaceholder(names[i]);
                 button.transform.SetParent(group.transform, false);
-                tk2dUIToggleButton toggle = buttons[i] = button.AddComponent<tk2dUIToggleButton>();
-                button.AddComponent<tk2dUIItem>().OnClick += () =>
-                {
-                    group.SelectedToggleButton = toggle;
-                    controller.SendMessage(message);
-                };
+                button.AddComponent<tk2dUIItem>();
+                buttons[i] = button.AddComponent<tk2dUIToggleButton>();
             }
             group.AddNewToggleButtons(buttons);
+            group.sendMessageTarget = controller.gameObject;
+            group.SendMessageOnChangeMethodName = message;
         }
 
         /// <summary>The card archive popup's visible area, its horizontal containers and its column's card slots.</summary>
