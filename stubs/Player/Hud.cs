@@ -45,7 +45,9 @@ namespace Player
                 var button = EngineLoop.NewPlaceholder(name);
                 button.transform.SetParent(frame.transform, false);
                 tk2dUIItem item = button.AddComponent<tk2dUIItem>();
-                if (name == "Mailbox Button") item.OnClick += () => controller.SendMessage("ShowMailboxPopup");
+                if (name != "Mailbox Button") continue;
+                item.sendMessageTarget = controller.gameObject;
+                item.SendMessageOnClickMethodName = "ShowMailboxPopup";
             }
         }
     }
