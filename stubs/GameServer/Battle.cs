@@ -194,7 +194,9 @@ namespace GameServer
             if (battle == null) { c.Fail("No battle."); return; }
             int uid = c.Str("skip") == "True" || c.Str("skip") == "true" ? 0 : c.Int("card_uid");
             c.Answer["battle_data"] = BattleData(c, battle, PlayTurn(c, battle, uid));
-            Send(c, "user_data", "user_units", "user_items");
+            // Only a battle's end changes the player; a play's answer carries no flags that a setting sent at the same
+            // time would find overwritten.
+            if (battle["winner"] != null) Send(c, "user_data", "user_units", "user_items");
         }
 
         /// <summary>The player's turn (play uid, 0 to skip), the opponent's turn and the player's next draw, until a leader falls.</summary>

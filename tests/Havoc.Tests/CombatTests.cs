@@ -151,15 +151,21 @@ namespace Havoc.Tests
             Assert.True(WaitForTurn(game));
             BoardView view = Object.FindObjectOfType<BoardView>();
             Board.toggleBattleSpeed();
-            Assert.True(game.Run(() => (int?)game.Stored["user_data"]["flags"]["speed"] == 1, 10), "speed flag not stored");
+            // The speed button stays off until the flag's answer is in, as a player sees it.
+            Assert.True(game.Run(() => (int?)game.Stored["user_data"]["flags"]["speed"] == 1 && view.SpeedButton.enabled, 10), "speed flag not stored");
             Assert.Equal(1, Managers.Player.CombatSpeedSetting);
-            Managers.Player.CombatSpeedSetting = 4;
+            for (int speed = 2; speed <= 4; speed *= 2)
+            {
+                Board.toggleBattleSpeed();
+                Assert.True(game.Run(() => view.SpeedButton.enabled, 10));
+                Assert.Equal(speed, Managers.Player.CombatSpeedSetting);
+            }
             try
             {
                 Board.toggleAutoPilot(view.AutoPlayButton);
                 Assert.True(view.AutoPlayButton.IsOn);
                 Assert.True(game.Run(() => (int?)game.Stored["user_data"]["flags"]["autopilot"] == 1, 10), "autopilot flag not stored");
-                Assert.True(game.Run(() => Managers.Combat.CombatData.HasOutcome, 90), "the auto-pilot did not finish the battle");
+                Assert.True(game.Run(() => Managers.Combat.CombatData.HasOutcome, 90), "the auto-pilot did not finish the battle " + State());
                 Assert.True(Managers.Combat.CombatData.IsWinner);
             }
             finally
