@@ -107,7 +107,10 @@ namespace Player
         {
             if (at == null) return null;
             for (Transform t = at.transform; t != null; t = t.parent)
-                if (t.gameObject.GetComponents<tk2dUIItem>().Length > 0) return t.gameObject.GetComponents<tk2dUIItem>()[0];
+            {
+                tk2dUIItem[] items = t.gameObject.GetComponents<tk2dUIItem>();
+                if (items.Length > 0) return items[0];
+            }
             return at.GetComponent<tk2dUIItem>();
         }
 

@@ -121,7 +121,8 @@ public class KongregateAPI
 
         public long GetUserId()
         {
-            return signedIn() == null ? 0 : long.Parse(signedIn()[0]);
+            string[] user = signedIn();
+            return user == null ? 0 : long.Parse(user[0]);
         }
 
         public string GetUsername()

@@ -13,7 +13,6 @@ public class tk2dUIItem : MonoBehaviour
 
     private tk2dUITouch _touch;
     private bool _isPressed;
-    private Vector2? _tapAt;
 
     public event Action OnDown;
     public event Action OnRelease;
@@ -35,18 +34,16 @@ public class tk2dUIItem : MonoBehaviour
         return Camera.main != null ? (Vector2)Camera.main.WorldToScreenPoint(world) : default(Vector2);
     }
 
-    /// <summary>A tap at the screen point (the finger's Touch position).</summary>
-    public void SimulateClick(Vector2 at)
-    {
-        _tapAt = at;
-        SimulateClick();
-    }
-
-    /// <summary>A tap: down, up, click and release, in tk2d's order, at the point given, else where the item lies.</summary>
+    /// <summary>A tap where the item lies.</summary>
     public void SimulateClick()
     {
-        _touch = new tk2dUITouch { position = _tapAt ?? ScreenPoint(transform.position) };
-        _tapAt = null;
+        SimulateClick(ScreenPoint(transform.position));
+    }
+
+    /// <summary>A tap at the screen point (the finger's Touch position): down, up, click and release, in tk2d's order.</summary>
+    public void SimulateClick(Vector2 at)
+    {
+        _touch = new tk2dUITouch { position = at };
         OnDown?.Invoke();
         OnDownUIItem?.Invoke(this);
         OnUpUIItem?.Invoke(this);
