@@ -95,6 +95,21 @@ namespace Havoc.Tests
         }
 
         [Fact]
+        public void The_hands_last_card_dragged_by_the_finger_to_the_left_slot_lands_there_and_is_played()
+        {
+            StartMission(1);
+            Assert.True(WaitForTurn(game));
+            var view = Object.FindObjectOfType<BoardView>();
+            CardView card = Object.FindObjectsOfType<CardView>().Where(c => c.GetComponent<tk2dUIDragItem>()?.enabled == true).OrderBy(c => c.transform.position.x).Last();
+            foreach (int step in card.GetComponent<tk2dUIItem>().SimulateDrag(tk2dUIItem.ScreenPoint(card.transform.position), tk2dUIItem.ScreenPoint(view.LeftCardSlot.transform.position)))
+                EngineLoop.Step();
+            view.PlayCard();
+            Assert.True(WaitForTurn(game));
+            Assert.Equal(card.cardUID, Managers.Combat.CombatData.Turns[0].Plays.Single().CardUID);
+            game.Home();
+        }
+
+        [Fact]
         public void A_win_that_leaves_no_energy_suggests_the_arena_on_the_map_and_the_suggestion_leads_there()
         {
             int energy = (int)game.Stored["user_data"]["energy"];

@@ -62,7 +62,9 @@ public class tk2dUIItem : MonoBehaviour
     /// step each frame (first up or down to the end's height, then across), then up and release at the end (no
     /// click). Touch holds the finger's position and last move, which tk2dUIManager's input update lets the
     /// game read each frame; the enabled drag items (tk2dUIDragItem) on the item or under it follow the
-    /// finger. Each step is one frame for the caller to run.
+    /// finger where it is, keeping the offset each had from it when pressed (or, enabled later, when first
+    /// moved), so a tween of the card since the press does not shift where it ends. Each step is one frame for
+    /// the caller to run.
     /// </summary>
     public System.Collections.Generic.IEnumerable<int> SimulateDrag(Vector2 from, Vector2 to)
     {
@@ -70,6 +72,9 @@ public class tk2dUIItem : MonoBehaviour
         _isPressed = true;
         OnDown?.Invoke();
         OnDownUIItem?.Invoke(this);
+        var offsets = new System.Collections.Generic.Dictionary<tk2dUIDragItem, Vector3>();
+        foreach (tk2dUIDragItem drag in GetComponentsInChildren<tk2dUIDragItem>())
+            if (drag.enabled) offsets[drag] = drag.transform.position - Camera.main.ScreenToWorldPoint(from);
         yield return 0;
         var corner = new Vector2(from.x, to.y);
         foreach (var leg in new[] { new[] { from, corner }, new[] { corner, to } })
@@ -80,9 +85,13 @@ public class tk2dUIItem : MonoBehaviour
                 Vector2 last = _touch.position;
                 _touch = new tk2dUITouch { position = (Vector3)leg[0] + ((Vector3)leg[1] - (Vector3)leg[0]) * ((float)i / DragFrames) };
                 _touch.deltaPosition = _touch.position - last;
-                Vector3 moved = Camera.main.ScreenToWorldPoint(_touch.position) - Camera.main.ScreenToWorldPoint(last);
+                Vector3 at = Camera.main.ScreenToWorldPoint(_touch.position);
                 foreach (tk2dUIDragItem drag in GetComponentsInChildren<tk2dUIDragItem>())
-                    if (drag.enabled) drag.transform.position += moved;
+                {
+                    if (!drag.enabled) continue;
+                    offsets.TryAdd(drag, drag.transform.position - Camera.main.ScreenToWorldPoint(last));
+                    drag.transform.position = new Vector3(at.x + offsets[drag].x, at.y + offsets[drag].y, drag.transform.position.z);
+                }
                 yield return i;
             }
         }
