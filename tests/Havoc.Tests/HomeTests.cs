@@ -187,6 +187,14 @@ namespace Havoc.Tests
             Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "HomeScreen" && AbstractManagers.IsReady, 60));
             Assert.Equal("Havoc a été mis à jour et va redémarrer.", LocalizationManager.GetTranslation("Messages/Server Refresh Message"));
 
+            // The next start: until the language bundle is merged again, the sources have English only.
+            typeof(LocalizationManager).GetField("_currentLanguage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            LocalizationManager.Sources[0].Import_CSV(string.Empty, "Key,Type,Desc,English");
+            Assert.Equal("English", LocalizationManager.CurrentLanguage);
+            Startup.RestartGame();
+            Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "BootLoader"));
+            Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "HomeScreen" && AbstractManagers.IsReady, 60));
+
             options = LanguageTab();
             Assert.Equal(1, options.LanguageGroup.SelectedIndex);
             options.LanguageGroup.SelectedIndex = 0;

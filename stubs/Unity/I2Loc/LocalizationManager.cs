@@ -1,7 +1,7 @@
 // Replacement (not a stand-in) for I2 Localization's LocalizationManager (namespace I2.Loc): the current language
 // and term lookup over the language sources. Sources starts with one source that has the language "English" and no
 // terms; the game merges its language bundle into it. As in I2, the chosen language is kept in PlayerPrefs
-// ("I2 Language") and restored on the next start when it is still available.
+// ("I2 Language") and restored on the next start once a source has it.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -20,11 +20,14 @@ namespace I2.Loc
         {
             get
             {
-                if (_currentLanguage == null)
+                // The saved language is taken up also when its texts come after the first read (the language bundle).
+                string saved = PlayerPrefs.GetString(LanguagePrefsKey, string.Empty);
+                if (saved != _currentLanguage && HasLanguage(saved))
+                    _currentLanguage = saved;
+                else if (_currentLanguage == null)
                 {
-                    string saved = PlayerPrefs.GetString(LanguagePrefsKey, string.Empty);
                     string system = Application.systemLanguage.ToString();
-                    _currentLanguage = HasLanguage(saved) ? saved : HasLanguage(system) ? system : firstLanguage();
+                    _currentLanguage = HasLanguage(system) ? system : firstLanguage();
                 }
                 return _currentLanguage;
             }
