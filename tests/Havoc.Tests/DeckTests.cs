@@ -163,6 +163,45 @@ namespace Havoc.Tests
             game.Home();
         }
 
+        /// <summary>
+        /// A player who did not skip the tutorials (flag 0) meets EditDeck's upgrade tutorials on the first visit: a tap
+        /// on the overlay starts an upgrade, another takes a free upgrade card; the next visit shows the deck picker's button.
+        /// </summary>
+        [Fact]
+        public void The_upgrade_tutorials_of_a_new_player_end_with_the_deck_picker_button_shown()
+        {
+            game.Edit(p => { p["user_data"]["flags"]["tutorial"] = 0; p["user_data"]["salvage"] = 100; });
+            foreach (int id in new[] { 500, 501, 550, 600, 640, 650, 660 }) PlayerPrefs.DeleteKey("TutorialComplete_" + id);
+            try
+            {
+                // The tutorial manager reads its data before the player manager reads the flag: the second answer counts.
+                game.Refresh();
+                game.Refresh();
+                Assert.True(game.Run(() => Managers.Screen.NavigateTo(TScreen.EditDeck, null, true), 20));
+                Assert.True(game.Run(() => Managers.Tutorial.IsVisible, 20), "the upgrade tutorial never started");
+                Assert.False(Object.FindObjectOfType<EditDeckSceneController>().SwapDeckButton.gameObject.activeSelf);
+                tk2dUIItem overlay = Object.FindObjectOfType<TutorialMessageView>().transform.parent.GetComponent<tk2dUIItem>();
+                game.Frames(0.5);
+                overlay.SimulateClick();
+                Assert.True(game.Run(() => Managers.Tutorial.IsTutorialComplete(500), 20), "the upgrade tutorial never ended");
+                game.Shown<CardReceivedPopup>();
+                overlay = Object.FindObjectOfType<TutorialMessageView>().transform.parent.GetComponent<tk2dUIItem>();
+                game.Frames(0.5);
+                overlay.SimulateClick();
+                Assert.True(game.Run(() => Managers.Tutorial.IsTutorialComplete(501) && Managers.Screen.TouchEnabled, 20), "the free card tutorial never ended");
+                Assert.Contains(game.Stored["user_units"].Values(), u => (int)u["unit_id"] == 100000);
+
+                game.GoTo(TScreen.EditDeck);
+                Assert.True(Object.FindObjectOfType<EditDeckSceneController>().SwapDeckButton.gameObject.activeSelf);
+            }
+            finally
+            {
+                game.Edit(p => p["user_data"]["flags"]["tutorial"] = 1);
+                game.Refresh();
+                game.Home();
+            }
+        }
+
         [Fact]
         public void Auto_deck_is_stored_and_hides_clearing_the_deck()
         {
