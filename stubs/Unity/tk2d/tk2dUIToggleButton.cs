@@ -1,10 +1,11 @@
 // Stand-in for 2D Toolkit's tk2dUIToggleButton and tk2dUIToggleButtonGroup (global namespace): a
 // toggle keeps its state and raises OnToggle when the state changes; a tap on the tk2dUIItem of its
 // object flips it (a toggle of a group only turns on) and sends SendMessageOnToggleMethodName with the
-// toggle to sendMessageTarget. A group keeps one of its buttons on, the one at SelectedIndex, and raises
-// OnChange when the selection is set; when a tap selects another button, it sends
-// SendMessageOnChangeMethodName with the group to sendMessageTarget. The targets are set by the scene's
-// wiring (properties, so that blank placeholders leave them unset and copies keep them).
+// toggle to sendMessageTarget. A group keeps one of its buttons on, the one at SelectedIndex (none at -1),
+// and raises OnChange when the selection is set; when SelectedIndex changes, set by the game or by a tap
+// on another button, it also sends SendMessageOnChangeMethodName with the group to sendMessageTarget.
+// The targets are set by the scene's wiring (properties, so that blank placeholders leave them unset and
+// copies keep them).
 using System;
 using UnityEngine;
 
@@ -77,6 +78,7 @@ public class tk2dUIToggleButtonGroup : MonoBehaviour
             {
                 selectedIndex = value;
                 SetToggleButtonUsingSelectedIndex();
+                if (sendMessageTarget != null && SendMessageOnChangeMethodName != "") sendMessageTarget.SendMessage(SendMessageOnChangeMethodName, this);
             }
         }
     }
@@ -145,9 +147,6 @@ public class tk2dUIToggleButtonGroup : MonoBehaviour
     private void ButtonToggle(tk2dUIToggleButton btn)
     {
         if (btn.IsOn && Array.IndexOf(toggleBtns, btn) != selectedIndex)
-        {
             SelectedIndex = Array.IndexOf(toggleBtns, btn);
-            if (sendMessageTarget != null && SendMessageOnChangeMethodName != "") sendMessageTarget.SendMessage(SendMessageOnChangeMethodName, this);
-        }
     }
 }
