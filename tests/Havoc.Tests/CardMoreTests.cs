@@ -58,9 +58,8 @@ namespace Havoc.Tests
         public void The_archive_shows_every_card_face_up_or_down_and_a_tapped_one_shows_its_info()
         {
             game.GoTo(TScreen.EditDeck);
-            Object.FindObjectOfType<EditDeckSceneController>().ShowCardArchive();
+            Object.FindObjectOfType<EditDeckSceneController>().SendMessage("ShowCardArchive");
             CardArchivePopup archive = game.Shown<CardArchivePopup>();
-            archive.OnTabChange();
             int cards = Managers.Card.GetAttainableCards().Count;
             List<CardViewFull> shown = null;
             Assert.True(game.Run(() => (shown = archive.CardsContainer.GetComponentsInChildren<CardViewFull>().ToList()).Count == cards));
