@@ -317,7 +317,6 @@ namespace Havoc.Tests
             EditDeckSceneController screen = OpenEditDeck();
             screen.ShowCardArchive();
             CardArchivePopup archive = game.Shown<CardArchivePopup>();
-            archive.OnTabChange();
             int cards = Managers.Card.GetAttainableCards().Count;
             Assert.True(game.Run(() => archive.CardsContainer.ItemCount == (cards + 1) / 2 && !archive.Loading.activeSelf), archive.CardsContainer.ItemCount + " columns for " + cards + " cards, loading " + archive.Loading.activeSelf);
             archive.Hide();
