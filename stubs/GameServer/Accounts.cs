@@ -184,6 +184,7 @@ namespace GameServer
             foreach (var block in Static) c.Answer[block.Key] = block.Value.DeepClone();
             foreach (var block in c.Player)
                 if (!PrivateKeys.Contains(block.Key)) c.Answer[block.Key] = block.Value.DeepClone();
+            c.Answer["user_hero_squad"] = Squad(c.Player);
             c.Answer["max_energy"] = UserData(c)["max_energy"];
             c.Answer["max_stamina"] = UserData(c)["max_stamina"];
             c.Answer["daily_bonus_reset_time"] = (Now / 86400 + 1) * 86400;

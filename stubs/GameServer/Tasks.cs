@@ -116,9 +116,9 @@ namespace GameServer
             _handlers["getHeroSquad"] = c =>
             {
                 JObject other = Players[c.Str("target_user_id")] as JObject ?? c.Player;
-                c.Answer["user_hero_squad"] = other["user_hero_squad"].DeepClone();
+                c.Answer["user_hero_squad"] = Squad(other);
                 c.Answer["max_hero_squad_slots"] = Static["config_data"]["max_hero_squad_slots"];
-                c.Answer["user_hero_squad_bonuses"] = SquadBonuses((JArray)other["user_hero_squad"]);
+                c.Answer["user_hero_squad_bonuses"] = SquadBonuses((JArray)c.Answer["user_hero_squad"]);
             };
             _handlers["setHeroSquad"] = c =>
             {
@@ -128,7 +128,7 @@ namespace GameServer
                 SquadChanged(c);
                 Send(c, "user_heroes");
             };
-            _handlers["getChallengeHeroSquadBonuses"] = c => c.Answer["challenge_hero_squad_bonuses"] = SquadBonuses((JArray)c.Player["user_hero_squad"]);
+            _handlers["getChallengeHeroSquadBonuses"] = c => c.Answer["challenge_hero_squad_bonuses"] = SquadBonuses(Squad(c.Player));
         }
 
         static JArray Tasks(Call c) { return (JArray)c.Player["user_tasks"]; }
@@ -229,12 +229,20 @@ namespace GameServer
             Send(c, "user_combos", "user_combo_mastery_stats", "user_tasks", "user_data");
         }
 
-        /// <summary>The squad (heroes with squad_id 1, as they are now) is sent with its bonuses.</summary>
+        /// <summary>The squad (as it is now) is sent with its bonuses.</summary>
         void SquadChanged(Call c)
         {
-            c.Player["user_hero_squad"] = new JArray(c.Player["user_heroes"].Where(h => (int?)h["squad_id"] == 1).Select(h => h.DeepClone()));
+            c.Player["user_hero_squad"] = Squad(c.Player);
             Send(c, "user_hero_squad");
             c.Answer["user_hero_squad_bonuses"] = SquadBonuses((JArray)c.Player["user_hero_squad"]);
+        }
+
+        /// <summary>The player's unlocked heroes (those setHeroSquad chose, squad_id 1, if any), within max_hero_squad_slots.</summary>
+        JArray Squad(JObject player)
+        {
+            var heroes = player["user_heroes"].Where(h => (int?)h["unlocked"] == 1).ToList();
+            if (heroes.Any(h => (int?)h["squad_id"] == 1)) heroes = heroes.Where(h => (int?)h["squad_id"] == 1).ToList();
+            return new JArray(heroes.Take((int)Static["config_data"]["max_hero_squad_slots"]).Select(h => h.DeepClone()));
         }
 
         /// <summary>The boosts each squad hero has reached by its training level, summed by type and id.</summary>

@@ -136,6 +136,31 @@ namespace Havoc.Tests
         }
 
         [Fact]
+        public void A_trained_leader_is_in_the_squad_unchosen_and_the_squad_info_lists_its_boosts_and_drop_bonus()
+        {
+            Reset(0);
+            game.Edit(p =>
+            {
+                foreach (JObject hero in p["user_heroes"]) hero.Remove("squad_id");
+                p["user_heroes"].Single(h => (int)h["hero_id"] == 1001)["training_level"] = 1;
+            });
+            HeroSquadSceneController squad = Open();
+            try
+            {
+                squad.ShowSquadBonusesPopup();
+                HeroSquadInfoPopup info = game.Shown<HeroSquadInfoPopup>();
+                Assert.True(game.Run(() => info.ItemDropBonusText.gameObject.activeSelf), "the drop bonus was never shown");
+                Assert.Equal("x1.1", info.ItemDropBonusText.text);
+                Assert.False(info.NoEntriesText.gameObject.activeSelf);
+                Assert.Contains(Managers.HeroTraining.Heroes, h => h.CardID == 1001 && h.TrainingLevel == 1);
+            }
+            finally
+            {
+                game.Home();
+            }
+        }
+
+        [Fact]
         public void Training_boosts_count_up_to_the_heros_training_level_and_costs_follow_the_level()
         {
             Assert.Empty(Managers.HeroTraining.GetBoostsForLevel(1001, 0));
