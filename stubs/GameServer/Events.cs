@@ -134,9 +134,15 @@ namespace GameServer
         void GetRankings(Call c)
         {
             string id = c.Str("ranking_id");
+            // Named by the event (the rumble's or the siege's for theirs); a current match's by the ranked guild.
+            JToken named = _game["events"].FirstOrDefault(e => id == "event_guild_war" ? (int)e["type"] == 8
+                : id == "event_guild_siege" ? (int)e["type"] == 9 : (int)e["id"] == c.Int("ranking_index"));
             var rows = new JArray();
             if ((id == "event_guild_war" || id == "event_guild_siege") && c.Int("ranking_index") < 2)
+            {
+                named = c.Int("ranking_index") == 1 ? Guilds["2"] : Guild(c);
                 rows = MemberRanks(c, c.Int("ranking_index") == 1, id == "event_guild_war" ? "war" : "siege");
+            }
             else if (id.StartsWith("event_guild"))
             {
                 foreach (JToken g in GuildList(g => true))
@@ -159,7 +165,7 @@ namespace GameServer
             for (int i = 0; i < sorted.Count; i++) sorted[i]["rank"] = i + 1;
             c.Answer["rankings"] = new JObject
             {
-                ["next_update_time"] = Now + 3600, ["name"] = id, ["note"] = "", ["data"] = new JArray(sorted)
+                ["next_update_time"] = Now + 3600, ["name"] = (string)named?["name"] ?? id, ["note"] = "", ["data"] = new JArray(sorted)
             };
         }
 

@@ -65,7 +65,7 @@ namespace Havoc.Tests
             war.ShowMatchRankings();
             var rankings = Await<GuildWarMatchRankingsPopup>(game);
             Assert.True(game.Run(() => !rankings.Loading.activeSelf));
-            Assert.Equal("event_guild_war", rankings.GuildNameText.text);
+            Assert.Equal("Iron Wolves", rankings.GuildNameText.text);
             Assert.Equal(Managers.Guild.Guild.MemberCount, Entries<LeaderboardEntryView>(rankings.MemberListContainer).Count());   // the guild's members
             rankings.Hide();
 
