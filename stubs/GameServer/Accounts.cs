@@ -181,6 +181,8 @@ namespace GameServer
         /// <summary>Everything the managers read: the static blocks, the player's blocks and the computed ones.</summary>
         void AllBlocks(Call c)
         {
+            // The day's first ad is viewed only on the day of daily_ad_day (days as in recordAdBoost and the login bonus).
+            UserData(c)["daily_ad_viewed"] = (long?)UserData(c)["daily_ad_day"] == Now / 86400;
             foreach (var block in Static) c.Answer[block.Key] = block.Value.DeepClone();
             foreach (var block in c.Player)
                 if (!PrivateKeys.Contains(block.Key)) c.Answer[block.Key] = block.Value.DeepClone();
