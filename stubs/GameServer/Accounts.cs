@@ -181,9 +181,12 @@ namespace GameServer
         /// <summary>Everything the managers read: the static blocks, the player's blocks and the computed ones.</summary>
         void AllBlocks(Call c)
         {
+            // The day's first ad is viewed only on the day of daily_ad_day (days as in recordAdBoost and the login bonus).
+            UserData(c)["daily_ad_viewed"] = (long?)UserData(c)["daily_ad_day"] == Now / 86400;
             foreach (var block in Static) c.Answer[block.Key] = block.Value.DeepClone();
             foreach (var block in c.Player)
                 if (!PrivateKeys.Contains(block.Key)) c.Answer[block.Key] = block.Value.DeepClone();
+            c.Answer["user_hero_squad"] = Squad(c.Player);
             c.Answer["max_energy"] = UserData(c)["max_energy"];
             c.Answer["max_stamina"] = UserData(c)["max_stamina"];
             c.Answer["daily_bonus_reset_time"] = (Now / 86400 + 1) * 86400;
