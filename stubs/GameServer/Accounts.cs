@@ -13,7 +13,7 @@ namespace GameServer
     {
         /// <summary>Player keys the server keeps to itself; every other key of a stored player is a client block.</summary>
         static readonly string[] PrivateKeys =
-            { "password", "battle", "missions", "events", "rival", "claimed_achievements", "faction_id", "siege_slot", "last_bonus_day", "next_unit_index", "step_boxes" };
+            { "password", "battle", "missions", "events", "rival", "claimed_achievements", "faction_id", "siege_slot", "last_bonus_day", "next_unit_index", "step_boxes", "discovered_card_ids" };
 
         JObject _game;      // data/game.json: "static" blocks sent as they are, plus the server's own tables
         JObject _newPlayer; // data/player.json: the starting player

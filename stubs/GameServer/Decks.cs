@@ -1,6 +1,7 @@
 // Stand-in for the game's server (not rebuilt): the player's cards, decks and heroes, done in the
 // plainest way each message's name and arguments say.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 
@@ -13,26 +14,31 @@ namespace GameServer
             _handlers["getUserUnits"] = c => Send(c, "user_units");
             _handlers["getAutoDeck"] = c => c.Answer["auto_deck"] = new JObject
             {
-                ["units"] = new JArray(Units(c).Properties().Take(10).Select(p => p.Value["unit_index"])),
+                ["units"] = new JArray(AutoDeck(c).Select(u => u["unit_index"])),
                 ["commander_index"] = ActiveDeck(c)["commander"]["hero_id"],
                 ["deck_id"] = UserData(c)["active_deck"]
             };
-            _handlers["getDiscoveredCards"] = c =>
-                c.Answer["discovered_cards"] = new JArray(Units(c).Properties().Select(p => (int)p.Value["unit_id"]).Distinct());
+            _handlers["getDiscoveredCards"] = c => c.Answer["discovered_cards"] = Discovered(c);
             _handlers["setDeckUnits"] = c => EditDeck(c, deck =>
             {
                 deck["units"] = new JArray(c.Ints("units").Where(i => Units(c)[i.ToString()] != null).Select(i => Units(c)[i.ToString()].DeepClone()));
                 if (Hero(c, c.Int("commander_index")) != null) deck["commander"] = Hero(c, c.Int("commander_index")).DeepClone();
-            });
+            }, "user_decks");
+            // The client shows a new name or leader before it asks, and keeps the deck's cards not yet saved.
             _handlers["setDeckName"] = c => EditDeck(c, deck => deck["name"] = c.Str("name"));
             _handlers["setDeckCommander"] = c => EditDeck(c, deck =>
             {
                 if (Hero(c, c.Int("commander_id")) == null) c.Fail("Unknown hero.");
                 else deck["commander"] = Hero(c, c.Int("commander_id")).DeepClone();
             });
-            _handlers["setAutoDeck"] = c => EditDeck(c, deck => deck["autodeck"] = c.Int("value"));
+            // Auto-deck on builds the deck from the player's cards, and the client takes it from the answer.
+            _handlers["setAutoDeck"] = c => EditDeck(c, deck =>
+            {
+                deck["autodeck"] = c.Int("value");
+                if (c.Int("value") == 1) deck["units"] = new JArray(AutoDeck(c).Select(u => u.DeepClone()));
+            }, c.Int("value") == 1 ? "user_decks" : "user_data");
             _handlers["setActiveDeck"] = c => EditDeck(c, deck => UserData(c)["active_deck"] = deck["deck_id"]);
-            _handlers["setDeckType"] = c => EditDeck(c, deck => c.Player["user_deck_types"][c.Str("deck_type")] = deck["deck_id"]);
+            _handlers["setDeckType"] = c => EditDeck(c, deck => c.Player["user_deck_types"][c.Str("deck_type")] = deck["deck_id"], "user_deck_types");
             _handlers["enableAdditionalDeck"] = c =>
             {
                 JArray decks = (JArray)c.Player["user_decks"];
@@ -53,10 +59,24 @@ namespace GameServer
                 var parts = c.Ints("components").Distinct().Select(i => Units(c)[i.ToString()]).ToList();
                 if (parts.Count != 2 || parts.Any(u => u == null || (int)u["unit_id"] != c.Int("fusion_id") || (int)u["level"] != (int)parts[0]["level"])
                     || (int)parts[0]["level"] > ((JArray)Card(c.Int("fusion_id"))["upgrade"]).Count) { c.Fail("Cannot fuse these cards."); return; }
+                var decks = c.Player["user_decks"].Where(d => d["units"].Any(u => parts.Any(p => (int)p["unit_index"] == (int)u["unit_index"]))).ToList();
                 parts.ForEach(u => Units(c).Remove((string)u["unit_index"]));
-                c.Answer["upgraded_unit_index"] = AddUnit(c, c.Int("fusion_id"), (int)parts[0]["level"] + 1)["unit_index"];
+                JObject fused = AddUnit(c, c.Int("fusion_id"), (int)parts[0]["level"] + 1);
+                c.Answer["upgraded_unit_index"] = fused["unit_index"];
+                // The fused card takes its parts' place in their deck, which is filled back to its minimum
+                // from the library, else with a free common card.
+                foreach (JToken deck in decks)
+                {
+                    var units = (JArray)deck["units"];
+                    units.Where(u => Units(c)[(string)u["unit_index"]] == null).ToList().ForEach(u => u.Remove());
+                    units.Add(fused.DeepClone());
+                    while (units.Count < (int)Static["config_data"]["min_deck_size"])
+                    {
+                        JToken spare = DeckCards(c).FirstOrDefault(u => units.All(d => (int)d["unit_index"] != (int)u["unit_index"]));
+                        units.Add((spare ?? AddUnit(c, (int)Static["card_data"].Values().First(card => (int)card["rarity"] == 1 && (int)card["commander"] == 0 && (int)card["set"] != 9000)["id"], 1)).DeepClone());
+                    }
+                }
                 UnitsChanged(c);
-                c.Answer.Remove("user_decks"); // the client puts the fused card in the deck itself and saves it
             };
             _handlers["craftMythicCard"] = c =>
             {
@@ -86,6 +106,25 @@ namespace GameServer
 
         static JObject Units(Call c) { return (JObject)c.Player["user_units"]; }
 
+        /// <summary>The player's cards that a deck can hold (upgrade boosts, card set 9000, cannot).</summary>
+        IEnumerable<JToken> DeckCards(Call c) { return Units(c).Values().Where(u => (int)Card((int)u["unit_id"])["set"] != 9000); }
+
+        /// <summary>An auto deck: the player's strongest cards (by rarity, then level), as many as a deck holds.</summary>
+        JToken[] AutoDeck(Call c)
+        {
+            return DeckCards(c).OrderByDescending(u => (int)Card((int)u["unit_id"])["rarity"]).ThenByDescending(u => (int)u["level"])
+                .Take((int)Static["config_data"]["max_deck_size"]).ToArray();
+        }
+
+        /// <summary>The card ids the player has owned: a card once owned stays discovered.</summary>
+        static JArray Discovered(Call c)
+        {
+            var ids = new JArray((c.Player["discovered_card_ids"] ?? new JArray()).Select(i => (int)i)
+                .Union(Units(c).Values().Select(u => (int)u["unit_id"])));
+            c.Player["discovered_card_ids"] = ids;
+            return (JArray)ids.DeepClone();
+        }
+
         static JObject ActiveDeck(Call c)
         {
             return (JObject)c.Player["user_decks"].First(d => (int)d["deck_id"] == (int)UserData(c)["active_deck"]);
@@ -104,6 +143,7 @@ namespace GameServer
             c.Player["next_unit_index"] = index + 1;
             var unit = new JObject { ["unit_id"] = cardId, ["level"] = level, ["unit_index"] = index, ["reserved"] = 0 };
             Units(c)[index.ToString()] = unit;
+            Discovered(c);
             return unit;
         }
 
@@ -120,13 +160,14 @@ namespace GameServer
             return hero;
         }
 
-        /// <summary>Applies a change to the deck named by deck_id and answers the decks.</summary>
-        static void EditDeck(Call c, Action<JObject> change)
+        /// <summary>Applies a change to the deck named by deck_id and answers the block it changed (user_data where
+        /// the client shows the change itself): user_decks replaces the deck the client is editing, unsaved cards and all.</summary>
+        static void EditDeck(Call c, Action<JObject> change, string block = "user_data")
         {
             JObject deck = (JObject)c.Player["user_decks"].FirstOrDefault(d => (int)d["deck_id"] == c.Int("deck_id"));
             if (deck == null) { c.Fail("Unknown deck."); return; }
             change(deck);
-            Send(c, "user_data", "user_decks", "user_deck_types");
+            Send(c, block);
         }
 
         /// <summary>After the inventory changed: decks keep only cards still owned, with their current level.</summary>
@@ -177,6 +218,7 @@ namespace GameServer
         {
             if (indexes.Length == 0 || indexes.Any(i => Units(c)[i.ToString()] == null)) { c.Fail("Unknown card."); return; }
             int salvage = 0;
+            Discovered(c);
             foreach (int index in indexes)
             {
                 JToken unit = Units(c)[index.ToString()];

@@ -167,6 +167,7 @@ namespace Havoc.Tests
         public void Auto_deck_is_stored_and_hides_clearing_the_deck()
         {
             int deckId = Managers.Deck.CurrentDeckID;
+            List<int> before = Units(StoredDeck(deckId));
             game.GoTo(TScreen.EditDeck);
             var screen = Object.FindObjectOfType<EditDeckSceneController>();
 
@@ -175,6 +176,9 @@ namespace Havoc.Tests
             Assert.True(game.Run(() => (int)StoredDeck(deckId)["autodeck"] == 1 && !Managers.Popup.popupIsOpen));
             Assert.True(Managers.Deck.CurrentDeck.AutoDeck);
             Assert.False(screen.ClearDeckButton.gameObject.activeSelf);
+            // The server builds the deck from the player's cards, and the screen shows what it built.
+            Assert.Equal(System.Math.Min(Managers.Deck.MaxDeckCards, Managers.Deck.GetCardsInInventory().Count), screen.DeckScroller.UnfilteredCount);
+            Assert.Equal(Units(StoredDeck(deckId)), screen.DeckScroller.GetAllCardsData().Select(c => c.UnitIndex.RawValue).OrderBy(i => i).ToList());
 
             AutoDeckResponse auto = null;
             Managers.Deck.GetAutoDeck(r => auto = r);
@@ -186,6 +190,7 @@ namespace Havoc.Tests
             screen.OnAutoOptimizeToggle(screen.AutoDeckButton);
             Assert.True(game.Run(() => (int)StoredDeck(deckId)["autodeck"] == 0 && !Managers.Popup.popupIsOpen));
 
+            Restore(before);
             game.Home();
         }
 
