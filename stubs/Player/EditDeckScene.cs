@@ -1,6 +1,7 @@
 // Stand-in for the content of the game's EditDeckScreen scene and its popups' prefabs (not written), as
 // their inspectors wire them:
-// - the auto-deck toggle sends its taps to the controller's OnAutoOptimizeToggle;
+// - the auto-deck toggle sends its taps to the controller's OnAutoOptimizeToggle, the swap-deck button
+//   (SwapDeckButton) its taps to SwapDeck;
 // - the deck, library and mythics scrollers offer upgrades from their card info popup (the recycle
 //   bin's does not);
 // - the card scrollers lie on the screen as the scene places them (LayScroller): the deck and the recycle
@@ -13,7 +14,7 @@
 //   a tab selects it and sends the controller OnUpperTabChange or OnLowerTabChange;
 // - the deck picker's add-deck button prefab: a layout with a button and no DeckEntry (DeckSelectPopup
 //   tells the deck entries from it that way), so a plain object rather than a blank placeholder, which
-//   would make a DeckEntry when asked for one;
+//   would make a DeckEntry when asked for one; its taps go to the popup's OnAddDeck;
 // - the craft popup stacks over the card info popup its card flies out of (it crafts once shown, so
 //   being displaced and shown again would craft twice); its rarity effects, one slot a rarity (0 to
 //   5), are left empty: the effects are art.
@@ -52,13 +53,31 @@ namespace Player
                 craftType.GetField("Stackable").SetValue(craft, true);
             }
 
+            var swap = (tk2dUIItem)controller.GetType().GetField("SwapDeckButton").GetValue(controller);
+            swap.sendMessageTarget = controller.gameObject;
+            swap.SendMessageOnClickMethodName = "SwapDeck";
+
+            AddDeckButton(Resources.Load("Prefabs/Popups/DeckSelectPopup") as GameObject);
+        }
+
+        /// <summary>
+        /// The deck picker's add-deck button prefab, made once: a part of the popup's prefab (under a holder saved
+        /// inactive, so that its copies show) whose taps go to the popup's OnAddDeck.
+        /// </summary>
+        public static void AddDeckButton(GameObject prefab)
+        {
             Type popupType = SceneTable.GameType("DeckSelectPopup");
-            Component popup = Resources.Load("Prefabs/Popups/DeckSelectPopup", popupType) as Component;
-            if (popup == null) return;
+            Component popup = prefab != null ? prefab.GetComponent(popupType) : null;
+            if (popup == null || (popupType.GetField("AddDeckButtonPrefab").GetValue(popup) as GameObject)?.transform.parent?.parent == prefab.transform) return;
+            var holder = new GameObject("AddDeckButton holder");
+            holder.SetActive(false);
+            holder.transform.SetParent(prefab.transform, false);
             var button = new GameObject("AddDeckButton");
+            button.transform.SetParent(holder.transform, false);
             button.AddComponent<tk2dUILayout>();
-            button.AddComponent<tk2dUIItem>();
-            button.SetActive(false);
+            tk2dUIItem item = button.AddComponent<tk2dUIItem>();
+            item.sendMessageTarget = prefab;
+            item.SendMessageOnClickMethodName = "OnAddDeck";
             popupType.GetField("AddDeckButtonPrefab").SetValue(popup, button);
         }
 

@@ -1,7 +1,7 @@
 // Stand-in for the content of the game's GuildWarScreen and GuildSiegeScreen scenes (not written). In both,
 // the rankings popup's row prefab (its field GuildMemberEntryPrefab) is a LeaderboardEntryView row, and the
-// deck select popup's AddDeckButtonPrefab is a plain button. The rumble's GuildWarInfoPopupPrefab is the
-// event info popup (EventInfoPopup). In the siege scene: the guild's and the
+// deck select popup's AddDeckButtonPrefab is EditDeck's add-deck button. The rumble's GuildWarInfoPopupPrefab
+// is the event info popup (EventInfoPopup). In the siege scene: the guild's and the
 // opponent's islands as the scene's inspector wires them into GuildSiegeSceneController.PlayerIslands and
 // OpponentIslands. Each island ("PlayerIsland 1".., "OpponentIsland 1"..) carries its GuildSiegeIsland,
 // the Animator it drives and the tk2dUIItem whose click (with the item) the scene sends to OnIslandClick.
@@ -22,14 +22,14 @@ namespace Player
         public static void BuildWar(Component controller)
         {
             WireRows(controller.GetType().GetField("GuildWarMatchRankingsPopupPrefab").GetValue(controller) as GameObject, "GuildWarMatchRankingsPopup");
-            WireDecks(controller.GetType().GetField("DeckSelectPopupPrefab").GetValue(controller) as GameObject);
+            EditDeckScene.AddDeckButton(controller.GetType().GetField("DeckSelectPopupPrefab").GetValue(controller) as GameObject);
             controller.GetType().GetField("GuildWarInfoPopupPrefab").SetValue(controller, Resources.Load("Prefabs/Popups/EventInfoPopup") as GameObject);
         }
 
         public static void BuildSiege(Component controller)
         {
             WireRows(controller.GetType().GetField("GuildSiegeMatchRankingsPopupPrefab").GetValue(controller) as GameObject, "GuildSiegeMatchRankingsPopup");
-            WireDecks(Resources.Load("Prefabs/Popups/DeckSelectPopup") as GameObject);
+            EditDeckScene.AddDeckButton(Resources.Load("Prefabs/Popups/DeckSelectPopup") as GameObject);
             AddIslands("PlayerIsland", "PlayerIslands", controller);
             AddIslands("OpponentIsland", "OpponentIslands", controller);
             GuildPanel(controller, "PlayerGuildName", "PlayerGuildFlag");
@@ -86,17 +86,6 @@ namespace Player
             row.AddComponent<tk2dUILayout>();
             EngineLoop.FillPlaceholders(row.AddComponent(SceneTable.GameType("LeaderboardEntryView")));
             popupType.GetField("GuildMemberEntryPrefab").SetValue(popup, row);
-        }
-
-        private static void WireDecks(GameObject prefab)
-        {
-            Type popupType = SceneTable.GameType("DeckSelectPopup");
-            Component popup = prefab != null ? prefab.GetComponent(popupType) : null;
-            if (popup == null) return;
-            GameObject button = Part("AddDeckButton");
-            button.AddComponent<tk2dUILayout>();
-            button.AddComponent<tk2dUIItem>();
-            popupType.GetField("AddDeckButtonPrefab").SetValue(popup, button);
         }
 
         /// <summary>A prefab part, waiting (inactive through its holder) in the scene.</summary>
