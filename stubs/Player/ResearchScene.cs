@@ -2,7 +2,8 @@
 // as the scene's inspector wires them into ResearchSceneController.ResearchSlots. Pods are named
 // "ResearchSlot 1".."ResearchSlot 3" with Index 1..3, so a pod is touched as
 // "ResearchSlot 1 OnClickHandler"; the mastery pod is the controller's "MasterySlot" field. The
-// progress popups' ItemPrefab (a speed-up item button) carries the two ItemViews those popups read;
+// progress popups' ItemPrefab (a speed-up item button, a part of each popup's prefab) carries the two
+// ItemViews those popups read, and its taps ("tap ItemPrefab(Clone)") go to the popup's OnBoostTap;
 // the complete popup's RarityPrefabs has a slot for each rarity, with no effect art (null). The research
 // and mastery popups hold their card slots on the top panel and their card scroller (LibraryNew) on the
 // bottom one, as the popups' pop-in moves them; the research popup's scroller is named "LibraryScroller"
@@ -38,7 +39,7 @@ namespace Player
             {
                 var prefab = (GameObject)controller.GetType().GetField(popup + "Prefab").GetValue(controller);
                 Type popupType = SceneTable.GameType(popup);
-                if (prefab != null && popupType != null) popupType.GetField("ItemPrefab").SetValue(prefab.GetComponent(popupType), ItemButton());
+                if (prefab != null && popupType != null) popupType.GetField("ItemPrefab").SetValue(prefab.GetComponent(popupType), ItemButton(prefab));
             }
 
             LayPopup((GameObject)controller.GetType().GetField("ResearchPopupPrefab").GetValue(controller), "ResearchPopup", "CardSlot1", "CardSlot2");
@@ -69,18 +70,19 @@ namespace Player
         }
 
         private const int Rarities = 7;
-        private static GameObject _itemButton;
 
-        /// <summary>An inactive item button kept across scene loads, with its two ItemViews.</summary>
-        private static GameObject ItemButton()
+        /// <summary>An item button, a part of the popup's prefab saved inactive, with its two ItemViews; its taps go to the popup's OnBoostTap.</summary>
+        private static GameObject ItemButton(GameObject popup)
         {
-            if (_itemButton != null) return _itemButton;
             Type itemView = SceneTable.GameType("ItemView");
-            _itemButton = EngineLoop.NewPlaceholder("ItemPrefab");
-            _itemButton.SetActive(false);
-            UnityEngine.Object.DontDestroyOnLoad(_itemButton);
-            for (int i = 0; i < 2; i++) EngineLoop.FillPlaceholders(_itemButton.AddComponent(itemView));
-            return _itemButton;
+            GameObject button = EngineLoop.NewPlaceholder("ItemPrefab");
+            button.SetActive(false);
+            button.transform.SetParent(popup.transform, false);
+            for (int i = 0; i < 2; i++) EngineLoop.FillPlaceholders(button.AddComponent(itemView));
+            tk2dUIItem item = button.AddComponent<tk2dUIItem>();
+            item.sendMessageTarget = popup;
+            item.SendMessageOnClickMethodName = "OnBoostTap";
+            return button;
         }
     }
 }
