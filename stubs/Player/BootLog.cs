@@ -1,5 +1,6 @@
 // Part of the Unity player stand-in: prints the boot as it happens, as a player's log would show it:
-// each manager of the Managers object as it reaches Started, MANAGERS_BECAME_READY, and each popup shown.
+// each manager of the Managers object as it reaches Started, MANAGERS_BECAME_READY, and each popup shown, with
+// the texts it shows.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -30,9 +31,16 @@ namespace Player
             }
             var visible = new HashSet<Popup>(Array.FindAll(UnityEngine.Object.FindObjectsOfType<Popup>(), x => x.State != Popup.TState.Hidden));
             foreach (Popup popup in visible)
-                if (!shown.Contains(popup)) Console.WriteLine("[Player] popup " + popup.GetType().Name + " shown");
+                if (!shown.Contains(popup)) Console.WriteLine("[Player] popup " + popup.GetType().Name + " shown" + Texts(popup));
             shown.Clear();
             shown.UnionWith(visible);
+        }
+
+        /// <summary>The popup's active, non-empty texts as ": TEXT | TEXT", or "" when it shows none.</summary>
+        private static string Texts(Popup popup)
+        {
+            var texts = Array.FindAll(Array.ConvertAll(popup.GetComponentsInChildren<TMPro.TextMeshPro>(), t => t.text?.Replace('\n', ' ')), t => !string.IsNullOrEmpty(t));
+            return texts.Length == 0 ? string.Empty : ": " + string.Join(" | ", texts);
         }
     }
 }
