@@ -298,8 +298,6 @@ public class MasteryProgressPopup : Popup
         IsTouchEnabled = false;
         LoadingPopup loading = Managers.Popup.Loading(LocalizationUtil.LocalizeUI("Processing..."));
 
-        loading.Show();
-
         Managers.Items.UseComboMasterySpeedUpItem(button.GetComponent<ItemView>().itemID, delegate (GameServiceResponse r)
        {
            loading.Hide();

@@ -250,7 +250,6 @@ public class ResearchProgressPopup : Popup
 		// counts and time.
 		IsTouchEnabled = false;
 		LoadingPopup loading = Managers.Popup.Loading(LanviMex.Utils.LocalizationUtil.LocalizeUI("Processing..."));
-		loading.Show();
 		Managers.Items.UseResearchSpeedUpItem(button.GetComponent<ItemView>().itemID, this.Index, response => {
 			loading.Hide();
 			IsTouchEnabled = true;
