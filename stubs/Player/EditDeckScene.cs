@@ -32,7 +32,6 @@ namespace Player
                 LayScroller(controller.GetType().GetField(scroller).GetValue(controller) as Component, controller.transform, new Vector3(0f, 2.2f, 0f));
             foreach (string scroller in new[] { "LibraryScroller", "MythicsScroller" })
                 LayScroller(controller.GetType().GetField(scroller).GetValue(controller) as Component, controller.transform, new Vector3(0f, -2.6f, 0f));
-            LayArchive(controller.GetType().GetField("CardArchivePopupPrefab").GetValue(controller) as GameObject);
             Tabs(controller, "UpperTabs", "OnUpperTabChange", "Deck", "Recycle");
             Tabs(controller, "LowerTabs", "OnLowerTabChange", "Inventory", "Mythics");
 
@@ -99,7 +98,7 @@ namespace Player
         }
 
         /// <summary>The card archive popup's visible area, its horizontal containers and its column's card slots.</summary>
-        private static void LayArchive(GameObject prefab)
+        public static void LayArchive(GameObject prefab)
         {
             Type archiveType = SceneTable.GameType("CardArchivePopup"), columnType = SceneTable.GameType("CardsColumn");
             Component archive = prefab != null ? prefab.GetComponent(archiveType) : null;
