@@ -1,7 +1,8 @@
 // Stand-in for the content of the game's CombatScreen scene (not written): the board object carries the
 // BoardView and its CombatAnimator, and the animator's Board is that view, as the scene wires them; the
-// play slots (left, right and result card) are full card views; the play panel (PlayUI) starts hidden, as
-// a play shows it; the auto-play toggle sends its taps to BoardSceneController.toggleAutoPilot.
+// play slots (left, right and result card) are full card views; the two combo slots (LeftCardSlot and
+// RightCardSlot) lie side by side; the play panel (PlayUI) starts hidden, as a play shows it; the
+// auto-play toggle sends its taps to BoardSceneController.toggleAutoPilot.
 using System;
 using UnityEngine;
 
@@ -21,6 +22,8 @@ namespace Player
             EngineLoop.FillPlaceholders(view);
             EngineLoop.FillPlaceholders(animator);
             (viewType.GetField("PlayUI").GetValue(view) as GameObject)?.SetActive(false);
+            ((GameObject)viewType.GetField("LeftCardSlot").GetValue(view)).transform.localPosition = new Vector3(-2.5f, 0f, 0f);
+            ((GameObject)viewType.GetField("RightCardSlot").GetValue(view)).transform.localPosition = new Vector3(2.5f, 0f, 0f);
             var autoPlay = (tk2dUIToggleButton)viewType.GetField("AutoPlayButton").GetValue(view);
             autoPlay.sendMessageTarget = controller.gameObject;
             autoPlay.SendMessageOnToggleMethodName = "toggleAutoPilot";
