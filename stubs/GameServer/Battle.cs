@@ -1,7 +1,8 @@
 // Stand-in for the game's server (not rebuilt): battles are a plain script, not the game's rules.
-// The player (attacker, leader uid -1) plays a card from the hand, the opponent (defender, leader
-// uid -2) plays its next card, and every card on the board hits the opposite leader for its attack
-// (actions with skill_id "0" and a "health" status). The battle ends when a leader reaches 0 health.
+// The player (attacker, leader uid -1) plays a card from the hand (or a pair whose combo it has learned,
+// as the combo's card), the opponent (defender, leader uid -2) plays its next card, and every card on
+// the board hits the opposite leader for its attack (actions with skill_id "0" and a "health" status).
+// The battle ends when a leader reaches 0 health.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -192,7 +193,18 @@ namespace GameServer
         {
             JObject battle = c.Player["battle"] as JObject;
             if (battle == null) { c.Fail("No battle."); return; }
-            int uid = c.Str("skip") == "True" || c.Str("skip") == "true" ? 0 : c.Int("card_uid");
+            int uid = c.Str("skip") == "True" || c.Str("skip") == "true" ? 0 : c.Int("card_uid"), uid2 = c.Int("card_uid2");
+            if (uid != 0 && uid2 != 0)
+            {
+                // A pair of a learned combo leaves the hand for the combo's card (uid 1000 + the first's, a uid no other
+                // card has), which is then played as a single card.
+                JToken combo = HandCombos(c, battle).FirstOrDefault(k => new[] { uid, uid2 }.All(u => (int)k["card_uid1"] == u || (int)k["card_uid2"] == u));
+                if (combo == null) { c.Fail("These cards make no learned combo."); return; }
+                foreach (int used in new[] { uid, uid2 }) battle["hand"].First(h => (int)h == used).Remove();
+                uid += 1000;
+                battle["card_map"][uid.ToString()] = combo["stats"].DeepClone();
+                ((JArray)battle["hand"]).Add(uid);
+            }
             c.Answer["battle_data"] = BattleData(c, battle, PlayTurn(c, battle, uid));
             // Only a battle's end changes the player; a play's answer carries no flags that a setting sent at the same
             // time would find overwritten.
@@ -249,6 +261,20 @@ namespace GameServer
             return actions;
         }
 
+        /// <summary>The pairs of hand cards whose combo (combo_data) the player has learned, with the combo card's stats.</summary>
+        JArray HandCombos(Call c, JObject battle)
+        {
+            JToken[] hand = battle["hand"].ToArray();
+            return new JArray(from a in hand from b in hand where (int)a < (int)b
+                let recipe = Recipe((int)battle["card_map"][(string)a]["unit_id"], (int)battle["card_map"][(string)b]["unit_id"])
+                where recipe != null && c.Player["user_combos"].Any(k => (int)k["card_id"] == (int)recipe["card_id"])
+                select new JObject
+                {
+                    ["card_id"] = recipe["card_id"], ["unit_id"] = recipe["card_id"], ["cards"] = recipe["cards"].DeepClone(),
+                    ["card_uid1"] = a, ["card_uid2"] = b, ["stats"] = CardStats((int)recipe["card_id"], 1)
+                });
+        }
+
         JObject BattleData(Call c, JObject battle, JObject turns)
         {
             var data = new JObject
@@ -264,7 +290,7 @@ namespace GameServer
                     ["extra_battle_id"] = battle["extra_id"], ["battle_type"] = battle["type"], ["challenge_type"] = battle["kv_challenge_type"] ?? 0
                 },
                 ["card_map"] = battle["card_map"].DeepClone(), ["turn"] = turns,
-                ["available_combo_data"] = new JArray(), ["available_hand_combo_data"] = new JArray(),
+                ["available_combo_data"] = new JArray(), ["available_hand_combo_data"] = HandCombos(c, battle),
                 ["auto_play"] = new JArray(battle["hand"].FirstOrDefault() ?? 0, 0)
             };
             if (battle["winner"] != null)
