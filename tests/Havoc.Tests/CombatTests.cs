@@ -110,6 +110,34 @@ namespace Havoc.Tests
         }
 
         [Fact]
+        public void A_learned_pair_dragged_to_the_two_slots_shows_its_combo_card_which_is_played_and_attacks()
+        {
+            game.Edit(p => { if (!p["user_combos"].Any(c => (int)c["card_id"] == 501)) ((JArray)p["user_combos"]).Add(JObject.Parse(@"{""card_id"":501,""unit_id"":501,""level"":1,""cards"":{""card1"":1,""card2"":2}}")); });
+            game.Refresh();
+            StartMission(1);
+            Assert.True(WaitForTurn(game));
+            ServiceComboCardData combo = Managers.Combat.CombatData.AvailableHandCombos.First();
+            Assert.Equal(501, combo.CardID);
+            var view = Object.FindObjectOfType<BoardView>();
+            foreach (var (uid, slot) in new[] { (combo.ComboCard1UID, view.LeftCardSlot), (combo.ComboCard2UID, view.RightCardSlot) })
+            {
+                GameObject card = view.GetGameObjectByUID(uid);
+                foreach (int step in card.GetComponent<tk2dUIItem>().SimulateDrag(tk2dUIItem.ScreenPoint(card.transform.position), tk2dUIItem.ScreenPoint(slot.transform.position)))
+                    EngineLoop.Step();
+            }
+            Assert.True(game.Run(() => view.ComboResultCard.activeSelf && view.ComboResultCard.GetComponent<CardViewFull>().cardID == 501, 5), "the combo's card was not shown");
+            int health = (int)game.Stored["battle"]["enemy_health"];
+            view.PlayCard();
+            Assert.True(WaitForTurn(game));
+            int played = Managers.Combat.CombatData.Turns[0].Plays.Single().CardUID;
+            Assert.Equal(501, Managers.Combat.GetCombatCardData(played).CardID);
+            Assert.Equal(new[] { played }, game.Stored["battle"]["field"].Select(u => (int)u));
+            Assert.DoesNotContain(game.Stored["battle"]["hand"], u => (int)u == combo.ComboCard1UID || (int)u == combo.ComboCard2UID);
+            Assert.Equal(health - combo.Stats.Attack, (int)game.Stored["battle"]["enemy_health"]);
+            game.Home();
+        }
+
+        [Fact]
         public void A_win_that_leaves_no_energy_suggests_the_arena_on_the_map_and_the_suggestion_leads_there()
         {
             int energy = (int)game.Stored["user_data"]["energy"];
