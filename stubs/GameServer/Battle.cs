@@ -1,7 +1,8 @@
 // Stand-in for the game's server (not rebuilt): battles are a plain script, not the game's rules.
 // The player (attacker, leader uid -1) plays a card from the hand (or a pair whose combo it has learned,
-// as the combo's card), the opponent (defender, leader uid -2) plays its next card, and every card on
-// the board hits the opposite leader for its attack (actions with skill_id "0" and a "health" status).
+// as the combo's card; in the battlefield arm also a hand card with a field card, in that card's place),
+// the opponent (defender, leader uid -2) plays its next card, and every card on the board hits the opposite
+// leader for its attack (actions with skill_id "0" and a "health" status).
 // The battle ends when a leader reaches 0 health.
 using System;
 using System.Collections.Generic;
@@ -193,26 +194,31 @@ namespace GameServer
         {
             JObject battle = c.Player["battle"] as JObject;
             if (battle == null) { c.Fail("No battle."); return; }
-            int uid = c.Str("skip") == "True" || c.Str("skip") == "true" ? 0 : c.Int("card_uid"), uid2 = c.Int("card_uid2");
+            int uid = c.Str("skip") == "True" || c.Str("skip") == "true" ? 0 : c.Int("card_uid"), uid2 = c.Int("card_uid2"), at = -1;
             if (uid != 0 && uid2 != 0)
             {
-                // A pair of a learned combo leaves the hand for the combo's card (uid 1000 + the first's, a uid no other
-                // card has), which is then played as a single card.
-                JToken combo = HandCombos(c, battle).FirstOrDefault(k => new[] { uid, uid2 }.All(u => (int)k["card_uid1"] == u || (int)k["card_uid2"] == u));
+                // A pair of a learned combo leaves the hand for the combo's card (uid 1000 + the hand card's, a uid no
+                // other card has), which is then played as a single card; with playBattlefieldCard, a hand card and a
+                // card on the field make it in that field card's place.
+                JToken combo = HandCombos(c, battle).Concat(c.Message == "playBattlefieldCard" ? FieldCombos(c, battle) : new JArray())
+                    .FirstOrDefault(k => new[] { uid, uid2 }.All(u => (int)k["card_uid1"] == u || (int)k["card_uid2"] == u));
                 if (combo == null) { c.Fail("These cards make no learned combo."); return; }
-                foreach (int used in new[] { uid, uid2 }) battle["hand"].First(h => (int)h == used).Remove();
-                uid += 1000;
+                JToken onField = battle["field"].FirstOrDefault(f => (int)f == uid || (int)f == uid2);
+                if (onField != null) at = ((JArray)battle["field"]).IndexOf(onField);
+                foreach (int used in new[] { uid, uid2 }) battle["hand"].FirstOrDefault(h => (int)h == used)?.Remove();
+                uid = (onField != null && (int)onField == uid ? uid2 : uid) + 1000;
                 battle["card_map"][uid.ToString()] = combo["stats"].DeepClone();
                 ((JArray)battle["hand"]).Add(uid);
             }
-            c.Answer["battle_data"] = BattleData(c, battle, PlayTurn(c, battle, uid));
+            c.Answer["battle_data"] = BattleData(c, battle, PlayTurn(c, battle, uid, at));
             // Only a battle's end changes the player; a play's answer carries no flags that a setting sent at the same
             // time would find overwritten.
             if (battle["winner"] != null) Send(c, "user_data", "user_units", "user_items");
         }
 
-        /// <summary>The player's turn (play uid, 0 to skip), the opponent's turn and the player's next draw, until a leader falls.</summary>
-        JObject PlayTurn(Call c, JObject battle, int uid)
+        /// <summary>The player's turn (play uid, 0 to skip; at the field's end, or in place of the card at field index at),
+        /// the opponent's turn and the player's next draw, until a leader falls.</summary>
+        JObject PlayTurn(Call c, JObject battle, int uid, int at = -1)
         {
             int turn = (int)battle["turn"];
             var turns = new JObject();
@@ -221,8 +227,9 @@ namespace GameServer
             if (uid != 0 && battle["hand"].Any(h => (int)h == uid))
             {
                 battle["hand"].First(h => (int)h == uid).Remove();
-                ((JArray)battle["field"]).Add(uid);
-                mine["plays"] = new JArray(new JObject { ["card_uid"] = uid, ["field_order"] = ((JArray)battle["field"]).Count - 1, ["cooldown"] = 0 });
+                if (at < 0) ((JArray)battle["field"]).Add(uid);
+                else battle["field"][at] = uid;
+                mine["plays"] = new JArray(new JObject { ["card_uid"] = uid, ["field_order"] = at < 0 ? ((JArray)battle["field"]).Count - 1 : at, ["cooldown"] = 0 });
             }
             mine["actions"] = Attack(battle, "field", -2, "enemy_health");
             if ((int)battle["enemy_health"] <= 0) { EndBattle(c, battle, true); return turns; }
@@ -275,6 +282,15 @@ namespace GameServer
                 });
         }
 
+        /// <summary>The pairs of a hand card and a card on the player's field whose combo the player has learned, as
+        /// HandCombos gives them: HandCombos over the hand and the field together, less the pairs within either.</summary>
+        JArray FieldCombos(Call c, JObject battle)
+        {
+            JToken[] field = battle["field"].ToArray();
+            var both = new JObject { ["hand"] = new JArray(battle["hand"].Children().Concat(field)), ["card_map"] = battle["card_map"] };
+            return new JArray(HandCombos(c, both).Where(k => field.Any(f => (int)f == (int)k["card_uid1"]) != field.Any(f => (int)f == (int)k["card_uid2"])));
+        }
+
         JObject BattleData(Call c, JObject battle, JObject turns)
         {
             var data = new JObject
@@ -290,7 +306,9 @@ namespace GameServer
                     ["extra_battle_id"] = battle["extra_id"], ["battle_type"] = battle["type"], ["challenge_type"] = battle["kv_challenge_type"] ?? 0
                 },
                 ["card_map"] = battle["card_map"].DeepClone(), ["turn"] = turns,
-                ["available_combo_data"] = new JArray(), ["available_hand_combo_data"] = HandCombos(c, battle),
+                // The battlefield arm of combo play (user data battlefield_combos) also has the pairs with a field card.
+                ["available_combo_data"] = (int?)UserData(c)["battlefield_combos"] > 0 ? FieldCombos(c, battle) : new JArray(),
+                ["available_hand_combo_data"] = HandCombos(c, battle),
                 ["auto_play"] = new JArray(battle["hand"].FirstOrDefault() ?? 0, 0)
             };
             if (battle["winner"] != null)
