@@ -138,6 +138,45 @@ namespace Havoc.Tests
         }
 
         [Fact]
+        public void In_the_battlefield_arm_a_hand_card_dragged_onto_a_field_card_of_a_learned_combo_becomes_the_combo_card_in_its_place()
+        {
+            game.Edit(p =>
+            {
+                p["user_data"]["battlefield_combos"] = 1;
+                if (!p["user_combos"].Any(c => (int)c["card_id"] == 501)) ((JArray)p["user_combos"]).Add(JObject.Parse(@"{""card_id"":501,""unit_id"":501,""level"":1,""cards"":{""card1"":1,""card2"":2}}"));
+            });
+            game.Refresh();
+            try
+            {
+                StartMission(1);
+                Assert.True(WaitForTurn(game));
+                Messenger<int, int, bool>.Broadcast("COMBAT_CARD_PLAY", Managers.Combat.CombatData.AutoplayCardIds[0], 0, false);
+                Assert.True(WaitForTurn(game));
+                int onField = (int)game.Stored["battle"]["field"][0];
+                ServiceComboCardData combo = Managers.Combat.CombatData.AvailableCombos.First(k => k.ComboCard1UID == onField || k.ComboCard2UID == onField);
+                Assert.Equal(501, combo.CardID);
+                int fromHand = combo.ComboCard1UID == onField ? combo.ComboCard2UID : combo.ComboCard1UID;
+                var view = Object.FindObjectOfType<BoardView>();
+                GameObject card = view.GetGameObjectByUID(fromHand), target = view.GetGameObjectByUID(onField);
+                int health = (int)game.Stored["battle"]["enemy_health"];
+                foreach (int step in card.GetComponent<tk2dUIItem>().SimulateDrag(tk2dUIItem.ScreenPoint(card.transform.position), tk2dUIItem.ScreenPoint(target.transform.position)))
+                    EngineLoop.Step();
+                Assert.True(WaitForTurn(game));
+                int played = Managers.Combat.CombatData.Turns[0].Plays.Single().CardUID;
+                Assert.Equal(501, Managers.Combat.GetCombatCardData(played).CardID);
+                Assert.Equal(new[] { played }, game.Stored["battle"]["field"].Select(u => (int)u));
+                Assert.DoesNotContain(game.Stored["battle"]["hand"], u => (int)u == fromHand);
+                Assert.Equal(health - combo.Stats.Attack, (int)game.Stored["battle"]["enemy_health"]);
+            }
+            finally
+            {
+                game.Edit(p => p["user_data"]["battlefield_combos"] = 0);
+                game.Refresh();
+            }
+            game.Home();
+        }
+
+        [Fact]
         public void A_win_that_leaves_no_energy_suggests_the_arena_on_the_map_and_the_suggestion_leads_there()
         {
             int energy = (int)game.Stored["user_data"]["energy"];
