@@ -197,7 +197,7 @@ namespace GameServer
             int uid = c.Str("skip") == "True" || c.Str("skip") == "true" ? 0 : c.Int("card_uid"), uid2 = c.Int("card_uid2"), at = -1;
             if (uid != 0 && uid2 != 0)
             {
-                // A pair of a learned combo leaves the hand for the combo's card (uid 1000 + the hand card's, a uid no
+                // A pair of a learned combo leaves the hand for the combo's card (uid 1000 + its first hand card's, a uid no
                 // other card has), which is then played as a single card; with playBattlefieldCard, a hand card and a
                 // card on the field make it in that field card's place.
                 JToken combo = HandCombos(c, battle).Concat(c.Message == "playBattlefieldCard" ? FieldCombos(c, battle) : new JArray())
