@@ -271,8 +271,19 @@ namespace GameServer
                 select new JObject
                 {
                     ["card_id"] = recipe["card_id"], ["unit_id"] = recipe["card_id"], ["cards"] = recipe["cards"].DeepClone(),
-                    ["card_uid1"] = a, ["card_uid2"] = b, ["stats"] = CardStats((int)recipe["card_id"], 1)
+                    ["card_uid1"] = a, ["card_uid2"] = b, ["stats"] = ComboStats(c, (int)recipe["card_id"])
                 });
+        }
+
+        /// <summary>The combo card's stats at the player's mastery of it, as the mastery screens show them, with its power
+        /// (which auto-combo picks the highest of): its attack plus its health.</summary>
+        JObject ComboStats(Call c, int cardId)
+        {
+            JObject mastered = MasteryStats(cardId, MasteryLevel(c, cardId));
+            JObject stats = CardStats(cardId, (int)mastered["level"]);
+            stats.Merge(mastered);
+            stats["power"] = (int)stats["attack"] + (int)stats["health"];
+            return stats;
         }
 
         JObject BattleData(Call c, JObject battle, JObject turns)
@@ -290,7 +301,7 @@ namespace GameServer
                     ["extra_battle_id"] = battle["extra_id"], ["battle_type"] = battle["type"], ["challenge_type"] = battle["kv_challenge_type"] ?? 0
                 },
                 ["card_map"] = battle["card_map"].DeepClone(), ["turn"] = turns,
-                ["available_combo_data"] = new JArray(), ["available_hand_combo_data"] = HandCombos(c, battle),
+                ["available_combo_data"] = HandCombos(c, battle), ["available_hand_combo_data"] = HandCombos(c, battle),
                 ["auto_play"] = new JArray(battle["hand"].FirstOrDefault() ?? 0, 0)
             };
             if (battle["winner"] != null)

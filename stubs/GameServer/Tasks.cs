@@ -272,16 +272,16 @@ namespace GameServer
             stats["next_level_stats"] = MasteryStats(cardId, level + 1);
         }
 
-        /// <summary>The card's top level stats raised by the boost of a mastery level (none at 0).</summary>
+        /// <summary>The card's top level stats raised by the boost of a mastery level (the part added; none at 0).</summary>
         JObject MasteryStats(int cardId, int masteryLevel)
         {
             JObject card = Card(cardId);
             JToken top = card["upgrade"].LastOrDefault() ?? card;
-            float boost = (float?)Static["combo_mastery_levels"][masteryLevel.ToString()]?["boost"] ?? 1f;
+            float boost = (float?)Static["combo_mastery_levels"][masteryLevel.ToString()]?["boost"] ?? 0f;
             return new JObject
             {
                 ["unit_id"] = cardId, ["level"] = top["level"] ?? 1, ["mastery_level"] = masteryLevel, ["rarity"] = card["rarity"],
-                ["attack"] = (int)Math.Ceiling((int)top["attack"] * boost), ["health"] = (int)Math.Ceiling((int)top["health"] * boost)
+                ["attack"] = (int)Math.Ceiling((int)top["attack"] * (1 + boost)), ["health"] = (int)Math.Ceiling((int)top["health"] * (1 + boost))
             };
         }
 

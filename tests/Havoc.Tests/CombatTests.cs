@@ -138,6 +138,34 @@ namespace Havoc.Tests
         }
 
         [Fact]
+        public void With_auto_combo_on_a_card_put_in_a_slot_brings_its_learned_partner_and_the_combo_is_played()
+        {
+            game.Edit(p => { if (!p["user_combos"].Any(c => (int)c["card_id"] == 501)) ((JArray)p["user_combos"]).Add(JObject.Parse(@"{""card_id"":501,""unit_id"":501,""level"":1,""cards"":{""card1"":1,""card2"":2}}")); });
+            game.Refresh();
+            Managers.Player.AutoComboSetting = true;
+            try
+            {
+                StartMission(1);
+                Assert.True(WaitForTurn(game));
+                ServiceComboCardData combo = Managers.Combat.CombatData.AvailableCombos.First();
+                var view = Object.FindObjectOfType<BoardView>();
+                GameObject card = view.GetGameObjectByUID(combo.ComboCard1UID);
+                foreach (int step in card.GetComponent<tk2dUIItem>().SimulateDrag(tk2dUIItem.ScreenPoint(card.transform.position), tk2dUIItem.ScreenPoint(view.LeftCardSlot.transform.position)))
+                    EngineLoop.Step();
+                Assert.True(game.Run(() => view.ComboResultCard.activeSelf && view.ComboResultCard.GetComponent<CardViewFull>().cardID == 501, 5), "the partner was not brought");
+                view.PlayCard();
+                Assert.True(WaitForTurn(game));
+                Assert.Equal(501, Managers.Combat.GetCombatCardData(Managers.Combat.CombatData.Turns[0].Plays.Single().CardUID).CardID);
+                Assert.DoesNotContain(game.Stored["battle"]["hand"], u => (int)u == combo.ComboCard2UID);
+            }
+            finally
+            {
+                Managers.Player.AutoComboSetting = false;
+            }
+            game.Home();
+        }
+
+        [Fact]
         public void A_win_that_leaves_no_energy_suggests_the_arena_on_the_map_and_the_suggestion_leads_there()
         {
             int energy = (int)game.Stored["user_data"]["energy"];

@@ -232,7 +232,7 @@ namespace Havoc.Tests
         {
             Assert.Equal(0.01f * 86400f, Managers.Combo.GetMasteryTime(1), 1);
             Assert.Equal(2, Managers.Combo.GetMasteryCost(2));
-            Assert.Equal(1.2f, Managers.Combo.GetMasteryBoost(2), 3);
+            Assert.Equal(0.2f, Managers.Combo.GetMasteryBoost(2), 3);
             Assert.Equal(0f, Managers.Combo.GetMasteryTime(3));
             Assert.Equal(0, Managers.Combo.GetMasteryCost(3));
         }
