@@ -268,10 +268,11 @@ namespace GameServer
             return actions;
         }
 
-        /// <summary>The pairs of hand cards whose combo (combo_data) the player has learned, with the combo card's stats.</summary>
-        JArray HandCombos(Call c, JObject battle)
+        /// <summary>The pairs of hand cards (or of the cards given) whose combo (combo_data) the player has learned, with the
+        /// combo card's stats.</summary>
+        JArray HandCombos(Call c, JObject battle, IEnumerable<JToken> cards = null)
         {
-            JToken[] hand = battle["hand"].ToArray();
+            JToken[] hand = (cards ?? battle["hand"]).ToArray();
             return new JArray(from a in hand from b in hand where (int)a < (int)b
                 let recipe = Recipe((int)battle["card_map"][(string)a]["unit_id"], (int)battle["card_map"][(string)b]["unit_id"])
                 where recipe != null && c.Player["user_combos"].Any(k => (int)k["card_id"] == (int)recipe["card_id"])
@@ -298,12 +299,12 @@ namespace GameServer
         JArray FieldCombos(Call c, JObject battle)
         {
             JToken[] field = battle["field"].ToArray();
-            var both = new JObject { ["hand"] = new JArray(battle["hand"].Children().Concat(field)), ["card_map"] = battle["card_map"] };
-            return new JArray(HandCombos(c, both).Where(k => field.Any(f => (int)f == (int)k["card_uid1"]) != field.Any(f => (int)f == (int)k["card_uid2"])));
+            return new JArray(HandCombos(c, battle, battle["hand"].Concat(field)).Where(k => field.Any(f => (int)f == (int)k["card_uid1"]) != field.Any(f => (int)f == (int)k["card_uid2"])));
         }
 
         JObject BattleData(Call c, JObject battle, JObject turns)
         {
+            JArray handCombos = HandCombos(c, battle);
             var data = new JObject
             {
                 ["battle_id"] = battle["battle_id"], ["host_id"] = UserData(c)["user_id"], ["host_is_attacker"] = true,
@@ -318,8 +319,8 @@ namespace GameServer
                 },
                 ["card_map"] = battle["card_map"].DeepClone(), ["turn"] = turns,
                 // In the battlefield arm of combo play (user data battlefield_combos) the combos are the pairs with a field card.
-                ["available_combo_data"] = (int?)UserData(c)["battlefield_combos"] > 0 ? FieldCombos(c, battle) : HandCombos(c, battle),
-                ["available_hand_combo_data"] = HandCombos(c, battle),
+                ["available_combo_data"] = (int?)UserData(c)["battlefield_combos"] > 0 ? FieldCombos(c, battle) : handCombos,
+                ["available_hand_combo_data"] = handCombos.DeepClone(),
                 ["auto_play"] = new JArray(battle["hand"].FirstOrDefault() ?? 0, 0)
             };
             if (battle["winner"] != null)

@@ -66,6 +66,12 @@ namespace Havoc.Tests
             return plays;
         }
 
+        /// <summary>The stored player has learned combo 501 (Grunt and Scout, uids 1 and 2 of the deck), once.</summary>
+        private void LearnScoutSquad()
+        {
+            game.Edit(p => { if (!p["user_combos"].Any(c => (int)c["card_id"] == 501)) ((JArray)p["user_combos"]).Add(JObject.Parse(@"{""card_id"":501,""unit_id"":501,""level"":1,""cards"":{""card1"":1,""card2"":2}}")); });
+        }
+
         private void StartMission(int missionId)
         {
             CampaignTests.OpenMap(game);
@@ -112,7 +118,7 @@ namespace Havoc.Tests
         [Fact]
         public void A_learned_pair_dragged_to_the_two_slots_shows_its_combo_card_which_is_played_and_attacks()
         {
-            game.Edit(p => { if (!p["user_combos"].Any(c => (int)c["card_id"] == 501)) ((JArray)p["user_combos"]).Add(JObject.Parse(@"{""card_id"":501,""unit_id"":501,""level"":1,""cards"":{""card1"":1,""card2"":2}}")); });
+            LearnScoutSquad();
             game.Refresh();
             StartMission(1);
             Assert.True(WaitForTurn(game));
@@ -140,7 +146,7 @@ namespace Havoc.Tests
         [Fact]
         public void With_auto_combo_on_a_card_put_in_a_slot_brings_its_learned_partner_and_the_combo_is_played()
         {
-            game.Edit(p => { if (!p["user_combos"].Any(c => (int)c["card_id"] == 501)) ((JArray)p["user_combos"]).Add(JObject.Parse(@"{""card_id"":501,""unit_id"":501,""level"":1,""cards"":{""card1"":1,""card2"":2}}")); });
+            LearnScoutSquad();
             game.Refresh();
             Managers.Player.AutoComboSetting = true;
             try
@@ -168,11 +174,8 @@ namespace Havoc.Tests
         [Fact]
         public void In_the_battlefield_arm_a_hand_card_dragged_onto_a_field_card_of_a_learned_combo_becomes_the_combo_card_in_its_place()
         {
-            game.Edit(p =>
-            {
-                p["user_data"]["battlefield_combos"] = 1;
-                if (!p["user_combos"].Any(c => (int)c["card_id"] == 501)) ((JArray)p["user_combos"]).Add(JObject.Parse(@"{""card_id"":501,""unit_id"":501,""level"":1,""cards"":{""card1"":1,""card2"":2}}"));
-            });
+            game.Edit(p => p["user_data"]["battlefield_combos"] = 1);
+            LearnScoutSquad();
             game.Refresh();
             try
             {
