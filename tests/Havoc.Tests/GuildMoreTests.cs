@@ -44,7 +44,7 @@ namespace Havoc.Tests
             Managers.Guild.RevokeInvite(int.Parse(first.Id), r => revoked = r.Response.Result);
             Assert.True(game.Run(() => revoked != null));
             Assert.True(revoked);
-            Assert.Equal(new[] { second.Id, third.Id }, GuildOf(game, guildId)["invites"].Select(i => (string)i["user_id"]));
+            Assert.Equal(new[] { second.Id, third.Id }.OrderBy(i => i), GuildOf(game, guildId)["invites"].Select(i => (string)i["user_id"]).OrderBy(i => i));   // the three invites go out at once
             Assert.DoesNotContain(Call(game, "updateGuild", first)["faction_invites"], i => (int)i["faction_id"] == guildId);
 
             revoked = null;
