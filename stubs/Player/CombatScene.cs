@@ -5,7 +5,8 @@
 // auto-play toggle sends its taps to BoardSceneController.toggleAutoPilot. The hand lies below the board's
 // two rows of cards (BoardView's layout: rows at y 1.65 and -1.35, cards at half scale), and the area that
 // covers it (CardsInHandCollider, which the battlefield arm of combo play shows with the hand) starts
-// hidden; the battle's cards (Prefabs/Card) have a card's collider, as the drops onto them need.
+// hidden; the hand's container has a collider over the folded hand, which covers its cards while the
+// game has it on; the battle's cards (Prefabs/Card) have a card's collider, as the drops onto them need.
 using System;
 using UnityEngine;
 
@@ -27,7 +28,11 @@ namespace Player
             (viewType.GetField("PlayUI").GetValue(view) as GameObject)?.SetActive(false);
             ((GameObject)viewType.GetField("LeftCardSlot").GetValue(view)).transform.localPosition = new Vector3(-2.5f, 0f, 0f);
             ((GameObject)viewType.GetField("RightCardSlot").GetValue(view)).transform.localPosition = new Vector3(2.5f, 0f, 0f);
-            ((Transform)viewType.GetField("CardsInHandContainer").GetValue(view)).localPosition = new Vector3(0f, -4.5f, 0f);
+            var hand = (Transform)viewType.GetField("CardsInHandContainer").GetValue(view);
+            hand.localPosition = new Vector3(0f, -4.5f, 0f);
+            var handCover = hand.gameObject.AddComponent<BoxCollider>();
+            handCover.center = new Vector3(0f, -1.6f, 0f);
+            handCover.size = new Vector3(16f, 3.5f, 0f);
             var handArea = (GameObject)viewType.GetField("CardsInHandCollider").GetValue(view);
             handArea.transform.localPosition = new Vector3(0f, -4.5f, 0f);
             handArea.GetComponent<BoxCollider>().size = new Vector3(16f, 3.5f, 0f);

@@ -2,7 +2,8 @@
 // Resources/AppInfo.json, loads the first scene "BootLoader" from the scene table and runs frames until
 // Application.Quit. Typed lines are the touches: "NAME METHOD" sends METHOD to the active GameObject
 // named NAME (as a tk2d button wired in the scene does; "NAME#2" the second so named), "drag NAME > TARGET"
-// drags the touchable item NAME over TARGET and lets go, "type TEXT" types into the field last tapped (else
+// drags the touchable item NAME over TARGET and lets go ("tap NAME" taps it; a finger holds a tap some frames
+// and lifts off after a touch), "type TEXT" types into the field last tapped (else
 // the newest), "back" is the device's back key, "pause" and "resume" send the app to the background and
 // back, "quit" quits.
 using System;
@@ -81,13 +82,18 @@ namespace Player
                 if (item == null || target == null) return;
                 foreach (int step in item.SimulateDrag(tk2dUIItem.ScreenPoint(from.transform.position), tk2dUIItem.ScreenPoint(target.transform.position)))
                     EngineLoop.Step();
+                Lift();
                 return;
             }
             if (line.StartsWith("tap "))
             {
                 // A finger taps NAME where it lies ("SCROLLER Card N", a card a scroller shows, through the scroller).
                 GameObject at = EngineLoop.FindActive(line.Substring(4).Trim());
-                Touched(at)?.SimulateClick(tk2dUIItem.ScreenPoint(at.transform.position));
+                tk2dUIItem item = Touched(at);
+                if (item == null) return;
+                foreach (int frame in item.SimulateTap(tk2dUIItem.ScreenPoint(at.transform.position)))
+                    EngineLoop.Step();
+                Lift();
                 return;
             }
             int space = line.LastIndexOf(' ');
@@ -99,19 +105,36 @@ namespace Player
             EngineLoop.SendMessageToActive(line.Substring(0, space).Trim(), line.Substring(space + 1));
         }
 
+        /// <summary>The frames a finger takes to lift off after a touch, before it can come down again (a fifth of a second).</summary>
+        private static void Lift()
+        {
+            EngineLoop.RunUntil(() => false, 0.2);
+        }
+
         /// <summary>
         /// The touchable item a finger on the object presses: its own, else its nearest parent's (a card that a
-        /// scroller shows is touched through the scroller); an object with neither gets one, as before.
+        /// scroller shows is touched through the scroller); an object with neither gets one, as before. None when
+        /// a parent above that item, not touchable itself, has a collider on over the place (the folded hand's
+        /// container covers its cards): the finger meets that cover.
         /// </summary>
         private static tk2dUIItem Touched(GameObject at)
         {
             if (at == null) return null;
+            tk2dUIItem item = null;
             for (Transform t = at.transform; t != null; t = t.parent)
             {
                 tk2dUIItem[] items = t.gameObject.GetComponents<tk2dUIItem>();
-                if (items.Length > 0) return items[0];
+                if (item == null && items.Length > 0) item = items[0];
+                else if (item != null && items.Length == 0 && Array.Exists(t.gameObject.GetComponents<Collider>(), c => Covers(c, at.transform.position))) return null;
             }
-            return at.GetComponent<tk2dUIItem>();
+            return item ?? at.GetComponent<tk2dUIItem>();
+        }
+
+        /// <summary>Whether the collider is on and holds the place across the screen (its x and y).</summary>
+        private static bool Covers(Collider cover, Vector3 place)
+        {
+            Bounds box = cover.bounds;
+            return box.size != Vector3.zero && box.Contains(new Vector3(place.x, place.y, box.center.z));
         }
 
         /// <summary>The server URL the AppInfo asset gives for its build configuration.</summary>

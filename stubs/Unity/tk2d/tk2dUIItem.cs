@@ -1,6 +1,7 @@
 // Stand-in for 2D Toolkit's tk2dUIItem and tk2dUITouch (global namespace): a touchable item keeps the
 // handlers the game subscribes. Touches come from the console player as messages sent straight to the
-// game's methods; "NAME SimulateClick" raises an item's events as a tap does, "drag NAME > TARGET" as a drag.
+// game's methods; "NAME SimulateClick" raises an item's events as a tap does in one go, "tap NAME" as a
+// finger's tap held some frames, "drag NAME > TARGET" as a drag.
 // A tap sends SendMessageOnClickMethodName with the item to sendMessageTarget (set by the scene's wiring),
 // else to the item's own object.
 using System;
@@ -40,12 +41,27 @@ public class tk2dUIItem : MonoBehaviour
         SimulateClick(ScreenPoint(transform.position));
     }
 
-    /// <summary>A tap at the screen point (the finger's Touch position): down, up, click and release, in tk2d's order.</summary>
+    /// <summary>A tap at the screen point (the finger's Touch position) in one go: down, up, click and release, in tk2d's order.</summary>
     public void SimulateClick(Vector2 at)
     {
+        foreach (int frame in SimulateTap(at, 0)) { }
+    }
+
+    /// <summary>Frames a finger's tap holds it down.</summary>
+    private const int TapFrames = 4;
+
+    /// <summary>
+    /// A tap at the screen point as a finger does it: down, the finger held there some frames (each one for
+    /// the caller to run), then up, click and release, in tk2d's order.
+    /// </summary>
+    public System.Collections.Generic.IEnumerable<int> SimulateTap(Vector2 at, int frames = TapFrames)
+    {
         _touch = new tk2dUITouch { position = at };
+        _isPressed = true;
         OnDown?.Invoke();
         OnDownUIItem?.Invoke(this);
+        for (int i = 1; i <= frames; i++) yield return i;
+        _isPressed = false;
         OnUpUIItem?.Invoke(this);
         OnClick?.Invoke();
         OnClickUIItem?.Invoke(this);
