@@ -3,7 +3,8 @@
 // deck select popup's AddDeckButtonPrefab is EditDeck's add-deck button. The rumble's GuildWarInfoPopupPrefab
 // is the event info popup (EventInfoPopup). In the siege scene: the guild's and the
 // opponent's islands as the scene's inspector wires them into GuildSiegeSceneController.PlayerIslands and
-// OpponentIslands. Each island ("PlayerIsland 1".., "OpponentIsland 1"..) carries its GuildSiegeIsland,
+// OpponentIslands, five a side under the side's PlayerIslandsContainer or OpponentIslandsContainer. Each
+// island ("PlayerIsland 1".., "OpponentIsland 1"..) carries its GuildSiegeIsland,
 // the Animator it drives and the tk2dUIItem whose click (with the item) the scene sends to OnIslandClick.
 // Each guild's name and flag (PlayerGuildName/Flag, OppGuildName/Flag) sit on a panel of their own. The
 // officers' SiegeIslandsSelectPopup prefab holds five chosen-island slots (SelectedIslands "SelectedIsland
@@ -17,7 +18,7 @@ namespace Player
 {
     public static class GuildScenes
     {
-        private const int Islands = 3, ChosenSlots = 5;
+        private const int Islands = 5, ChosenSlots = 5;
 
         public static void BuildWar(Component controller)
         {
@@ -30,8 +31,8 @@ namespace Player
         {
             WireRows(controller.GetType().GetField("GuildSiegeMatchRankingsPopupPrefab").GetValue(controller) as GameObject, "GuildSiegeMatchRankingsPopup");
             EditDeckScene.AddDeckButton(Resources.Load("Prefabs/Popups/DeckSelectPopup") as GameObject);
-            AddIslands("PlayerIsland", "PlayerIslands", controller);
-            AddIslands("OpponentIsland", "OpponentIslands", controller);
+            AddIslands("PlayerIsland", "PlayerIslands", "PlayerIslandsContainer", controller);
+            AddIslands("OpponentIsland", "OpponentIslands", "OpponentIslandsContainer", controller);
             GuildPanel(controller, "PlayerGuildName", "PlayerGuildFlag");
             GuildPanel(controller, "OppGuildName", "OppGuildFlag");
 
@@ -120,15 +121,16 @@ namespace Player
             }
         }
 
-        private static void AddIslands(string name, string field, Component controller)
+        private static void AddIslands(string name, string field, string containerField, Component controller)
         {
+            var container = (GameObject)controller.GetType().GetField(containerField).GetValue(controller);
             Type islandType = SceneTable.GameType("GuildSiegeIsland");
             if (islandType == null) return;
             Array islands = Array.CreateInstance(islandType, Islands);
             for (int i = 0; i < Islands; i++)
             {
                 var islandObject = EngineLoop.NewPlaceholder(name + " " + (i + 1));
-                islandObject.transform.SetParent(controller.transform, false);
+                islandObject.transform.SetParent(container.transform, false);
                 islandObject.AddComponent<Animator>();
                 Tap(islandObject, controller.gameObject, "OnIslandClick");
                 Component island = islandObject.AddComponent(islandType);
