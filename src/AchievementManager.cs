@@ -52,9 +52,9 @@ public class AchievementManager : GameManager
 			_autoShowCompleted = value;
 			// Setting true starts the display loop at once; setting false does not stop a loop
 			// already running.
-			if(value == true)
+			if(value == true && !_showing)
 			{
-				StartCoroutine(ShowCompletedAchievements());
+				_showRoutine = StartCoroutine(ShowCompletedAchievements());
 			}
 		}
 	}
@@ -68,6 +68,7 @@ public class AchievementManager : GameManager
 	private bool _paused;
 	private bool _showing;
 	private bool _autoShowCompleted;
+	private Coroutine _showRoutine;
 
 	private GameObject _questToast;
 
@@ -103,7 +104,11 @@ public class AchievementManager : GameManager
 
 	void OnSceneLoaded(Scene scene, LoadSceneMode mode)
 	{
-		StopCoroutine(ShowCompletedAchievements());
+		if(_showRoutine != null)
+		{
+			StopCoroutine(_showRoutine);
+			_showRoutine = null;
+		}
 		_paused = false;
 		// Clearing both flags means a new scene starts unpaused, and the next AutoShow can begin a
 		// display loop.
@@ -671,9 +676,9 @@ public class AchievementManager : GameManager
 
 	void AutoShow()
 	{
-		if(_autoShowCompleted)
+		if(_autoShowCompleted && !_showing)
 		{
-			StartCoroutine(ShowCompletedAchievements());
+			_showRoutine = StartCoroutine(ShowCompletedAchievements());
 		}
 	}
 
