@@ -194,7 +194,7 @@ public class ArenaManager : GameManager
 
 	public int GetMaxPoints(int PVPLevel) {
 		var curData = GetRankData(PVPLevel);
-		return curData.MaxPoints + GetBasePoints(PVPLevel - 1);
+		return curData.MaxPoints;
 	}
 
 	public int GetPoints(int PVPLevel, int Points) {
