@@ -162,8 +162,8 @@ public class AudioManager : GameManager
 		get { return musicSource.mute && musicSource2.mute; }
 		set
 		{
-			// Any assignment sets this flag, including the one in OnPlayerSettingUpdated. From
-			// then on, the player setting no longer overrides music mute.
+			// Any assignment sets this flag; OnPlayerSettingUpdated clears it again after its own
+			// assignment. Once set, the player setting no longer overrides music mute.
 			_musicSet = true;
 			musicSource.mute = value;
 			musicSource2.mute = value;
@@ -227,11 +227,13 @@ public class AudioManager : GameManager
 		if(!_soundSet)
 		{
 			SoundMuted = !Managers.Player.SoundSetting;
+			_soundSet = false;
 		}
 
 		if(!_musicSet)
 		{
 			MusicMuted = !Managers.Player.MusicSetting;
+			_musicSet = false;
 		}
 	}
 
