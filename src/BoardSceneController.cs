@@ -42,6 +42,7 @@ public class BoardSceneController : MonoBehaviour
 	private int _currentPhaseIndex = 0;
 	private bool _cardPlayedInCurrentPhase = false;
 	private bool _paused = false;
+	private bool _responsePending = false;
 
 	
 
@@ -438,6 +439,7 @@ public class BoardSceneController : MonoBehaviour
 		}
 
 		// This is what releases a pause set while waiting for a play, skip or forfeit response.
+		_responsePending = false;
 		_paused = false;
 	}
 
@@ -582,6 +584,7 @@ public class BoardSceneController : MonoBehaviour
 		// The play animation starts before the server call, and the result arrives later through
 		// OnPlayCardResponse.
 		StartCoroutine(boardView.PlayComboResultCard(serviceComboCard, cardUID, cardUID2, false));
+		_responsePending = true;
 		Managers.Combat.PlayCard(cardUID, cardUID2, OnPlayCardResponse);
 	}
 
@@ -976,6 +979,7 @@ public class BoardSceneController : MonoBehaviour
 			{
 				if (boardView.skipActions)
 				{
+					_responsePending = true;
 					Managers.Combat.SkipPlayCard(OnPlayCardResponse);
 				}
 				else
@@ -1208,7 +1212,7 @@ public class BoardSceneController : MonoBehaviour
 			{
 				if (Managers.Items.GetItem(item.ItemID).IsAdCrate)
 				{
-					screenParams.Add("SHOW_AD_CRATE", item.ItemID.ToString());
+					screenParams["SHOW_AD_CRATE"] = item.ItemID.ToString();
 				}
 			}
 		}
@@ -1227,8 +1231,8 @@ public class BoardSceneController : MonoBehaviour
 		List<int> activateCards = new List<int>();
 
 		// On resume, restored field cards are placed on the side matching the player's role. Their
-		// field order is looked up by the UID as a string, and they are all activated without a
-		// wait count.
+		// field order is looked up by the UID as a string, and they are all activated; a card with
+		// no wait status gets a wait count of 0.
 		foreach (int CardUID in _combatData.AttackerFieldUIDs)
 		{
 			ServiceCombatCardMapData card = Managers.Combat.GetCombatCardData(CardUID);
@@ -1251,6 +1255,10 @@ public class BoardSceneController : MonoBehaviour
 				OpponentBoard.Add(card);
 			}
 
+			if (!card.Status.ContainsKey("wait"))
+			{
+				card.Status["wait"] = new ServiceCombatStatusData(card.CardUID, "wait", 0);
+			}
 			activateCards.Add(card.CardUID);
 			int fieldOrder = int.Parse(_combatData.AttackerFieldOrder[CardUID.ToString()]);
 
@@ -1279,6 +1287,10 @@ public class BoardSceneController : MonoBehaviour
 				PlayerBoard.Add(card);
 			}
 
+			if (!card.Status.ContainsKey("wait"))
+			{
+				card.Status["wait"] = new ServiceCombatStatusData(card.CardUID, "wait", 0);
+			}
 			activateCards.Add(card.CardUID);
 			int fieldOrder = int.Parse(_combatData.DefenderFieldOrder[CardUID.ToString()]);
 
@@ -1365,9 +1377,10 @@ public class BoardSceneController : MonoBehaviour
 			_heroSquadBattlePopup.Init(_combatData.EnemyName, challengeLevel);
 			_heroSquadBattlePopup.setOnHide((Popup x) =>
 			{
-				// Closing the popup unpauses the loop and leaves the hand disabled.
+				// Closing the popup unpauses the loop unless a response is pending, and leaves the
+				// hand disabled.
 				boardView.HandEnabled = false;
-				_paused = false;
+				_paused = _responsePending;
 			});
 			_heroSquadBattlePopup.DontDestroyOnHide = true;
 		}
@@ -1382,7 +1395,7 @@ public class BoardSceneController : MonoBehaviour
 		optionsPopup.setOnHide((Popup x) =>
 		{
 			boardView.HandEnabled = false;
-			_paused = false;
+			_paused = _responsePending;
 		});
 		optionsPopup.Show();
 	}
@@ -1409,6 +1422,7 @@ public class BoardSceneController : MonoBehaviour
 
 			// surrendered is set before the response is handled. OnUpdateCombat then unpauses the
 			// loop, and the next pass jumps to Outcome.
+			_responsePending = true;
 			Managers.Combat.ForfeitBattle((PlayCardResponse response) =>
 			{
 				surrendered = true;
