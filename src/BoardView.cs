@@ -335,6 +335,8 @@ public class BoardView : MonoBehaviour {
 		allCards.Add(PlayerUID, PlayerPortrait);
 		// Keys 0 and -100 make the effect strip and the hero squad button reachable through the
 		// same UID lookups as cards, such as UpdateCardStatus and GetGameObjectByUID.
+		allCards.Remove(0);
+		allCards.Remove(-100);
 		allCards.Add(0, BgeStrip.gameObject);
 		allCards.Add(-100, HeroSquadButton);
 		
@@ -2579,6 +2581,9 @@ public class BoardView : MonoBehaviour {
 		int i = 0;
 		while (i < c.Count) {
 			if (c[i].GetComponent<CardView>().status == CardView.CardStatus.dead) {
+				var board = (forOpponent) ? oppBoard : playerBoard;
+				var deadCard = c[i];
+				board.Remove(board.First(x => x.Value == deadCard).Key);
 				c.RemoveAt(i);
 			}
 			else {
