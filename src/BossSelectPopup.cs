@@ -44,6 +44,7 @@ public class BossSelectPopup : Popup
     private Action<Mission> _OnPlayCutscene;
 
     private bool _startClicked = false;
+    private bool _autoClicked = false;
 
     public BossSelectPopup Init(int missionID)
     {
@@ -99,7 +100,7 @@ public class BossSelectPopup : Popup
         // recharging. If energy is still short, the pending start is dropped.
         if (_startClicked && Managers.Player.Energy >= EnergyCost) {
             gameObject.SetActive (false);
-            OnStartBattle ();
+            if (_autoClicked) OnAutoBattleButton (); else OnStartBattle ();
         } else {
             _startClicked = false;
         }
@@ -150,6 +151,7 @@ public class BossSelectPopup : Popup
         // pending. While it is pending, the energy check is skipped.
         if (!_startClicked && Managers.Player.Energy < EnergyCost) {
             _startClicked = true;
+            _autoClicked = false;
             Managers.Popup.Load<RechargePopup> ().Init (false).Show ();
         } else if(_OnStartBattle != null)
         {
@@ -160,6 +162,7 @@ public class BossSelectPopup : Popup
 	public void OnAutoBattleButton() {
 		if (!_startClicked && Managers.Player.Energy < EnergyCost) {
 			_startClicked = true;
+			_autoClicked = true;
 			Managers.Popup.Load<RechargePopup> ().Init (false).Show ();
 		} else if(OnAutoBattle != null) {
 			OnAutoBattle (MissionID);
