@@ -56,6 +56,7 @@ public class BurgerBossRewardDisplay : MonoBehaviour
 		{
 			PointsIconAsset.SetCallback(delegate(GameObject go) {
 				PointsDisplay.SetActive(true);
+				UpdateLevel(currentLevel);
 			});
 			PointsIconAsset.LoadAsset(model.PointsRewardAsset, "Prefabs/", "Prefabs/LoadWheel");
 			
@@ -84,14 +85,15 @@ public class BurgerBossRewardDisplay : MonoBehaviour
 							go.GetComponent<tk2dSprite>().SetSprite(rewardItem.Icon);
 						}
 						ItemDisplay.SetActive(true);
+						UpdateLevel(currentLevel);
 					});
 					ItemIconAsset.LoadAsset("ItemIcon", rewardItem.IconBundleID, "Prefabs/", "Prefabs/LoadWheel");
 				}
 			}
 		}
 						  
-		// The layout counts only displays active at this moment. A points icon whose load has not
-		// called back yet is left out.
+		// The layout counts only displays active at this moment. A points icon whose load calls
+		// back later redoes the layout.
 		UpdateLevel(currentLevel);
 		UpdateRewardQuantity();
 	}
