@@ -203,6 +203,8 @@ public class CardFilterPopup : Popup {
         foreach (var sortType in SortTypes) {
             sortType.IsOn = false;
         }
+        CharacterButton.IsOn = false;
+        ObjectButton.IsOn = false;
 
         ApplyFilter();
     }
