@@ -174,6 +174,8 @@ public class CardScrollerSearchBarView : MonoBehaviour {
 		}
 		
 		searchInputField.GetComponent<InputField>().text = string.Empty;
+		sortOrder = TSortOrder.Unsorted;
+		searchText = string.Empty;
 		Button b = sortMenu.transform.Find("AlphabeticalButton").GetComponent<Button>();
 		ColorBlock cb = b.colors;
 		cb.normalColor = new Color(1,1,1,0); // Clear
