@@ -246,6 +246,11 @@ public class CardScrollerViewNew : MonoBehaviour {
             ResetScroller();
         }
 
+        if (_sortByComboAvailability) {
+            _sortByComboAvailability = false;
+            ComboableCardID = 0;
+        }
+
         _sortOrder = order;
         
         if (cardsInFront != null) {
@@ -870,7 +875,12 @@ public class CardScrollerViewNew : MonoBehaviour {
             return;
         }
         // Only a redraw is flagged; order and filter are not re-applied to the new data.
+        var oldData = _cardData[idx];
         _cardData[idx] = data;
+        var filteredIdx = _filteredCardData.IndexOf(oldData);
+        if (filteredIdx >= 0) {
+            _filteredCardData[filteredIdx] = data;
+        }
 
         _needsReload = true;
     }
