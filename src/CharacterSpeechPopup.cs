@@ -297,7 +297,7 @@ public class CharacterSpeechPopup : Popup
                 // Waits for the full 0.4 s entry before the old bubble is hidden.
                 yield return new WaitForSeconds(0.4f);
 
-                if (CurrentSpeechBubble != null)
+                if (CurrentSpeechBubble != null && CurrentSpeechBubble != NextSpeechBubble)
                     CurrentSpeechBubble.gameObject.SetActive(false);
             }
             else
