@@ -339,7 +339,7 @@ public class CombatAnimator : MonoBehaviour {
             Managers.Audio.PlaySound("Combat/cardbabies_leader_take_damage");
             GoTween heroHit = new GoTween(defendingHero.transform, 0.1f, new GoTweenConfig().localPosition(heroHitTargetPos, false).setEaseType(GoEaseType.QuadOut));
 
-            int health = action.CardStatus(CardUID, "health").StatusValue;
+            int health = status != null ? status.StatusValue : defendingHero.GetComponent<LeaderPortrait>().health;
             heroHit.setOnBeginHandler((a) =>
             {
                 // oneshot will check the AccumulativeDamage to determine the shake rotation and the CurrentReductionFactor.
@@ -393,7 +393,7 @@ public class CombatAnimator : MonoBehaviour {
             Managers.Audio.PlaySound("Combat/cardbabies_card_take_damage");
             // Cards brought to 0 health or less skip the shake, and StatusChange fades them out
             // instead.
-            if (action.CardStatus(CardUID, "health").StatusValue > 0) {
+            if (status == null || status.StatusValue > 0) {
                 // This is read before any tween runs, so the card settles back where it started.
                 Vector3 cardSettleTargetPos = card.transform.localPosition;
                 Vector3 cardHitTargetPos;
@@ -754,7 +754,7 @@ public class CombatAnimator : MonoBehaviour {
             StartCoroutine(EndEffectAnimation(animator, "end"));
         }
 
-        if (!hasEndAnim) {
+        if (!hasEndAnim && !hasParticles) {
             effect.SetActive(false);
         }
 
