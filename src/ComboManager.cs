@@ -695,8 +695,9 @@ public class ComboManager : GameManager
 		_MasteryCombos.TryGetValue(cardId, out combo);
 		if(combo)
 		{
-			// This writes MaxStats into the stored entry itself, so later readers of that entry
-			// also see max stats.
+			// The entry is copied before Stats is overwritten, so the stored entry keeps its
+			// current stats.
+			combo = new ServiceComboCardData(combo);
 			combo.Stats = combo.MaxStats;
 		}
 		return combo;
