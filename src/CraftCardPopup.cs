@@ -65,6 +65,13 @@ public class CraftCardPopup : Popup
 
         Card.initialize(_cardData, CardView.CardStatus.offScreen);
         FragmentIcon.initialize(_cardData.BaseCard);
+        foreach (Transform child in Card.transform)
+        {
+            if (child.name == "RarityEffect")
+            {
+                Destroy(child.gameObject);
+            }
+        }
         // Rarity indexes CardRarityPrefabs, so it must be within the array. The effect is named
         // "RarityEffect" because both animations look it up by that name, and it stays inactive
         // until the reveal.
