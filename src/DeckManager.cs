@@ -762,13 +762,13 @@ public class DeckManager : GameManager
   ///</summary>
 	public void SaveDeck(int deckID, Action<SetDeckResponse> callback)
 	{
-		var list = new List<int>(CurrentDeckCards.Select(x => x.UnitIndex.RawValue));
-		StartCoroutine(Service.SetDeckCards(deckID, CurrentDeckCommander.CardID, list, callback));
+		var list = new List<int>(GetCardsInDeck(deckID).Select(x => x.UnitIndex.RawValue));
+		StartCoroutine(Service.SetDeckCards(deckID, GetDeckCommander(deckID).CardID, list, callback));
 	}
 
 	public void SaveDeckCommander(int deckID, Action<SetDeckResponse> callback = null)
 	{
-		StartCoroutine(Service.SetDeckCommander(deckID, CurrentDeckCommander.CardID, callback));
+		StartCoroutine(Service.SetDeckCommander(deckID, GetDeckCommander(deckID).CardID, callback));
 	}
 
   ///<summary>
