@@ -234,6 +234,9 @@ namespace DorvaDex
             for (int i = 0; i < initializationOrder.Count; ++i)
             {
                 yield return StartCoroutine(BatchStartupManagers(initializationOrder[i]));
+
+                if (_connectionFailure)
+                    yield break;
             }
 
             isReady = true;
