@@ -40,7 +40,7 @@ namespace DorvaDex.Data
             // A non-empty string wins over the numeric value; text that isn't a number makes
             // Convert throw FormatException.
             if (string.IsNullOrEmpty(field.str) == false)
-                return (float)Convert.ToDouble(field.str);
+                return (float)Convert.ToDouble(field.str, System.Globalization.CultureInfo.InvariantCulture);
             return (float)Convert.ToDouble(field.n);
         }
 
