@@ -37,7 +37,7 @@ namespace DorvaDex.Data
         /// <param name="doc">XmlDocument data</param>
         public StaticDataProvider(System.Xml.XmlDocument doc)
         {
-            this._xmlData = doc.Value;
+            this._xmlData = doc.OuterXml;
             DataMapper mapper = new DataMapper();
             // This constructor maps straight from the given document rather than through Refresh.
             _dataSource = mapper.Map(doc).Cast<DataModel>().ToList();
