@@ -25,7 +25,7 @@ namespace DorvaDex
             {
                 // Doubled braces are literal in string.Format. For example, code 2, intData 5,
                 // stringData "x" gives {"code":2,"intData":5,"stringData":"x"}.
-                return string.Format( "{{\"code\":{0},\"intData\":{1},\"stringData\":\"{2}\"}}", code, intData, stringData );
+                return string.Format( "{{\"code\":{0},\"intData\":{1},\"stringData\":{2}}}", code, intData, Newtonsoft.Json.JsonConvert.ToString( stringData ) );
             }
         }
         
