@@ -56,6 +56,7 @@ namespace DorvaDex
 				case LogHelper.LogLevel.Warn:
 					UnityEngine.Debug.LogWarningFormat( context, "[{0}] {1}", channelName, msg );
 					break;
+				case LogHelper.LogLevel.Exception:
 				case LogHelper.LogLevel.Error:
 					UnityEngine.Debug.LogErrorFormat( context, "[{0}] {1}", channelName, msg );
 					break;
