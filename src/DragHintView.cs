@@ -35,6 +35,8 @@ public class DragHintView : MonoBehaviour
 	void OnDestroy()
 	{
 		Messenger<LanviMex.Data.TutorialAction>.RemoveListener( "TUTORIAL_ACTION", OnTutorialAction );
+		if( anim != null )
+			anim.destroy();
 	}
 
 	private GoTweenChain dragHintAnim()
