@@ -674,6 +674,7 @@ public class EditDeckSceneController : MonoBehaviour
         {
             DeckScroller.Remove(cardData);
             Managers.Deck.RemoveCardFromDeck(Managers.Deck.CurrentDeckID, cardData.UnitIndex);
+            removeCombosForCard(cardData.UnitIndex);
             LibraryScroller.Add(cardData, true);
 
             if (!Managers.Tutorial.IsTutorialComplete(UPGRADE_TUTORIAL_1_ID))
