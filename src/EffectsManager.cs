@@ -58,7 +58,9 @@ public class EffectsManager : GameManager
 	{
 		switch(effectType) {
 			case TEffect.Skill:
-				return (Transform)Instantiate(SkillEffects[Random.Range(0, SkillEffects.Length)]);
+				Transform instance = (Transform)Instantiate(SkillEffects[Random.Range(0, SkillEffects.Length)]);
+				EnsureQuality(instance, minQuality);
+				return instance;
 		}
 		
 		// Only effect types other than Skill reach this line. GetInstance leaves source null for
