@@ -646,18 +646,21 @@ public class EventInfoPopup : Popup
 
             MilestoneRewardsScroller.gameObject.SetActive(false);
             TierRewardsScroller.gameObject.SetActive(true);
-            RankRequirement.SetActive(true);
+            RankRequirement.SetActive(rewardData != null);
             PointsRequirement.SetActive(false);
 
             // MinRank is the worst rank that still qualifies. MaxRank, when it is set and smaller,
             // is the best rank. Example: MaxRank 4 with MinRank 10 shows "#4-10", and MaxRank 0
             // shows "#10".
-            string rankRange = "#" + rewardData.MinRank.ToString();
-            if (rewardData.MaxRank > 0 && rewardData.MaxRank < rewardData.MinRank)
+            if (rewardData != null)
             {
-                rankRange = string.Format("#{0}-{1}", rewardData.MaxRank, rewardData.MinRank);
+                string rankRange = "#" + rewardData.MinRank.ToString();
+                if (rewardData.MaxRank > 0 && rewardData.MaxRank < rewardData.MinRank)
+                {
+                    rankRange = string.Format("#{0}-{1}", rewardData.MaxRank, rewardData.MinRank);
+                }
+                RankRequirementText.text = rankRange;
             }
-            RankRequirementText.text = rankRange;
         }
         else
         {
@@ -1497,8 +1500,8 @@ public class EventInfoPopup : Popup
 
     private void StartChallenge()
     {
-        // Input is blocked while the server starts the battle. On failure only the loading popup
-        // closes.
+        // Input is blocked while the server starts the battle. On failure the loading popup
+        // closes and input is enabled again.
         IsTouchEnabled = false;
         Managers.Screen.TouchEnabled = false;
         LoadingPopup loading = Managers.Popup.Loading("Loading...".LocalizeUI("Loading..."));
@@ -1511,6 +1514,7 @@ public class EventInfoPopup : Popup
             else
             {
                 loading.Hide();
+                IsTouchEnabled = true;
             }
             Managers.Screen.TouchEnabled = true;
         });
