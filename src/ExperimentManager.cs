@@ -32,7 +32,7 @@ public class ExperimentManager : GameManager
 			foreach(JSONObject var in variablesJson.list)
 			{
 				// Dictionary.Add throws if one response repeats a key.
-				variables.Add(var.Key, "" + var);
+				variables.Add(var.Key, var.StringValue);
 				Debug.Log("Experiment variable: " + var.Key + "=" + var);
 			}
 		}
