@@ -177,7 +177,7 @@ public class Fader : MonoBehaviour
             case FaderObjectType.text:
                 return faderObject.GetComponent<Text>().color.a;
             case FaderObjectType.text3d:
-                return faderObject.GetComponent<Renderer>().material.color.a;
+                return faderObject.GetComponent<TextMesh>().color.a;
             case FaderObjectType.text3dPro:
                 return faderObject.GetComponent<TMPro.TextMeshPro>().color.a;
             case FaderObjectType.tkAnimationAdapter:
