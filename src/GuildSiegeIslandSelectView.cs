@@ -27,11 +27,11 @@ public class GuildSiegeIslandSelectView : MonoBehaviour {
         IslandSprite.SetSprite(data.Terrain);
 
         ServiceCombatBattlegroundEffectData bgeData = Managers.Combat.GetBattlegroundEffect(Data.BattlegroundID);
-        if(BGESprite != null) {
+        if(BGESprite != null && bgeData != null) {
             Managers.Sprite.LoadSprite(BGESprite, bgeData.Asset.assetName, bgeData.Asset.assetBundleID);
         }
 
-        if(BGEText != null) {
+        if(BGEText != null && bgeData != null) {
             BGEText.SetText(bgeData.Description);
         }
     }
