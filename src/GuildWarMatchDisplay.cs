@@ -322,7 +322,7 @@ public class GuildWarMatchDisplay : MonoBehaviour
 		StartCoroutine(PlayerGuildBar.PercentTo(targetPercent, 1.0f, 0.1f));
 		StartCoroutine(OpponentGuildBar.PercentTo(1 - targetPercent, 1.0f, 0.1f));
 
-		float skyRedTintWidth = Managers.Screen.ScreenWidth * (1 - targetPercent) + 400f;
+		float skyRedTintWidth = Managers.Screen.ScreenWidth * 100f * (1 - targetPercent) + 400f;
 		Vector2 skyRedTintTargetDim = new Vector2(skyRedTintWidth, SkyRedTint.dimensions.y);
 		Go.addTween(new GoTween(SkyRedTint, 0.2f, new GoTweenConfig().vector2Prop("dimensions", skyRedTintTargetDim).setEaseType(GoEaseType.QuadInOut)));
 
