@@ -165,7 +165,7 @@ public class GuildWarSceneController : MonoBehaviour
 
     private void EndTutorial()
     {
-        if (Managers.GuildWar.CurrentGuildWar == null)
+        if (Managers.GuildWar.CurrentGuildWar == null || Managers.GuildWar.CurrentGuildWar.GuildWarData == null)
         {
             return;
         }
