@@ -142,7 +142,7 @@ public class HeroSquadBattlePopup : Popup
                         // parse item name
                         int scale = Mathf.RoundToInt(entry.Multiplier * 100);
                         string scaleString = "+" + scale + "%";
-                        _playerItemDropBonusTooltipText = item.NamePlural + " " + scaleString + "\n" +
+                        _playerItemDropBonusTooltipText = (item != null ? item.NamePlural : string.Empty) + " " + scaleString + "\n" +
                             LocalizationUtil.LocalizeMessage("Drops in the {x}.", "Drops in Challenge Message");
                         // {x} is replaced after localizing, so each translation keeps its own
                         // placeholder position.
