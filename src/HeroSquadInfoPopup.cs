@@ -121,7 +121,7 @@ public class HeroSquadInfoPopup : Popup
                         // parse item name
                         int scale = Mathf.RoundToInt(entry.Multiplier * 100);
                         string scaleString = "+" + scale + "%";
-                        _itemDropBonusTooltipText = item.NamePlural + " " + scaleString + "\n" +
+                        _itemDropBonusTooltipText = (item != null ? item.NamePlural : string.Empty) + " " + scaleString + "\n" +
                             LanviMex.Utils.LocalizationUtil.LocalizeMessage("Drops in the {x}.", "Drops in Challenge Message");
                         _itemDropBonusTooltipText = _itemDropBonusTooltipText.Replace("{x}", 
                             Managers.Events.CurrentHeroSquadEvent.Name);
