@@ -51,9 +51,11 @@ public class HeroSquadIntroPopup : Popup
         // the item is not found.
         _currencyName = item != null ? item.NamePlural : String.Empty;
         // icon
-        ItemIconAsset.LoadAsset(item.AssetPrefab, "Prefabs/", "Prefabs/LoadWheel");
+        if (item != null)
+            ItemIconAsset.LoadAsset(item.AssetPrefab, "Prefabs/", "Prefabs/LoadWheel");
         // event image
-        ImageAsset.LoadAsset(Managers.Events.CurrentHeroSquadEvent.ImagePrefab, "Prefabs/", "Prefabs/LoadWheel");
+        if (Managers.Events.CurrentHeroSquadEvent != null)
+            ImageAsset.LoadAsset(Managers.Events.CurrentHeroSquadEvent.ImagePrefab, "Prefabs/", "Prefabs/LoadWheel");
         // set first message
         updateTutorialMessage();
         // center
