@@ -656,6 +656,7 @@ public class HeroSquadSceneController : MonoBehaviour {
 	private void initializeBackground() {
 		// Load Images & Prefabs
 		var heroEvent = Managers.Events.CurrentHeroSquadEvent;
+		if (heroEvent == null) return;
 
 		// animated background props
 		if (heroEvent.BackgroundAsset1 != null) {
