@@ -36,10 +36,13 @@ public class HeroTrainingCompleteNotification : MonoBehaviour {
         if(tasks.Count > 0) {
             _trainingPending = true;
             // Seconds left on the first task. For example, end time 1000 at game time 940 gives
-            // 60, which Update then counts down before calling Refresh again.
+            // 60, which is then counted down before Refresh runs again.
             _trainingTimeRemaining = tasks[0].EndTime - DorvaDex.AbstractManagers.GameTime.seconds;
             if(_trainingPending && _trainingTimeRemaining <= 0) {
                 gameObject.SetActive(true);
+            } else {
+                CancelInvoke(nameof(Refresh));
+                Invoke(nameof(Refresh), _trainingTimeRemaining);
             }
         }
     }

@@ -466,6 +466,11 @@ namespace UnityEngine
             invokes.Add(Tuple.Create(mb, method, frameStart + Math.Max(time, 0.0001f)));
         }
 
+        internal static void CancelInvokes(MonoBehaviour mb, string method)
+        {
+            invokes.RemoveAll(inv => inv.Item1 == mb && inv.Item2 == method);
+        }
+
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
             if (routine == null)

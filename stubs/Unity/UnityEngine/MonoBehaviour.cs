@@ -31,5 +31,6 @@ namespace UnityEngine
 
         /// <summary>Calls the method after the given seconds, unless this behaviour is destroyed first.</summary>
         public void Invoke(string methodName, float time) { EngineLoop.QueueInvoke(this, methodName, time); }
+        public void CancelInvoke(string methodName) { EngineLoop.CancelInvokes(this, methodName); }
     }
 }
