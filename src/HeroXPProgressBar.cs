@@ -22,7 +22,7 @@ public class HeroXPProgressBar : MonoBehaviour {
                 Progress.Percent = 1.0f;
             }
             else {
-                Progress.MinValue = Managers.Card.CommanderLevelBaseXP(Level);
+                Progress.MinValue = 0;
                 // The bar span is the XP needed inside this level. For example, base 100 and max
                 // 250 give 150.
                 Progress.MaxValue = Managers.Card.CommanderLevelMaxXP(Level) - Managers.Card.CommanderLevelBaseXP(Level);
@@ -65,8 +65,8 @@ public class HeroXPProgressBar : MonoBehaviour {
 
     /// <summary>
     /// Coroutine. For each level gained, it fills the bar, pulses the scale and raises Level by
-    /// one, capped at MaxLevel. It then tweens to the XP within the final level. The progress text
-    /// is attached to the bar only while this runs.
+    /// one, capped at MaxLevel when one is set. It then tweens to the XP within the final level. The
+    /// progress text is attached to the bar only while this runs.
     /// </summary>
     public IEnumerator ValueTo(int Level, int XP) {
         Progress.progressText = _progressText;
@@ -85,7 +85,7 @@ public class HeroXPProgressBar : MonoBehaviour {
             pulse.play();
 
             // Update level text
-            this.Level = Mathf.Min(this.Level + 1, MaxLevel);
+            this.Level = (MaxLevel > 0) ? Mathf.Min(this.Level + 1, MaxLevel) : this.Level + 1;
 
             // Reset progress
             Progress.Percent = 0;
