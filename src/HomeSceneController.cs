@@ -935,6 +935,7 @@ public class HomeSceneController : MonoBehaviour
         if (Managers.GuildSiege.SiegeEvent == null)
         {
             Managers.Popup.Message(LocalizationUtil.LocalizeMessage("Check back later for a new Siege event!", "No Siege Event Message"));
+            return;
         }
 
         if (Managers.Guild.Guild == null)
