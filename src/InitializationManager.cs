@@ -105,7 +105,8 @@ public class InitializationManager : GameManager
 		args.Add("focus", string.Empty + (pause ? "0" : "1"));
 
 		// session_length covers the time since _startTime. _startTime is then reset so the resume
-		// event can measure background time from the pause.
+		// event can measure background time from the pause, and reset again on resume so the next
+		// session_length starts there.
 		if (pause)
 		{
 			// time spent in app
@@ -119,6 +120,7 @@ public class InitializationManager : GameManager
 			float now = Time.realtimeSinceStartup;
 			// time spent in background
 			args.Add("time_in_background", (int)(now - _startTime));
+			_startTime = now;
  			HandleNewSession();
 
 			Managers.Notification.CancelAll();
