@@ -25,10 +25,10 @@ public class ItemView : MonoBehaviour {
     /// <summary>
     /// Keeps the countdown in step with game time, redrawing only when the remaining seconds
     /// change. Once it reaches zero it stays there. The check order means model is not read when
-    /// nothing is counting down.
+    /// there is none or nothing is counting down.
     /// </summary>
     void Update() {
-        if (timeRemaining <= 0 || timeRemaining == model.DecayTime - DorvaDex.AbstractManagers.GameTime.seconds) {
+        if (model == null || timeRemaining <= 0 || timeRemaining == model.DecayTime - DorvaDex.AbstractManagers.GameTime.seconds) {
             return;
         }
         timeRemaining = model.DecayTime - DorvaDex.AbstractManagers.GameTime.seconds;
@@ -91,6 +91,7 @@ public class ItemView : MonoBehaviour {
             // Icon priority: the large prefab when the large version is wanted, then the normal
             // prefab, then a sprite from the icon bundle. Only the bundle path gets the
             // OnIconLoaded callback.
+            IconAsset.gameObject.SetActive(true);
             if(ShowLargeVersion && data.AssetPrefabLarge != null) {
                 IconAsset.SetCallback(null);
                 IconAsset.LoadAsset(data.AssetPrefabLarge);
@@ -116,6 +117,7 @@ public class ItemView : MonoBehaviour {
         if(QuantityText != null) {
             // QuantityCap 0 means no cap, so 7 shows as "7". Otherwise it shows as "7/10".
             QuantityText.text = (data.QuantityCap == 0) ? data.Quantity.ToString() : data.Quantity.ToString() + "/" + data.QuantityCap.ToString();
+            QuantityText.gameObject.SetActive(true);
             QuantityText.transform.parent.gameObject.SetActive(true);
         }
         if(QuantityProgress != null) {
