@@ -39,6 +39,8 @@ public class JoinGuildPopup : Popup {
 
     bool recruitingGuildsLoaded = false;
 
+    bool guildWarPanelShifted = false;
+
     public JoinGuildPopup() {
     }
     
@@ -49,12 +51,16 @@ public class JoinGuildPopup : Popup {
 
             // Entries already present in the perk container are reused up to its ItemCount. Only
             // the remaining bonuses get new instances.
-            var guildPerkListItem = i < PerkListContainer.ItemCount ? PerkListContainer.layoutItems[i].gameObj : Instantiate(GuildPerkEntryPrefab) as GameObject;
+            bool reusedPerkEntry = i < PerkListContainer.ItemCount;
+            var guildPerkListItem = reusedPerkEntry ? PerkListContainer.layoutItems[i].gameObj : Instantiate(GuildPerkEntryPrefab) as GameObject;
             guildPerkListItem.name = "GuildPerk" + i;
             guildPerkListItem.SetActive(true);
             var perkEntry = guildPerkListItem.GetComponent<GuildPerkEntry>();
             perkEntry.init(Managers.Guild.GuildBonus[i]);
-            PerkListContainer.AddLayout(perkEntry.GetComponent<tk2dUILayout>(), tk2dUILayoutItem.FixedSizeLayoutItem());
+            if (!reusedPerkEntry)
+            {
+                PerkListContainer.AddLayout(perkEntry.GetComponent<tk2dUILayout>(), tk2dUILayoutItem.FixedSizeLayoutItem());
+            }
 
         }
         PerkListScroller.ContentLength = PerkListContainer.GetInnerSize().y;
@@ -130,7 +136,11 @@ public class JoinGuildPopup : Popup {
         {
             // With sieges off, the war panel is moved 2.3 units right into the space left by the
             // hidden siege panel.
-            GuildWarPanel.transform.localPosition += new Vector3(2.3f, 0f, 0f);
+            if (!guildWarPanelShifted)
+            {
+                GuildWarPanel.transform.localPosition += new Vector3(2.3f, 0f, 0f);
+                guildWarPanelShifted = true;
+            }
             GuildSiegePanel.SetActive(false);
         }
         return this;
