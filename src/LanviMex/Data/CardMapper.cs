@@ -9,6 +9,9 @@ namespace LanviMex.Data
 {
 	public class CardMapper : IDataMapper
 	{
+		// Unscaled health of each level loaded so far, so the next level inherits the raw value.
+		private Dictionary<CardLevelStats, int> rawHealthByLevel = new Dictionary<CardLevelStats, int>();
+
 		public CardMapper()
 		{
 		}
@@ -118,7 +121,13 @@ namespace LanviMex.Data
 			CardLevelStats card = new CardLevelStats();
 			card.Level					= element.NodeToInt("level", 1);
 			card.Attack					= element.NodeToInt("attack", lastLevel.Attack);
-			card.Health					= element.NodeToInt("health", lastLevel.Health);
+			int lastRawHealth;
+			if(!rawHealthByLevel.TryGetValue(lastLevel, out lastRawHealth))
+			{
+				lastRawHealth = lastLevel.Health;
+			}
+			int rawHealth				= element.NodeToInt("health", lastRawHealth);
+			card.Health					= rawHealth;
 
 			
 			card.Skills						= new List<ServiceSkillData>();
@@ -179,6 +188,7 @@ namespace LanviMex.Data
 					return order1.CompareTo(order2);
 				});
 
+			rawHealthByLevel[card] = rawHealth;
 			return card;
 		}
 	}
