@@ -100,6 +100,7 @@ namespace LanviMex.Utils
                 camera = Camera.main;
             Ray ray = camera.ScreenPointToRay(screenPos);
             RaycastHit[] hits = Physics.RaycastAll(ray);
+            Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
             int i = 0;
             T go = null;
             T list = null;
@@ -113,8 +114,7 @@ namespace LanviMex.Utils
                     list = go;
                     num = hit.distance;
                 }
-                // With topHit, only the first entry of the hits array is examined, even if it had
-                // no T.
+                // With topHit, only the nearest hit is examined, even if it had no T.
                 if (topHit)
                 {
                     break;
@@ -136,6 +136,7 @@ namespace LanviMex.Utils
             Ray ray = camera.ScreenPointToRay(screenPos);
 
             RaycastHit[] hits = Physics.RaycastAll(ray);
+            Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
 
             for (int i = 0; i < hits.Length; i++)
             {
