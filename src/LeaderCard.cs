@@ -204,5 +204,6 @@ public class LeaderCard : MonoBehaviour {
             Skills[i].gameObject.SetActive(true);
             Skills[i].Init(total[i]);
         }
+        total.Reverse();
     }
 }
