@@ -253,6 +253,7 @@ public class LeaderTrainingProgressPopup : Popup
 					Managers.HeroTraining.SpeedUpHeroTrainingAd(_task.Index,(RecordAdBoostResponse response2) =>
 						{
 							loading.Hide();
+							IsTouchEnabled = true;
 							Messenger.Broadcast("HERO_TRAINING_UPDATED");
 							long oldEndTime = _task.EndTime;
 							var trainings = Managers.HeroTraining.GetCurrentTrainingTasks();
