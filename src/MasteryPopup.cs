@@ -110,6 +110,7 @@ public class MasteryPopup : Popup
 		// 9 with an unlock level of 10 is locked.
 		_locked = (Managers.Player.Level < Managers.Player.ConfigData.FeatureLockLevel("combomastery"));
 		LockContainer.SetActive(_locked);
+		DisabledMasteryButton.GetComponent<tk2dUIItem>().OnClick -= ShowLockedMessage;
 		DisabledMasteryButton.GetComponent<tk2dUIItem>().OnClick += ShowLockedMessage;
 
 		// Must run before OnTabChange, which returns early until all three lists exist.
