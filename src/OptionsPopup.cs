@@ -284,6 +284,7 @@ public class OptionsPopup : Popup
 			{
 				LanguageGroup.SelectedToggleButton = button;
 				LanguageGroup.SelectedIndex = count;
+				lastLanguage = count;
 			}
 			bool available = I2.Loc.LocalizationManager.HasLanguage(label);
 			// Unsupported languages are greyed but remain selectable, and OnLanguageChange turns
@@ -312,8 +313,8 @@ public class OptionsPopup : Popup
 			if(I2.Loc.LocalizationManager.CurrentLanguage != label)
 			{
 				I2.Loc.LocalizationManager.CurrentLanguage = label;
-				// Remembered only on a successful switch, so a rejected choice reverts to it.
-				// Before any switch it is 0.
+				// Remembered on a successful switch and when the language tab is shown, so a
+				// rejected choice reverts to it.
 				lastLanguage = LanguageGroup.SelectedIndex;
 
                 // The game restarts to apply the language, but only once the managers are ready.
