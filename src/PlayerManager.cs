@@ -67,7 +67,7 @@ public class PlayerManager : GameManager {
     /// <summary>
     /// True only when config enables it and the player's level unlocks "autobattle".
     /// </summary>
-    public bool AutoBattleEnabled { get { return ConfigData.AutoBattleEnabled && IsFeatureUnlocked("autobattle"); } }
+    public bool AutoBattleEnabled { get { return ConfigData != null && ConfigData.AutoBattleEnabled && IsFeatureUnlocked("autobattle"); } }
 
     public int ArenaRating { get { return UserData.ArenaRating; } }
     public int ArenaLevel { get { return UserData.ArenaLevel; } }
