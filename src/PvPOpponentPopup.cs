@@ -203,7 +203,8 @@ public class PvPOpponentPopup : Popup
             text.text = Opponent.RefreshCost.ToString();
         }
 
-        // With no token reward, the sprite keeps whatever it showed before.
+        // With no token reward, the sprite is hidden.
+        TokenRewardSprite.gameObject.SetActive(Opponent.LeaderTokenIDReward > 0);
         if (Opponent.LeaderTokenIDReward > 0)
         {
             LanviMex.Data.Card leaderReward = Managers.Card.GetCardByID(Opponent.LeaderTokenIDReward);
