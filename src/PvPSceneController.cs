@@ -99,6 +99,7 @@ public class PvPSceneController : MonoBehaviour
     /// suppresses the exit transition.
     /// </summary>
     bool _isNavigatingToCombat;
+    Coroutine _showVSRoutine;
     /// <summary>
     /// VS mode is the active state of the VS background, not a separate flag. Toggling one toggles
     /// the other.
@@ -318,7 +319,6 @@ public class PvPSceneController : MonoBehaviour
 
     IEnumerator HighlightBattleRewards()
     {
-        StopAllCoroutines();
         Managers.Audio.PlaySound("UI/cardbabies_swipe");
         Go.killAllTweensWithTarget(RewardPanel.transform);
         Vector3 targetPos = RewardPanel.transform.localPosition;
@@ -335,7 +335,6 @@ public class PvPSceneController : MonoBehaviour
 
     IEnumerator UnhighlightBattleRewards()
     {
-        StopAllCoroutines();
         Managers.Audio.PlaySound("UI/cardbabies_swipe");
         Go.killAllTweensWithTarget(RewardPanel.transform);
         Vector3 targetPos = RewardPanel.transform.localPosition;
@@ -730,7 +729,7 @@ public class PvPSceneController : MonoBehaviour
             touchEnabled = false;
             // The VS animation runs alongside the request. ShowVS waits at least about 2.8 s and
             // then polls _isNavigatingToCombat, which only a successful response sets.
-            StartCoroutine(ShowVS());
+            _showVSRoutine = StartCoroutine(ShowVS());
 
             // Request battle start
             Managers.Arena.StartArenaBattle((StartArenaBattleResponse res) =>
@@ -809,7 +808,7 @@ public class PvPSceneController : MonoBehaviour
     public void OnPractice()
     {
         touchEnabled = false;
-        StartCoroutine(ShowVS());
+        _showVSRoutine = StartCoroutine(ShowVS());
 
         // Request common battle start
         Managers.Arena.StartPracticeBattle((StartArenaBattleResponse res) =>
@@ -1160,7 +1159,11 @@ public class PvPSceneController : MonoBehaviour
 
         _isNavigatingToCombat = false;
 
-        StopCoroutine(ShowVS());
+        if (_showVSRoutine != null)
+        {
+            StopCoroutine(_showVSRoutine);
+            _showVSRoutine = null;
+        }
 
         foreach (tk2dSprite tint in IslandTints)
         {
