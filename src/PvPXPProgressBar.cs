@@ -125,8 +125,9 @@ public class PvPXPProgressBar : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Subtracts the BasePoints of the currently shown Level from the total. For example, 1350
-	/// total with base 1200 sets 150.
+	/// For a platinum rank, subtracts the BasePoints of the currently shown Level from the total.
+	/// For example, 1350 total with base 1200 sets 150. A regular rank's bar range starts at
+	/// BasePoints, so it takes the total as is.
 	/// </summary>
 	public int XP
 	{
@@ -140,7 +141,7 @@ public class PvPXPProgressBar : MonoBehaviour {
 			}
 			else
 			{
-				Progress.Value = value - rankData.BasePoints;
+				Progress.Value = rankData.IsPlatinum ? value - rankData.BasePoints : value;
 			}
 		}
 	}
