@@ -219,6 +219,15 @@ public class QuestView : MonoBehaviour
 
 		int slot = 0;
 
+		// Remove rewards placed by an earlier initialize
+		for (int r = 0; r < Rewards.Length; r++)
+		{
+			foreach (Transform child in Rewards[r].transform)
+			{
+				Destroy(child.gameObject);
+			}
+		}
+
 		// Create rewards section
 		if (data.Reward.XP > 0 && slot < Rewards.Length)
 		{
