@@ -45,6 +45,7 @@ public class ResearchCompleteNotification : MonoBehaviour {
 		// The badge is hidden first. Each branch below shows it again and returns as soon as
 		// something is finished.
 		gameObject.SetActive(false);
+		researchTimeRemaining = 0;
 
 		if (Managers.Combo.GetResearchedCombo(1) != null)
 		{
