@@ -538,6 +538,12 @@ public class RewardChoicePopup :Popup {
 
 						CreateRewardItems (response);
 						StartCoroutine (Coroutine_ShowResults ());
+					} else {
+						LoadingWheel.SetActive (false);
+						foreach (GameObject choice in scrollerChoices) {
+							choice.SetActive (true);
+						}
+						AcceptContainer.SetActive (true);
 					}
 				});
 			}
