@@ -781,7 +781,7 @@ public class RewardPopup : Popup
 		}
 		
 		Title.text = _defaultTitle;
-		if(!BannerAsset.gameObject.activeSelf)
+		if(BannerAsset == null || !BannerAsset.gameObject.activeSelf)
 		{
 			Title.gameObject.SetActive(true);
 		}
