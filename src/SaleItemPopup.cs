@@ -240,7 +240,7 @@ public class SaleItemPopup : Popup
 	{
 		base.OnShow();
 		// The feature rotation and the countdown start on show, not in Init.
-		if(model.Feature != null)
+		if(model.IsDisplayV2 && model.Feature != null)
 			StartCoroutine(FeatureCycle());
 
 		if(model.RotationTime > 0)
