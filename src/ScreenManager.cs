@@ -229,7 +229,7 @@ public class ScreenManager : GameManager {
 
         // Updated before the load, so the new scene already sees itself as CurrentScreen.
         _prevScreen = _curScreen;
-        _curScreen = _nextScreen;
+        _curScreen = screen;
         _nextScreen = TScreen.None;
 
         yield return new WaitForEndOfFrame();
