@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Globalization;
 using UnityEngine;
 using DorvaDex;
 using DorvaDex.Data;
@@ -69,6 +70,8 @@ public class SerializedParameter : ISerializationCallbackReceiver
                     return _bool;
                 case type.int_:
 					return _int;
+                case type.float_:
+                    return _float;
                 case type.string_:
                     return rawValue;
                 default:
@@ -103,7 +106,7 @@ public class SerializedParameter : ISerializationCallbackReceiver
                 _int = Int32.Parse( rawValue );
                 break;
             case type.float_:
-                _float = Single.Parse( rawValue );
+                _float = Single.Parse( rawValue, CultureInfo.InvariantCulture );
                 break;
             case type.string_:
                 break;
@@ -121,7 +124,7 @@ public class SerializedParameter : ISerializationCallbackReceiver
                 rawValue = _int.ToString( );
                 break;
             case type.float_:
-                rawValue = _float.ToString( );
+                rawValue = _float.ToString( CultureInfo.InvariantCulture );
                 break;
             case type.string_:
                 break;
