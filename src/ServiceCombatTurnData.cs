@@ -26,9 +26,9 @@ public class ServiceCombatTurnData : ServiceData
      }
 
     /// <summary>
-    /// This constructor does not run the parameterless one, so every list and flag depends on Map.
+    /// This constructor runs the parameterless one first, so lists start empty before Map.
     /// </summary>
-    public ServiceCombatTurnData(JSONObject json) 
+    public ServiceCombatTurnData(JSONObject json) : this()
     { 
         Map(json);
     }
@@ -97,7 +97,7 @@ public class ServiceCombatTurnData : ServiceData
         BeginData = json.ToJSONList<ServiceCombatStatusData>("begin");
 
         // Without "upkeep", UpkeepData keeps its previous value. On an instance built from JSON,
-        // that value is null.
+        // that value is an empty list.
         if(json.HasField("upkeep"))
         {
             UpkeepData = json.ToJSONList<ServiceCombatActionData>("upkeep");
