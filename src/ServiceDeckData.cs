@@ -85,9 +85,9 @@ public class ServiceDeckData :
 		Name = JSONUtils.ToJSONString(json, "name", string.Empty);
         RepairStartTime = JSONUtils.ToJSONLong(json, "repair_start_time", 0L);
         RepairEndTime = JSONUtils.ToJSONLong(json, "repair_end_time", 0L);
-		// The power level arrives as text. Single.Parse uses the current culture's decimal
-		// separator and throws FormatException on text that is not a number.
-		PowerLevel = Single.Parse(JSONUtils.ToJSONString(json, "power_level", "1"));
+		// The power level arrives as text with a dot for decimals, whatever the device's locale.
+		// Single.Parse throws FormatException on text that is not a number.
+		PowerLevel = Single.Parse(JSONUtils.ToJSONString(json, "power_level", "1"), System.Globalization.CultureInfo.InvariantCulture);
         SquadDamage = JSONUtils.ToJSONInt(json, "squad_damage", 0);
         MaxDamage = JSONUtils.ToJSONInt(json, "max_damage", 0);
         RepairSpeed = JSONUtils.ToJSONInt(json, "repair_speed", 0);
