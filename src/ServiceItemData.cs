@@ -96,8 +96,7 @@ public class ServiceItemData : ServiceData
 
     /// <summary>
     /// Fields are copied by assignment, so Components is shared with the original. GiveCard,
-    /// GiveFragment, GiveChoices, ActivatedDate, OpenEffect, the three asset prefabs and
-    /// WhereToFind are left at their defaults.
+    /// GiveFragment, GiveChoices and ActivatedDate are left at their defaults.
     /// </summary>
     public ServiceItemData(ServiceItemData original)
     {
@@ -125,6 +124,11 @@ public class ServiceItemData : ServiceData
         IsMasteryShard = original.IsMasteryShard;
         ResearchSpeedUpTime = original.ResearchSpeedUpTime;
         MasterySpeedUpTime = original.MasterySpeedUpTime;
+        OpenEffect = original.OpenEffect;
+        AssetPrefab = original.AssetPrefab;
+        AssetPrefabSmall = original.AssetPrefabSmall;
+        AssetPrefabLarge = original.AssetPrefabLarge;
+        WhereToFind = original.WhereToFind;
     }
 
     public ServiceItemData(JSONObject json)
