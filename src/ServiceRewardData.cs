@@ -172,10 +172,10 @@ public class ServiceRewardData : ServiceData
         HardCurrency = json.ToJSONInt("hc");
         Cards = json.ToJSONList<ServiceRewardUnitData>("card");
         
-        // The server may send "card" as a plain list of IDs. When the first parsed entry has ID 0,
-        // the list is read again as integers, and each ID becomes a level 1 card, e.g. [12,34]
-        // gives cards 12 and 34 at level 1.
-        bool dynamic_card_format = Cards.Count > 0 && Cards[0].ID == 0;
+        // The server may send "card" as a plain list of IDs. When the first parsed entry has ID 0
+        // and is not random, the list is read again as integers, and each ID becomes a level 1
+        // card, e.g. [12,34] gives cards 12 and 34 at level 1.
+        bool dynamic_card_format = Cards.Count > 0 && Cards[0].ID == 0 && !Cards[0].IsRandom;
         if(dynamic_card_format)
         {
             Cards = new List<ServiceRewardUnitData>();
