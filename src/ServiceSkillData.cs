@@ -11,6 +11,8 @@ public class ServiceSkillData
         X = data.X;
         S = data.S;
         Y = data.Y;
+        P = data.P;
+        V = data.V;
         ImbuedValue = data.ImbuedValue;
     }
 
