@@ -351,7 +351,11 @@ public class ServiceStoreItemData : ServiceData
 			{
 				foreach (JSONObject item4 in json.GetField("items_received").list)
 				{
-					BoxProgress.Add(int.Parse(item4.Key), item4.IntValue);
+					int itemID = int.Parse(item4.Key);
+					if (!BoxProgress.ContainsKey(itemID))
+					{
+						BoxProgress.Add(itemID, item4.IntValue);
+					}
 				}
 			}
 			else
