@@ -182,13 +182,13 @@ public class ServiceUserData : ServiceData
         LootBoostEndTime = JSONUtils.ToJSONInt(json, "loot_booster_end_time", 0);
         ResearchAdAvailable = JSONUtils.ToJSONInt(json, "research_ad_available", 0);
         DailyAdViewed = JSONUtils.ToJSONBool(json, "daily_ad_viewed", false);
-        // Entries are added to dictionaries that Map never clears, so each key can be mapped only
-        // once per instance. Dictionary.Add throws on a repeat.
+        // Entries are written to dictionaries that Map never clears; a repeated key overwrites
+        // its earlier value.
         if (json.HasField("top_deck_skills"))
         {
             foreach (JSONObject item in json.GetField("top_deck_skills").list)
             {
-                TopDeckSkills.Add(item.Key, item.OwnToJSONInt(0));
+                TopDeckSkills[item.Key] = item.OwnToJSONInt(0);
             }
         }
         if (json.HasField("cards_by_rarity"))
@@ -199,7 +199,7 @@ public class ServiceUserData : ServiceData
                 // Non-numeric rarity keys are skipped rather than throwing.
                 if (int.TryParse(item2.Key, out result))
                 {
-                    CardsByRarity.Add(result, item2.OwnToJSONInt(0));
+                    CardsByRarity[result] = item2.OwnToJSONInt(0);
                 }
             }
         }
