@@ -30,7 +30,11 @@ public class TutorialManager : GameManager {
 			if(!IsActive)
 				return false;
 			
-			TutorialStep ts = _Tutorials[ActiveTutorialID].Steps[ActiveTutorialStep];
+			Tutorial activeTut;
+			if(!_Tutorials.TryGetValue(ActiveTutorialID, out activeTut))
+				return false;
+
+			TutorialStep ts = activeTut.Steps[ActiveTutorialStep];
 			if(ts.Message != null)
 				return true;
 
@@ -172,8 +176,10 @@ public class TutorialManager : GameManager {
 			if(!_TutorialProgress.ContainsKey(tut.ID))
 				continue;
 			
-			// This relies on progress being below Steps.Count, which holds because
-			// CompleteTutorial removes finished tutorials from _TutorialProgress.
+			// Progress reaches Steps.Count while the last step shows, before CompleteTutorial
+			// removes it, so such a tutorial has no trigger to match.
+			if(_TutorialProgress[tut.ID] >= tut.Steps.Count)
+				continue;
 			t = tut.Steps[_TutorialProgress[tut.ID]].Trigger;
 			if(TriggerMatch(t, name, value)) {
                 trackTutorialAction(tut);
@@ -700,9 +706,9 @@ public class TutorialManager : GameManager {
         if(IsTutorialComplete(TutorialID))
             return;
         
-        // CompleteTutorial fades the container, which exists only while a tutorial is active.
+        // CompleteTutorial fades the container, so it runs only for the active tutorial.
         // Otherwise only the bookkeeping runs.
-        if(IsActive) {
+        if(IsActive && TutorialID == ActiveTutorialID) {
 			StartCoroutine(CompleteTutorial(TutorialID));
 		} else {
             
