@@ -905,6 +905,7 @@ public class UpgradeCardPopup : Popup
         {
             // Mythic fragments are drawn down locally and the bar is animated to the new count.
             cardData.Fragments -= previousUpgradeCost;
+            totalSoftCurrency -= upgradeCost;
             StartCoroutine(FragmentsProgress.ValueTo(cardData.Fragments, 1f, 0.1f, null));
         }
         else if (instantUpgrade)
