@@ -872,11 +872,13 @@ public class UpgradeSceneController : MonoBehaviour {
         OnLibraryUpdate(Library);
 
         if (waitForServerResponse) {
+            bool fused = false;
             var loading = Managers.Popup.Loading("Processing...");
             yield return StartCoroutine(Managers.Deck.FuseCardAndWaitForResponse(fusionCardID, card1UnitIndex, card2UnitIndex, (response) => {
                 if (response.Response.Result) {
                     int fusionLevel = Managers.Card.GetFusionLevel(rarity, level);
                     Managers.Achievement.recordFusion(fusionLevel);
+                    fused = true;
                     RefreshInventory();
                     RefreshCardScroller(true);
                     // After a rebuild from the server, the fused card is in inventory again. It is
@@ -886,6 +888,15 @@ public class UpgradeSceneController : MonoBehaviour {
                 else {}
             }));
             loading.Hide();
+            if (!fused) {
+                RefreshInventory();
+                _UpgradeCardData.Clear();
+                _UpgradeCardData.Add(Managers.Deck.GetCard(card1UnitIndex));
+                _UpgradeCardData.Add(Managers.Deck.GetCard(card2UnitIndex));
+                RefreshUpgradeDisplay();
+                touchEnabled = true;
+                yield break;
+            }
         }
 
         Managers.Audio.PlaySound("UpgradeRecycle/cardbabies_upgrade");
