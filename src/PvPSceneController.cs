@@ -984,6 +984,7 @@ public class PvPSceneController : MonoBehaviour
         }
 
         // Show leader token reward if there is one
+        TokenRewardSprite.gameObject.SetActive(Opponent.LeaderTokenIDReward > 0);
         if (Opponent.LeaderTokenIDReward > 0)
         {
             Card opponentTokenCard = Managers.Card.GetCardByID(Opponent.LeaderTokenIDReward);
