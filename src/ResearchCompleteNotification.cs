@@ -84,5 +84,12 @@ public class ResearchCompleteNotification : MonoBehaviour {
 			gameObject.SetActive(true);
 			return;
 		}
+
+		// The hidden badge gets no Update, so the shortest timer calls Refresh itself.
+		if (researchTimeRemaining > 0)
+		{
+			CancelInvoke(nameof(Refresh));
+			Invoke(nameof(Refresh), researchTimeRemaining);
+		}
 	}
 }
