@@ -43,7 +43,16 @@ namespace Havoc.Tests
 
                 name.NameInput.Text = " Ace ";
                 name.OnSubmit();
-                Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "CombatScreen", 20), "the intro never started the first battle");
+                // Each frame the back key looks for a tutorial message, also while the finished intro
+                // fades out, and a tap matches no step, also while the intro's last step shows.
+                Assert.True(game.Run(() =>
+                {
+                    if (SceneManager.GetActiveScene().name == "CombatScreen")
+                        return true;
+                    _ = Managers.Tutorial.IsVisible;
+                    Assert.False(Managers.Tutorial.EventTriggered("tap"));
+                    return false;
+                }, 20), "the intro never started the first battle");
                 Assert.Equal(1, Managers.Mission.LastMissionID);
                 JObject player = game.Server.GetPlayer(id);
                 Assert.Equal("Ace", (string)player["user_data"]["name"]);
