@@ -60,6 +60,18 @@ namespace Havoc.Tests
         }
 
         [Fact]
+        public void A_second_screen_tapped_while_one_loads_leaves_the_loading_one_current()
+        {
+            game.GoTo(TScreen.Home);
+            HomeSceneController home = Object.FindObjectOfType<HomeSceneController>();
+            home.GoToMap();
+            home.GoToShop();
+            Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "MapScreen", 20));
+            Assert.Equal(TScreen.Map, Managers.Screen.CurrentScreen);
+            game.Home();
+        }
+
+        [Fact]
         public void The_kong_panel_asks_the_age_first_and_the_answer_is_stored()
         {
             HomeSceneController home = Home();
@@ -196,6 +208,10 @@ namespace Havoc.Tests
             Assert.True(game.Run(() => SceneManager.GetActiveScene().name == "HomeScreen" && AbstractManagers.IsReady, 60));
 
             options = LanguageTab();
+            Assert.Equal(1, options.LanguageGroup.SelectedIndex);
+            options.LanguageGroup.SelectedIndex = 2;
+            options.OnLanguageChange();
+            game.Shown<MessagePopup>();
             Assert.Equal(1, options.LanguageGroup.SelectedIndex);
             options.LanguageGroup.SelectedIndex = 0;
             options.OnLanguageChange();
