@@ -335,7 +335,9 @@ namespace Havoc.Tests
 
             Assert.True(game.Run(() => !Managers.Popup.popupIsOpen));
             screen.ShowCardFilterPopup();
-            game.Shown<CardFilterPopup>().ClearFilter();
+            filter = game.Shown<CardFilterPopup>();
+            filter.GetComponentsInChildren<tk2dUIToggleButton>(true).Single(t => t.name == "CharacterButton").IsOn = true;
+            filter.ClearFilter();
             Assert.True(game.Run(() => screen.LibraryScroller.Count == screen.LibraryScroller.UnfilteredCount, 5));
             game.Home();
         }
