@@ -152,7 +152,7 @@ public class PlayerManager : GameManager {
             }
 
             _musicSetting = value;
-            StartCoroutine(Service.SetUserFlag("music", (value ? (int)1 : (int)0), OnUserFlagSet));
+            StartCoroutine(Service.SetUserFlag("music", (value ? 1 : 0), OnUserFlagSet));
             // Listeners hear the change now and again from OnUserFlagSet when the server replies.
             Messenger.Broadcast("PLAYER_SETTING_UPDATED");
         }
@@ -167,7 +167,7 @@ public class PlayerManager : GameManager {
             }
 
             _soundSetting = value;
-            StartCoroutine(Service.SetUserFlag("sound", (value ? (int)1 : (int)0), OnUserFlagSet));
+            StartCoroutine(Service.SetUserFlag("sound", (value ? 1 : 0), OnUserFlagSet));
             Messenger.Broadcast("PLAYER_SETTING_UPDATED");
         }
     }
@@ -181,7 +181,7 @@ public class PlayerManager : GameManager {
             }
 
             _vfxSetting = value;
-            StartCoroutine(Service.SetUserFlag("high_quality_vfx", (value ? (int)1 : (int)0), OnUserFlagSet));
+            StartCoroutine(Service.SetUserFlag("high_quality_vfx", (value ? 1 : 0), OnUserFlagSet));
             Messenger.Broadcast("PLAYER_SETTING_UPDATED");
         }
     }
@@ -197,7 +197,7 @@ public class PlayerManager : GameManager {
             _energyNotifSetting = value;
             // Notification settings live only in PlayerPrefs; UpdateUserData reloads them with a
             // default of on.
-            PlayerPrefs.SetInt("energy_notifications", (value ? (int)1 : (int)0));
+            PlayerPrefs.SetInt("energy_notifications", (value ? 1 : 0));
             Messenger.Broadcast("PLAYER_SETTING_UPDATED");
         }
     }
@@ -211,7 +211,7 @@ public class PlayerManager : GameManager {
             }
 
             _researchNotifSetting = value;
-            PlayerPrefs.SetInt("research_notifications", (value ? (int)1 : (int)0));
+            PlayerPrefs.SetInt("research_notifications", (value ? 1 : 0));
             Messenger.Broadcast("PLAYER_SETTING_UPDATED");
         }
     }
@@ -224,7 +224,7 @@ public class PlayerManager : GameManager {
                 return;
             }
             _guildWarMatchNotifSetting = value;
-            PlayerPrefs.SetInt("guild_war_match_notifications", (value ? (int)1 : (int)0));
+            PlayerPrefs.SetInt("guild_war_match_notifications", (value ? 1 : 0));
             Messenger.Broadcast("PLAYER_SETTING_UPDATED");
         }
     }
@@ -239,7 +239,7 @@ public class PlayerManager : GameManager {
 
             _autoPilotSetting = value;
             // No broadcast here; listeners hear of it only through OnUserFlagSet.
-            StartCoroutine(Service.SetUserFlag("autopilot", (value ? (int)1 : (int)0), OnUserFlagSet));
+            StartCoroutine(Service.SetUserFlag("autopilot", (value ? 1 : 0), OnUserFlagSet));
         }
     }
 
@@ -288,7 +288,7 @@ public class PlayerManager : GameManager {
             }
 
             _autoComboSetting = value;
-            StartCoroutine(Service.SetUserFlag("autocombo", (_autoComboSetting ? (int)1 : (int)0), OnUserFlagSet));
+            StartCoroutine(Service.SetUserFlag("autocombo", (_autoComboSetting ? 1 : 0), OnUserFlagSet));
         }
     }
 
@@ -301,7 +301,7 @@ public class PlayerManager : GameManager {
             }
 
             _autoDeckSetting = value;
-            StartCoroutine(Service.SetUserFlag("autodeck", (_autoDeckSetting ? (int)1 : (int)0), OnUserFlagSet));
+            StartCoroutine(Service.SetUserFlag("autodeck", (_autoDeckSetting ? 1 : 0), OnUserFlagSet));
         }
     }
 
