@@ -105,24 +105,23 @@ public class ShopAsset : MonoBehaviour
                 {
                     // Generic boxes require a chase card ID above zero.
                     DorvaDex.MilaNex.Assert(storeItem.ChaseCardID > 0, "Tried to handle a generic box without a valid ChaseCardID for the store item data. This field is needed.");
-                    GameObject gameObject = new GameObject("CardContainer");
+                    GameObject cardContainer = new GameObject("CardContainer");
                     // The card sits under the prefab's first child, 0.1 forward, scaled to 35% in
                     // x and y.
-                    gameObject.transform.SetParent(obj.transform.GetChild(0));
-                    gameObject.transform.localPosition = Vector3.forward * 0.1f;
-                    gameObject.transform.localEulerAngles = Vector3.zero;
-                    gameObject.transform.localScale = new Vector3(0.35f, 0.35f, 1f);
-                    Transform transform = gameObject.transform;
-                    GameObject gameObject2 = Object.Instantiate(Resources.Load("Prefabs/Card")) as GameObject;
-                    gameObject2.GetComponent<CardViewFull>().initialize(Managers.Card.GetCardByID(storeItem.ChaseCardID), 1, false, false);
-                    gameObject2.GetComponent<BoxCollider>().enabled = false;
-                    gameObject2.transform.SetParent(transform);
-                    gameObject2.transform.localPosition = Vector3.zero;
-                    gameObject2.transform.localEulerAngles = Vector3.zero;
-                    gameObject2.transform.localScale = Vector3.one;
+                    cardContainer.transform.SetParent(obj.transform.GetChild(0));
+                    cardContainer.transform.localPosition = Vector3.forward * 0.1f;
+                    cardContainer.transform.localEulerAngles = Vector3.zero;
+                    cardContainer.transform.localScale = new Vector3(0.35f, 0.35f, 1f);
+                    GameObject chaseCard = Object.Instantiate(Resources.Load("Prefabs/Card")) as GameObject;
+                    chaseCard.GetComponent<CardViewFull>().initialize(Managers.Card.GetCardByID(storeItem.ChaseCardID), 1, false, false);
+                    chaseCard.GetComponent<BoxCollider>().enabled = false;
+                    chaseCard.transform.SetParent(cardContainer.transform);
+                    chaseCard.transform.localPosition = Vector3.zero;
+                    chaseCard.transform.localEulerAngles = Vector3.zero;
+                    chaseCard.transform.localScale = Vector3.one;
                     // Copies the loaded prefab's layer onto the new container and card so they
                     // render with it.
-                    ScreenUtil.SetLayer(gameObject, obj.layer);
+                    ScreenUtil.SetLayer(cardContainer, obj.layer);
                 });
             }
             else if ((storeItem.InShopTab("mastery") || storeItem.InShopTab("featured")) && storeItem.InventoryItems != null && storeItem.InventoryItems.Count > 0)
