@@ -119,13 +119,13 @@ public class SaleBundleListView : MonoBehaviour
 			// arrives.
 			Prefab.SetCallback(delegate(GameObject go)
 			{
-				CardViewFull component2 = go.GetComponentInChildren<CardViewFull>();
-				if(component2 != null)
+				CardViewFull cardView = go.GetComponentInChildren<CardViewFull>();
+				if(cardView != null)
 				{
 					// The collider is enabled so the card receives taps that open the max fusion
 					// preview.
-					component2.GetComponent<BoxCollider>().enabled = true;
-					component2.GetComponent<tk2dUIItem>().OnClickUIItem += OnCardClick;
+					cardView.GetComponent<BoxCollider>().enabled = true;
+					cardView.GetComponent<tk2dUIItem>().OnClickUIItem += OnCardClick;
 				}
 
 				ComboMasteryToken comb = go.GetComponentInChildren<ComboMasteryToken>();

@@ -153,11 +153,11 @@ public class SaleItemPopup : Popup
 
 				Prefab.SetCallback(delegate(GameObject go)
 				{
-					CardViewFull component2 = go.GetComponentInChildren<CardViewFull>();
-					if(component2 != null)
+					CardViewFull cardView = go.GetComponentInChildren<CardViewFull>();
+					if(cardView != null)
 					{
-						component2.GetComponent<BoxCollider>().enabled = true;
-						component2.GetComponent<tk2dUIItem>().OnClickUIItem += OnCardClick;
+						cardView.GetComponent<BoxCollider>().enabled = true;
+						cardView.GetComponent<tk2dUIItem>().OnClickUIItem += OnCardClick;
 					}
 				});
 
