@@ -320,41 +320,41 @@ public class ServiceStoreItemData : ServiceData
 		BoxProgress = new Dictionary<int, int>();
 		if (json.HasField("card"))
 		{
-			List<ServiceBoxPoolData> list = json.ToJSONList<ServiceBoxPoolData>("card");
-			BoxPool.AddRange(list);
+			List<ServiceBoxPoolData> cardPool = json.ToJSONList<ServiceBoxPoolData>("card");
+			BoxPool.AddRange(cardPool);
 			if (json.HasField("cards_received"))
 			{
 				// Received-count keys must be numeric and unique: int.Parse throws on other text,
 				// and Dictionary.Add throws on a repeated key.
-				foreach (JSONObject item in json.GetField("cards_received").list)
+				foreach (JSONObject received in json.GetField("cards_received").list)
 				{
-					BoxProgress.Add(int.Parse(item.Key), item.IntValue);
+					BoxProgress.Add(int.Parse(received.Key), received.IntValue);
 				}
 			}
 			else
 			{
-				foreach (ServiceBoxPoolData item2 in BoxPool)
+				foreach (ServiceBoxPoolData poolCard in BoxPool)
 				{
-					BoxProgress.Add(item2.ID, 0);
+					BoxProgress.Add(poolCard.ID, 0);
 				}
 			}
 		}
 		if (json.HasField("item"))
 		{
-			List<ServiceBoxPoolData> list2 = json.ToJSONList<ServiceBoxPoolData>("item");
-			foreach (ServiceBoxPoolData item3 in list2)
+			List<ServiceBoxPoolData> itemPool = json.ToJSONList<ServiceBoxPoolData>("item");
+			foreach (ServiceBoxPoolData poolItem in itemPool)
 			{
-				item3.IsItem = true;
+				poolItem.IsItem = true;
 			}
-			BoxPool.AddRange(list2);
+			BoxPool.AddRange(itemPool);
 			if (json.HasField("items_received"))
 			{
-				foreach (JSONObject item4 in json.GetField("items_received").list)
+				foreach (JSONObject received in json.GetField("items_received").list)
 				{
-					int itemID = int.Parse(item4.Key);
+					int itemID = int.Parse(received.Key);
 					if (!BoxProgress.ContainsKey(itemID))
 					{
-						BoxProgress.Add(itemID, item4.IntValue);
+						BoxProgress.Add(itemID, received.IntValue);
 					}
 				}
 			}
@@ -362,22 +362,22 @@ public class ServiceStoreItemData : ServiceData
 			{
 				// An item whose ID matches a card already in the pool keeps that card's progress
 				// entry instead of a second one.
-				foreach (ServiceBoxPoolData item5 in list2)
+				foreach (ServiceBoxPoolData poolItem in itemPool)
 				{
-					if (!BoxProgress.ContainsKey(item5.ID))
+					if (!BoxProgress.ContainsKey(poolItem.ID))
 					{
-						BoxProgress.Add(item5.ID, 0);
+						BoxProgress.Add(poolItem.ID, 0);
 					}
-					item5.IsItem = true;
+					poolItem.IsItem = true;
 				}
 			}
 		}
 		if (json.HasField("reward"))
 		{
-			JSONObject field = json.GetField("reward");
-			if (field.HasField("card"))
+			JSONObject reward = json.GetField("reward");
+			if (reward.HasField("card"))
 			{
-				BoxRewardCardID = JSONUtils.ToJSONInt(field.GetField("card"), "id", 0);
+				BoxRewardCardID = JSONUtils.ToJSONInt(reward.GetField("card"), "id", 0);
 			}
 		}
 		ChaseCardID = JSONUtils.ToJSONInt(json, "chase_card_id", 0);
