@@ -102,17 +102,17 @@ namespace LanviMex.Utils
             RaycastHit[] hits = Physics.RaycastAll(ray);
             Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
             int i = 0;
-            T go = null;
-            T list = null;
-            float num = -1f;
+            T component = null;
+            T nearest = null;
+            float nearestDistance = -1f;
             for (; i < hits.Length; i++)
             {
                 RaycastHit hit = hits[i];
-                go = hit.collider.GetComponent<T>();
-                if ((go != null) && ((num < 0f) || (num > hit.distance)))
+                component = hit.collider.GetComponent<T>();
+                if ((component != null) && ((nearestDistance < 0f) || (nearestDistance > hit.distance)))
                 {
-                    list = go;
-                    num = hit.distance;
+                    nearest = component;
+                    nearestDistance = hit.distance;
                 }
                 // With topHit, only the nearest hit is examined, even if it had no T.
                 if (topHit)
@@ -120,7 +120,7 @@ namespace LanviMex.Utils
                     break;
                 }
             }
-            return list;
+            return nearest;
         }
 
 
