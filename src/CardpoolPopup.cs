@@ -115,34 +115,34 @@ public class CardpoolPopup : Popup
 	{
 		if (this.loadCards)
 		{
-			List<ServiceCardData> list = new List<ServiceCardData>();
-			Dictionary<int, int> dictionary = new Dictionary<int, int>();
-			Dictionary<int, int> dictionary2 = new Dictionary<int, int>();
-			int num = 0;
-			int num2 = 0;
+			List<ServiceCardData> poolCards = new List<ServiceCardData>();
+			Dictionary<int, int> progressByCard = new Dictionary<int, int>();
+			Dictionary<int, int> countByCard = new Dictionary<int, int>();
+			int collected = 0;
+			int total = 0;
 			foreach (ServiceBoxPoolData current in this.model.BoxPool)
 			{
-				int iD = current.ID;
+				int cardID = current.ID;
 				int level = current.Level;
-				list.Add(new ServiceCardData(iD, level));
-				dictionary2.Add(iD, current.Count);
-				num2 += current.Count;
-				if (this.model.BoxProgress.ContainsKey(iD))
+				poolCards.Add(new ServiceCardData(cardID, level));
+				countByCard.Add(cardID, current.Count);
+				total += current.Count;
+				if (this.model.BoxProgress.ContainsKey(cardID))
 				{
-					dictionary.Add(iD, this.model.BoxProgress[current.ID]);
-					num += this.model.BoxProgress[current.ID];
+					progressByCard.Add(cardID, this.model.BoxProgress[current.ID]);
+					collected += this.model.BoxProgress[current.ID];
 				}
 				else
 				{
-					dictionary.Add(iD, 0);
+					progressByCard.Add(cardID, 0);
 				}
 			}
-			this._cardPool.CurrentPool.SetItems(this.model.BoxPool, dictionary, dictionary2);
+			this._cardPool.CurrentPool.SetItems(this.model.BoxPool, progressByCard, countByCard);
 			// Pool counts 3 and 5 with progress 2 show "Collected: 2/8". The line is hidden when
 			// the pool total is 0.
-			if (num2 > 0)
+			if (total > 0)
 			{
-				this.TotalProgressText.text = LocalizationUtil.LocalizeUI("Collected:", null) + " " + num + "/" + num2;
+				this.TotalProgressText.text = LocalizationUtil.LocalizeUI("Collected:", null) + " " + collected + "/" + total;
 				this.TotalProgressText.gameObject.SetActive(true);
 			}
 			else
@@ -174,28 +174,23 @@ public class CardpoolPopup : Popup
 		this.MultiBuyButton.SetActive(item.BoxDiscount != null && item.BoxDiscount.BuyMultiple);
 		if (item.BoxDiscount && item.BoxDiscount.BuyMultiple)
 		{
-			TextMeshPro[] array = this.MultiBuyText;
-			TextMeshPro[] array2 = array;
-
-			for (int i = 0; i < array2.Length; i++)
+			for (int i = 0; i < this.MultiBuyText.Length; i++)
 			{
-				TextMeshPro textMeshPro = array2[i];
+				TextMeshPro textMeshPro = this.MultiBuyText[i];
 				textMeshPro.text = LocalizationUtil.LocalizeUI("Buy", null) + " x" + item.BoxDiscount.MultiAmount;
 			}
-			ShopCostDisplay[] array3 = this.MultiBuyCostDisplays;
-			for (int i = 0; i < array3.Length; i++)
+			for (int i = 0; i < this.MultiBuyCostDisplays.Length; i++)
 			{
-				ShopCostDisplay shopCostDisplay = array3[i];
+				ShopCostDisplay shopCostDisplay = this.MultiBuyCostDisplays[i];
 				shopCostDisplay.ShowCost(item.BoxDiscount);
 			}
 		}
 		// Stays hidden until loadCardPool runs after the popup is shown.
 		this.TotalProgressText.gameObject.SetActive(false);
-		ShopCostDisplay[] array4 = this.CostDisplays;
-		for (int i = 0; i < array4.Length; i++)
+		for (int i = 0; i < this.CostDisplays.Length; i++)
 		{
-			ShopCostDisplay shopCostDisplay2 = array4[i];
-			shopCostDisplay2.ShowCost(this.model);
+			ShopCostDisplay shopCostDisplay = this.CostDisplays[i];
+			shopCostDisplay.ShowCost(this.model);
 		}
 		if (this.model.PopupBannerAssetPrefab != null)
 		{
