@@ -186,20 +186,20 @@ public class ServiceUserData : ServiceData
         // its earlier value.
         if (json.HasField("top_deck_skills"))
         {
-            foreach (JSONObject item in json.GetField("top_deck_skills").list)
+            foreach (JSONObject skillCount in json.GetField("top_deck_skills").list)
             {
-                TopDeckSkills[item.Key] = item.OwnToJSONInt(0);
+                TopDeckSkills[skillCount.Key] = skillCount.OwnToJSONInt(0);
             }
         }
         if (json.HasField("cards_by_rarity"))
         {
-            foreach (JSONObject item2 in json.GetField("cards_by_rarity").list)
+            foreach (JSONObject rarityCount in json.GetField("cards_by_rarity").list)
             {
-                int result = 0;
+                int rarity = 0;
                 // Non-numeric rarity keys are skipped rather than throwing.
-                if (int.TryParse(item2.Key, out result))
+                if (int.TryParse(rarityCount.Key, out rarity))
                 {
-                    CardsByRarity[result] = item2.OwnToJSONInt(0);
+                    CardsByRarity[rarity] = rarityCount.OwnToJSONInt(0);
                 }
             }
         }
