@@ -68,11 +68,11 @@ public class GetUserAccountResponse : GameServiceResponse
 			num++;
 		}
 		Decks = new List<ServiceDeckData>();
-		foreach (JSONObject item2 in json.GetField("user_decks").list)
+		foreach (JSONObject deck in json.GetField("user_decks").list)
 		{
-			if (item2)
+			if (deck)
 			{
-				Decks.Add(new ServiceDeckData(item2));
+				Decks.Add(new ServiceDeckData(deck));
 			}
 		}
 	}
