@@ -21,9 +21,9 @@ public class GetUserProfileResponse : GameServiceResponse
 			field.DeserializeField<PlayerPvpData>("pvp_data", ref PVPData);
 			// commander must be present whenever user_profile_info is. A missing level defaults to
 			// 1.
-			int num = field.GetField("commander").ToJSONInt("unit_id");
-			int num2 = field.GetField("commander").ToJSONInt("level", 1);
-			CommanderData = new ServiceCardData(num, num2);
+			int commanderID = field.GetField("commander").ToJSONInt("unit_id");
+			int commanderLevel = field.GetField("commander").ToJSONInt("level", 1);
+			CommanderData = new ServiceCardData(commanderID, commanderLevel);
 			// GuildData stays null for players whose profile has no guild field.
 			if (field.HasField("guild"))
 			{
