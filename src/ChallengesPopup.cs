@@ -148,8 +148,8 @@ public class ChallengesPopup : Popup
 		{
 			challengeCurrencyBar.gameObject.SetActive(false);
 		}
-		int num2 = Mathf.Min(currencyItemIDs.Count, CurrencyBars.Length);
-		for (int j = 0; j < num2; j++)
+		int barCount = Mathf.Min(currencyItemIDs.Count, CurrencyBars.Length);
+		for (int j = 0; j < barCount; j++)
 		{
 			CurrencyBars[j].initialize(currencyItemIDs[j]);
 		}
@@ -239,8 +239,8 @@ public class ChallengesPopup : Popup
 	private void ShowCardpool(ServiceStoreItemData item)
 	{
 		trackNavAction("navigate", item.Name, string.Empty);
-		CardpoolPopup item2 = Managers.Popup.Load<CardpoolPopup>(this.CardpoolPopupPrefab).Init(item, string.Empty);
-		item2.Show();
+		CardpoolPopup cardpoolPopup = Managers.Popup.Load<CardpoolPopup>(this.CardpoolPopupPrefab).Init(item, string.Empty);
+		cardpoolPopup.Show();
 	}
 
 	private void trackNavAction(string actionStr, string elementName, string origin)
