@@ -23,8 +23,8 @@ public class NewQuestNotificationView : MonoBehaviour
 	{
 		// The badge counts unseen achievements plus unseen progress. It requires a child named
 		// Text.
-		int num = Managers.Achievement.UnseenAchievementCount() + Managers.Achievement.UnseenProgressCount();
-		if(num == 0)
+		int unseenCount = Managers.Achievement.UnseenAchievementCount() + Managers.Achievement.UnseenProgressCount();
+		if(unseenCount == 0)
 		{
 			gameObject.SetActive(false);
 			return;
@@ -35,7 +35,7 @@ public class NewQuestNotificationView : MonoBehaviour
 		
 		if(text != null)
 		{
-			text.text = num.ToString();
+			text.text = unseenCount.ToString();
 		}
 	}
 }
