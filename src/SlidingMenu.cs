@@ -28,7 +28,7 @@ public class SlidingMenu : MonoBehaviour
         // The pref stores 1 for collapsed; a missing key reads 0, so the menu starts open.
         Tab.IsOn = PlayerPrefs.GetInt("main_menu_collapsed") == 0;
         Tab.OnToggle += OnToggle;
-        int num = 0;
+        int hiddenCount = 0;
         // Direct children of InnerFrame, rightmost first; each hidden button moves every later,
         // further-left button right by one spacing.
         foreach (Transform item in from x in InnerFrame.GetComponentsInChildren<Transform>(true)
@@ -74,21 +74,21 @@ public class SlidingMenu : MonoBehaviour
 
             if (item.gameObject.activeSelf)
             {
-                if (num > 0)
+                if (hiddenCount > 0)
                 {
                     // With two hidden buttons to its right, this one moves 2 × 0.9 = 1.8 units
                     // right.
-                    item.transform.Translate(num * ButtonSpacing, 0f, 0f);
+                    item.transform.Translate(hiddenCount * ButtonSpacing, 0f, 0f);
                 }
             }
             else
             {
-                num++;
+                hiddenCount++;
             }
         }
         // Length shrinks by the hidden buttons; frame width is Length × 100 − 20 pixels, so Length
         // 5.4 gives 520.
-        Length -= num * ButtonSpacing;
+        Length -= hiddenCount * ButtonSpacing;
         InnerFrame.dimensions = new Vector2(Length * 100f - 20f, InnerFrame.dimensions.y);
         // Must run after the loop, since OnUpdate uses the inventoryButton found there.
         OnUpdate();
@@ -162,13 +162,13 @@ public class SlidingMenu : MonoBehaviour
         inventoryButton.SetActive(Managers.Player.ConfigData.InventoryEnabled && Managers.Items.HasItems());
         if (activeSelf != inventoryButton.activeSelf)
         {
-            bool flag = false;
+            bool pastInventoryButton = false;
             foreach (Transform item in from x in InnerFrame.GetComponentsInChildren<Transform>(true)
                                        where x.parent == InnerFrame.transform
                                        orderby (x.name == "Inventory Button") ? (x.localPosition.x + 0.1f) : x.localPosition.x descending
                                        select x)
             {
-                if (item.gameObject.activeSelf && flag)
+                if (item.gameObject.activeSelf && pastInventoryButton)
                 {
                     // Showing the inventory button moves later buttons 0.9 left; hiding it moves
                     // them 0.9 right.
@@ -176,7 +176,7 @@ public class SlidingMenu : MonoBehaviour
                 }
                 else if (item.name == "Inventory Button")
                 {
-                    flag = true;
+                    pastInventoryButton = true;
                 }
             }
             Length += (inventoryButton.activeSelf ? ButtonSpacing : (0f - ButtonSpacing));
