@@ -675,11 +675,11 @@ public class ComboManager : GameManager
 					{
 						continue;
 					}
-					int num = Managers.Items.GetNumItem(masteryItem.ItemID);
+					int tokens = Managers.Items.GetNumItem(masteryItem.ItemID);
 					// Cost of the next level. A level missing from the table costs 0, so it counts
 					// as affordable.
 					int cost = Managers.Combo.GetMasteryCost(card.MasteryLevel + 1);
-					if(num >= cost)
+					if(tokens >= cost)
 					{
 						return true;
 					}
