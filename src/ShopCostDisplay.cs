@@ -100,8 +100,8 @@ public class ShopCostDisplay : MonoBehaviour
             CostText.ForceMeshUpdate();
             // Width of the first text line; the object shifts left by half of it, so a width of 2
             // gives x = -1.
-            float num = CostText.textInfo.lineInfo[0].lineExtents.max.x - CostText.textInfo.lineInfo[0].lineExtents.min.x;
-            float x = -num * 0.5f;
+            float textWidth = CostText.textInfo.lineInfo[0].lineExtents.max.x - CostText.textInfo.lineInfo[0].lineExtents.min.x;
+            float x = -textWidth * 0.5f;
             if (!SoftCurrencyIcon.activeSelf && !HardCurrencyIcon.activeSelf && !ItemCurrencyIcon.activeSelf)
             {
                 // With no icon showing, the left text margin is also taken off.
