@@ -82,9 +82,9 @@ public class ShopItemView : MonoBehaviour
         ItemNameText.ForceMeshUpdate();
         // Frame width is at 100 pixels per unit, never below 105; 1.5 units of text plus 0.2 of
         // margins gives 170.
-        float num = ItemNameText.textInfo.lineInfo[0].lineExtents.max.x - ItemNameText.textInfo.lineInfo[0].lineExtents.min.x;
-        num += ItemNameText.textContainer.margins.x + ItemNameText.textContainer.margins.z;
-        ItemNameFrame.dimensions = new Vector2(Mathf.Max(num * 100f, 105f), ItemNameFrame.dimensions.y);
+        float nameWidth = ItemNameText.textInfo.lineInfo[0].lineExtents.max.x - ItemNameText.textInfo.lineInfo[0].lineExtents.min.x;
+        nameWidth += ItemNameText.textContainer.margins.x + ItemNameText.textContainer.margins.z;
+        ItemNameFrame.dimensions = new Vector2(Mathf.Max(nameWidth * 100f, 105f), ItemNameFrame.dimensions.y);
         ShopItemAsset.Init(item);
         // Sets the layer on what exists now; the generic box callback copies the loaded object's
         // layer onto its added card.
