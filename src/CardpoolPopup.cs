@@ -202,16 +202,16 @@ public class CardpoolPopup : Popup
 		// measured.
 		this.TitleText.ForceMeshUpdate();
 		// Width is the left plus right margins plus every line's width. The container is at least
-		// 5 wide, and the frame is 100 times that, at least 500. For example, num 3.6 gives
-		// container 5 and frame 500; num 7 gives 7 and 700.
-		float num = this.TitleText.textContainer.margins.x + this.TitleText.textContainer.margins.z;
+		// 5 wide, and the frame is 100 times that, at least 500. For example, a width of 3.6 gives
+		// container 5 and frame 500; a width of 7 gives 7 and 700.
+		float titleWidth = this.TitleText.textContainer.margins.x + this.TitleText.textContainer.margins.z;
 		for (int j = 0; j < this.TitleText.textInfo.lineCount; j++)
 		{
-			num += this.TitleText.textInfo.lineInfo[j].lineExtents.max.x - this.TitleText.textInfo.lineInfo[j].lineExtents.min.x;
+			titleWidth += this.TitleText.textInfo.lineInfo[j].lineExtents.max.x - this.TitleText.textInfo.lineInfo[j].lineExtents.min.x;
 		}
-		this.TitleText.textContainer.width = Mathf.Max(num, 5f);
+		this.TitleText.textContainer.width = Mathf.Max(titleWidth, 5f);
 		this.TitleText.ForceMeshUpdate();
-		this.TitleFrame.dimensions = new Vector2(Mathf.Max(500f, num * 100f), this.TitleFrame.dimensions.y);
+		this.TitleFrame.dimensions = new Vector2(Mathf.Max(500f, titleWidth * 100f), this.TitleFrame.dimensions.y);
 		this.elapsedTime = 0f;
 		// Clamped to zero so a past end time shows "Ended" and Update stops counting.
 		this.timeRemaining = Mathf.Max(0, (int)((double)this.model.EndTime - DorvaDex.AbstractManagers.GameTime.seconds));
