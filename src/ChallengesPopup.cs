@@ -109,7 +109,7 @@ public class ChallengesPopup : Popup
 		list = (from x in list
 			orderby x.Priority
 			select x).ToList();
-		int num = 0;
+		int shownRewards = 0;
 		foreach (ServiceStoreItemData serviceStoreItemData in list)
 		{
 			if (!serviceStoreItemData.IsChallengeItem)
@@ -138,11 +138,11 @@ public class ChallengesPopup : Popup
 			}
 			item.transform.SetParent(RewardsContainer.transform, false);
 			RewardsContainer.AddLayout(item.GetComponent<tk2dUILayout>(), tk2dUILayoutItem.FixedSizeLayoutItem());
-			num++;
+			shownRewards++;
 		}
 		// Content length uses the inner width because the list scrolls horizontally.
 		RewardsScroller.ContentLength = RewardsContainer.GetInnerSize().x;
-		NoRewardsMessage.gameObject.SetActive(num == 0);
+		NoRewardsMessage.gameObject.SetActive(shownRewards == 0);
 		ChallengeCurrencyBar[] currencyBars = CurrencyBars;
 		foreach (ChallengeCurrencyBar challengeCurrencyBar in currencyBars)
 		{
@@ -158,7 +158,7 @@ public class ChallengesPopup : Popup
 	private void RefreshChallenges()
 	{
 		ChallengesContainer.Clear();
-		int num = 0;
+		int shownChallenges = 0;
 		using (List<ServiceEventData>.Enumerator enumerator = Managers.Challenge.GetChallengeEvents().GetEnumerator())
 		{
 			while (enumerator.MoveNext())
@@ -197,11 +197,11 @@ public class ChallengesPopup : Popup
 					}
 				});
 				ChallengesContainer.AddLayout(entry.GetComponent<tk2dUILayout>(), tk2dUILayoutItem.FixedSizeLayoutItem());
-				num++;
+				shownChallenges++;
 			}
 		}
 		ChallengesScroller.ContentLength = ChallengesContainer.GetInnerSize().x;
-		NoChallengesMessage.gameObject.SetActive(num == 0);
+		NoChallengesMessage.gameObject.SetActive(shownChallenges == 0);
 		// Below the unlock level, the empty-list message is replaced with the required level.
 		int challengeUnlockLevel = Managers.Player.ConfigData.ChallengeUnlockLevel;
 		if (Managers.Player.Level < challengeUnlockLevel)
