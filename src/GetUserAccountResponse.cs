@@ -48,7 +48,7 @@ public class GetUserAccountResponse : GameServiceResponse
 		NewUserData = new ServiceUserData(json.GetField("new_user_data"));
 		InvalidCredentials = json.ToJSONInt("invalid_credentials") > 0;
 		Cards = new List<ServiceCardData>();
-		int num = 0;
+		int keyIndex = 0;
 		JSONObject field = json.GetField("user_cards");
 		// Cards is already an empty list here. Without user_cards the constructor returns, and
 		// user_decks is never read.
@@ -62,10 +62,10 @@ public class GetUserAccountResponse : GameServiceResponse
 		{
 			if (item)
 			{
-				Cards.Add(new ServiceCardData(System.Convert.ToInt32(field.keys[num]), item));
+				Cards.Add(new ServiceCardData(System.Convert.ToInt32(field.keys[keyIndex]), item));
 			}
-			// num advances even for skipped entries so it stays in step with field.keys.
-			num++;
+			// keyIndex advances even for skipped entries so it stays in step with field.keys.
+			keyIndex++;
 		}
 		Decks = new List<ServiceDeckData>();
 		foreach (JSONObject deck in json.GetField("user_decks").list)

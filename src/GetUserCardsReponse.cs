@@ -15,16 +15,16 @@ public class GetUserCardsReponse : GameServiceResponse
 		: base(json)
 	{
 		Cards = new List<ServiceCardData>();
-		int num = 0;
+		int keyIndex = 0;
 		JSONObject field = json.GetField("user_cards");
 		foreach (JSONObject item in field.list)
 		{
 			if (item)
 			{
-				Cards.Add(new ServiceCardData(Convert.ToInt32(field.keys[num]), item));
+				Cards.Add(new ServiceCardData(Convert.ToInt32(field.keys[keyIndex]), item));
 			}
-			// Skipped entries still advance num, which keeps each item paired with its own key.
-			num++;
+			// Skipped entries still advance keyIndex, which keeps each item paired with its own key.
+			keyIndex++;
 		}
 	}
 }
