@@ -96,15 +96,15 @@ public class ServiceAchievementData : ServiceDeepLinkData
 		if (json.HasField("speech"))
 		{
 			SpeechList = json.ToJSONList<ServiceSpeechData>("speech");
-			// num counts across all speech entries, starting at 1. Two entries of two lines each
-			// use speech_1 through speech_4.
-			int num = 0;
+			// lineNumber counts across all speech entries, starting at 1. Two entries of two lines
+			// each use speech_1 through speech_4.
+			int lineNumber = 0;
 			foreach (ServiceSpeechData speech in SpeechList)
 			{
 				foreach (SpeechLine line in speech.Lines)
 				{
-					num++;
-					line.Text = LocalizationUtil.getLocalizedString("Strings/achievement_" + AchievementID + "_speech_" + num, line.Text);
+					lineNumber++;
+					line.Text = LocalizationUtil.getLocalizedString("Strings/achievement_" + AchievementID + "_speech_" + lineNumber, line.Text);
 				}
 			}
 		}
