@@ -108,19 +108,19 @@ public class GuildSiegeIslandPopup : Popup
 
 		/// <summary>
 		/// Rebuilds the defender list from _locData and refreshes the health and button states.
-		/// flag ends up true when the current player is one of the defenders. It can be called
-		/// again after a defend request to redraw.
+		/// playerDefends ends up true when the current player is one of the defenders. It can be
+		/// called again after a defend request to redraw.
 		/// </summary>
 		private void UpdateIslandDefenders()
 		{
 				this.MemberListContainer.Clear();
-				bool flag = false;
+				bool playerDefends = false;
 				using (List<ServiceGuildMemberData>.Enumerator enumerator = this._locData.Defenders.GetEnumerator()) {
 						while (enumerator.MoveNext()) {
 								GuildSiegeIslandEntryView guildSiegeIslandEntryView = UnityEngine.Object.Instantiate<GameObject>(this.GuildMemberEntryPrefab).GetComponent<GuildSiegeIslandEntryView>();
 								guildSiegeIslandEntryView.initializeForPlayer(enumerator.Current);
 								guildSiegeIslandEntryView.transform.SetParent(this.MemberListContainer.transform, false);
-								flag = (enumerator.Current.UserID == Managers.Player.UserID || flag);
+								playerDefends = (enumerator.Current.UserID == Managers.Player.UserID || playerDefends);
 								this.MemberListContainer.AddLayout(guildSiegeIslandEntryView.GetComponent<tk2dUILayout>(), tk2dUILayoutItem.FixedSizeLayoutItem());
 						}
 				}
@@ -131,7 +131,7 @@ public class GuildSiegeIslandPopup : Popup
 				this.IslandHealth.Value = this._locData.Health;
 				// For example, Health 40 and MaxHealth 100 read "HP: 40/100".
 				this.IslandHealth.progressText.text = "HP: " + this._locData.Health + "/" + this._locData.MaxHealth;
-				if (flag) {
+				if (playerDefends) {
 						// Disabling takes both the button script and its tk2dUIItem, plus the swap
 						// to the "_dis" sprite. Touch, state and look change together.
 						this.DefendButton.enabled = false;
@@ -157,7 +157,7 @@ public class GuildSiegeIslandPopup : Popup
 				}
 				TMPro.TextMeshPro[] defendButtonText = this.DefendButtonText;
 				foreach (TMPro.TextMeshPro textMeshPro in defendButtonText) {
-						if (flag) {
+						if (playerDefends) {
 								textMeshPro.text = "Defending";
 						} else {
 								textMeshPro.text = "Defend";
