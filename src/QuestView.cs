@@ -222,10 +222,7 @@ public class QuestView : MonoBehaviour
 		// Remove rewards placed by an earlier initialize
 		for (int r = 0; r < Rewards.Length; r++)
 		{
-			foreach (Transform child in Rewards[r].transform)
-			{
-				Destroy(child.gameObject);
-			}
+			Rewards[r].transform.DestroyChildren();
 		}
 
 		// Create rewards section
