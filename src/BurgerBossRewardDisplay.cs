@@ -134,7 +134,7 @@ public class BurgerBossRewardDisplay : MonoBehaviour
 			{
 				if (LeftAligned)
 				{
-					rewardIconList[iconIndex].transform.localPosition = new Vector3((leftSlotPosX + rightSlotPosX) * 0.5f, rewardIconList[iconIndex].transform.localPosition.y, rewardIconList[iconIndex].transform.localPosition.z);
+					rewardIconList[iconIndex].transform.localPosition = new Vector3((leftSlotPosX + midSlotPosX) * 0.5f, rewardIconList[iconIndex].transform.localPosition.y, rewardIconList[iconIndex].transform.localPosition.z);
 				}
 				else
 				{
