@@ -120,9 +120,9 @@ public class LeaderPortrait : MonoBehaviour, ICombatEntity {
 			// value. MaxHealth is set before health so the range is in place.
 			healthBar.MaxValue = this.model.BaseStats.Health;
 			healthBar.Value = this.model.BaseStats.Health;
-			this.MaxHealth = this.model.BaseStats.Health; 
-			this.health = this.model.BaseStats.Health;
 		}
+		this.MaxHealth = this.model.BaseStats.Health; 
+		this.health = this.model.BaseStats.Health;
 		this.defaultImageName = card.LeaderPictureFull;
 		this.victoryImageName = card.LeaderPictureVictoryFull;
 		this.defeatImageName = card.LeaderPictureDefeatFull;
