@@ -362,7 +362,7 @@ public class MapSceneController : MonoBehaviour
 
         touchEnabled = false;
         // Automatic achievement display is turned off so achievements appear at a set point after
-        // the results. It is reset to false after that point.
+        // the results. It is turned back on after that point.
         Managers.Achievement.AutoShowCompleted = false;
 
         LoadingPopup loadingPopup = Managers.Popup.Loading(LocalizationUtil.LocalizeUI("Loading"));
@@ -388,7 +388,7 @@ public class MapSceneController : MonoBehaviour
             Scroller.Refresh();
             yield return Scroller.UnlockRoutine();
             yield return Managers.Achievement.ShowCompletedAchievements();
-            Managers.Achievement.AutoShowCompleted = false;
+            Managers.Achievement.AutoShowCompleted = true;
 
             yield return BattleResultsPopup.PromptAdCrate(response.BattleData);
         }

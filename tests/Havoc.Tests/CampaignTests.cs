@@ -177,6 +177,7 @@ namespace Havoc.Tests
             Assert.Equal(TScreen.Map, Managers.Screen.CurrentScreen);
             CloseResults(game);
             Assert.True(game.Run(() => popup.IsVisible, 20), "the mission popup did not reopen");
+            Assert.True(Managers.Achievement.AutoShowCompleted, "achievements stay hidden after the auto battle");
 
             Assert.Equal(2, (int)game.Stored["missions"]["2"]["level"]);
             Assert.Equal(2, Managers.Mission.UnlockedMissionData(2).Level);
