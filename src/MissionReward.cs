@@ -63,8 +63,8 @@ public class MissionReward : MonoBehaviour {
 					CardSprites[i] = CardProxys[i].LoadPrefab().GetComponent<CardViewFull>();
 				}
 				CardSprite = CardSprites[0];
-				CardCountText.text = data.Quantity.ToString();
 			}
+			CardCountText.text = data.Quantity.ToString();
 			for(int i = 0;i < CardSprites.Length ;i++)
 			{
 				// One card view is shown per unit of Quantity, capped at the number of proxies.
