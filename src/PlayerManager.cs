@@ -483,7 +483,7 @@ public class PlayerManager : GameManager {
                 Managers.Analytics.SendAdjustEvent("adjust.iwdbm6");
             }
 
-        LastLocalUpdateTime = (int)DateTime.Now.Ticks;
+        LastLocalUpdateTime = (int)DateTimeOffset.Now.ToUnixTimeSeconds();
         LastServerUpdateTime = data.LastUpdateTime;
         
 		// Broadcast last so listeners see every field already updated.

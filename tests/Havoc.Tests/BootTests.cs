@@ -35,6 +35,8 @@ namespace Havoc.Tests
             Assert.Equal(TScreen.Home, Managers.Screen.CurrentScreen);
             Assert.NotNull(Object.FindObjectOfType<HomeSceneController>());
             Assert.Equal(userId, Managers.Player.UserID.ToString());
+            long now = System.DateTimeOffset.Now.ToUnixTimeSeconds();
+            Assert.InRange(Managers.Player.LastLocalUpdateTime, now - 3600, now);
         }
 
         [Fact]
