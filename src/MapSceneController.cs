@@ -84,10 +84,10 @@ public class MapSceneController : MonoBehaviour
             {
                 string text;
                 if (Managers.Mission.IsCampaignLocked(campaignID)) {
-                    text = LocalizationUtil.getLocalizedString("Messages/Complete Mission Message", string.Empty);
+                    text = LocalizationUtil.getLocalizedString("Messages/Complete Campaign Message", string.Empty);
                 }
                 else {
-                    text = LocalizationUtil.getLocalizedString("Messages/Complete Campaign Message", string.Empty);
+                    text = LocalizationUtil.getLocalizedString("Messages/Complete Mission Message", string.Empty);
                 }
               
                 Managers.Popup.Message(text, null, null, 4f, 0f, 600f, 208f, false);

@@ -99,6 +99,8 @@ namespace Havoc.Tests
             thumbnails[1].OnAction();
             Assert.Equal(0, map.Scroller.CurrentCampaignIndex);
             Assert.True(chapters.IsVisible);
+            Assert.Equal("Complete the previous campaign to unlock this.", game.Shown<MessagePopup>().Message.text);
+            Assert.True(game.Run(() => chapters.IsVisible, 10), "the chapters did not come back after the message");
 
             map.GoToNextCampaign();
             Assert.True(game.Run(() => map.Scroller.CurrentCampaignIndex == 1, 10));
@@ -132,7 +134,7 @@ namespace Havoc.Tests
             Assert.True(game.Run(() => !Managers.Popup.popupIsOpen, 10));
 
             Object.FindObjectsOfType<MapNodeView>().First(n => n.MissionID == 4).OnAction();
-            Assert.True(game.Run(() => Managers.Popup.popupIsOpen, 10));
+            Assert.Equal("Complete the earlier missions to unlock this mission.", game.Shown<MessagePopup>().Message.text);
             Assert.False(popup.IsVisible);
             Assert.True(game.Run(() => !Managers.Popup.popupIsOpen, 10));
             Assert.NotNull(mission);
