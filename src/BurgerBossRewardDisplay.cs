@@ -25,7 +25,6 @@ public class BurgerBossRewardDisplay : MonoBehaviour
 	private bool positionsInitialized = false;
 	private float leftSlotPosX;
 	private float midSlotPosX;
-	private float rightSlotPosX;
 	private float itemSpacing;
 
 	public void initialize(ServiceEventData data)
